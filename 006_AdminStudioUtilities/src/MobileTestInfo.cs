@@ -1,0 +1,34 @@
+namespace AdminStudio.Utilities
+{
+    public class MobileTestInfo
+    {
+        public int TestType { get; set; }
+
+
+        public string TestCategory { get; set; }
+
+
+        public int TestCategoryID { get; set; }
+
+
+        public string TestName { get; set; }
+
+
+        public string TestDescription { get; set; }
+
+
+        public string TestBriefDescription { get; set; }
+
+
+        public string TestHelpURL { get; set; }
+
+
+        public bool TestStatus { get; set; }
+
+
+        public string TestIDInternal { get; set; }
+
+
+        public bool IsCustomTest { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using AdminStudio.Utilities.Enumeration;
+using AdminStudio.Utilities.Extensions;
+namespace AdminStudio.Utilities
+{
+    /// <summary>
+    /// Dependency is 0, so an unset value reads as Dependency.
+    /// </summary>
+    public enum ReferencesRelationType
+    {
+        Dependency,
+        Supercedence
+    }
+}

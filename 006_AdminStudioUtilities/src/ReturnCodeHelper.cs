@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+
+namespace AdminStudio.Utilities
+{
+    public class ReturnCodeHelper
+    {
+        public ReturnCodeHelper()
+        {
+            Name = string.Empty;
+            Description = string.Empty;
+        }
+
+        #region Properties
+
+        public int Id { get; set; }
+        public int Value { get; set; }
+        public ReturnCodeTypes CodeType { get; set; }
+        public String Name { get; set; }
+        public String Description { get; set; }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Orders only Information before Warning; every other unequal pair returns -1 both ways, so
+    /// the ordering is not consistent for sorting.
+    /// </summary>
+    public class SeverityComparer : IComparer<Severity>
+    {
+        public int Compare(Severity x, Severity y)
+        {
+            if (x == y)
+                return 0;
+
+            if (x == Severity.Information && y == Severity.Warning)
+                return -1;
+
+            if (x == Severity.Warning && y == Severity.Information)
+                return 1;
+
+            return -1;
+        }
+    }
+}

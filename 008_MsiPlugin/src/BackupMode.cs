@@ -1,0 +1,12 @@
+namespace MsiPlugin
+{
+    /// <summary>
+    /// Unknown creates no backup at all.
+    /// </summary>
+    internal enum BackupMode
+    {
+        Unknown,
+        LeaveUpdatedVersion,
+        RestorePreviousVersion
+    }
+}
