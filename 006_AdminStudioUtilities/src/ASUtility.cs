@@ -1,12 +1,7 @@
-using AdminStudio.Installer;
 using AdminStudio.Logger;
-using AdminStudio.Properties;
-using AdminStudio.Security;
 using AdminStudio.Utilities;
-using AdminStudio.XMLFiles;
 using DevExpress.Xpo;
 using HtmlAgilityPack;
-using IndexedFileLib;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;

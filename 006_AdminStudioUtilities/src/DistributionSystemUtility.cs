@@ -1,10 +1,5 @@
 using AdminStudio.Logger;
-using AdminStudio.Properties;
-using AdminStudio.Security;
-using AdminStudio.UpgradeSystem;
-using AdminStudio.XMLFiles;
 using DevExpress.Xpo;
-using IndexedFileLib;
 using System;
 using System.Collections.Generic;
 using System.Data;

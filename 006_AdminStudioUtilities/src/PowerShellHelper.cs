@@ -67,12 +67,13 @@ namespace AdminStudio.Utilities
                 {
                     runspace.Open();
 
-                    using (var pipeline = runspace.CreatePipeline())
+                    using (var pipeline = PowerShell.Create())
                     {
+                        pipeline.Runspace = runspace;
                         pipeline.Commands.AddScript(script);
                         // Out-String is piped last so each result arrives as formatted text rather
                         // than a live object.
-                        pipeline.Commands.Add("Out-String");
+                        pipeline.Commands.AddCommand("Out-String");
 
                         results = pipeline.Invoke();
 
@@ -80,7 +81,7 @@ namespace AdminStudio.Utilities
                         {
                             // Errors are appended as one extra result after normal output, so
                             // callers cannot tell them apart by type.
-                            results.Add(new PSObject(pipeline.Error.ReadToEnd()));
+                            results.Add(new PSObject(pipeline.Streams.Error.ReadAll()));
                         }
                     }
                 }

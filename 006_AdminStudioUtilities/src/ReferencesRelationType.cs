@@ -1,5 +1,4 @@
 using AdminStudio.Utilities.Enumeration;
-using AdminStudio.Utilities.Extensions;
 namespace AdminStudio.Utilities
 {
     /// <summary>

@@ -33,10 +33,10 @@ namespace AdminStudio.Utilities
             if (x == y)
                 return 0;
 
-            if (x == Severity.Information && y == Severity.Warning)
+            if (x == Severity.Info && y == Severity.Warning)
                 return -1;
 
-            if (x == Severity.Warning && y == Severity.Information)
+            if (x == Severity.Warning && y == Severity.Info)
                 return 1;
 
             return -1;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using AdminStudio.Utilities;
-using StudioEnum = AdminStudio.Utilities.Enumeration.Enumeration;
 
 namespace AdminStudio.Utilities
 {

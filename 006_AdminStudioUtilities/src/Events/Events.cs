@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using AdminStudio.Interop.AdminStudioServices;
-using AdminStudio.Interop.TestCenterInfo;
 using AdminStudio.Utilities.TestCenter;
 
 namespace AdminStudio.Utilities.Events

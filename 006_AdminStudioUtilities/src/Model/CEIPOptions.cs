@@ -1,4 +1,3 @@
-using AdminStudio.Utilities.Resources;
 
 namespace AdminStudio.Utilities.Model
 {

@@ -166,7 +166,7 @@ namespace AdminStudio.Utilities.PluginHelpers
             // licensing; other store types add nothing.
             switch (appInfo.StoreType)
             {
-                case AppStoreType.AppleiOSStore:
+                case AppStoreType.AppleIOSStore:
                     rowDictionary.Add("Compatibility", compat);
                     rowDictionary.Add("DeviceSupported", info.SupportedDevices.ToString(","));
                     rowDictionary.Add("Advisories", info.Advisories.ToString(","));

@@ -86,5 +86,23 @@ namespace AdminStudio.Utilities.Properties {
                 return ((System.Drawing.Icon)(obj));
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string: the SQL, the error message and the stack trace of a failed statement.
+        /// </summary>
+        internal static string Msg_Err_AdoHlpr_ExecSclrFld {
+            get {
+                return ResourceManager.GetString("Msg_Err_AdoHlpr_ExecSclrFld", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string: the procedure, the error message and the stack trace of a failed call.
+        /// </summary>
+        internal static string Msg_Err_AdoHlpr_ExecSPFld {
+            get {
+                return ResourceManager.GetString("Msg_Err_AdoHlpr_ExecSPFld", resourceCulture);
+            }
+        }
     }
 }

@@ -22,3 +22,12 @@ namespace AdminStudio.Utilities.Provider
         USE_SYSTEM_ACCOUNT
     }
 }
+
+namespace AdminStudio.Utilities.Provider
+{
+    /// <summary>Which rules a rule file query reads; the value is a package-type bit mask.</summary>
+    public enum Operation
+    {
+        ALL_GET_MSI_RULES = ~0
+    }
+}

@@ -10,13 +10,10 @@ using System.Data.SqlClient;
 using System.Net;
 using Microsoft.Win32;
 
-using IAdminStudioServerSharedDatabaseLib;
 using AdminStudio.Logger;
 using AdminStudio.Utilities.Model;
 using AdminStudio.Utilities.Provider.INI;
 using AdminStudio.Utilities.Provider.Reg;
-using AdminStudio.Utilities.Provider.WindowsCredentialManager;
-using AdminStudio.Utilities.ESB;
 using AdminStudio.Utilities.Provider.Catalog;
 
 

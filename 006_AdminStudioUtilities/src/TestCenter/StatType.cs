@@ -1,4 +1,3 @@
-using AdminStudio.Interop.TestCenterInfo;
 using AdminStudio.Utilities.Enumeration;
 
 namespace AdminStudio.Utilities.TestCenter

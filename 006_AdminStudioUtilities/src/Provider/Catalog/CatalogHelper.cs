@@ -530,7 +530,7 @@ namespace AdminStudio.Utilities.Provider.Catalog
         {
             // These four custom types are the same set that SetCustomACERules deletes and
             // GetCustomAceRulesCountFromCatalog counts.
-            return GetACEList(String.Format("SELECT t.TestType, tg.OID, tg.CategoryDescription, t.TestName, t.TestBriefDescription, t.TestStatus, t.TestIdInternal from ASTest t INNER JOIN ASTestCategory tg on t.ParentCategory = tg.OID WHERE t.TestType IN({0},{1},{2},{3})", ((int)TestType.CustomCS), ((int)TestType.CustomAppExecFile), ((int)TestType.CustomMSIValidStd), ((int)TestType.CustomMSIValidEx)));
+            return GetACEList(String.Format("SELECT t.TestType, tg.OID, tg.CategoryDescription, t.TestName, t.TestBriefDescription, t.TestStatus, t.TestIdInternal from ASTest t INNER JOIN ASTestCategory tg on t.ParentCategory = tg.OID WHERE t.TestType IN({0},{1},{2},{3})", ((int)TestType.ttACE_Custom), ((int)TestType.ttACE_Custom_Conflict), ((int)TestType.ttACE_AppV_Custom), ((int)TestType.ttACE_AppV_Custom_Conflict)));
         }
 
         /// <summary>
@@ -810,7 +810,7 @@ namespace AdminStudio.Utilities.Provider.Catalog
 
                 // The delete is the first command of the batch, so the inserts replace the whole
                 // custom rule set rather than adding to it.
-                sqlCommandList.Add(String.Format("DELETE FROM [dbo].[ASTest] WHERE [TestType] IN({0},{1},{2},{3})", ((int)TestType.CustomCS), ((int)TestType.CustomAppExecFile), ((int)TestType.CustomMSIValidStd), ((int)TestType.CustomMSIValidEx)));
+                sqlCommandList.Add(String.Format("DELETE FROM [dbo].[ASTest] WHERE [TestType] IN({0},{1},{2},{3})", ((int)TestType.ttACE_Custom), ((int)TestType.ttACE_Custom_Conflict), ((int)TestType.ttACE_AppV_Custom), ((int)TestType.ttACE_AppV_Custom_Conflict)));
 
                 foreach (AceInfo ace in aceList)
                 {
@@ -827,7 +827,7 @@ namespace AdminStudio.Utilities.Provider.Catalog
                     // TestIdExternal gets the ACEx number ({1}), and TestName and
                     // TestBriefDescription both get the brief description ({3}). IsBestPracticeACE
                     // is 1 only for CustomCS.
-                    string insertString = String.Format("INSERT INTO [dbo].[ASTest] (TestType,TestIdInternal,TestIdExternal,TestName,TestBriefDescription,TestDescription,TestSource,TestStatus,TestFailureMessage,TestHelpURL,ParentCategory,IsBestPracticeACE,TestETR,AvailableFixes,DefaultFix,OptimisticLockField) VALUES ({0}, '{2}', '{1}', '{3}', '{3}', '{4}', '{5}', {6}, '{7}', '{8}', {9}, {10}, 0, 0, 0, 0)", ace.TestType, testIDInternal, testShortDescr, testBriefDescr, testDescr, EscapeSqlValue(CustomAceFilename), 1, testFailureMessage, EscapeSqlValue(ace.TestHelpURL), ace.TestCategoryID, (ace.TestType == (int)TestType.CustomCS) ? 1 : 0);
+                    string insertString = String.Format("INSERT INTO [dbo].[ASTest] (TestType,TestIdInternal,TestIdExternal,TestName,TestBriefDescription,TestDescription,TestSource,TestStatus,TestFailureMessage,TestHelpURL,ParentCategory,IsBestPracticeACE,TestETR,AvailableFixes,DefaultFix,OptimisticLockField) VALUES ({0}, '{2}', '{1}', '{3}', '{3}', '{4}', '{5}', {6}, '{7}', '{8}', {9}, {10}, 0, 0, 0, 0)", ace.TestType, testIDInternal, testShortDescr, testBriefDescr, testDescr, EscapeSqlValue(CustomAceFilename), 1, testFailureMessage, EscapeSqlValue(ace.TestHelpURL), ace.TestCategoryID, (ace.TestType == (int)TestType.ttACE_Custom) ? 1 : 0);
                     sqlCommandList.Add(insertString);
                 }
 
@@ -849,7 +849,7 @@ namespace AdminStudio.Utilities.Provider.Catalog
         {
             int retVal = 0;
 
-            string sql = String.Format("SELECT COUNT(*) FROM [dbo].[ASTest] WHERE [TestType] IN({0},{1},{2},{3})", ((int)TestType.CustomCS), ((int)TestType.CustomAppExecFile), ((int)TestType.CustomMSIValidStd), ((int)TestType.CustomMSIValidEx));
+            string sql = String.Format("SELECT COUNT(*) FROM [dbo].[ASTest] WHERE [TestType] IN({0},{1},{2},{3})", ((int)TestType.ttACE_Custom), ((int)TestType.ttACE_Custom_Conflict), ((int)TestType.ttACE_AppV_Custom), ((int)TestType.ttACE_AppV_Custom_Conflict));
             object count = AdoHelper.ExecuteScalar(ConnectionString, sql);
             if (count != null)
             {
@@ -864,7 +864,7 @@ namespace AdminStudio.Utilities.Provider.Catalog
             var retVal = new List<string>();
 
             // The same four custom types as above, listed in a different order.
-            string sql = String.Format("SELECT [TestIdInternal] FROM [dbo].[ASTest] WHERE [TestType] IN({0},{1},{2},{3})", ((int)TestType.CustomAppExecFile), ((int)TestType.CustomCS), ((int)TestType.CustomMSIValidStd), ((int)TestType.CustomMSIValidEx));
+            string sql = String.Format("SELECT [TestIdInternal] FROM [dbo].[ASTest] WHERE [TestType] IN({0},{1},{2},{3})", ((int)TestType.ttACE_Custom_Conflict), ((int)TestType.ttACE_Custom), ((int)TestType.ttACE_AppV_Custom), ((int)TestType.ttACE_AppV_Custom_Conflict));
             try
             {
                 var ds = AdoHelper.ExecuteSQLAndReturnDataSet(ConnectionString, sql);

@@ -56,7 +56,7 @@ namespace AdminStudio.Utilities.Provider.MSI
         {
             // This lowers the COM reference count by one. Setting obj to null afterwards clears
             // only the local copy, so callers must null their own field as well.
-            Marshal.ReleaseComObject(obj);
+            if (Marshal.IsComObject(obj)) Marshal.ReleaseComObject(obj); else (obj as IDisposable)?.Dispose();
             obj = null;
         }
         #endregion

@@ -1,4 +1,3 @@
-using AdminStudio.Interop.TestCenterInfo;
 
 namespace AdminStudio.Utilities.Provider.MSI
 {

@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Installs what a fresh Debian machine lacks to build, test and run the project.
+set -euo pipefail
+need=()
+command -v mono >/dev/null || need+=(mono-complete)
+command -v msibuild >/dev/null || need+=(msitools)
+command -v 7z >/dev/null || need+=(p7zip-full)
+if [ ${#need[@]} -gt 0 ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+fi

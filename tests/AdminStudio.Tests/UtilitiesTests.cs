@@ -1,0 +1,27 @@
+using AdminStudio.Utilities;
+using Xunit;
+
+namespace AdminStudio.Tests
+{
+	public class UtilitiesTests
+	{
+		[Fact]
+		public void StoredCatalogConnectionStringIsReadAsTheCmdletsPassIt()
+		{
+			var sql = new FNConnectionInfo("PROVIDER=SQLNCLI11;Data Source=127.0.0.1,14330;Initial Catalog=Demo;User ID=sa;Password=x");
+			Assert.Equal("127.0.0.1,14330", sql.Server);
+			Assert.Equal("Demo", sql.Database);
+			Assert.Equal("sa", sql.UserId);
+			Assert.Equal(ConnectionType.SQLServerAuthentication, sql.ConnectionType);
+			Assert.StartsWith("PROVIDER=SQLNCLI11;", sql.ADOConnectionString);
+			var ado = new System.Data.SqlClient.SqlConnectionStringBuilder(sql.NoProviderConnectionString.Trim(';'));
+			Assert.Equal("127.0.0.1,14330", ado.DataSource);
+			Assert.Equal("Demo", ado.InitialCatalog);
+			Assert.Equal("x", ado.Password);
+
+			var windows = new FNConnectionInfo("Data Source=db;Initial Catalog=Demo;Integrated Security=SSPI");
+			Assert.Equal(ConnectionType.WindowsAuthentication, windows.ConnectionType);
+			Assert.True(new System.Data.SqlClient.SqlConnectionStringBuilder(windows.NoProviderConnectionString.Trim(';')).IntegratedSecurity);
+		}
+	}
+}
