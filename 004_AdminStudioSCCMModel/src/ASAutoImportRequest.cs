@@ -1,6 +1,5 @@
 using System;
 using DevExpress.Xpo;
-using DevExpress.Xpo.Logger;
 using System.Drawing.Design;
 using DevExpress.Data.Filtering;
 

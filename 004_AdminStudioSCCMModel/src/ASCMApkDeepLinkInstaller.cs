@@ -1,4 +1,3 @@
-using AdminStudio.SCCM.Model.Data;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
 using Microsoft.ConfigurationManagement.ApplicationManagement;

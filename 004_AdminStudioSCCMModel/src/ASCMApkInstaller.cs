@@ -1,4 +1,3 @@
-using AdminStudio.SCCM.Model.Data;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
 using AdminStudio.Utilities;
@@ -32,7 +31,7 @@ namespace AdminStudio.SCCM.Model
 			maxRequirement.Package = deploymentType.Package;
 			// OneOrOlder with the package's minimum SDK value expresses that the device OS must be
 			// at least that version.
-			maxRequirement.Operator = ASExpressionOperator.OneOrOlder;
+			maxRequirement.Operator = ASExpressionOperator.GreaterEquals;
 			maxRequirement.Value = minSDKVersion;
 			maxRequirement.Category = "Device";
 			// Binds the requirement to the definition whose LogicalName is 11; if none exists,

@@ -13,7 +13,7 @@ namespace AdminStudio.SCCM.Model
     [Serializable]
     public class ASCMAppV5XInstaller : ASCMInstaller
     {
-        private AppVPackageType appVPkgType = Utilities.AppVPackageType.AppVSoftGrid;
+        private AppVPackageType appVPkgType = Utilities.AppVPackageType.eptAppV4xDesktop;
         public ASCMAppV5XInstaller(Session session) : base(session)
         {
         }
@@ -46,7 +46,7 @@ namespace AdminStudio.SCCM.Model
             {
                 // AppVSoftGrid doubles as "not yet loaded": only that value triggers the lookup,
                 // so a package that really is SoftGrid is queried on every read.
-                if (appVPkgType == AppVPackageType.AppVSoftGrid && Contents.Count != 0)
+                if (appVPkgType == AppVPackageType.eptAppV4xDesktop && Contents.Count != 0)
                 {
                     string packageTypeSql = "SELECT PackageType FROM csVpAppVPackage WHERE PkgRowID_ = @pkgRowId";
                     // ExecuteScalar returns null when no row matches, so ToString here throws for
@@ -69,11 +69,11 @@ namespace AdminStudio.SCCM.Model
             // AppV.
             switch (AppVPkgType)
             {
-                case AppVPackageType.AppVServer:
+                case AppVPackageType.eptAppV4xServer:
                     return "Server App-V";
-                case AppVPackageType.AppVSoftGrid:
-                case AppVPackageType.AppVSoftGridWithUsS:
-                case AppVPackageType.AppVWithUsS:
+                case AppVPackageType.eptAppV4xDesktop:
+                case AppVPackageType.eptAppVUnknown:
+                case AppVPackageType.eptAppV5xDesktop:
                 default:
                     return nameof(InstallerType.AppV);
             }

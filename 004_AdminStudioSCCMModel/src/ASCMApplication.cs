@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using AdminStudio.SCCM.Model.Data;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
 using Microsoft.ConfigurationManagement.ApplicationManagement;

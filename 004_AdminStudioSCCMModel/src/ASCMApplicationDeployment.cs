@@ -1,5 +1,4 @@
 using System;
-using AdminStudio.SCCM.Model.Data;
 using DevExpress.Xpo;
 using AdminStudio.Utilities;
 using DevExpress.Data.Filtering;

@@ -9,7 +9,7 @@ namespace AdminStudio.SCCM.Model
     /// </summary>
     public class ASCMAppvInstaller : ASCMInstaller
     {
-        private AppVPackageType _appVPackageType = AppVPackageType.AppVSoftGrid;
+        private AppVPackageType _appVPackageType = AppVPackageType.eptAppV4xDesktop;
 
         #region Public Properties
 
@@ -20,7 +20,7 @@ namespace AdminStudio.SCCM.Model
                 // AppVSoftGrid is the "not yet loaded" marker, so a real SoftGrid package repeats
                 // the lookup on every read. The type is taken from the first content's package
                 // only.
-                if (_appVPackageType == AppVPackageType.AppVSoftGrid && Contents.Count != 0)
+                if (_appVPackageType == AppVPackageType.eptAppV4xDesktop && Contents.Count != 0)
                 {
                     csVpAppVPackage appVPackage = Session.FindObject<csVpAppVPackage>(new BinaryOperator("PkgRowID_", Contents[0].Package.RowID));
                     // With no matching row the default stays in place and the lookup runs again on
@@ -38,11 +38,11 @@ namespace AdminStudio.SCCM.Model
             // Only the server type is labelled apart; any other value falls through to AppV.
             switch (AppVPkgType)
             {
-                case AppVPackageType.AppVServer:
+                case AppVPackageType.eptAppV4xServer:
                     return "Server App-V";
-                case AppVPackageType.AppVSoftGrid:
-                case AppVPackageType.AppVSoftGridWithUsS:
-                case AppVPackageType.AppVWithUsS:
+                case AppVPackageType.eptAppV4xDesktop:
+                case AppVPackageType.eptAppVUnknown:
+                case AppVPackageType.eptAppV5xDesktop:
                 default:
                     return nameof(InstallerType.AppV);
             }

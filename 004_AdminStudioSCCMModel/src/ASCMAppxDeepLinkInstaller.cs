@@ -83,7 +83,7 @@ namespace AdminStudio.SCCM.Model
             requirement.Operator = ASExpressionOperator.OneOf;
             requirement.Value = ParseProcessorArchitecture(architecture, session);
             requirement.Category = "Device";
-            requirement.RequirementDefinition = session.FindObject<ASCMRequirementDefinition>(new BinaryOperator("LogicalName", RequirementType.OperatingSystem));
+            requirement.RequirementDefinition = session.FindObject<ASCMRequirementDefinition>(new BinaryOperator("LogicalName", LogicalName.OperatingSystem));
         }
 
         /// <summary>

@@ -135,7 +135,7 @@ namespace AdminStudio.SCCM.Model
             requirement.Operator = ASExpressionOperator.OneOf;
             requirement.Value = ParseProcessorArchitecture(deploymentType, architecture, session);
             requirement.Category = "Device";
-            requirement.RequirementDefinition = session.FindObject<ASCMRequirementDefinition>(new BinaryOperator("LogicalName", RequirementType.OperatingSystem));
+            requirement.RequirementDefinition = session.FindObject<ASCMRequirementDefinition>(new BinaryOperator("LogicalName", LogicalName.OperatingSystem));
         }
 
         //wp supports windows 10/8/8.1...others can only support windows phone 8.1
@@ -155,7 +155,7 @@ namespace AdminStudio.SCCM.Model
             string[] targetOSs;
             // The XapWindowsPhone flag comes before the mobile flag and selects the Server 2016 /
             // Windows 10 list.
-            if (deploymentType.Package.Flags == AdminStudio.Utilities.PackageType.XapWindowsPhone)
+            if (deploymentType.Package.Flags == AdminStudio.Utilities.PackageType.eptAppxC)
             {
                 targetOSs = windowsServer;
             }

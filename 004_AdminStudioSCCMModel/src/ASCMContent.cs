@@ -41,52 +41,52 @@ namespace AdminStudio.SCCM.Model
 
             switch (Package.Flags)
             {
-                case PackageType.MSI:
+                case PackageType.eptMSI:
                     className = "ASCMMsiContent";
                     break;
 
-                case PackageType.ScriptInstaller:
-                case PackageType.PowerShellScriptInstaller:
+                case PackageType.eptEXE:
+                case PackageType.eptPS1:
                     className = "ASCMScriptContent";
                     break;
 
-                case PackageType.WindowsApp: //Win8 phone 8.x OR Win10 OR Win10 for UWP
-                case PackageType.XapWindowsPhone:
+                case PackageType.eptAppx: //Win8 phone 8.x OR Win10 OR Win10 for UWP
+                case PackageType.eptAppxC:
                     className = "ASCMAppxContent";
                     break;
 
-                case PackageType.AppV:
+                case PackageType.eptAppV:
                     // Only App-V sets this flag, so it is the only type that gets OnFastNetwork
                     // and RequireLoad.
                     isAppLink = true;
                     className = "ASCMAppvContent";
                     break;
 
-                case PackageType.iOSiPA:
+                case PackageType.eptIOS:
                     className = "ASCMIpaContent";
                     break;
 
-                case PackageType.AndroidAPK:
+                case PackageType.eptAPK:
                     className = "ASCMApkContent";
                     break;
 
-                case PackageType.AndroidAPKDeepLink:
+                case PackageType.eptAPKDL:
                     className = "ASCMApkDeepLinkContent";
                     break;
 
-                case PackageType.iOSiPADeepLink:
+                case PackageType.eptIOSDL:
                     className = "ASCMIpaDeepLinkContent";
                     break;
 
-                case PackageType.windowsAppDeepLink:
+                case PackageType.eptAPPXDL:
                     className = "ASCMAppxDeepLinkContent";
                     break;
 
-                case PackageType.XapDeepLinkWindowsPhone:
+                case PackageType.eptXAPDL:
                     className = "ASCMXapDeepLinkContent";
                     break;
 
-                case PackageType.MSIX:
+                case PackageType.eptMSIX:
                     className = "ASCMMsixContent";
                     break;
 

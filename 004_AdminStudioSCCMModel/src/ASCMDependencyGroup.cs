@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DevExpress.Xpo;
 using AdminStudio.Utilities;
-using DevExpress.Utils.Serializing.Helpers;
 using DevExpress.Data.Filtering;
 
 namespace AdminStudio.SCCM.Model

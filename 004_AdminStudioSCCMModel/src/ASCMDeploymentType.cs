@@ -68,28 +68,28 @@ namespace AdminStudio.SCCM.Model
                         // These flag values take their label from the installer object, so the
                         // text depends on how Installer formats itself rather than on the package
                         // type.
-                        case PackageType.None:
-                        case PackageType.Platform:
-                        case PackageType.WindowsInstaller:
-                        case PackageType.Modification:
-                        case PackageType.Executable:
+                        case PackageType.eptUnknown:
+                        case PackageType.eptAppV:
+                        case PackageType.eptMSI:
+                        case PackageType.eptPS1:
+                        case PackageType.eptEXE:
                             return Installer.ToString();
-                        case PackageType.SnapshotPackage:
+                        case PackageType.eptOSC:
                             return "OS Snapshot";
-                        case PackageType.PredefinedChannelPackage:
+                        case PackageType.eptNCP:
                             return "Native Channel Package";
-                        case PackageType.ProfilePackage:
+                        case PackageType.eptCitrix:
                             return "Citrix XenApp Profile";
-                        case PackageType.ThinAppPackage4x:
+                        case PackageType.eptThinApp:
                             return "VMware ThinApp 4.x";
-                        case PackageType.ThinAppPackage5x:
+                        case PackageType.eptThinApp5:
                             return "VMware ThinApp 5.x";
-                        case PackageType.WebApplicationPackage:
+                        case PackageType.eptWebApp:
                             return "Web Application";
-                        case PackageType.MsixPackage:
+                        case PackageType.eptMSIX:
                         // MSIX and APPX share one lookup, so both kinds of package get one of the
                         // two labels below rather than a label of their own.
-                        case PackageType.WindowsUniversalAppxPackage:
+                        case PackageType.eptAppx:
 
                             // See if it is a Universal App
                             ASCMPackageData appxPackageData = Session.FindObject<ASCMPackageData>(new BinaryOperator("EntityKey", "IsUniversalApp") & new BinaryOperator("PkgRowID_", Package.RowID) & new BinaryOperator("StorageName", "csAppxCustomTable"));
@@ -102,25 +102,25 @@ namespace AdminStudio.SCCM.Model
 
                             return "Windows RT App";
 
-                        case PackageType.IOSAppXPackage:
+                        case PackageType.eptIOS:
                             return "iOS App";
-                        case PackageType.AndroidAppXPackage:
+                        case PackageType.eptAPK:
                             return "Android App";
-                        case PackageType.AndroidPublicApp:
+                        case PackageType.eptAPKDL:
                             return "Android Public App";
-                        case PackageType.IOSPublicApp:
+                        case PackageType.eptIOSDL:
                             return "iOS Public App";
-                        case PackageType.WindowsPhoneAppOrigXap:
+                        case PackageType.eptXAPDL:
                             return "Windows Phone Public App";
-                        case PackageType.WindowsStorePublicApp:
+                        case PackageType.eptAPPXDL:
                             return "Windows Store Public App";
-                        case PackageType.WindowsDeployPackage:
+                        case PackageType.eptWebDeploy:
                             return "Web Deploy Package";
-                        case PackageType.MacPkgPackage:
+                        case PackageType.eptPKG:
                             return "Mac Installer Package";
-                        case PackageType.MacDmgPackage:
+                        case PackageType.eptDMG:
                             return "Apple Disk Image Package";
-                        case PackageType.MacPublicApp:
+                        case PackageType.eptAppDL:
                             return "Apple Mac Public App";
                         // Package types with no entry here get an empty label rather than an
                         // exception, so callers must accept an empty string.

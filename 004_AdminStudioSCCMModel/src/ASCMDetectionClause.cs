@@ -23,15 +23,15 @@ namespace AdminStudio.SCCM.Model
         {
             switch (sourceHive)
             {
-                case RegistryHive.ClassesRoot:
+                case Microsoft.Win32.RegistryHive.ClassesRoot:
                     return RegistryRootKey.ClassesRoot;
-                case RegistryHive.CurrentConfig:
+                case Microsoft.Win32.RegistryHive.CurrentConfig:
                     return RegistryRootKey.CurrentConfig;
-                case RegistryHive.CurrentUser:
+                case Microsoft.Win32.RegistryHive.CurrentUser:
                     return RegistryRootKey.CurrentUser;
-                case RegistryHive.LocalMachine:
+                case Microsoft.Win32.RegistryHive.LocalMachine:
                     return RegistryRootKey.LocalMachine;
-                case RegistryHive.Users:
+                case Microsoft.Win32.RegistryHive.Users:
                     return RegistryRootKey.Users;
                 default:
                     return RegistryRootKey.LocalMachine;
@@ -47,17 +47,17 @@ namespace AdminStudio.SCCM.Model
             switch (rootKey)
             {
                 case RegistryRootKey.ClassesRoot:
-                    return RegistryHive.ClassesRoot;
+                    return Microsoft.Win32.RegistryHive.ClassesRoot;
                 case RegistryRootKey.CurrentConfig:
-                    return RegistryHive.CurrentConfig;
+                    return Microsoft.Win32.RegistryHive.CurrentConfig;
                 case RegistryRootKey.CurrentUser:
-                    return RegistryHive.CurrentUser;
+                    return Microsoft.Win32.RegistryHive.CurrentUser;
                 case RegistryRootKey.LocalMachine:
-                    return RegistryHive.LocalMachine;
+                    return Microsoft.Win32.RegistryHive.LocalMachine;
                 case RegistryRootKey.Users:
-                    return RegistryHive.Users;
+                    return Microsoft.Win32.RegistryHive.Users;
                 default:
-                    return RegistryHive.LocalMachine;
+                    return Microsoft.Win32.RegistryHive.LocalMachine;
             }
         }
 
@@ -71,7 +71,7 @@ namespace AdminStudio.SCCM.Model
 
             switch (detectionTypeSelected)
             {
-                case DetectionTypes.File:
+                case DetectionTypes.FileSystem:
                     // A path that is only its root, such as "C:\", already ends in a separator, so
                     // no extra backslash is added; "C:\" with "a.txt" gives "C:\a.txt", while
                     // "C:\Apps" with "a.txt" gives "C:\Apps\a.txt".
@@ -98,7 +98,7 @@ namespace AdminStudio.SCCM.Model
                         return string.Format("{0}\\{1}\\{2} [{3} {4} {5}]", RegistryHive, RegistryKey, RegistryValue, RegistryValueType, Operator, Value);
                     }
                     return string.Format("{0}\\{1}\\{2} Exists", RegistryHive, RegistryKey, RegistryValue);
-                case DetectionTypes.Msi:
+                case DetectionTypes.WindowsInstaller:
                     // In the comparison form the product code must exist and the property test
                     // must also hold; otherwise only the product code is checked.
                     if (!CheckForExistenceOnly)
@@ -125,7 +125,7 @@ namespace AdminStudio.SCCM.Model
 
             switch (detectionTypeSelected)
             {
-                case DetectionTypes.File:
+                case DetectionTypes.FileSystem:
                     if (CheckForExistenceOnly)
                     {
                         return string.Format("File or Folder Path:{0}{1}{0}{0}File or Folder Name:{0}{2}{0}{0}Should Exist{0}{0}", Environment.NewLine, FileSystemPath, FileSystemName);
@@ -155,7 +155,7 @@ namespace AdminStudio.SCCM.Model
 
                     return sb.ToString();
 
-                case DetectionTypes.Msi:
+                case DetectionTypes.WindowsInstaller:
                     if (!CheckForExistenceOnly)
                     {
                         return string.Format("MSI ProductCode:{0}{1}{0}{0}MSI Property:{0}{2}{0}{0}Operator:{0}{3}{0}{0}Value:{0}{4}{0}{0}", Environment.NewLine, MsiProductCode, MsiProperty, Operator, Value);

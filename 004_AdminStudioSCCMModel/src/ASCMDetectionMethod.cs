@@ -5,7 +5,6 @@ using log4net;
 using System.IO;
 using System.Windows;
 using System.Xml.Serialization;
-using Microsoft.ConfigurationManagement.ApplicationManagement.Extender;
 
 namespace AdminStudio.SCCM.Model
 {
@@ -110,7 +109,7 @@ namespace AdminStudio.SCCM.Model
         {
             ASCMDetectionClause detectionClause = new ASCMDetectionClause(session)
             {
-                DetectionType = DetectionTypes.File,
+                DetectionType = DetectionTypes.FileSystem,
                 FileSystemType = detectionHelper.FileSystemType,
                 FileSystemName = detectionHelper.FileSystemName,
                 FileSystemPath = detectionHelper.FileSystemPath,
@@ -148,7 +147,7 @@ namespace AdminStudio.SCCM.Model
             // clause always names a product when the package has one.
             ASCMDetectionClause detectionClause = new ASCMDetectionClause(session)
             {
-                DetectionType = DetectionTypes.Windows_Installer,
+                DetectionType = DetectionTypes.WindowsInstaller,
                 MsiProductCode = string.IsNullOrEmpty(detectionHelper.MsiProductCode) ? package.ProductCode : detectionHelper.MsiProductCode,
                 CheckForExistenceOnly = detectionHelper.CheckExistsOnly,
                 Value = detectionHelper.Value,
@@ -181,7 +180,7 @@ namespace AdminStudio.SCCM.Model
             DetectionMethodHelper helper = null;
             switch (detectionClause.DetectionType)
             {
-                case DetectionTypes.File:
+                case DetectionTypes.FileSystem:
                     helper = new FileDetectionMethodHelper()
                     {
                         Is64BitFile = detectionClause.AssociatedWith32BitAppOn64Bit,
@@ -203,7 +202,7 @@ namespace AdminStudio.SCCM.Model
                         UseDefaultKeyValue = detectionClause.UseDefaultKeyValue
                     };
                     break;
-                case DetectionTypes.Windows_Installer:
+                case DetectionTypes.WindowsInstaller:
                     helper = new MsiDetectionMethodHelper()
                     {
                         MsiProductCode = detectionClause.MsiProductCode,

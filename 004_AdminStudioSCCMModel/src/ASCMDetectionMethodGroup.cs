@@ -141,7 +141,7 @@ namespace AdminStudio.SCCM.Model
             }
 
             // Find next OR index if any
-            int nextDmIndex = FindNextDMIndexWithOperator(session, detectionMethods, start, end, ignoreGroupIds, ConnectorOperator.OR);
+            int nextDmIndex = FindNextDMIndexWithOperator(session, detectionMethods, start, end, ignoreGroupIds, ConnectorOperator.Or);
             // If OR exists
             if (nextDmIndex != -1)
             {
@@ -153,7 +153,7 @@ namespace AdminStudio.SCCM.Model
                 {
                     idxPairs.Add(start, nextDmIndex - 1);
                     start = nextDmIndex;
-                    nextDmIndex = FindNextDMIndexWithOperator(session, detectionMethods, start, end, ignoreGroupIds, ConnectorOperator.OR);
+                    nextDmIndex = FindNextDMIndexWithOperator(session, detectionMethods, start, end, ignoreGroupIds, ConnectorOperator.Or);
                     if (nextDmIndex == -1)
                     {
                         idxPairs.Add(start, end);
@@ -163,7 +163,7 @@ namespace AdminStudio.SCCM.Model
 
                 DetectionMethodGroupHelper helper = new DetectionMethodGroupHelper();
                 // Got to create OR connected list of methods
-                helper.ConnectorOperator = ConnectorOperator.OR;
+                helper.ConnectorOperator = ConnectorOperator.Or;
                 foreach (KeyValuePair<int, int> idxPair in idxPairs)
                 {
                     // If index pair is same, it means only one detection method here, so create and add helper
@@ -192,7 +192,7 @@ namespace AdminStudio.SCCM.Model
         /// </summary>
         private static DetectionMethodGroupHelper ProcessDetectionMethodListForAND(Session session, XPCollection<ASCMDetectionMethod> dmList, int start, int end, List<int> ignoreGrpIds)
         {
-            int nextDmIndex = FindNextDMIndexWithOperator(session, dmList, start, end, ignoreGrpIds, ConnectorOperator.AND);
+            int nextDmIndex = FindNextDMIndexWithOperator(session, dmList, start, end, ignoreGrpIds, ConnectorOperator.And);
             if (nextDmIndex != -1)
             {
                 Dictionary<int, int> idxPairs = new Dictionary<int, int>();
@@ -200,7 +200,7 @@ namespace AdminStudio.SCCM.Model
                 {
                     idxPairs.Add(start, nextDmIndex - 1);
                     start = nextDmIndex;
-                    nextDmIndex = FindNextDMIndexWithOperator(session, dmList, start, end, ignoreGrpIds, ConnectorOperator.AND);
+                    nextDmIndex = FindNextDMIndexWithOperator(session, dmList, start, end, ignoreGrpIds, ConnectorOperator.And);
                     if (nextDmIndex == -1)
                     {
                         idxPairs.Add(start, end);
@@ -209,7 +209,7 @@ namespace AdminStudio.SCCM.Model
                 }
 
                 DetectionMethodGroupHelper helper = new DetectionMethodGroupHelper();
-                helper.ConnectorOperator = ConnectorOperator.AND;
+                helper.ConnectorOperator = ConnectorOperator.And;
                 foreach (KeyValuePair<int, int> idxPair in idxPairs)
                 {
                     if (idxPair.Key == idxPair.Value)

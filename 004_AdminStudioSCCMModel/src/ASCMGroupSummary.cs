@@ -70,7 +70,7 @@ namespace AdminStudio.SCCM.Model
                     {
                         ASCMPackageSummary packageSummary = child as ASCMPackageSummary;
                         // Package must be set on package children, or this dereference throws.
-                        if (packageSummary != null && packageSummary.Package.Flags == PackageType.WebApp)
+                        if (packageSummary != null && packageSummary.Package.Flags == PackageType.eptWebApp)
                         {
                             return true;
                         }

@@ -5,8 +5,6 @@ using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
 using AdminStudio.Utilities;
 using Microsoft.ConfigurationManagement.ApplicationManagement;
-using Microsoft.ConfigurationManagement.ApplicationManagement.MsiInstaller;
-using AdminStudio.Logging;
 using AdminStudio.SCCM.Model;
 
 namespace AdminStudio.SCCM.Model

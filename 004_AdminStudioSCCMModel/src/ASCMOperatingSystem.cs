@@ -97,7 +97,7 @@ namespace AdminStudio.SCCM.Model
                 case AllSCCMWindowsOSValue:
                     // Only Appx v2 mobile deployment types use the WindowsAppxC set; a null
                     // deployment type gets the ordinary Windows set.
-                    if (deploymentType == null || deploymentType.PackageType != DeploymentTypeActionType.MobileApplicationAppxv2)
+                    if (deploymentType == null || deploymentType.PackageType != PackageType.eptAppxC)
                     {
                         var osCollectionWindows = new XPCollection<ASCMOperatingSystem>(session,
                         new BinaryOperator("CategoryType", Windows));

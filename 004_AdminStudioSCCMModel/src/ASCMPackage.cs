@@ -534,66 +534,66 @@ namespace AdminStudio.SCCM.Model
                 // icon.
                 switch (Flags)
                 {
-                    case PackageType.Native:                                    // MSI
+                    case PackageType.eptMSI:                                    // MSI
                         return ImageSourceHelper.Msi;
 
-                    case PackageType.AppV:                                      // AppV
+                    case PackageType.eptAppV:                                      // AppV
                         return ImageSourceHelper.AppV;
 
-                    case PackageType.WebApp:                                    // WebApp
+                    case PackageType.eptWebApp:                                    // WebApp
                         return ImageSourceHelper.WebApp;
 
-                    case PackageType.VMware:                                    // VMware ThinApp
-                    case PackageType.VMware5:
+                    case PackageType.eptThinApp:                                    // VMware ThinApp
+                    case PackageType.eptThinApp5:
                         return ImageSourceHelper.ThinApp;
 
-                    case PackageType.XenApp:                                    // Citrix XenApp
+                    case PackageType.eptCitrix:                                    // Citrix XenApp
                         return ImageSourceHelper.Citrix;
 
-                    case PackageType.AppX:
-                    case PackageType.Universal:
+                    case PackageType.eptAppx:
+                    case PackageType.eptAppxC:
                         return ImageSourceHelper.AppX;
 
-                    case PackageType.AppXDeepLink:
+                    case PackageType.eptAPPXDL:
                         return ImageSourceHelper.AppXDeepLink;
 
-                    case PackageType.Windows:                                   // Phone
-                    case PackageType.iOS:
+                    case PackageType.eptIPSW:                                   // Phone
+                    case PackageType.eptIOS:
                         return ImageSourceHelper.iOS;
 
-                    case PackageType.iOSDeepLink:
+                    case PackageType.eptIOSDL:
                         return ImageSourceHelper.iOSDeepLink;
 
-                    case PackageType.Android:                                  // Android
+                    case PackageType.eptAPK:                                  // Android
                         return ImageSourceHelper.Android;
 
-                    case PackageType.AndroidDeepLink:                          // Android Deeplink
+                    case PackageType.eptAPKDL:                          // Android Deeplink
                         return ImageSourceHelper.AndroidStore;
 
-                    case PackageType.XAPDeepLink:                              // Windows Phone Deeplink
+                    case PackageType.eptXAPDL:                              // Windows Phone Deeplink
                         return ImageSourceHelper.XAPDeepLink;
 
-                    case PackageType.WebDeploy:
+                    case PackageType.eptWebDeploy:
                         return ImageSourceHelper.WebDeploy;
 
-                    case PackageType.Dmg:
+                    case PackageType.eptDMG:
                         return ImageSourceHelper.Dmg;
 
-                    case PackageType.Pkg:
+                    case PackageType.eptPKG:
                         return ImageSourceHelper.Pkg;
 
-                    case PackageType.AppDeepLink:                                    // Apple App Store Link
+                    case PackageType.eptAppDL:                                    // Apple App Store Link
                         return ImageSourceHelper.AppDeepLink;
 
-                    case PackageType.Script:
+                    case PackageType.eptPS1:
                         return ImageSourceHelper.Ps1;
 
-                    case PackageType.Msix:
+                    case PackageType.eptMSIX:
                         return ImageSourceHelper.Msix;
 
-                    case PackageType.OSSnapshot:
-                    case PackageType.ChannelPackage:
-                    case PackageType.Executable:
+                    case PackageType.eptOSC:
+                    case PackageType.eptNCP:
+                    case PackageType.eptEXE:
                     default:
                         return ImageSourceHelper.Exe;   // EXE
                 }
@@ -638,7 +638,7 @@ namespace AdminStudio.SCCM.Model
 
         public bool HasMainFileBeenModified()
         {
-            if (InSoftwareRepository || Flags.In(PackageType.WebApp, PackageType.Script))
+            if (InSoftwareRepository || Flags.In(PackageType.eptWebApp, PackageType.eptPS1))
             {
                 return false;
             }
@@ -652,7 +652,7 @@ namespace AdminStudio.SCCM.Model
         public bool HasTransformBeenModified()
         {
             // Only native packages outside the repository track transforms.
-            if (InSoftwareRepository || Flags != PackageType.Native)
+            if (InSoftwareRepository || Flags != PackageType.eptMSI)
             {
                 return false;
             }
@@ -668,7 +668,7 @@ namespace AdminStudio.SCCM.Model
 
         public bool HasPatchBeenModified()
         {
-            if (InSoftwareRepository || Flags != PackageType.Native)
+            if (InSoftwareRepository || Flags != PackageType.eptMSI)
             {
                 return false;
             }
@@ -816,7 +816,7 @@ namespace AdminStudio.SCCM.Model
         {
             try
             {
-                if (Flags == PackageType.Script)
+                if (Flags == PackageType.eptPS1)
                 {
                     // An invalidated object can no longer use its own session, so the suite rows
                     // are read through a fresh unit of work.
@@ -937,7 +937,7 @@ namespace AdminStudio.SCCM.Model
                 {
                     switch (Flags)
                     {
-                        case PackageType.Native:
+                        case PackageType.eptMSI:
                             {
                                 // Layout is root\Packages\RowID\file. For example, root
                                 // \\srv\Repo, RowID 42 and setup.msi give
@@ -947,9 +947,9 @@ namespace AdminStudio.SCCM.Model
                                 break;
                             }
 
-                        case PackageType.AppV:
-                        case PackageType.XenApp:
-                        case PackageType.VMware:
+                        case PackageType.eptAppV:
+                        case PackageType.eptCitrix:
+                        case PackageType.eptThinApp:
                             {
                                 // VMware5 is not listed here, so it goes to "Other Setups" through
                                 // the default branch.
@@ -958,7 +958,7 @@ namespace AdminStudio.SCCM.Model
                                 break;
                             }
 
-                        case PackageType.WebApp:
+                        case PackageType.eptWebApp:
                             {
                                 // A web app whose stored name is an http or https URL has no file
                                 // in the repository, so null is returned.
@@ -972,8 +972,8 @@ namespace AdminStudio.SCCM.Model
                                 break;
                             }
 
-                        case PackageType.Executable:
-                        case PackageType.Script:
+                        case PackageType.eptEXE:
+                        case PackageType.eptPS1:
                         default:
                             {
                                 rootDirectory = System.IO.Path.Combine(rootDirectory,
@@ -1136,16 +1136,16 @@ namespace AdminStudio.SCCM.Model
                     // form that unboxes to the enum.
                     switch ((PackageType)row.Values[1])
                     {
-                        case PackageType.Native:
+                        case PackageType.eptMSI:
                             associationText.Append("[MSI] ");
                             break;
-                        case PackageType.AppV:
+                        case PackageType.eptAppV:
                             associationText.Append(" [App-V] ");
                             break;
-                        case PackageType.XenApp:
+                        case PackageType.eptCitrix:
                             associationText.Append(" [XenApp] ");
                             break;
-                        case PackageType.VMware:
+                        case PackageType.eptThinApp:
                             associationText.Append(" [ThinApp] ");
                             break;
                         default:
@@ -1368,7 +1368,7 @@ namespace AdminStudio.SCCM.Model
                 if (_appvPackageData == null)
                 {
                     // Without loaded AppV data the type is treated as Client.
-                    return AppVPackageType.Client;
+                    return AppVPackageType.eptAppV4xDesktop;
                 }
                 return _appvPackageData.PackageType;
             }
@@ -1399,23 +1399,23 @@ namespace AdminStudio.SCCM.Model
         {
             switch (Flags)
             {
-                case PackageType.Native:
+                case PackageType.eptMSI:
                     return "MSI";
 
-                case PackageType.AppV:
+                case PackageType.eptAppV:
                     InitializeAppVSettings();
-                    return AppVPackageType == AppVPackageType.ServerConnection ? "Microsoft Server App-V" : "Microsoft App-V";
+                    return AppVPackageType == AppVPackageType.eptAppV4xServer ? "Microsoft Server App-V" : "Microsoft App-V";
 
-                case PackageType.VMware:
+                case PackageType.eptThinApp:
                     return "VMware ThinApp 4.x";
 
-                case PackageType.VMware5:
+                case PackageType.eptThinApp5:
                     return "VMware ThinApp 5.x";
 
-                case PackageType.XenApp:
+                case PackageType.eptCitrix:
                     return "Citrix XenApp Profile";
 
-                case PackageType.Executable:
+                case PackageType.eptEXE:
                     var intallAnywherePackage = Session.FindObject<ASCMPackageData>(
                         new BinaryOperator("EntityKey", "ExePackageType") &
                         new BinaryOperator("PkgRowID_", RowID) &
@@ -1429,26 +1429,26 @@ namespace AdminStudio.SCCM.Model
 
                     return "Legacy Installer";
 
-                case PackageType.Script:
+                case PackageType.eptPS1:
                     return "Script Installer";
 
-                case PackageType.WebApp:
+                case PackageType.eptWebApp:
                     return "Web Application";
 
-                case PackageType.OSSnapshot:
+                case PackageType.eptOSC:
                     return "OS Snapshot";
 
-                case PackageType.ChannelPackage:
+                case PackageType.eptNCP:
                     return "Native Channel Package";
 
-                case PackageType.WebDeploy:
+                case PackageType.eptWebDeploy:
                     return "Web Deploy Package";
 
-                case PackageType.Msix:
+                case PackageType.eptMSIX:
                     return "MSIX";
 
-                case PackageType.AppX:
-                case PackageType.Universal:
+                case PackageType.eptAppx:
+                case PackageType.eptAppxC:
                     var isUniversal = Session.FindObject<ASCMPackageData>(
                         new BinaryOperator("EntityKey", "IsUniversalApp") &
                         new BinaryOperator("PkgRowID_", RowID) &
@@ -1480,7 +1480,7 @@ namespace AdminStudio.SCCM.Model
             table.Rows.Add(GetPropertyDataRow(table, "Type", GetPackageTypeString()));
 
             // Web Deploy packages leave out the manufacturer, comments, version and language rows.
-            if (Flags != PackageType.WebDeploy)
+            if (Flags != PackageType.eptWebDeploy)
             {
                 table.Rows.Add(GetPropertyDataRow(table, "Manufacturer", Manufacturer));
                 table.Rows.Add(GetPropertyDataRow(table, "Administrator Comments", Comments));
@@ -1504,7 +1504,7 @@ namespace AdminStudio.SCCM.Model
 
             switch (Flags)
             {
-                case PackageType.Native:
+                case PackageType.eptMSI:
                     {
                         dt.Rows.Add(GetPropertyDataRow(dt, "Package Code", PackageCode));
                         dt.Rows.Add(GetPropertyDataRow(dt, "Product Code", ProductCode));
@@ -1515,7 +1515,7 @@ namespace AdminStudio.SCCM.Model
                         break;
                     }
 
-                case PackageType.Script:
+                case PackageType.eptPS1:
                     {
                         // Trim needs non-null codes, which CheckNulls ensures for saved packages.
                         if (!string.IsNullOrEmpty(PackageCode.Trim()))
@@ -1537,7 +1537,7 @@ namespace AdminStudio.SCCM.Model
                         break;
                     }
 
-                case PackageType.AppV:
+                case PackageType.eptAppV:
                     {
                         InitializeAppVSettings();
                         dt.Rows.Add(GetPropertyDataRow(dt, "Package Id", AppVPackageId));
@@ -1547,7 +1547,7 @@ namespace AdminStudio.SCCM.Model
                         dt.Rows.Add(GetPropertyDataRow(dt, "Primary Feature Block Size", AppVFB1Size));
                         dt.Rows.Add(GetPropertyDataRow(dt, "Total Size", AppVTotalSize));
                         dt.Rows.Add(GetPropertyDataRow(dt, "Associations", AssociationsText));
-                        if (AppVPackageType != AppVPackageType.OfflinePackage)
+                        if (AppVPackageType != AppVPackageType.eptAppV5xDesktop)
                         {
                             dt.Rows.Add(GetPropertyDataRow(dt, "Server URL Location", AppVUrlComplete));
                         }
@@ -1556,9 +1556,9 @@ namespace AdminStudio.SCCM.Model
                         break;
                     }
 
-                case PackageType.XenApp:
-                case PackageType.VMware:
-                case PackageType.VMware5:
+                case PackageType.eptCitrix:
+                case PackageType.eptThinApp:
+                case PackageType.eptThinApp5:
                     {
                         dt.Rows.Add(GetPropertyDataRow(dt, "Package Code", PackageCode));
                         dt.Rows.Add(GetPropertyDataRow(dt, "Product Code", ProductCode));
@@ -1566,7 +1566,7 @@ namespace AdminStudio.SCCM.Model
                         break;
                     }
 
-                case PackageType.Executable:
+                case PackageType.eptEXE:
                     {
                         var packageType = Session.FindObject<ASCMPackageData>(
                             new BinaryOperator("EntityKey", "ExePackageType") &
@@ -1638,15 +1638,15 @@ namespace AdminStudio.SCCM.Model
 
                     }
 
-                case PackageType.OSSnapshot:
-                case PackageType.ChannelPackage:
+                case PackageType.eptOSC:
+                case PackageType.eptNCP:
                     {
                         dt.Rows.Add(GetPropertyDataRow(dt, "Associations", AssociationsText));
                         dt.Rows.Add(GetPropertyDataRow(dt, "Conflict Results", ConflictResultsText));
                         break;
                     }
 
-                case PackageType.WebApp:
+                case PackageType.eptWebApp:
                     {
                         var accessProtection = Session.FindObject<ASCMPackageData>(
                             new BinaryOperator("EntityKey", "User") &
@@ -1664,11 +1664,11 @@ namespace AdminStudio.SCCM.Model
                         break;
                     }
 
-                case PackageType.iOSDeepLink:
-                case PackageType.AndroidDeepLink:
-                case PackageType.AppXDeepLink:
-                case PackageType.XAPDeepLink:
-                case PackageType.AppDeepLink:
+                case PackageType.eptIOSDL:
+                case PackageType.eptAPKDL:
+                case PackageType.eptAPPXDL:
+                case PackageType.eptXAPDL:
+                case PackageType.eptAppDL:
                     {
                         // The genre value is read through its own unit of work on the same data
                         // layer.
@@ -1676,9 +1676,9 @@ namespace AdminStudio.SCCM.Model
                          dt.Rows.Add(GetPropertyDataRow(dt, "Genre(s)", ASCMPackageData.GetEntityValueByKey(uow, "Genres", RowID)));
                         break;
                     }
-                case PackageType.AppX:
-                case PackageType.Universal:
-                case PackageType.Msix:
+                case PackageType.eptAppx:
+                case PackageType.eptAppxC:
+                case PackageType.eptMSIX:
                     {
                         var isMobile = Session.FindObject<ASCMPackageData>(
                            new BinaryOperator("EntityKey", "IsMobileApp") &
@@ -1696,7 +1696,7 @@ namespace AdminStudio.SCCM.Model
                         break;
                     }
 
-                case PackageType.WebDeploy:
+                case PackageType.eptWebDeploy:
                     {         
                         var query =  $"SELECT Name, DefaultValue FROM csWebDeployParametersInfo where PkgRowID_ = {RowID}";
                         var packageCollection = Session.ExecuteQuery(query);
@@ -1713,8 +1713,8 @@ namespace AdminStudio.SCCM.Model
                         break;
                     }
 
-                case PackageType.Pkg:
-                case PackageType.Dmg:
+                case PackageType.eptPKG:
+                case PackageType.eptDMG:
                     dt.Rows.Add(GetPropertyDataRow(dt, "Displayed Product Name", DisplayedProductName));
                     break;
 

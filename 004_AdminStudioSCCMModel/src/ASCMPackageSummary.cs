@@ -110,7 +110,7 @@ namespace AdminStudio.SCCM.Model
                 if (Package != null)
                 {
                     // Without a package, all three type checks report false.
-                    return (Package.Flags == PackageType.WindowsInstaller);
+                    return (Package.Flags == PackageType.eptMSI);
                 }
 
                 return false;
@@ -126,7 +126,7 @@ namespace AdminStudio.SCCM.Model
             {
                 if (Package != null)
                 {
-                    return (Package.Flags == PackageType.AppV);
+                    return (Package.Flags == PackageType.eptAppV);
                 }
 
                 return false;
@@ -142,7 +142,7 @@ namespace AdminStudio.SCCM.Model
             {
                 if (Package != null)
                 {
-                    return (Package.Flags == PackageType.WebApp);
+                    return (Package.Flags == PackageType.eptWebApp);
                 }
 
                 return false;

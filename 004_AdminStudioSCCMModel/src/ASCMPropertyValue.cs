@@ -1,4 +1,3 @@
-using AdminStudio.Logging;
 using AdminStudio.Utilities;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
@@ -362,7 +361,7 @@ namespace AdminStudio.SCCM.Model
                 // User input wins outright for every property except InstallCommandLine. For MyApp
                 // packages it also wins for the install command line. Otherwise the install
                 // command line is merged with the package defaults below.
-                if ((package.Flags.In( PackageType.MyAppPackage) && PropertyName.In("InstallCommandLine", "UninstallCommandLine")) ||
+                if ((package.Flags.In( PackageType.eptPS1) && PropertyName.In("InstallCommandLine", "UninstallCommandLine")) ||
                     (PropertyName != "InstallCommandLine"))
                 {
                     FormattedValue = userInputCommnadLine;

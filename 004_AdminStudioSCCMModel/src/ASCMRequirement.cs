@@ -109,19 +109,19 @@ namespace AdminStudio.SCCM.Model
             switch ((RequirementCategory)Enum.Parse(typeof(RequirementCategory), requirement.Category))
             {
                 case RequirementCategory.User:
-                    return new UserRequirementHelper(requirement.RequirementDefinition.LogicalName, requirement.Operator, requirement.Value);
+                    return new UserRequirementHelper((AdminStudio.Utilities.RequirementDefinition)requirement.RequirementDefinition.LogicalName, requirement.Operator, requirement.Value);
 
                 case RequirementCategory.Device:
                     if (requirement.RequirementDefinition.LogicalName == LogicalName.FreeDiskSpace)
                     {
-                        return new FreeDiskSpaceRequirementHelper(requirement.RequirementDefinition.LogicalName,
+                        return new FreeDiskSpaceRequirementHelper((AdminStudio.Utilities.RequirementDefinition)requirement.RequirementDefinition.LogicalName,
                                                         requirement.Operator,
                                                         requirement.Value,
                                                         requirement.Drive);
                     }
                     else
                     {
-                        return new DeviceRequirementHelper(requirement.RequirementDefinition.LogicalName, requirement.Operator, requirement.Value);
+                        return new DeviceRequirementHelper((AdminStudio.Utilities.RequirementDefinition)requirement.RequirementDefinition.LogicalName, requirement.Operator, requirement.Value);
                     }
 
                 case RequirementCategory.Custom:
@@ -156,17 +156,17 @@ namespace AdminStudio.SCCM.Model
 
                 // The check-if-exists rule comes first, so it wins over the permission and file
                 // setting types.
-                if (requirement.RuleType == RuleType.CheckIfExistsOnClient)
+                if (requirement.RuleType == RuleType.Existential)
                 {
                     return new CustomRequirementSettingHelper(templateHelper, requirement.ExistOnClientDevice);
                 }
-                else if (requirement.CustomRequirementTemplate.SettingType == SettingType.Permission)
+                else if (requirement.CustomRequirementTemplate.SettingType == SettingType.Registrykey)
                 {
                     // A permission requirement must have a RegistryKeyGroup, which supplies both
                     // its Exclusive flag and its permission entries; the operator is always Is.
-                    return new RegistryKeyPermissionsHelper(templateHelper, requirement.RuleType, requirement.RegistryKeyGroup.Exclusive, ASExpressionOperator.Is, ASCMRegistryPermission.BuildRegistryPermissionGroup(requirement.RegistryKeyGroup));
+                    return new RegistryKeyPermissionsHelper(templateHelper, requirement.RuleType, requirement.RegistryKeyGroup.Exclusive, ASExpressionOperator.IsEquals, ASCMRegistryPermission.BuildRegistryPermissionGroup(requirement.RegistryKeyGroup));
                 }
-                else if (requirement.CustomRequirementTemplate.SettingType == SettingType.File)
+                else if (requirement.CustomRequirementTemplate.SettingType == SettingType.FileSystem)
                 {
                     return ProcessFileRequirement(requirement, templateHelper);
                 }
@@ -199,16 +199,16 @@ namespace AdminStudio.SCCM.Model
         /// </summary>
         private static RequirementHelper ProcessFileRequirement(ASCMRequirement requirement, CustomRequirementTemplateHelper templateHelper)
         {
-            if (requirement.Property == CustomRequirementProperty.FilePermissions)
+            if (requirement.Property == CustomRequirementProperty.Permissions)
             {
                 return new FileRequirementPermissionsHelper(templateHelper,
                                                             requirement.RuleType,
                                                             requirement.Property,
                                                             requirement.FilePermissionGroup.Exclusive,
-                                                            ASExpressionOperator.Is,
+                                                            ASExpressionOperator.IsEquals,
                                                             ASCMFilePermission.BuildFilePermission(requirement.FilePermissionGroup));
             }
-            else if (requirement.Property == CustomRequirementProperty.FileAttributes)
+            else if (requirement.Property == CustomRequirementProperty.Attributes)
             {
                 return new FileRequirementAttributesHelper(templateHelper, requirement.RuleType, requirement.Property)
                 {
@@ -236,26 +236,26 @@ namespace AdminStudio.SCCM.Model
 
             switch (requirementTemplateMetaData.SettingType)
             {
-                case SettingType.File:
+                case SettingType.FileSystem:
                     return ASCMFileRequirementTemplate.CreateTemplate(template);
 
-                case SettingType.IIS:
+                case SettingType.IISMetabase:
                     return ASCMIISRequirementTemplate.CreateTemplate(template);
 
-                case SettingType.Registry:
-                case SettingType.Permission:
+                case SettingType.Registryvalue:
+                case SettingType.Registrykey:
                     return ASCMRegistryRequirementTemplate.CreateTemplate(template);
 
                 case SettingType.Script:
                     return ASCMScriptRequirementTemplate.CreateTemplate(template);
 
-                case SettingType.Sql:
+                case SettingType.SqlQuery:
                     return ASCMSqlRequirementTemplate.CreateTemplate(template);
 
-                case SettingType.WQL:
+                case SettingType.WqlQuery:
                     return ASCMWQLRequirementTemplate.CreateTemplate(template);
 
-                case SettingType.XPath:
+                case SettingType.XPathQuery:
                     return ASCMXPathReqTemplate.CreateTemplate(template);
 
                 default:
@@ -357,7 +357,7 @@ namespace AdminStudio.SCCM.Model
                 }
                 else
                 {
-                    return LogicalName.Custom;
+                    return LogicalName.None;
                 }
             }
         }
@@ -379,7 +379,7 @@ namespace AdminStudio.SCCM.Model
         {
             if (this.CustomRequirementTemplate != null)
             {
-                if (this.RuleType == RuleType.CheckIfExistsOnClient)
+                if (this.RuleType == RuleType.Existential)
                 {
                     return string.Format("{0} exist on client device", this.CustomRequirementTemplate.Name);
                 }
@@ -387,7 +387,7 @@ namespace AdminStudio.SCCM.Model
                 {
                     switch (this.CustomRequirementTemplate.SettingType)
                     {
-                        case SettingType.File:
+                        case SettingType.FileSystem:
                             // Takes the display text from a definition row keyed by the file
                             // property.
                             ASCMCustomRequirementPropertyDefinition filePropertyDefinition = this.Session.FindObject<ASCMCustomRequirementPropertyDefinition>(new BinaryOperator("FileProperty", Property));
@@ -398,7 +398,7 @@ namespace AdminStudio.SCCM.Model
                             // When no property definition matches, control falls out of the switch
                             // and the method returns an empty string.
                             break;
-                        case SettingType.Permission:
+                        case SettingType.Registrykey:
                             return  "Permissions Of " + this.CustomRequirementTemplate.Name;
                         default:
                             return this.CustomRequirementTemplate.Name;

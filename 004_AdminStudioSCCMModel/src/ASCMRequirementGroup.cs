@@ -3,10 +3,8 @@ using DevExpress.Data.Filtering;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Util;
 using Microsoft.Win32;
 using AdminStudio.Utilities;
-using AdminStudio.Utilities.Xpo.XPPropertyEditor;
 
 
 namespace AdminStudio.SCCM.Model

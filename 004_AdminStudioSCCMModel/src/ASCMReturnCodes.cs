@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using AdminStudio.Utilities;
-using AdminStudio.Utilities.Xpo.XPPropertyEditor;
 
 namespace AdminStudio.SCCM.Model
 {
@@ -77,7 +76,7 @@ namespace AdminStudio.SCCM.Model
                 Value = int.Parse(Value),
                 Name = Name,
                 Description = Description,
-                CodeType = Provider.GeneralUtilities.GetEnumFromDescription<ReturnCodeTypes>(this.CodeType)
+                CodeType = AdminStudio.Utilities.Provider.GeneralUtilities.GetEnumFromDescription<ReturnCodeTypes>(this.CodeType)
             };
         }
 
@@ -92,8 +91,8 @@ namespace AdminStudio.SCCM.Model
             // installer set.
             if ((deploymentType.Installer is ASCMAppxInstaller) || (deploymentType.Installer is ASCMMsixInstaller))
             {
-                CreateReturnCode(uow, deploymentType, 15605, ReturnCodeTypes.FastReturn);
-                CreateReturnCode(uow, deploymentType, 15618, ReturnCodeTypes.FastReturn);
+                CreateReturnCode(uow, deploymentType, 15605, ReturnCodeTypes.FastRetry);
+                CreateReturnCode(uow, deploymentType, 15618, ReturnCodeTypes.FastRetry);
             }
             else
             {
@@ -104,7 +103,7 @@ namespace AdminStudio.SCCM.Model
                 CreateReturnCode(uow, deploymentType, 1707, ReturnCodeTypes.Success);
                 CreateReturnCode(uow, deploymentType, 3010, ReturnCodeTypes.SoftReboot);
                 CreateReturnCode(uow, deploymentType, 1641, ReturnCodeTypes.HardReboot);
-                CreateReturnCode(uow, deploymentType, 1618, ReturnCodeTypes.FastReturn);
+                CreateReturnCode(uow, deploymentType, 1618, ReturnCodeTypes.FastRetry);
             }
         }
 

@@ -4,11 +4,8 @@ using System.IO;
 using System.Linq;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
-using Util;
 using Microsoft.ConfigurationManagement.ApplicationManagement;
 using Microsoft.Win32;
-using Microsoft.ConfigurationManagement.ApplicationManagement.Serialization;
-using AdminStudio.Utilities.Xpo.XPPropertyEditor;
 using AdminStudio.Utilities;
 
 namespace AdminStudio.SCCM.Model
@@ -81,7 +78,7 @@ namespace AdminStudio.SCCM.Model
             RegistryDetectionMethodHelper helper = new RegistryDetectionMethodHelper
             {
                 DetectionType = DetectionTypes.Registry,
-                Connector = ConnectorOperator.Nothing,
+                Connector = ConnectorOperator.None,
                 RegistryKey = Path.Combine("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall", package.ProductCode),
                 RegistryValueType = RegistryValueTypes.Version,
                 RegistryHive = RegistryHive.LocalMachine,
@@ -107,12 +104,12 @@ namespace AdminStudio.SCCM.Model
         {
             FileDetectionMethodHelper helper = new FileDetectionMethodHelper
             {
-                DetectionType = DetectionTypes.File,
+                DetectionType = DetectionTypes.FileSystem,
                 FileSystemType = FileSystemTypes.File,
                 FileSystemPath = folder,
                 FileSystemName = fileName,
                 CheckExistsOnly = true,
-                Connector = ConnectorOperator.Nothing,
+                Connector = ConnectorOperator.None,
                 Is64BitFile = !is64Bit
             };
 
@@ -131,7 +128,7 @@ namespace AdminStudio.SCCM.Model
         {
             FileDetectionMethodHelper fileDetectionMethodHelper = new FileDetectionMethodHelper
             {
-                DetectionType = DetectionTypes.File,
+                DetectionType = DetectionTypes.FileSystem,
                 FileSystemType = FileSystemTypes.File,
                 FileSystemPath = folder,
                 FileSystemName = fileName,

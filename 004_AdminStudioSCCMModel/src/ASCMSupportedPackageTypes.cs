@@ -100,39 +100,39 @@ namespace AdminStudio.SCCM.Model
 			{
 				// Most cases compare the whole stored extension, so a comma list such as "msi,mst"
 				// fails here even though IsFileType("msi") would match it.
-				case PackageType.Windows: return string.Equals(this.FileExtension, "msi", StringComparison.OrdinalIgnoreCase);
-				case PackageType.OpsWare: return string.Equals(this.FileExtension, "osc", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptMSI: return string.Equals(this.FileExtension, "msi", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptOSC: return string.Equals(this.FileExtension, "osc", StringComparison.OrdinalIgnoreCase);
 				// InstallAware and ThinApp both match "exe"; only ToPackageType tells them apart
 				// by plugin name.
-				case PackageType.InstallAware: return string.Equals(this.FileExtension, "exe", StringComparison.OrdinalIgnoreCase);
-				case PackageType.Powershell: return string.Equals(this.FileExtension, "ps1", StringComparison.OrdinalIgnoreCase);
-				case PackageType.ChangeNotRequired: return string.Equals(this.FileExtension, "ncp", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptEXE: return string.Equals(this.FileExtension, "exe", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptPS1: return string.Equals(this.FileExtension, "ps1", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptNCP: return string.Equals(this.FileExtension, "ncp", StringComparison.OrdinalIgnoreCase);
 
 				// Web applications accept either "htm" or "html" inside a comma list, whereas
 				// ToPackageType checks only "html".
-				case PackageType.WebApplication: return IsFileType("htm") || IsFileType("html");
+				case PackageType.eptWebApp: return IsFileType("htm") || IsFileType("html");
 
 				// Both AppX kinds map to "appx", so this cannot tell a bundle from a single
 				// package.
-				case PackageType.WindowsAppX:
-				case PackageType.WindowsAppXBundle:
+				case PackageType.eptAppx:
+				case PackageType.eptAppxC:
 					return string.Equals(this.FileExtension, "appx", StringComparison.OrdinalIgnoreCase);
 
-				case PackageType.iOS: return string.Equals(this.FileExtension, "ipa", StringComparison.OrdinalIgnoreCase);
-				case PackageType.AppV: return IsFileType("sft") || IsFileType("appv"); ;
-				case PackageType.OfficeChannel: return string.Equals(this.FileExtension, "profile", StringComparison.OrdinalIgnoreCase);
-				case PackageType.ThinApp: return string.Equals(this.FileExtension, "exe", StringComparison.OrdinalIgnoreCase);
-				case PackageType.Android: return string.Equals(this.FileExtension, "apk", StringComparison.OrdinalIgnoreCase);
-				case PackageType.AndroidStore: return string.Equals(this.FileExtension, "apkdl", StringComparison.OrdinalIgnoreCase);
-				case PackageType.iOSStore: return string.Equals(this.FileExtension, "ipadl", StringComparison.OrdinalIgnoreCase);
-				case PackageType.WindowsAppXStore: return string.Equals(this.FileExtension, "appxdl", StringComparison.OrdinalIgnoreCase);
-				case PackageType.WindowsXapStore: return string.Equals(this.FileExtension, "xapdl", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptIOS: return string.Equals(this.FileExtension, "ipa", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptAppV: return IsFileType("sft") || IsFileType("appv"); ;
+				case PackageType.eptCitrix: return string.Equals(this.FileExtension, "profile", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptThinApp: return string.Equals(this.FileExtension, "exe", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptAPK: return string.Equals(this.FileExtension, "apk", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptAPKDL: return string.Equals(this.FileExtension, "apkdl", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptIOSDL: return string.Equals(this.FileExtension, "ipadl", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptAPPXDL: return string.Equals(this.FileExtension, "appxdl", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptXAPDL: return string.Equals(this.FileExtension, "xapdl", StringComparison.OrdinalIgnoreCase);
 
-				case PackageType.Working: return string.Equals(this.FileExtension, "zip", StringComparison.OrdinalIgnoreCase);
-				case PackageType.macPKG: return string.Equals(this.FileExtension, "pkg", StringComparison.OrdinalIgnoreCase);
-				case PackageType.macDMG: return string.Equals(this.FileExtension, "dmg", StringComparison.OrdinalIgnoreCase);
-				case PackageType.MacAppStore: return string.Equals(this.FileExtension, "appdl", StringComparison.OrdinalIgnoreCase);
-				case PackageType.WindowsMsix: return string.Equals(this.FileExtension, "msix", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptWebDeploy: return string.Equals(this.FileExtension, "zip", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptPKG: return string.Equals(this.FileExtension, "pkg", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptDMG: return string.Equals(this.FileExtension, "dmg", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptAppDL: return string.Equals(this.FileExtension, "appdl", StringComparison.OrdinalIgnoreCase);
+				case PackageType.eptMSIX: return string.Equals(this.FileExtension, "msix", StringComparison.OrdinalIgnoreCase);
 
 				default: return false;
 			}
@@ -141,20 +141,20 @@ namespace AdminStudio.SCCM.Model
 		/// <summary>
 		/// Returns the PackageType matching the file extension of this supported package type.
 		/// </summary>
-		/// <returns>PackageType based on file extension, or PackageType.Unknown.</returns>
+		/// <returns>PackageType based on file extension, or PackageType.eptUnknown.</returns>
 		public PackageType ToPackageType()
 		{
 			// Checks run in a fixed order and the first match wins, so a list such as "msi,exe"
 			// always yields Windows. Reordering changes results for multi-extension rows.
 			if (IsFileType("msi"))
-				return PackageType.Windows;
+				return PackageType.eptMSI;
 
 			// "osd" maps to AppV here but is not accepted by IsPackageType(AppV).
 			if (IsFileType("sft") || IsFileType("appv") || IsFileType("osd"))
-				return PackageType.AppV;
+				return PackageType.eptAppV;
 
 			if (IsFileType("profile"))
-				return PackageType.OfficeChannel;
+				return PackageType.eptCitrix;
 
 			if (IsFileType("exe"))
 			{
@@ -162,71 +162,71 @@ namespace AdminStudio.SCCM.Model
 				// case; every other exe plugin falls to InstallAware. PluginName must be non-null
 				// for exe types.
 				if (PluginName.IndexOf("ThinApp", StringComparison.OrdinalIgnoreCase) != -1)
-					return PackageType.ThinApp;
+					return PackageType.eptThinApp;
 
-				return PackageType.InstallAware;
+				return PackageType.eptEXE;
 			}
 
 			if (IsFileType("appx"))
-				return PackageType.WindowsAppX;
+				return PackageType.eptAppx;
 
 			if (IsFileType("ipa"))
-				return PackageType.iOS;
+				return PackageType.eptIOS;
 
 			// Firmware, Windows Update and profile types are reachable here but have no case in
 			// IsPackageType, which returns false for them.
 			if (IsFileType("ipsw"))
-				return PackageType.iOSFirmware;
+				return PackageType.eptIPSW;
 
 			if (IsFileType("html"))
-				return PackageType.WebApplication;
+				return PackageType.eptWebApp;
 
 			if (IsFileType("osc"))
-				return PackageType.OpsWare;
+				return PackageType.eptOSC;
 
 			if (IsFileType("ncp"))
-				return PackageType.ChangeNotRequired;
+				return PackageType.eptNCP;
 
 			if (IsFileType("apk"))
-				return PackageType.Android;
+				return PackageType.eptAPK;
 
 			if (IsFileType("apkdl"))
-				return PackageType.AndroidStore;
+				return PackageType.eptAPKDL;
 
 			if (IsFileType("ipadl"))
-				return PackageType.iOSStore;
+				return PackageType.eptIOSDL;
 
 			if (IsFileType("appxdl"))
-				return PackageType.WindowsAppXStore;
+				return PackageType.eptAPPXDL;
 
 			if (IsFileType("xapdl"))
-				return PackageType.WindowsXapStore;
+				return PackageType.eptXAPDL;
 
 			if (IsFileType("msu"))
-				return PackageType.WindowsUpdate;
+				return PackageType.eptMSU;
 
 			if (IsFileType("mobileconfig") || IsFileType("plist"))
-				return PackageType.iOSProfile;
+				return PackageType.eptEnterprisePolicy;
 
 			if (IsFileType("zip"))
-				return PackageType.Working;
+				return PackageType.eptWebDeploy;
 
 			if (IsFileType("pkg"))
-				return PackageType.macPKG;
+				return PackageType.eptPKG;
 
 			if (IsFileType("dmg"))
-				return PackageType.macDMG;
+				return PackageType.eptDMG;
 
 			if (IsFileType("appdl"))
-				return PackageType.MacAppStore;
+				return PackageType.eptAppDL;
 
 			if (IsFileType("ps1"))
-				return PackageType.Powershell;
+				return PackageType.eptPS1;
 
 			if (IsFileType("msix"))
-				return PackageType.WindowsMsix;
+				return PackageType.eptMSIX;
 
-			return PackageType.Unknown;
+			return PackageType.eptUnknown;
 		}
 
 		#endregion

@@ -484,7 +484,7 @@ namespace AdminStudio.SCCM.Model
 	{
 		public override string ToString()
 		{
-			return InstallerType.iOS.ToString();
+			return InstallerType.Ipa.ToString();
 		}
 
 		/// <summary>
@@ -616,7 +616,7 @@ namespace AdminStudio.SCCM.Model
 
 		public override string ToString()
 		{
-			return InstallerType.DefaultMsi.ToString();
+			return InstallerType.MSI.ToString();
 		}
 
 		public override void CreateInstallerProperties(ASCMApplication application, ASCMDeploymentType deploymentType, Dictionary<string, string> defaultPropertyValues)
@@ -636,7 +636,7 @@ namespace AdminStudio.SCCM.Model
 		{
 			MsiDetectionMethodHelper helper = new MsiDetectionMethodHelper
 			{
-				DetectionType = DetectionTypes.Msi,
+				DetectionType = DetectionTypes.WindowsInstaller,
 				MsiProperty = MsiProperties.ProductCode,
 				MsiProductCode = package.ProductCode,
 				CheckExistsOnly = true,

@@ -3,6 +3,7 @@ using DevExpress.Xpo;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using DisplayNameAttribute = System.ComponentModel.DisplayNameAttribute;
 
 namespace AdminStudio.SCCM.Model
 {

@@ -519,7 +519,8 @@ namespace AdminStudio.Utilities
     public enum MsiProperties
     {
         UpgradeCode,
-        Version
+        Version,
+        ProductCode
     }
 
     /// <summary>

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
-using AdminStudio.Interop.AdminStudioLib;
-using AdminStudio.Interop.DcmObjectModelLib;
-using AdminStudio.Logging;
 using AdminStudio.SCCM.Model.MobileTestingDataModelCode;
 using AdminStudio.Utilities;
 using DevExpress.Data.Filtering;

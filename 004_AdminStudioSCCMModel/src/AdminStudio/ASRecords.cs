@@ -7,9 +7,7 @@ using Newtonsoft.Json;
 
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.TestCenter;
-using AdminStudio.Logging;
 using AdminStudio.TestCenter;
-using AdminStudio.Interop.DcmObjectModelLib;
 
 namespace AdminStudio
 {

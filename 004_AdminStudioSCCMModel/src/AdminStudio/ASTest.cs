@@ -7,8 +7,6 @@ using Newtonsoft.Json;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.TestCenter;
 using AdminStudio.TestCenter;
-using AdminStudio.Logging;
-using AdminStudio.Interop.DcmObjectModelLib;
 
 namespace AdminStudio
 {

@@ -7,8 +7,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 
 using AdminStudio.Utilities;
-using AdminStudio.Interop.AdminStudioLib;
-using AdminStudio.Logging;
 
 namespace AdminStudio
 {

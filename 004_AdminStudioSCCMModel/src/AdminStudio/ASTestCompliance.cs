@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 
 using AdminStudio.Utilities;
-using AdminStudio.Interop.AdminStudioLib;
 using DevExpress.Xpo;
 
 namespace AdminStudio

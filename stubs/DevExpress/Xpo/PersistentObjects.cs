@@ -112,6 +112,11 @@ namespace DevExpress.Xpo
             if (propertyChanged != null) propertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        protected void RaisePropertyChangedEvent(string propertyName)
+        {
+            OnChanged(propertyName, null, null);
+        }
+
         // The by-name form keeps the value in the object itself (members made with CreateMember live there too).
         public bool SetPropertyValue(string propertyName, object newValue)
         {

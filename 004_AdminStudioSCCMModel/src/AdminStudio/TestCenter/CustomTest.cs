@@ -4,11 +4,7 @@ using System;
 using System.Collections.Generic;
 
 using AdminStudio.Utilities;
-using AdminStudio.Logging;
-using AdminStudio.Interop.AdminStudioLib;
 using AdminStudio.Utilities.TestCenter;
-using AdminStudio.Interop.DcmObjectModelLib;
-using AdminStudio.Utilities.DMReporting;
 
 using Newtonsoft.Json;
 
