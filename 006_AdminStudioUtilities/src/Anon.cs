@@ -42,7 +42,10 @@ namespace AdminStudio.Utilities
     public enum ASPackageUpdateType
     {
         FeatureUpdate = 0,
-        CommandlineUpdate = 1
+        CommandlineUpdate = 1,
+        RefreshPackage = 2,
+        PluginDataUpdate = 3,
+        Upgrade = 4
     }
 
     public enum AppModelTabType
@@ -78,7 +81,12 @@ namespace AdminStudio.Utilities
     {
         Manage = 0,
         Stop = 1,
-        QueryState = 2
+        QueryState = 2,
+        // The names the client sends and the transaction manager reads for the same actions.
+        Start = Manage,
+        NewWatch = Manage,
+        StopAutoImport = Stop,
+        GetAutoImportState = QueryState
     }
 
     /// <summary>

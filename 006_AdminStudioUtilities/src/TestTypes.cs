@@ -406,6 +406,8 @@ namespace AdminStudio.Utilities
         [TestDescription("Windows 10 1903 64-bit", TestCategory.AppCompat,
             TestPlatform.Desktop, "Windows 10 1903", 58)]
         ttW190364,      // W10 64-bit
+
+        UserDefined = -2 // results of every type, whatever test produced them
     }
 
     /// <summary>

@@ -42,9 +42,10 @@ namespace AdminStudio.Services.Client
                 endPointAddress = WCFConfigurationManager.GetDeploymentEndpointAddress();
             }
             
-            // Always asks for the transport-secured binding, but the binding is built once, so the
-            // first caller's flag wins for the whole process.
-            return ASClientServicesFactory.GetChannelFactory<T>(WCFConfigurationManager.GetNetTcpBinding(true), endPointAddress);
+            // Asks for the binding without security (SecurityMode.None), the only mode the host
+            // serves here; the binding is built once, so the first caller's flag wins for the
+            // whole process.
+            return ASClientServicesFactory.GetChannelFactory<T>(WCFConfigurationManager.GetNetTcpBinding(false), endPointAddress);
         }
 
         private static ChannelFactory<T> GetChannelFactory<T>(System.ServiceModel.Channels.Binding binding, EndpointAddress endpointAddress)

@@ -2,7 +2,6 @@ using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Logger;
 using AdminStudio.SCCM.Model.Disconnected;
 using AdminStudio.SCCM.Model.MobileTestingDataModelCode;
-using AdminStudio.Services.Client.ComplianceSvcReference;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
 using log4net;
@@ -16,7 +15,6 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using Invocad = AdminStudio.ApplicationFramework.Shared.Classes;
-using PluginInfo = AdminStudio.ApplicationFramework.PluginInfo;
 
 namespace AdminStudio.Services.Client
 {
@@ -999,13 +997,17 @@ namespace AdminStudio.Services.Client
         /// <returns></returns>
         public static Receipt PollReceipt(Receipt oldReceipt)
         {
-            // Returns null when the response has no receipts or its first item is null. Fault
-            // details are added only to a receipt that was actually returned.
+            // Returns null when the response has no receipts or its first item is null. A fault
+            // packet is thrown as a FaultException carrying the fault's reason.
             dynamic genericResult = null;
             Receipt r = null;
             using (var proxy = GetTestCenterServiceProxy())
             {
                 genericResult = proxy.PollReceipt(oldReceipt);
+
+                // A fault packet holds no receipt, only the reason under the fault key.
+                if (genericResult.response.HasFault)
+                    throw new FaultException(Convert.ToString(genericResult.response.headers[genericResult.response.GetFaultKey()]));
 
                 // The "as" cast gives null when the data is not a List<Receipt>, and that is
                 // handled like an empty response.
@@ -1021,21 +1023,6 @@ namespace AdminStudio.Services.Client
                 if (r == null)
                 {
                     return null;
-                }
-
-                // With IKM we need to check real fraakin fast for errors...
-                // This is kind of a mess... We're reaching through the generic
-                // onion... I apologize for this horrible amalgamation.
-                if (genericResult.response.HasFault)
-                {
-                    // The fault is stored in the response headers under the key returned by
-                    // GetFaultKey. Its message, origin and stack trace are added as three separate
-                    // error messages on the receipt.
-                    FaultException<AdminStudioServices.BaseAdminStudioFault> falt
-                        = genericResult.response.headers[(object)genericResult.response.GetFaultKey()];
-                    r.Messages.Add(new TransactionMessage(falt.Detail.ExceptionMessage, r.ReceiptID, PluginInfo.TransactionMessageType.Error));
-                    r.Messages.Add(new TransactionMessage(falt.Detail.ExceptionOrigin, r.ReceiptID, PluginInfo.TransactionMessageType.Error));
-                    r.Messages.Add(new TransactionMessage(falt.Detail.ExceptionStacktrace, r.ReceiptID, PluginInfo.TransactionMessageType.Error));
                 }
             }
             return r;

@@ -4,9 +4,7 @@ using System.Linq.Expressions;
 using System.ServiceModel;
 
 using AdminStudio.Utilities;
-using AdminStudio.Logging;
 using AdminStudio.ApplicationFramework.Shared.Classes;
-using AdminStudio.ApplicationFramework.Shared.ErrorHandlingExceptions;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using PluginInfo;
 using AdminStudio.SCCM.Model;

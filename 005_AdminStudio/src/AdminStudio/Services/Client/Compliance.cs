@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using AdminStudioServices;
 using AdminStudio.Utilities;
 using AdminStudio.SCCM.Model.Disconnected;
-using AdminStudio.ApplicationFramework.Shared.DataModelCode;
 
 namespace AdminStudio.Services.Client
 {

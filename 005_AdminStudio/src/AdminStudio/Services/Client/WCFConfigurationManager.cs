@@ -83,7 +83,9 @@ namespace AdminStudio.Services.Client
             _defaultBinding.ReaderQuotas.MaxDepth = Int32.MaxValue;
             _defaultBinding.ReaderQuotas.MaxNameTableCharCount = Int32.MaxValue;
             _defaultBinding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
-            _defaultBinding.ReliableSession.Enabled = false;
+            // Mono's binding has no reliable session to turn off.
+            if (_defaultBinding.ReliableSession != null)
+                _defaultBinding.ReliableSession.Enabled = false;
             if (!secured)
             {
                 _defaultBinding.Security.Mode = SecurityMode.None;

@@ -1,0 +1,79 @@
+namespace PluginInfo
+{
+	/// <summary>
+	/// What a plug-in does, and what a task asks of one. Every name in use is listed; the
+	/// controller and the tasks name some actions differently (Deploy and Distribute,
+	/// PluginUpgrade and Upgrade, Wrap and WrapTask), and those stay distinct values here.
+	/// </summary>
+	public enum AFActionType
+	{
+		None = 0,
+		Import,
+		Deploy,
+		Distribute,
+		Convert,
+		Wrap,
+		WrapTask,
+		WrapPackageTask,
+		ValidateSupportFiles,
+		PluginUpgrade,
+		Upgrade,
+		ExecuteTest,
+		Fix,
+		Package,
+		SyncApplications,
+		Catalog,
+		ApplicationUtility,
+		AppVFetchDynamicData,
+		PluginOptions,
+		ExtractApplication,
+		TestPackageTask,
+		UpdateExtractedPackageFeatures,
+		PackageFeed,
+		CustomAction
+	}
+
+	/// <summary>
+	/// Kind of a transaction message. The order matters: a message of a later kind outranks an
+	/// earlier one when the last message to show is picked (Success, then Warning, then Error).
+	/// </summary>
+	public enum TransactionMessageType
+	{
+		Normal = 0,
+		Verbose,
+		Info,
+		Information,
+		Progress,
+		Data,
+		PackagePath,
+		Package_Feed_Preview,
+		Success,
+		Warning,
+		Error,
+		Failure
+	}
+
+	/// <summary>
+	/// What a newer plug-in version needs done to packages an older one imported.
+	/// </summary>
+	public enum PluginUpgradeType
+	{
+		None = 0,
+		Upgradeable,
+		OneTimeUpdate,
+		ReimportRequired,
+		CompressedFilePathsStored
+	}
+}
+
+namespace PluginInfo.Enums
+{
+	/// <summary>
+	/// Kind of a catalog group.
+	/// </summary>
+	public enum GroupTypes
+	{
+		Group = 0,
+		Application = 1
+	}
+}
