@@ -13,6 +13,16 @@ namespace AdminStudio.Utilities
             return Provider.GeneralUtilities.GetEnumDescription(enumValue);
         }
 
+        public static String GetEnumDescription(this Enum enumValue)
+        {
+            return Provider.GeneralUtilities.GetEnumDescription(enumValue);
+        }
+
+        public static T GetEnumFromDescription<T>(this String description, T defaultValue = default(T))
+        {
+            return Provider.GeneralUtilities.GetEnumFromDescription(description, defaultValue);
+        }
+
         public static String GetTestDescriptionAttributeValue(this Enum enumValue)
         {
             return Provider.GeneralUtilities.GetEnumTestDescription(enumValue);

@@ -49,6 +49,8 @@ namespace AdminStudio.Utilities.PluginHelpers
 
 		public enum ExeType
 		{
+			Unknown,
+
 			[Description("WiseScript Installer")]
 			WiseScript,
 
@@ -77,7 +79,34 @@ namespace AdminStudio.Utilities.PluginHelpers
 			InstallScript,
 
 			[Description("InstallAnywhere Installer")]
-			InstallAnywhere
+			InstallAnywhere,
+
+			[Description("InstallShield MSI Installer")]
+			MSI_Exe,
+
+			NetFX_Exe,
+
+			Generic_Exe,
+
+			// The names the exe plug-in uses for the kinds above: each is the same value, with the
+			// same description, so stored descriptions read back to either name.
+			[Description("WiseScript Installer")]
+			Wise_Exe = WiseScript,
+
+			[Description("WiX Burn Installer")]
+			WiX_Exe = WixBurn,
+
+			[Description("Nullsoft Installer")]
+			NSIS_Exe = Nullsoft,
+
+			[Description("InstallShield Installer")]
+			IS_Exe = InstallShield,
+
+			[Description("InstallShield Suite Installer")]
+			Suite_Exe = SuiteInstallShield,
+
+			[Description("InstallAnywhere Installer")]
+			IA_Exe = InstallAnywhere
 		};
 		
 		#endregion
