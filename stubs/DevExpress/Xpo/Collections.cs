@@ -1,6 +1,7 @@
 // Stand-in for DevExpress XPO collections and queries (DevExpress.Xpo: XPBaseCollection, XPCollection, XPCollection<T>,
-// XPQuery<T>, SortProperty, SortingCollection, XPDataView, LoadDataMemberOrderItem). A collection of a new object's
-// association starts empty and keeps what code adds; loading stored rows and running queries is later work.
+// XPQuery<T>, SortProperty, SortingCollection, XPDataView, LoadDataMemberOrderItem): collections load through the
+// session on first use; XPQuery loads the objects (narrowed in SQL where a predicate translates) and runs LINQ to
+// objects over them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,11 +70,13 @@ namespace DevExpress.Xpo
 
     public abstract class XPBaseCollection : IList, IDisposable
     {
-        private readonly List<object> objects = new List<object>();
+        private List<object> objects = new List<object>();
+        private List<object> view;
         private CriteriaOperator criteria;
         private CriteriaOperator filter;
         private SortingCollection sorting;
         private bool isLoaded;
+        private bool filterInQuery;
 
         protected XPBaseCollection(Session session, XPClassInfo objectClassInfo, CriteriaOperator criteria, SortProperty[] sortProperties)
         {
@@ -104,13 +107,15 @@ namespace DevExpress.Xpo
             }
         }
 
+        // Narrows the objects in memory; before the first load it is sent with the criteria to the database instead.
         public CriteriaOperator Filter
         {
             get { return filter; }
             set
             {
                 filter = value;
-                Unload();
+                view = null;
+                if (filterInQuery) Unload();
             }
         }
 
@@ -150,41 +155,83 @@ namespace DevExpress.Xpo
 
         private void Unload()
         {
-            if (!OwnerIsNew) isLoaded = false;
+            if (OwnerIsNew) return;
+            isLoaded = false;
+            view = null;
         }
 
+        // Association lists: the objects whose reference points at the owner, stored or changed in the session.
+        // Others: the criteria's objects from the database (with the session's unsaved ones for InTransaction).
         public void Load()
         {
             if (isLoaded) return;
-            if (OwnerIsNew && objects.Count == 0)
+            List<object> loaded;
+            filterInQuery = false;
+            if (OwnerIsNew)
             {
-                isLoaded = true;
-                return;
+                loaded = objects;
             }
-            throw Pending.Persistence();
+            else if (SourceCollection != null)
+            {
+                loaded = SourceCollection.Cast<object>().ToList();
+            }
+            else if (OwnerMember != null)
+            {
+                var reference = OwnerMember.GetAssociatedMember();
+                if (reference == null) throw new NotSupportedException("Association '" + OwnerMember.AssociationName + "' has no reference member on " + ObjectClassInfo);
+                var element = OwnerMember.CollectionElementType;
+                loaded = Session.GetObjects(element, GroupOperator.Combine(GroupOperatorType.And, new BinaryOperator(reference.Name, Owner), criteria), sorting, 0, false, true).Cast<object>().ToList();
+            }
+            else
+            {
+                filterInQuery = !ReferenceEquals(filter, null) && SqlSelect.ValueCount(filter) < 1000;
+                var where = GroupOperator.Combine(GroupOperatorType.And, criteria, filterInQuery ? filter : null);
+                bool inTransaction = CriteriaEvaluationBehavior == PersistentCriteriaEvaluationBehavior.InTransaction;
+                loaded = Session.GetObjects(ObjectClassInfo, where, sorting, TopReturnedObjects, false, inTransaction).Cast<object>().ToList();
+            }
+            if (SkipReturnedObjects > 0) loaded = loaded.Skip(SkipReturnedObjects).ToList();
+            objects = loaded;
+            view = null;
+            isLoaded = true;
         }
 
         public void Reload()
         {
             isLoaded = false;
-            objects.Clear();
+            objects = new List<object>();
             Load();
         }
 
+        // Loads the collections and references the member paths name for every object.
         public void PreFetch(params string[] propertyPaths)
         {
-            throw Pending.Persistence();
+            var items = Objects.ToList();
+            foreach (var path in propertyPaths ?? new string[0])
+            {
+                IEnumerable<object> level = items;
+                foreach (var name in path.Split('.'))
+                {
+                    var next = new List<object>();
+                    foreach (var item in level.OfType<PersistentBase>())
+                    {
+                        var value = item.ClassInfo.GetMember(name).GetValue(item);
+                        var collection = value as XPBaseCollection;
+                        if (collection != null) next.AddRange(collection.Objects);
+                        else if (value != null) next.Add(value);
+                    }
+                    level = next;
+                }
+            }
         }
 
-        // Objects added in memory to a new object's association are listed as they are; narrowing them by Filter or
-        // Criteria needs criteria evaluation in memory, which is part of the later work.
+        // The loaded objects, narrowed by Filter when it was not part of the query.
         protected List<object> Objects
         {
             get
             {
                 Load();
-                if (objects.Count > 0 && (!ReferenceEquals(filter, null) || !ReferenceEquals(criteria, null))) throw Pending.Persistence();
-                return objects;
+                if (ReferenceEquals(filter, null) || filterInQuery) return objects;
+                return view ?? (view = objects.Where(o => CriteriaEvaluator.Fit(filter, o)).ToList());
             }
         }
 
@@ -193,20 +240,34 @@ namespace DevExpress.Xpo
             get { return Objects.Count; }
         }
 
+        // Kept in step with the reference on the other end of the association (see Session.ObjectChanged).
+        internal void AddLoaded(object theObject)
+        {
+            if (!objects.Contains(theObject)) objects.Add(theObject);
+            view = null;
+        }
+
+        internal void RemoveLoaded(object theObject)
+        {
+            objects.Remove(theObject);
+            view = null;
+        }
+
         protected int BaseAdd(object newObject)
         {
-            var list = Objects;
-            if (list.Contains(newObject)) return list.IndexOf(newObject);
-            list.Add(newObject);
+            Load();
+            if (!objects.Contains(newObject)) objects.Add(newObject);
+            view = null;
             var reference = OwnerMember == null ? null : OwnerMember.GetAssociatedMember();
             if (reference != null && !ReferenceEquals(reference.GetValue(newObject), Owner)) reference.SetValue(newObject, Owner);
-            return list.Count - 1;
+            return Objects.IndexOf(newObject);
         }
 
         protected bool BaseRemove(object theObject)
         {
-            var list = Objects;
-            if (!list.Remove(theObject)) return false;
+            Load();
+            if (!objects.Remove(theObject)) return false;
+            view = null;
             if (DeleteObjectOnRemove)
             {
                 ((XPBaseObject)theObject).Delete();
@@ -282,7 +343,7 @@ namespace DevExpress.Xpo
 
         object ICollection.SyncRoot
         {
-            get { return objects; }
+            get { return this; }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -422,8 +483,9 @@ namespace DevExpress.Xpo
         }
     }
 
-    // Builds the query expression as code composes it; running it is part of the later work.
-    public class XPQuery<T> : IOrderedQueryable<T>
+    // A LINQ query over a persistent class. Running it loads the class's objects (in SQL narrowed by a Where/First/Count
+    // predicate as far as it translates to criteria) and evaluates the whole query over them in memory.
+    public class XPQuery<T> : IOrderedQueryable<T>, IXPQueryRoot
     {
         public XPQuery(Session session)
             : this(session, null)
@@ -448,13 +510,25 @@ namespace DevExpress.Xpo
 
         public IEnumerator<T> GetEnumerator()
         {
-            throw Pending.Persistence();
+            return ((IEnumerable<T>)Provider.Execute(Expression)).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
         }
+
+        IQueryable IXPQueryRoot.Load(CriteriaOperator criteria)
+        {
+            var classInfo = Session.GetClassInfo(typeof(T));
+            return Session.GetObjects(classInfo, criteria, null, 0, false, false).Cast<T>().ToList().AsQueryable();
+        }
+    }
+
+    internal interface IXPQueryRoot
+    {
+        Expression Expression { get; }
+        IQueryable Load(CriteriaOperator criteria);
     }
 
     internal sealed class XPQueryProvider : IQueryProvider
@@ -481,12 +555,183 @@ namespace DevExpress.Xpo
 
         public TResult Execute<TResult>(Expression expression)
         {
-            throw Pending.Persistence();
+            return (TResult)Execute(expression);
         }
 
+        // The query with each XPQuery source replaced by its loaded objects, run by LINQ to objects.
         public object Execute(Expression expression)
         {
-            throw Pending.Persistence();
+            var body = new SourceLoader().Visit(expression);
+            var result = Expression.Lambda<Func<object>>(Expression.Convert(body, typeof(object))).Compile()();
+            return result;
+        }
+
+        private sealed class SourceLoader : ExpressionVisitor
+        {
+            private static readonly HashSet<string> predicateMethods = new HashSet<string> { "Where", "First", "FirstOrDefault", "Single", "SingleOrDefault", "Count", "LongCount", "Any" };
+
+            protected override Expression VisitMethodCall(MethodCallExpression node)
+            {
+                if (node.Method.DeclaringType == typeof(Queryable) && predicateMethods.Contains(node.Method.Name) && node.Arguments.Count == 2)
+                {
+                    var source = node.Arguments[0] as ConstantExpression;
+                    var root = source == null ? null : source.Value as IXPQueryRoot;
+                    var lambda = StripQuotes(node.Arguments[1]) as LambdaExpression;
+                    if (root != null && root.Expression == source && lambda != null)
+                        return node.Update(null, new[] { Loaded(root, LinqCriteria.Translate(lambda)), node.Arguments[1] });
+                }
+                return base.VisitMethodCall(node);
+            }
+
+            protected override Expression VisitConstant(ConstantExpression node)
+            {
+                var root = node.Value as IXPQueryRoot;
+                if (root == null) return node;
+                if (root.Expression != node) return Visit(root.Expression);
+                return Loaded(root, null);
+            }
+
+            private static Expression Loaded(IXPQueryRoot root, CriteriaOperator criteria)
+            {
+                return Expression.Constant(root.Load(criteria), typeof(IQueryable<>).MakeGenericType(((IQueryable)root).ElementType));
+            }
+
+            private static Expression StripQuotes(Expression e)
+            {
+                while (e.NodeType == ExpressionType.Quote) e = ((UnaryExpression)e).Operand;
+                return e;
+            }
+        }
+    }
+
+    // A LINQ predicate as criteria that selects at least the objects it selects (parts that do not translate are left
+    // out of an And, and make an Or select all), so that loading with it and then running the predicate is exact.
+    // Translated: ==, && , ||, bool members, and list.Contains(member), over persistent member paths and values that do
+    // not depend on the lambda's parameter.
+    internal static class LinqCriteria
+    {
+        public static CriteriaOperator Translate(LambdaExpression lambda)
+        {
+            if (lambda.Parameters.Count != 1) return null;
+            var parameter = lambda.Parameters[0];
+            if (!typeof(PersistentBase).IsAssignableFrom(parameter.Type)) return null;
+            return Node(lambda.Body, parameter);
+        }
+
+        private static CriteriaOperator Node(Expression e, ParameterExpression p)
+        {
+            switch (e.NodeType)
+            {
+                case ExpressionType.AndAlso:
+                    {
+                        var b = (BinaryExpression)e;
+                        return GroupOperator.Combine(GroupOperatorType.And, Node(b.Left, p), Node(b.Right, p));
+                    }
+                case ExpressionType.OrElse:
+                    {
+                        var b = (BinaryExpression)e;
+                        var left = Node(b.Left, p);
+                        var right = Node(b.Right, p);
+                        return ReferenceEquals(left, null) || ReferenceEquals(right, null) ? null : GroupOperator.Combine(GroupOperatorType.Or, left, right);
+                    }
+                case ExpressionType.Equal:
+                    {
+                        var b = (BinaryExpression)e;
+                        string path = Path(b.Left, p);
+                        var other = b.Right;
+                        if (path == null)
+                        {
+                            path = Path(b.Right, p);
+                            other = b.Left;
+                        }
+                        object value;
+                        return path != null && TryValue(other, p, out value) ? new BinaryOperator(path, value) : null;
+                    }
+                case ExpressionType.MemberAccess:
+                    {
+                        string path = e.Type == typeof(bool) ? Path(e, p) : null;
+                        return path == null ? null : new BinaryOperator(path, true);
+                    }
+                case ExpressionType.Call:
+                    {
+                        var call = (MethodCallExpression)e;
+                        if (call.Method.Name != "Contains") return null;
+                        Expression list = call.Object, item = call.Arguments.Count == 1 ? call.Arguments[0] : null;
+                        if (call.Object == null && call.Arguments.Count == 2)
+                        {
+                            list = call.Arguments[0];
+                            item = call.Arguments[1];
+                        }
+                        string path = item == null ? null : Path(item, p);
+                        object values;
+                        if (path == null || list == null || list.Type == typeof(string) || !TryValue(list, p, out values) || !(values is IEnumerable)) return null;
+                        var items = ((IEnumerable)values).Cast<object>().ToList();
+                        return items.Count > 1000 ? null : new InOperator(path, items);
+                    }
+                default:
+                    return null;
+            }
+        }
+
+        // Persistent member path from the parameter (conversions stripped), or null.
+        private static string Path(Expression e, ParameterExpression p)
+        {
+            while (e.NodeType == ExpressionType.Convert || e.NodeType == ExpressionType.ConvertChecked) e = ((UnaryExpression)e).Operand;
+            var names = new List<string>();
+            while (e is MemberExpression)
+            {
+                var member = (MemberExpression)e;
+                names.Insert(0, member.Member.Name);
+                e = member.Expression;
+            }
+            if (e != p || names.Count == 0) return null;
+            var classInfo = XpoDefault.Dictionary.QueryClassInfo(p.Type);
+            foreach (var name in names)
+            {
+                var info = classInfo == null ? null : classInfo.FindMember(name);
+                if (info == null || !info.IsPersistent) return null;
+                classInfo = info.ReferenceType;
+            }
+            return string.Join(".", names);
+        }
+
+        private static bool TryValue(Expression e, ParameterExpression p, out object value)
+        {
+            value = null;
+            if (new ParameterFinder(p).Uses(e)) return false;
+            try
+            {
+                value = Expression.Lambda<Func<object>>(Expression.Convert(e, typeof(object))).Compile()();
+                return true;
+            }
+            catch (Exception)
+            {
+                // Left to the predicate itself, which runs over every loaded object.
+                return false;
+            }
+        }
+
+        private sealed class ParameterFinder : ExpressionVisitor
+        {
+            private readonly ParameterExpression parameter;
+            private bool found;
+
+            public ParameterFinder(ParameterExpression parameter)
+            {
+                this.parameter = parameter;
+            }
+
+            public bool Uses(Expression e)
+            {
+                Visit(e);
+                return found;
+            }
+
+            protected override Expression VisitParameter(ParameterExpression node)
+            {
+                if (node == parameter) found = true;
+                return node;
+            }
         }
     }
 

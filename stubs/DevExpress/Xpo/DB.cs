@@ -1,12 +1,14 @@
 // Stand-in for DevExpress XPO data-store types (DevExpress.Xpo.DB and DevExpress.Xpo.DB.Exceptions): the SQL Server
-// provider over System.Data.SqlClient, its connection string, schema description types, query result containers and
-// the exceptions the project catches. Schema reading is part of the persistence work still to come.
+// provider over System.Data.SqlClient (commands, transactions and savepoints, the XPObjectType rows, schema reading
+// from INFORMATION_SCHEMA), its connection string, schema description types, query result containers and the
+// exceptions the project catches.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using DevExpress.Xpo.Metadata;
 
 namespace DevExpress.Xpo.DB
 {
@@ -34,14 +36,26 @@ namespace DevExpress.Xpo.DB
         DBTable[] GetStorageTables(params string[] tables);
     }
 
+    // One connection; every command runs under Sync, in the provider's transaction when one is open. While a thread
+    // holds a transaction, other threads wait for it to end. Providers made over a connection another provider already
+    // owns (XPClassGenerator does this with Session.Connection) pass their work to that owner.
     public abstract class ConnectionProviderSql : IDataStore, IDataStoreSchemaExplorer, IDisposable
     {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IDbConnection, ConnectionProviderSql> owners = new System.Runtime.CompilerServices.ConditionalWeakTable<IDbConnection, ConnectionProviderSql>();
+        private readonly ConnectionProviderSql owner;
+        private readonly object sync = new object();
+        private IDbTransaction transaction;
+        private System.Threading.Thread transactionThread;
+        private int savepoints;
+        private readonly Dictionary<int, XPClassInfo> objectTypes = new Dictionary<int, XPClassInfo>();
+
         protected ConnectionProviderSql(IDbConnection connection, AutoCreateOption autoCreateOption)
         {
             if (connection == null) throw new ArgumentNullException("connection");
             Connection = connection;
             AutoCreateOption = autoCreateOption;
             ConnectionString = connection.ConnectionString;
+            owner = owners.GetValue(connection, c => this);
         }
 
         public IDbConnection Connection { get; private set; }
@@ -51,15 +65,297 @@ namespace DevExpress.Xpo.DB
 
         public AutoCreateOption AutoCreateOption { get; private set; }
 
+        internal T Run<T>(Func<IDbConnection, IDbTransaction, T> work)
+        {
+            if (owner != this) return owner.Run(work);
+            lock (sync)
+            {
+                WaitForOtherThreads();
+                if (Connection.State == ConnectionState.Broken) Connection.Close();
+                if (Connection.State != ConnectionState.Open) Connection.Open();
+                return work(Connection, transaction);
+            }
+        }
+
+        private void WaitForOtherThreads()
+        {
+            while (transaction != null && transactionThread != System.Threading.Thread.CurrentThread) System.Threading.Monitor.Wait(sync);
+        }
+
+        // A database transaction; when one is open on this thread already, a savepoint in it or (nested false) a part
+        // of it that ends with it.
+        internal Transaction Begin(bool nested)
+        {
+            if (owner != this) return owner.Begin(nested);
+            return Run((c, t) =>
+            {
+                if (t == null)
+                {
+                    transaction = c.BeginTransaction();
+                    transactionThread = System.Threading.Thread.CurrentThread;
+                    return new Transaction(this, transaction, null);
+                }
+                if (!nested) return new Transaction(this, t, null) { Done = true };
+                string name = "xpo" + (++savepoints);
+                Execute(c, t, "save transaction " + name, null);
+                return new Transaction(this, t, name);
+            });
+        }
+
+        internal void End(Transaction tx, bool commit)
+        {
+            if (owner != this)
+            {
+                owner.End(tx, commit);
+                return;
+            }
+            lock (sync)
+            {
+                if (tx.Done) return;
+                tx.Done = true;
+                if (tx.Inner != transaction) return;
+                if (tx.Savepoint != null)
+                {
+                    if (!commit) Execute(Connection, transaction, "rollback transaction " + tx.Savepoint, null);
+                    return;
+                }
+                try
+                {
+                    if (commit) transaction.Commit();
+                    else transaction.Rollback();
+                }
+                finally
+                {
+                    transaction.Dispose();
+                    transaction = null;
+                    transactionThread = null;
+                    if (!commit) lock (objectTypes) objectTypes.Clear();
+                    System.Threading.Monitor.PulseAll(sync);
+                }
+            }
+        }
+
+        internal sealed class Transaction
+        {
+            public Transaction(ConnectionProviderSql provider, IDbTransaction inner, string savepoint)
+            {
+                Provider = provider;
+                Inner = inner;
+                Savepoint = savepoint;
+            }
+
+            public ConnectionProviderSql Provider { get; private set; }
+            public IDbTransaction Inner { get; private set; }
+            public string Savepoint { get; private set; }
+            public bool Done { get; set; }
+        }
+
+        internal static IDbCommand Command(IDbConnection connection, IDbTransaction transaction, string sql, IList<KeyValuePair<string, object>> parameters)
+        {
+            var command = connection.CreateCommand();
+            command.Transaction = transaction;
+            command.CommandText = sql;
+            if (parameters != null)
+            {
+                foreach (var p in parameters)
+                {
+                    var parameter = command.CreateParameter();
+                    parameter.ParameterName = p.Key.StartsWith("@", StringComparison.Ordinal) ? p.Key : "@" + p.Key;
+                    parameter.Value = p.Value ?? DBNull.Value;
+                    if (p.Value is byte[]) parameter.DbType = DbType.Binary;
+                    command.Parameters.Add(parameter);
+                }
+            }
+            return command;
+        }
+
+        internal static int Execute(IDbConnection connection, IDbTransaction transaction, string sql, IList<KeyValuePair<string, object>> parameters)
+        {
+            try
+            {
+                using (var command = Command(connection, transaction, sql, parameters)) return command.ExecuteNonQuery();
+            }
+            catch (System.Data.Common.DbException e)
+            {
+                throw Failed(sql, parameters, e);
+            }
+        }
+
+        private static Exception Failed(string sql, IList<KeyValuePair<string, object>> parameters, Exception e)
+        {
+            var text = parameters == null ? string.Empty : string.Join(", ", parameters.Select(p => p.Key + "=" + (p.Value ?? "null")));
+            return new DevExpress.Xpo.DB.Exceptions.SqlExecutionErrorException(sql, text, e);
+        }
+
+        // Every result set of the batch, read to the end (values as the driver gives them, DBNull as null).
+        internal static List<ResultTable> Read(IDbConnection connection, IDbTransaction transaction, string sql, IList<KeyValuePair<string, object>> parameters)
+        {
+            var tables = new List<ResultTable>();
+            try
+            {
+                ReadAll(tables, connection, transaction, sql, parameters);
+            }
+            catch (System.Data.Common.DbException e)
+            {
+                throw Failed(sql, parameters, e);
+            }
+            return tables;
+        }
+
+        private static void ReadAll(List<ResultTable> tables, IDbConnection connection, IDbTransaction transaction, string sql, IList<KeyValuePair<string, object>> parameters)
+        {
+            using (var command = Command(connection, transaction, sql, parameters))
+            using (var reader = command.ExecuteReader())
+            {
+                do
+                {
+                    if (reader.FieldCount == 0) continue;
+                    var table = new ResultTable(Enumerable.Range(0, reader.FieldCount).Select(reader.GetName).ToArray());
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        for (int i = 0; i < row.Length; i++) if (row[i] is DBNull) row[i] = null;
+                        table.Rows.Add(row);
+                    }
+                    tables.Add(table);
+                }
+                while (reader.NextResult());
+            }
+        }
+
+        internal List<ResultTable> Read(string sql, IList<KeyValuePair<string, object>> parameters)
+        {
+            return Run((c, t) => Read(c, t, sql, parameters));
+        }
+
+        // Classes by XPObjectType row (OID, TypeName, AssemblyName); the rows are read again when an id is not known.
+        internal XPClassInfo ClassOfObjectType(XPDictionary dictionary, int id)
+        {
+            lock (objectTypes)
+            {
+                XPClassInfo found;
+                if (objectTypes.TryGetValue(id, out found)) return found;
+            }
+            var rows = Read("select [OID], [TypeName], [AssemblyName] from [XPObjectType]", null)[0].Rows;
+            lock (objectTypes)
+            {
+                foreach (var row in rows)
+                {
+                    var info = dictionary.QueryClassInfo((string)row[2], (string)row[1]);
+                    if (info != null) objectTypes[Convert.ToInt32(row[0])] = info;
+                }
+                XPClassInfo found;
+                return objectTypes.TryGetValue(id, out found) ? found : null;
+            }
+        }
+
+        // The XPObjectType row of a class, made when missing.
+        internal int ObjectTypeOf(XPClassInfo classInfo, bool create)
+        {
+            lock (objectTypes)
+            {
+                foreach (var pair in objectTypes) if (pair.Value == classInfo) return pair.Key;
+            }
+            var name = new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("@p0", classInfo.FullName), new KeyValuePair<string, object>("@p1", classInfo.AssemblyName) };
+            var id = Run((c, t) =>
+            {
+                var rows = Read(c, t, "select [OID] from [XPObjectType] where [TypeName] = @p0", name)[0].Rows;
+                if (rows.Count > 0) return (int?)Convert.ToInt32(rows[0][0]);
+                if (!create) return null;
+                var inserted = Read(c, t, "insert into [XPObjectType] ([TypeName], [AssemblyName]) values (@p0, @p1); select SCOPE_IDENTITY()", name);
+                return (int?)Convert.ToInt32(inserted[inserted.Count - 1].Rows[0][0]);
+            });
+            if (id == null) return 0;
+            lock (objectTypes) objectTypes[id.Value] = classInfo;
+            return id.Value;
+        }
+
+        // Tables as INFORMATION_SCHEMA describes them (columns in order, primary key, foreign keys, identity); names
+        // that are no table are left out.
         public DBTable[] GetStorageTables(params string[] tables)
         {
-            throw Pending.Persistence();
+            var result = new List<DBTable>();
+            foreach (var name in tables ?? new string[0])
+            {
+                var p = new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("@p0", name) };
+                var sets = Read(
+                    "select [COLUMN_NAME], [DATA_TYPE], [CHARACTER_MAXIMUM_LENGTH], COLUMNPROPERTY(OBJECT_ID([TABLE_NAME]), [COLUMN_NAME], 'IsIdentity'), [TABLE_NAME] from [INFORMATION_SCHEMA].[COLUMNS] where [TABLE_NAME] = @p0 order by [ORDINAL_POSITION]; " +
+                    "select k.[COLUMN_NAME] from [INFORMATION_SCHEMA].[TABLE_CONSTRAINTS] c inner join [INFORMATION_SCHEMA].[KEY_COLUMN_USAGE] k on k.[CONSTRAINT_NAME] = c.[CONSTRAINT_NAME] where c.[TABLE_NAME] = @p0 and c.[CONSTRAINT_TYPE] = 'PRIMARY KEY' order by k.[ORDINAL_POSITION]; " +
+                    "select k.[COLUMN_NAME], u.[TABLE_NAME], u.[COLUMN_NAME] from [INFORMATION_SCHEMA].[REFERENTIAL_CONSTRAINTS] r inner join [INFORMATION_SCHEMA].[KEY_COLUMN_USAGE] k on k.[CONSTRAINT_NAME] = r.[CONSTRAINT_NAME] inner join [INFORMATION_SCHEMA].[KEY_COLUMN_USAGE] u on u.[CONSTRAINT_NAME] = r.[UNIQUE_CONSTRAINT_NAME] and u.[ORDINAL_POSITION] = k.[ORDINAL_POSITION] where k.[TABLE_NAME] = @p0",
+                    p);
+                if (sets.Count == 0 || sets[0].Rows.Count == 0) continue;
+                var table = new DBTable((string)sets[0].Rows[0][4]);
+                var key = sets.Count > 1 ? sets[1].Rows.Select(r => (string)r[0]).ToList() : new List<string>();
+                foreach (var row in sets[0].Rows)
+                {
+                    var columnName = (string)row[0];
+                    table.Columns.Add(new DBColumn(columnName, key.Contains(columnName, StringComparer.OrdinalIgnoreCase), (string)row[1], row[2] == null ? 0 : Convert.ToInt32(row[2]), ColumnTypeOf((string)row[1]))
+                    {
+                        IsIdentity = row[3] != null && Convert.ToInt32(row[3]) == 1
+                    });
+                }
+                if (key.Count > 0) table.PrimaryKey = new DBPrimaryKey(key);
+                if (sets.Count > 2)
+                    foreach (var fk in sets[2].Rows.GroupBy(r => (string)r[1]))
+                        table.ForeignKeys.Add(new DBForeignKey(fk.Select(r => (string)r[0]), fk.Key, fk.Select(r => (string)r[2])));
+                result.Add(table);
+            }
+            return result.ToArray();
+        }
+
+        private static DBColumnType ColumnTypeOf(string sqlType)
+        {
+            switch ((sqlType ?? string.Empty).ToLowerInvariant())
+            {
+                case "bit": return DBColumnType.Boolean;
+                case "tinyint": return DBColumnType.Byte;
+                case "smallint": return DBColumnType.Int16;
+                case "int": return DBColumnType.Int32;
+                case "bigint": return DBColumnType.Int64;
+                case "real": return DBColumnType.Single;
+                case "float": return DBColumnType.Double;
+                case "decimal":
+                case "numeric":
+                case "money":
+                case "smallmoney": return DBColumnType.Decimal;
+                case "char":
+                case "nchar":
+                case "varchar":
+                case "nvarchar":
+                case "text":
+                case "ntext":
+                case "xml": return DBColumnType.String;
+                case "date":
+                case "datetime":
+                case "datetime2":
+                case "smalldatetime": return DBColumnType.DateTime;
+                case "uniqueidentifier": return DBColumnType.Guid;
+                case "binary":
+                case "varbinary":
+                case "image":
+                case "timestamp": return DBColumnType.ByteArray;
+                default: return DBColumnType.Unknown;
+            }
         }
 
         public void Dispose()
         {
-            Connection.Dispose();
+            if (owner == this) Connection.Dispose();
         }
+    }
+
+    // One result set: column names and rows.
+    internal sealed class ResultTable
+    {
+        public ResultTable(string[] names)
+        {
+            Names = names;
+            Rows = new List<object[]>();
+        }
+
+        public string[] Names { get; private set; }
+        public List<object[]> Rows { get; private set; }
     }
 
     public class MSSqlConnectionProvider : ConnectionProviderSql
@@ -275,6 +571,15 @@ namespace DevExpress.Xpo.DB.Exceptions
 
         public SchemaCorrectionNeededException(string message, Exception innerException)
             : base(message, innerException)
+        {
+        }
+    }
+
+    // An update or delete found the row changed (OptimisticLockField) or gone since it was read.
+    public class LockingException : Exception
+    {
+        public LockingException(string message)
+            : base(message)
         {
         }
     }

@@ -11,6 +11,9 @@ namespace DevExpress.Xpo.Metadata
     public class XPDictionary
     {
         private readonly object sync = new object();
+
+        // Raised whenever a member is added at run time, so that cached class mappings are remade.
+        internal int Version;
         private readonly Dictionary<Type, XPClassInfo> byType = new Dictionary<Type, XPClassInfo>();
         private readonly List<XPClassInfo> classes = new List<XPClassInfo>();
 
@@ -54,7 +57,7 @@ namespace DevExpress.Xpo.Metadata
             var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName);
             if (assembly == null) return null;
             var type = assembly.GetType(className, false)
-                ?? assembly.GetTypes().FirstOrDefault(t => t.Name == className && typeof(PersistentBase).IsAssignableFrom(t));
+                ?? ClassMapping.LoadableTypes(assembly).FirstOrDefault(t => t.Name == className && ClassMapping.IsSubclass(t, typeof(PersistentBase)));
             return type == null ? null : QueryClassInfo(type);
         }
 
@@ -98,8 +101,10 @@ namespace DevExpress.Xpo.Metadata
     {
         private readonly object sync = new object();
         private readonly List<Attribute> attributes;
+        private readonly Dictionary<string, XPMemberInfo> memberCache = new Dictionary<string, XPMemberInfo>();
         private List<XPMemberInfo> ownMembers;
         private readonly bool isRuntime;
+        private ClassMapping mapping;
 
         internal XPClassInfo(XPDictionary dictionary, Type classType)
         {
@@ -123,6 +128,13 @@ namespace DevExpress.Xpo.Metadata
         }
 
         public XPDictionary Dictionary { get; private set; }
+
+        // Made with XPDictionary.CreateClass: ClassType is the compiled base class, members are kept in the objects.
+        internal bool IsRuntime
+        {
+            get { return isRuntime; }
+        }
+
         public Type ClassType { get; private set; }
         public string FullName { get; private set; }
         public string AssemblyName { get; private set; }
@@ -203,7 +215,11 @@ namespace DevExpress.Xpo.Metadata
 
         public XPMemberInfo FindMember(string memberName)
         {
-            return OwnMembers.FirstOrDefault(m => m.Name == memberName) ?? (BaseClass == null ? null : BaseClass.FindMember(memberName));
+            XPMemberInfo found;
+            lock (sync) if (memberCache.TryGetValue(memberName, out found)) return found;
+            found = OwnMembers.FirstOrDefault(m => m.Name == memberName) ?? (BaseClass == null ? null : BaseClass.FindMember(memberName));
+            if (found != null) lock (sync) memberCache[memberName] = found;
+            return found;
         }
 
         public XPMemberInfo GetMember(string memberName)
@@ -241,6 +257,7 @@ namespace DevExpress.Xpo.Metadata
                 if (ownMembers.Any(m => m.Name == member.Name)) throw new InvalidOperationException(string.Format("Member '{0}' already exists in class '{1}'", member.Name, FullName));
                 ownMembers.Add(member);
             }
+            Dictionary.Version++;
             return member;
         }
 
@@ -295,6 +312,7 @@ namespace DevExpress.Xpo.Metadata
             bool framework = IsFrameworkType(ClassType);
             foreach (var property in ClassType.GetProperties(flags))
             {
+                if (!Loads(property)) continue;
                 if (property.GetIndexParameters().Length > 0) continue;
                 bool isPublic = (property.GetMethod ?? property.SetMethod).IsPublic;
                 bool marked = property.IsDefined(typeof(PersistentAttribute), false) || property.IsDefined(typeof(KeyAttribute), false);
@@ -310,9 +328,137 @@ namespace DevExpress.Xpo.Metadata
             return list;
         }
 
+        // A property whose type comes from an assembly missing here (WPF's ImageSource under Mono) is no member.
+        private static bool Loads(PropertyInfo property)
+        {
+            try
+            {
+                property.GetIndexParameters();
+                return property.PropertyType != null;
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return false;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
         public override string ToString()
         {
             return FullName;
+        }
+
+        // How the class is stored; remade when members are added at run time anywhere in the dictionary.
+        internal ClassMapping Mapping
+        {
+            get
+            {
+                var m = mapping;
+                if (m == null || m.Version != Dictionary.Version) mapping = m = new ClassMapping(this, isRuntime);
+                return m;
+            }
+        }
+    }
+
+    // The tables and columns of one persistent class (see the scheme at the top of Xpo/Persistence.cs): Chain runs from
+    // the root class (whose table holds the key and the service columns) down to this class, one table each.
+    internal sealed class ClassMapping
+    {
+        public const string ObjectTypeColumn = "ObjectType", GCRecordColumn = "GCRecord", LockColumn = "OptimisticLockField";
+
+        public ClassMapping(XPClassInfo info, bool isRuntime)
+        {
+            Version = info.Dictionary.Version;
+            Class = info;
+            Table = info.TableName;
+            XPClassInfo tableBase = null;
+            for (var c = info.BaseClass; c != null && tableBase == null; c = c.BaseClass)
+                if (c.IsPersistent) tableBase = c;
+            var own = new List<XPMemberInfo>();
+            for (var c = info; c != null && (c == info || !c.IsPersistent); c = c.BaseClass)
+                own.InsertRange(0, c.OwnMembers.Where(m => m.IsPersistent && !own.Any(o => o.Name == m.Name)));
+            if (tableBase == null)
+            {
+                Root = info;
+                Chain = new[] { info };
+                Key = info.KeyProperty;
+                var type = info.ClassType;
+                var deferred = (DeferredDeletionAttribute)info.FindAttributeInfo(typeof(DeferredDeletionAttribute));
+                HasGCRecord = deferred != null && deferred.Enabled;
+                HasLock = !isRuntime && typeof(XPBaseObject).IsAssignableFrom(type) && !typeof(XPLiteObject).IsAssignableFrom(type);
+                HasObjectType = !isRuntime && LoadableTypes(type.Assembly).Any(t => t != type && IsSubclass(t, type) && info.Dictionary.GetClassInfo(t).IsPersistent);
+            }
+            else
+            {
+                var baseMapping = tableBase.Mapping;
+                Root = baseMapping.Root;
+                Chain = baseMapping.Chain.Concat(new[] { info }).ToArray();
+                Key = baseMapping.Key;
+                HasGCRecord = baseMapping.HasGCRecord;
+                HasLock = baseMapping.HasLock;
+                HasObjectType = baseMapping.HasObjectType;
+                own.RemoveAll(m => baseMapping.AllMembers.Any(b => b.Name == m.Name));
+            }
+            TableMembers = own.ToArray();
+            AllMembers = Chain.Length == 1 ? TableMembers : Chain.Take(Chain.Length - 1).SelectMany(c => c.Mapping.TableMembers).Concat(TableMembers).ToArray();
+            if (Key == null) throw new InvalidOperationException("Persistent class '" + info.FullName + "' has no key member");
+            KeyColumn = Key.MappingField;
+        }
+
+        public int Version { get; private set; }
+        public XPClassInfo Class { get; private set; }
+        public string Table { get; private set; }
+        public XPClassInfo Root { get; private set; }
+        public XPClassInfo[] Chain { get; private set; }
+        public XPMemberInfo Key { get; private set; }
+        public string KeyColumn { get; private set; }
+        // Persistent members stored in this class's own table (the key among them for a root class).
+        public XPMemberInfo[] TableMembers { get; private set; }
+        // Persistent members of the whole chain, root first.
+        public XPMemberInfo[] AllMembers { get; private set; }
+        // The root table's service columns: GCRecord (deferred deletion), OptimisticLockField, ObjectType (inheritance).
+        public bool HasGCRecord { get; private set; }
+        public bool HasLock { get; private set; }
+        public bool HasObjectType { get; private set; }
+
+        // The class in the chain whose table holds the member.
+        public XPClassInfo TableOf(XPMemberInfo member)
+        {
+            foreach (var c in Chain)
+                if (c.Mapping.TableMembers.Contains(member)) return c;
+            return null;
+        }
+
+        // False also for a type that cannot be loaded here (a field of a type from a missing assembly, such as WPF's).
+        internal static bool IsSubclass(Type type, Type baseType)
+        {
+            try
+            {
+                return type.IsClass && type.IsSubclassOf(baseType);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return false;
+            }
+        }
+
+        internal static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
         }
     }
 
@@ -431,13 +577,27 @@ namespace DevExpress.Xpo.Metadata
             }
         }
 
+        // Stored in a column: not a collection nor [NonPersistent], writable or marked [Persistent], and of a type a column
+        // holds (simple values, enums, byte[]) or a reference to a persistent class.
         public bool IsPersistent
         {
             get
             {
                 if (IsCollection || Find<NonPersistentAttribute>() != null) return false;
+                if (!IsStorable) return false;
                 if (reflected == null) return !runtimeNonPersistent;
                 return !IsReadOnly || Find<PersistentAttribute>() != null;
+            }
+        }
+
+        private bool IsStorable
+        {
+            get
+            {
+                var t = Nullable.GetUnderlyingType(MemberType) ?? MemberType;
+                if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(DateTime) || t == typeof(decimal) || t == typeof(Guid) || t == typeof(byte[]) || t == typeof(TimeSpan)) return true;
+                var reference = ReferenceType;
+                return reference != null && reference.IsPersistent;
             }
         }
 

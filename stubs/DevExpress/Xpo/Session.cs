@@ -1,6 +1,6 @@
 // Stand-in for DevExpress XPO sessions and data layers (DevExpress.Xpo: Session, UnitOfWork, ExplicitUnitOfWork,
-// IDataLayer, SimpleDataLayer, XpoDefault): connecting is real (System.Data.SqlClient over the XPO connection string);
-// reading and writing rows throws NotImplementedException until the persistence work is done.
+// IDataLayer, SimpleDataLayer, XpoDefault) over System.Data.SqlClient and the XPO connection string: the public
+// members of sessions and units of work; how objects are read and written is in Persistence.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,14 +12,6 @@ using DevExpress.Xpo.Metadata;
 
 namespace DevExpress.Xpo
 {
-    internal static class Pending
-    {
-        public static NotImplementedException Persistence()
-        {
-            return new NotImplementedException("XPO persistence: issue 'XPO persistence over the SQL Server stand-in'");
-        }
-    }
-
     public enum PersistentCriteriaEvaluationBehavior
     {
         BeforeTransaction,
@@ -152,9 +144,11 @@ namespace DevExpress.Xpo
         }
     }
 
-    public class Session : IDisposable
+    public partial class Session : IDisposable
     {
         private readonly IDataLayer dataLayer;
+        private bool inTransaction;
+        private ConnectionProviderSql.Transaction explicitTransaction;
 
         public Session()
         {
@@ -208,7 +202,10 @@ namespace DevExpress.Xpo
         }
 
         // Set while objects are being made from stored rows (they are not new and get no AfterConstruction).
-        public bool IsObjectsLoading { get; internal set; }
+        public bool IsObjectsLoading
+        {
+            get { return loadingDepth > 0; }
+        }
 
         public bool IsDisposed { get; private set; }
 
@@ -229,22 +226,24 @@ namespace DevExpress.Xpo
 
         public T FindObject<T>(CriteriaOperator criteria)
         {
-            throw Pending.Persistence();
+            return FindObject<T>(criteria, false);
         }
 
         public T FindObject<T>(CriteriaOperator criteria, bool selectDeleted)
         {
-            throw Pending.Persistence();
+            return (T)(object)GetObjects(GetClassInfo(typeof(T)), criteria, null, 1, selectDeleted, false).FirstOrDefault();
         }
 
+        // InTransaction also finds this session's objects not yet saved, and not those it deleted.
         public T FindObject<T>(PersistentCriteriaEvaluationBehavior criteriaEvaluationBehavior, CriteriaOperator criteria)
         {
-            throw Pending.Persistence();
+            bool inTx = criteriaEvaluationBehavior == PersistentCriteriaEvaluationBehavior.InTransaction;
+            return (T)(object)GetObjects(GetClassInfo(typeof(T)), criteria, null, 1, false, inTx).FirstOrDefault();
         }
 
         public T GetObjectByKey<T>(object id)
         {
-            throw Pending.Persistence();
+            return (T)(object)GetObjectByKey(GetClassInfo(typeof(T)), id, false);
         }
 
         public XPQuery<T> Query<T>()
@@ -254,97 +253,196 @@ namespace DevExpress.Xpo
 
         public void Save(object theObject)
         {
-            throw Pending.Persistence();
+            var obj = Own(theObject);
+            if (obj.IsDeleted) return;
+            if (!Immediate)
+            {
+                if (obj.IsNew) newObjects.Add(obj);
+                else changedObjects.Add(obj);
+                return;
+            }
+            // Written at once, with the new objects already listed in its loaded association collections.
+            var toSave = new List<PersistentBase> { obj };
+            foreach (var collection in obj.LoadedCollections()) toSave.AddRange(collection.Cast<PersistentBase>().Where(o => o.IsNew));
+            Write(toSave, new PersistentBase[0]);
         }
 
+        private PersistentBase Own(object theObject)
+        {
+            var obj = theObject as PersistentBase;
+            if (obj == null) throw new ArgumentException("Not a persistent object: " + theObject);
+            if (obj.Session != this) throw new InvalidOperationException("The object " + obj.ClassInfo.FullName + " belongs to another session");
+            return obj;
+        }
+
+        // Deferred deletion sets GCRecord; other classes lose their rows. Aggregated associations go with the object.
         public void Delete(object theObject)
         {
-            throw Pending.Persistence();
+            var obj = Own(theObject);
+            var marked = new List<PersistentBase>();
+            var touched = new List<PersistentBase>();
+            MarkDeleted(obj, marked, touched);
+            foreach (var o in marked)
+            {
+                newObjects.Remove(o);
+                changedObjects.Remove(o);
+                if (!o.IsNew) deletedObjects.Add(o);
+            }
+            if (Immediate) WritePendingOf(touched, marked);
+        }
+
+        private void WritePendingOf(List<PersistentBase> toSave, List<PersistentBase> toDelete)
+        {
+            Write(toSave, toDelete);
+            foreach (var o in toDelete) deletedObjects.Remove(o);
         }
 
         public void Delete(ICollection objects)
         {
-            throw Pending.Persistence();
+            foreach (var o in objects.Cast<object>().ToList()) Delete(o);
         }
 
+        // Changes wait for CommitTransaction (a unit of work is always in one). ExplicitUnitOfWork opens a database
+        // transaction here that lasts until commit or rollback.
         public void BeginTransaction()
         {
-            throw Pending.Persistence();
+            inTransaction = true;
+            if (this is ExplicitUnitOfWork) EnsureExplicitTransaction();
+        }
+
+        internal void EnsureExplicitTransaction()
+        {
+            if (explicitTransaction == null || explicitTransaction.Done) explicitTransaction = Provider.Begin(true);
         }
 
         public void CommitTransaction()
         {
-            throw Pending.Persistence();
+            WritePending();
+            if (explicitTransaction != null) Provider.End(explicitTransaction, true);
+            explicitTransaction = null;
+            inTransaction = false;
         }
 
+        // Discards the changes not yet written; with ExplicitUnitOfWork also what FlushChanges and raw SQL wrote since
+        // its transaction began.
         public void RollbackTransaction()
         {
-            throw Pending.Persistence();
+            bool wasExplicit = explicitTransaction != null;
+            if (wasExplicit) Provider.End(explicitTransaction, false);
+            explicitTransaction = null;
+            DiscardPending(wasExplicit);
+            inTransaction = false;
         }
 
+        // Writes the changes made so far; they stay undone by a rollback only in an ExplicitUnitOfWork.
         public void FlushChanges()
         {
-            throw Pending.Persistence();
+            if (this is ExplicitUnitOfWork) EnsureExplicitTransaction();
+            WritePending();
         }
 
+        // Removes for good the rows that deferred deletion marked, of the classes this session's dictionary knows.
         public void PurgeDeletedObjects()
         {
-            throw Pending.Persistence();
+            var roots = Dictionary.Classes.Where(c => c.IsPersistent && c.Mapping.Root == c && c.Mapping.HasGCRecord).ToList();
+            Provider.Run((c, t) =>
+            {
+                foreach (var root in roots)
+                {
+                    var mapping = root.Mapping;
+                    var marked = "select " + DbValues.Quote(mapping.KeyColumn) + " from " + DbValues.Quote(mapping.Table) + " where " + DbValues.Quote(ClassMapping.GCRecordColumn) + " is not null";
+                    foreach (var derived in Dictionary.Classes.Where(d => d != root && d.IsPersistent && d.IsAssignableTo(root)))
+                        ConnectionProviderSql.Execute(c, t, "delete from " + DbValues.Quote(derived.Mapping.Table) + " where " + DbValues.Quote(mapping.KeyColumn) + " in (" + marked + ")", null);
+                    ConnectionProviderSql.Execute(c, t, "delete from " + DbValues.Quote(mapping.Table) + " where " + DbValues.Quote(ClassMapping.GCRecordColumn) + " is not null", null);
+                }
+                return 0;
+            });
         }
 
+        // XPObjectType rows for the persistent classes of inheritance hierarchies, in every loaded assembly that uses XPO.
         public void CreateObjectTypeRecords(bool createOnlyIfNotExists)
         {
-            throw Pending.Persistence();
+            var xpo = typeof(PersistentBase).Assembly.GetName().Name;
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a == typeof(PersistentBase).Assembly || a.GetReferencedAssemblies().Any(r => r.Name == xpo)))
+                foreach (var type in ClassMapping.LoadableTypes(assembly).Where(t => ClassMapping.IsSubclass(t, typeof(PersistentBase))))
+                {
+                    var info = GetClassInfo(type);
+                    if (info.IsPersistent && info.Mapping.HasObjectType) Provider.ObjectTypeOf(info, true);
+                }
+        }
+
+        // ---- SQL as the code writes it, sent as it is; (sql, names, values) binds the values as parameters ----
+
+        private static List<KeyValuePair<string, object>> Parameters(string[] names, object[] values)
+        {
+            if (names == null || values == null) return null;
+            return names.Select((n, i) => new KeyValuePair<string, object>(n, i < values.Length ? DbValues.ToDb(values[i]) : null)).ToList();
         }
 
         public SelectedData ExecuteQuery(string sql)
         {
-            throw Pending.Persistence();
+            return ExecuteQuery(sql, null, null);
         }
 
         public SelectedData ExecuteQuery(string sql, string[] parameterNames, object[] parameterValues)
         {
-            throw Pending.Persistence();
+            var tables = Provider.Read(sql, Parameters(parameterNames, parameterValues));
+            return new SelectedData(tables.Select(t => new SelectStatementResult(t.Rows)).ToArray());
         }
 
         public object ExecuteScalar(string sql)
         {
-            throw Pending.Persistence();
+            return ExecuteScalar(sql, null, null);
         }
 
+        // The first value of the first row of the first result set, or null.
         public object ExecuteScalar(string sql, string[] parameterNames, object[] parameterValues)
         {
-            throw Pending.Persistence();
+            var first = Provider.Read(sql, Parameters(parameterNames, parameterValues)).FirstOrDefault();
+            return first == null || first.Rows.Count == 0 ? null : first.Rows[0][0];
         }
 
         public int ExecuteNonQuery(string sql)
         {
-            throw Pending.Persistence();
+            return ExecuteNonQuery(sql, null, null);
         }
 
         public int ExecuteNonQuery(string sql, string[] parameterNames, object[] parameterValues)
         {
-            throw Pending.Persistence();
+            if (this is ExplicitUnitOfWork) EnsureExplicitTransaction();
+            return Provider.Run((c, t) => ConnectionProviderSql.Execute(c, t, sql, Parameters(parameterNames, parameterValues)));
         }
 
+        // exec [name] @p0, @p1, ...: the values in the procedure's parameter order.
         public SelectedData ExecuteSproc(string sprocName, params OperandValue[] parameters)
         {
-            throw Pending.Persistence();
+            return new SelectedData(Sproc(sprocName, parameters).Select(t => new SelectStatementResult(t.Rows)).ToArray());
+        }
+
+        private List<ResultTable> Sproc(string sprocName, OperandValue[] parameters)
+        {
+            if (this is ExplicitUnitOfWork) EnsureExplicitTransaction();
+            var values = (parameters ?? new OperandValue[0]).Select((p, i) => new KeyValuePair<string, object>("@p" + i, DbValues.ToDb(ReferenceEquals(p, null) ? null : p.Value))).ToList();
+            var name = sprocName.IndexOf('[') >= 0 || sprocName.IndexOf('.') >= 0 ? sprocName : DbValues.Quote(sprocName);
+            return Provider.Read("exec " + name + (values.Count == 0 ? string.Empty : " " + string.Join(", ", values.Select(v => v.Key))), values);
         }
 
         public ICollection<T> GetObjectsFromSproc<T>(string sprocName, params OperandValue[] parameters)
         {
-            throw Pending.Persistence();
+            return GetObjectsFromSproc<T>(null, sprocName, parameters);
         }
 
+        // Members filled from the first result set by column position (members) or else by column name.
         public ICollection<T> GetObjectsFromSproc<T>(LoadDataMemberOrderItem[] members, string sprocName, params OperandValue[] parameters)
         {
-            throw Pending.Persistence();
+            var first = Sproc(sprocName, parameters).FirstOrDefault();
+            return first == null ? new List<T>() : FromResult<T>(first, members);
         }
 
         public ICollection<T> GetObjectsFromQuery<T>(string sql)
         {
-            throw Pending.Persistence();
+            var first = Provider.Read(sql, null).FirstOrDefault();
+            return first == null ? new List<T>() : FromResult<T>(first, null);
         }
 
         public void Dispose()
@@ -353,12 +451,18 @@ namespace DevExpress.Xpo
             GC.SuppressFinalize(this);
         }
 
+        // An ExplicitUnitOfWork disposed while its transaction is open rolls it back.
         protected virtual void Dispose(bool disposing)
         {
+            if (IsDisposed) return;
             IsDisposed = true;
+            if (explicitTransaction != null && !explicitTransaction.Done) Provider.End(explicitTransaction, false);
+            explicitTransaction = null;
         }
     }
 
+    // Changes (new objects, changed properties, Save, Delete) are kept until CommitChanges writes them in one
+    // database transaction.
     public class UnitOfWork : Session
     {
         public UnitOfWork()
@@ -372,11 +476,12 @@ namespace DevExpress.Xpo
 
         public void CommitChanges()
         {
-            throw Pending.Persistence();
+            CommitTransaction();
         }
-
     }
 
+    // Holds a database transaction from BeginTransaction (or the first flush or raw write) until CommitChanges or
+    // RollbackTransaction, so flushed changes and raw SQL are undone by a rollback.
     public class ExplicitUnitOfWork : UnitOfWork
     {
         public ExplicitUnitOfWork()
