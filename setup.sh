@@ -9,3 +9,4 @@ if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
+[ -x /opt/pwsh/pwsh ] || dotnet tool install --tool-path /opt/pwsh PowerShell --version 7.6.10 >/dev/null

@@ -27,6 +27,7 @@ namespace PluginInfo
 		{
 			FileName = fileName;
 			OriginalPackageLocation = fileName;
+			OriginalMSIFileName = Path.GetFileName(fileName);
 			if (readFileInformation && !string.IsNullOrEmpty(fileName) && File.Exists(fileName))
 				FileModifiedDate = File.GetLastWriteTime(fileName);
 		}
