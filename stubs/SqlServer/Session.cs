@@ -44,6 +44,8 @@ namespace SqlServerStandIn
 		object returnValue;
 		byte[] tranDesc = new byte[8];
 		long tranId;
+		string tranName;
+		readonly List<string> savepoints = new List<string>();
 		SqliteConnection db;
 		int dbGen = -1, routineVer = -1;
 		Dictionary<string, Var> vars = new Dictionary<string, Var>(StringComparer.OrdinalIgnoreCase);
@@ -93,6 +95,7 @@ namespace SqlServerStandIn
 					throw new TsqlError(911, "Database '" + Database + "' does not exist. Make sure that the name is entered correctly.");
 				db?.Dispose();
 				TranCount = 0;
+				savepoints.Clear();
 				dbGen = Server.Generation(found);
 				Database = found;
 				if (!File.Exists(Server.PathOf(found)))
@@ -100,6 +103,7 @@ namespace SqlServerStandIn
 				db = new SqliteConnection("Data Source=" + Server.PathOf(found) + ";Pooling=False");
 				db.Open();
 				Meta("PRAGMA busy_timeout=30000");
+				Meta("PRAGMA foreign_keys=ON");
 				BuiltIns();
 				routineVer = -1;
 			}
@@ -132,6 +136,7 @@ namespace SqlServerStandIn
 			{
 				Meta("ROLLBACK");
 				TranCount = 0;
+				savepoints.Clear();
 			}
 			if (!Database.Equals(loginDb, StringComparison.OrdinalIgnoreCase) && TranCount == 0)
 			{
@@ -191,6 +196,14 @@ namespace SqlServerStandIn
 				if (kind == null) return null;
 				string p = S(a[1])?.ToLowerInvariant();
 				return (p == "isusertable" && kind == "U") || (p == "isprocedure" && kind == "P") || (p == "isview" && kind == "V") || (p == "isscalarfunction" && kind == "FN") ? 1L : 0L;
+			});
+			F("tsql_columnproperty", (object[] a) =>
+			{
+				if (a[0] is DBNull || a[1] is DBNull) return null;
+				string table = (string)Meta("SELECT name FROM sqlite_master WHERE type IN ('table','view') AND rowid = $0", L(a[0]));
+				if (table == null || Meta("SELECT 1 FROM pragma_table_info($0) WHERE name = $1 COLLATE NOCASE", table, S(a[1])) == null) return null;
+				if (S(a[2])?.ToLowerInvariant() != "isidentity") return null;
+				return Meta("SELECT 1 FROM __ss_identity WHERE tbl = $0 AND col = $1 COLLATE NOCASE", table, S(a[1])) != null ? 1L : 0L;
 			});
 			F("tsql_ident_seed", (object[] a) => Meta("SELECT seed FROM __ss_identity WHERE tbl = $0", Name(a[0])));
 			F("tsql_ident_incr", (object[] a) => Meta("SELECT incr FROM __ss_identity WHERE tbl = $0", Name(a[0])));
@@ -367,12 +380,14 @@ namespace SqlServerStandIn
 
 		// ---- transactions ----
 
-		public void BeginTran()
+		public void BeginTran(string name = null)
 		{
 			EnsureDb();
 			if (TranCount++ > 0)
 				return;
 			Meta("BEGIN IMMEDIATE");
+			tranName = name;
+			savepoints.Clear();
 			tranDesc = BitConverter.GetBytes(((long)Spid << 32) | (uint)++tranId);
 			W.EnvChange(8, tranDesc, new byte[0]);
 		}
@@ -385,16 +400,56 @@ namespace SqlServerStandIn
 			if (TranCount > 0)
 				return;
 			Meta("COMMIT");
+			savepoints.Clear();
 			W.EnvChange(9, new byte[0], tranDesc);
 		}
 
-		public void RollbackTran()
+		/// <summary>ROLLBACK [TRAN name]: a savepoint's name rolls back to it (SQLite ROLLBACK TO) and keeps the
+		/// transaction open; no name or the BEGIN TRAN name rolls back the whole transaction.</summary>
+		public void RollbackTran(string name = null)
 		{
 			if (TranCount == 0)
 				throw new TsqlError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+			if (!string.IsNullOrEmpty(name))
+			{
+				int at = savepoints.LastIndexOf(name);
+				if (at >= 0)
+				{
+					Meta("ROLLBACK TO " + Translator.Quote(name));
+					savepoints.RemoveRange(at + 1, savepoints.Count - at - 1);
+					return;
+				}
+				if (name != tranName)
+					throw new TsqlError(6401, "Cannot roll back " + name + ". No transaction or savepoint of that name was found.");
+			}
 			TranCount = 0;
 			Meta("ROLLBACK");
+			savepoints.Clear();
 			W.EnvChange(10, new byte[0], tranDesc);
+		}
+
+		/// <summary>SAVE TRAN name: a SQLite savepoint inside the open transaction; names may repeat (the latest counts).</summary>
+		public void SaveTran(string name)
+		{
+			if (TranCount == 0)
+				throw new TsqlError(628, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
+			Meta("SAVEPOINT " + Translator.Quote(name));
+			savepoints.Add(name);
+		}
+
+		/// <summary>The name after BEGIN/SAVE/ROLLBACK [TRAN|TRANSACTION|WORK], a word or a variable; null if none.</summary>
+		string TranNameOf(Code c, int s, int e)
+		{
+			int k = s + 1;
+			if (c.Up(k) == "DISTRIBUTED")
+				k++;
+			if (c.Up(k) == "TRAN" || c.Up(k) == "TRANSACTION" || c.Up(k) == "WORK")
+				k++;
+			if (k >= e || c.Up(k) == "WITH")
+				return null;
+			if (c.T[k].T == TT.Var)
+				return Convert.ToString(Eval(c, k, k + 1), CultureInfo.InvariantCulture);
+			return c.T[k].S;
 		}
 
 		// ---- statements ----
@@ -520,15 +575,17 @@ namespace SqlServerStandIn
 					var ta = c.Split(s + 1, e);
 					throw new TsqlError(Convert.ToInt32(Eval(c, ta[0].S, ta[0].E)), Convert.ToString(Eval(c, ta[1].S, ta[1].E)));
 				case "BEGIN":
-					BeginTran();
+					BeginTran(TranNameOf(c, s, e));
 					return Flow.Normal;
 				case "COMMIT":
 					CommitTran(false);
 					return Flow.Normal;
 				case "ROLLBACK":
-					RollbackTran();
+					RollbackTran(TranNameOf(c, s, e));
 					return Flow.Normal;
 				case "SAVE":
+					SaveTran(TranNameOf(c, s, e) ?? throw new TsqlError(102, "Incorrect syntax near 'SAVE'.", 15));
+					return Flow.Normal;
 				case "GRANT":
 				case "DENY":
 				case "REVOKE":
@@ -557,6 +614,8 @@ namespace SqlServerStandIn
 			if (msg.StartsWith("no such table: ")) return new TsqlError(208, "Invalid object name '" + msg.Substring(15) + "'.");
 			if (msg.StartsWith("no such column: ")) return new TsqlError(207, "Invalid column name '" + msg.Substring(16) + "'.");
 			if (msg.StartsWith("no such function: ")) return new TsqlError(195, "'" + msg.Substring(18) + "' is not a recognized built-in function name.");
+			if (msg.StartsWith("FOREIGN KEY constraint failed"))
+				return new TsqlError(547, "The statement conflicted with a FOREIGN KEY constraint.");
 			var cm = Constraint.Match(msg);
 			if (cm.Success && cm.Groups[1].Value == "UNIQUE")
 				return new TsqlError(2627, "Violation of UNIQUE KEY constraint. Cannot insert duplicate key (" + cm.Groups[2].Value + ").", 14);

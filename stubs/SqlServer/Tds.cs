@@ -214,26 +214,36 @@ namespace SqlServerStandIn
 		{
 			var r = new ByteReader(p, SkipHeaders(p));
 			int request = r.U16();
+			if (server.Trace)
+				Console.Error.WriteLine("[" + Session.Spid + " transaction manager] request " + request);
+			// Names are B_VARCHAR-like with the length in bytes, as SqlClient writes them.
+			string Name() => r.Pos < p.Length ? r.Ucs(r.Byte() / 2) : "";
 			try
 			{
 				switch (request)
 				{
 					case 5:
-						Session.BeginTran();
+						if (r.Pos < p.Length)
+							r.Byte();
+						string begin = Name();
+						Session.BeginTran(begin.Length == 0 ? null : begin);
 						break;
 					case 7:
 					case 8:
-						r.Ucs(r.Byte());
+						string name = Name();
 						bool beginNew = r.Pos < p.Length && (r.Byte() & 1) != 0;
 						if (request == 7)
 							Session.CommitTran(true);
 						else
-							Session.RollbackTran();
+							Session.RollbackTran(name);
 						if (beginNew)
 							Session.BeginTran();
 						break;
+					case 9:
+						Session.SaveTran(Name());
+						break;
 					default:
-						throw new TsqlError(8509, "Distributed transactions and savepoints are not supported by the SQL Server stand-in.");
+						throw new TsqlError(8509, "Distributed transactions are not supported by the SQL Server stand-in.");
 				}
 				W.Done(0xFD, 0, 0, 0);
 			}

@@ -357,6 +357,7 @@ namespace SqlServerStandIn
 			["ISNUMERIC"] = "tsql_isnumeric", ["DATEADD"] = "tsql_dateadd", ["DATEDIFF"] = "tsql_datediff", ["DATEPART"] = "tsql_datepart",
 			["DATENAME"] = "tsql_datepart", ["YEAR"] = "tsql_year", ["MONTH"] = "tsql_month", ["DAY"] = "tsql_day", ["CEILING"] = "tsql_ceiling",
 			["FLOOR"] = "tsql_floor", ["REPLICATE"] = "tsql_replicate", ["SPACE"] = "tsql_space", ["STR"] = "tsql_str",
+			["COLUMNPROPERTY"] = "tsql_columnproperty",
 		};
 
 		public Translator(Code code, Session session)
@@ -618,6 +619,43 @@ namespace SqlServerStandIn
 						+ "tsql_typelen(p.type) AS CHARACTER_MAXIMUM_LENGTH FROM sqlite_master m JOIN pragma_table_info(m.name) p "
 						+ "WHERE m.type IN ('table','view') AND m.name NOT LIKE 'sqlite!_%' ESCAPE '!' AND m.name NOT LIKE '!_!_ss!_%' ESCAPE '!'";
 					break;
+				// Keys: the primary key from table_info's pk flags (PK_table), UNIQUE constraints from the automatic indexes
+				// (UQ_table_n), foreign keys from foreign_key_list (FK_table_id). A foreign key's UNIQUE_CONSTRAINT_NAME is
+				// the referenced table's primary key or UNIQUE constraint over the referenced columns in that order.
+				case "information_schema.table_constraints":
+					sql = "SELECT " + Literal(ses.Database) + " AS CONSTRAINT_CATALOG, 'dbo' AS CONSTRAINT_SCHEMA, x.n COLLATE NOCASE AS CONSTRAINT_NAME, "
+						+ Literal(ses.Database) + " AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, x.t COLLATE NOCASE AS TABLE_NAME, x.ty AS CONSTRAINT_TYPE, "
+						+ "'NO' AS IS_DEFERRABLE, 'NO' AS INITIALLY_DEFERRED FROM ("
+						+ "SELECT 'PK_' || m.name AS n, m.name AS t, 'PRIMARY KEY' AS ty FROM sqlite_master m WHERE " + UserTables
+						+ " AND EXISTS (SELECT 1 FROM pragma_table_info(m.name) WHERE pk > 0) UNION ALL "
+						+ "SELECT 'UQ_' || substr(i.name, 18), m.name, 'UNIQUE' FROM sqlite_master m JOIN pragma_index_list(m.name) i WHERE " + UserTables
+						+ " AND i.origin = 'u' UNION ALL "
+						+ "SELECT DISTINCT 'FK_' || m.name || '_' || f.id, m.name, 'FOREIGN KEY' FROM sqlite_master m JOIN pragma_foreign_key_list(m.name) f WHERE " + UserTables + ") x";
+					break;
+				case "information_schema.key_column_usage":
+					sql = "SELECT " + Literal(ses.Database) + " AS CONSTRAINT_CATALOG, 'dbo' AS CONSTRAINT_SCHEMA, x.n COLLATE NOCASE AS CONSTRAINT_NAME, "
+						+ Literal(ses.Database) + " AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, x.t COLLATE NOCASE AS TABLE_NAME, x.c COLLATE NOCASE AS COLUMN_NAME, "
+						+ "x.o AS ORDINAL_POSITION FROM ("
+						+ "SELECT 'PK_' || m.name AS n, m.name AS t, p.name AS c, p.pk AS o FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE " + UserTables
+						+ " AND p.pk > 0 UNION ALL "
+						+ "SELECT 'UQ_' || substr(i.name, 18), m.name, k.name, k.seqno + 1 FROM sqlite_master m JOIN pragma_index_list(m.name) i "
+						+ "JOIN pragma_index_info(i.name) k WHERE " + UserTables + " AND i.origin = 'u' UNION ALL "
+						+ "SELECT 'FK_' || m.name || '_' || f.id, m.name, f.\"from\", f.seq + 1 FROM sqlite_master m JOIN pragma_foreign_key_list(m.name) f WHERE " + UserTables + ") x";
+					break;
+				case "information_schema.referential_constraints":
+					string fkCols = "(SELECT count(*) FROM pragma_foreign_key_list(m.name) g WHERE g.id = f.id)";
+					sql = "SELECT " + Literal(ses.Database) + " AS CONSTRAINT_CATALOG, 'dbo' AS CONSTRAINT_SCHEMA, 'FK_' || m.name || '_' || f.id COLLATE NOCASE AS CONSTRAINT_NAME, "
+						+ Literal(ses.Database) + " AS UNIQUE_CONSTRAINT_CATALOG, 'dbo' AS UNIQUE_CONSTRAINT_SCHEMA, "
+						+ "CASE WHEN (SELECT count(*) FROM pragma_table_info(f.\"table\") WHERE pk > 0) = " + fkCols
+						+ " AND NOT EXISTS (SELECT 1 FROM pragma_foreign_key_list(m.name) g WHERE g.id = f.id AND g.\"to\" IS NOT NULL"
+						+ " AND NOT EXISTS (SELECT 1 FROM pragma_table_info(f.\"table\") p WHERE p.name = g.\"to\" COLLATE NOCASE AND p.pk = g.seq + 1))"
+						+ " THEN 'PK_' || f.\"table\" ELSE (SELECT 'UQ_' || substr(i.name, 18) FROM pragma_index_list(f.\"table\") i WHERE i.origin = 'u'"
+						+ " AND (SELECT count(*) FROM pragma_index_info(i.name)) = " + fkCols
+						+ " AND NOT EXISTS (SELECT 1 FROM pragma_foreign_key_list(m.name) g WHERE g.id = f.id"
+						+ " AND NOT EXISTS (SELECT 1 FROM pragma_index_info(i.name) k WHERE k.name = g.\"to\" COLLATE NOCASE AND k.seqno = g.seq))) END"
+						+ " COLLATE NOCASE AS UNIQUE_CONSTRAINT_NAME, 'SIMPLE' AS MATCH_OPTION, f.on_update AS UPDATE_RULE, f.on_delete AS DELETE_RULE "
+						+ "FROM sqlite_master m JOIN pragma_foreign_key_list(m.name) f WHERE " + UserTables + " AND f.seq = 0";
+					break;
 				case "information_schema.routines":
 					sql = "SELECT " + Literal(ses.Database) + " AS ROUTINE_CATALOG, 'dbo' AS ROUTINE_SCHEMA, name AS ROUTINE_NAME, name AS SPECIFIC_NAME, "
 						+ "CASE kind WHEN 'P' THEN 'PROCEDURE' ELSE 'FUNCTION' END AS ROUTINE_TYPE FROM __ss_routines";
@@ -632,6 +670,8 @@ namespace SqlServerStandIn
 			sql = " (" + sql + ")" + alias;
 			return true;
 		}
+
+		const string UserTables = "m.type = 'table' AND m.name NOT LIKE 'sqlite!_%' ESCAPE '!' AND m.name NOT LIKE '!_!_ss!_%' ESCAPE '!'";
 
 		/// <summary>Types of the outer SELECT's items whose type SQLite does not keep (SCOPE_IDENTITY, CAST, variables, ...).</summary>
 		public Dictionary<int, ColType> SelectHints(int s, int e, HashSet<int> unnamed)
@@ -691,7 +731,7 @@ namespace SqlServerStandIn
 					h = Values.ForType("datetime");
 				else if (u == "NEWID")
 					h = Values.ForType("uniqueidentifier");
-				else if (u is "COUNT" or "LEN" or "CHARINDEX" or "DATALENGTH" or "DATEDIFF" or "DATEPART" or "YEAR" or "MONTH" or "DAY" or "OBJECT_ID" or "DB_ID")
+				else if (u is "COUNT" or "LEN" or "CHARINDEX" or "DATALENGTH" or "DATEDIFF" or "DATEPART" or "YEAR" or "MONTH" or "DAY" or "OBJECT_ID" or "DB_ID" or "COLUMNPROPERTY")
 					h = Values.ForType("int");
 				else if (u == "COUNT_BIG")
 					h = Values.ForType("bigint");
@@ -749,12 +789,17 @@ namespace SqlServerStandIn
 			int k = s;
 			if (t[k].U == "CONSTRAINT") k += 2;
 			string u = t[k].U;
-			if (u != "PRIMARY" && u != "UNIQUE")
+			if (u != "PRIMARY" && u != "UNIQUE" && u != "FOREIGN")
 				return null;
 			while (k < e && t[k].T != TT.LP) k++;
 			if (k >= e)
 				return null;
 			var cols = c.Split(k + 1, c.Close(k)).Select(x => t[x.S].S).ToList();
+			if (u == "FOREIGN")
+			{
+				k = c.Close(k) + 1;
+				return c.Up(k) == "REFERENCES" ? "FOREIGN KEY (" + string.Join(", ", cols.Select(Quote)) + ")" + References(ref k, e) : null;
+			}
 			if (u == "PRIMARY" && idCol != null)
 			{
 				if (cols.Count == 1 && cols[0].Equals(idCol, StringComparison.OrdinalIgnoreCase))
@@ -762,6 +807,27 @@ namespace SqlServerStandIn
 				u = "UNIQUE";
 			}
 			return (u == "PRIMARY" ? "PRIMARY KEY" : "UNIQUE") + " (" + string.Join(", ", cols.Select(Quote)) + ")";
+		}
+
+		/// <summary>REFERENCES table [(cols)] [ON DELETE|UPDATE action]... from token k (at REFERENCES) as SQLite text; SQLite
+		/// keeps it for foreign_key_list and enforces it (foreign_keys is set on for each connection), as SQL Server does.</summary>
+		string References(ref int k, int e)
+		{
+			k++;
+			var sb = new StringBuilder(" REFERENCES ").Append(Quote(c.ObjectName(ref k)));
+			if (k < e && t[k].T == TT.LP)
+			{
+				int rp = c.Close(k);
+				sb.Append(" (").Append(string.Join(", ", c.Split(k + 1, rp).Select(x => Quote(t[x.S].S)))).Append(')');
+				k = rp + 1;
+			}
+			while (c.Up(k) == "ON" && (c.Up(k + 1) == "DELETE" || c.Up(k + 1) == "UPDATE"))
+			{
+				int n = c.Up(k + 2) == "NO" || c.Up(k + 2) == "SET" ? 2 : 1;
+				sb.Append(' ').Append(c.Source(k, k + 2 + n).ToUpperInvariant());
+				k += 2 + n;
+			}
+			return sb.ToString();
 		}
 
 		public string ColumnDef(int s, int e, bool tableHasIdentity, bool forAlter, ref Identity identity)
@@ -835,14 +901,9 @@ namespace SqlServerStandIn
 				}
 				else if (u == "REFERENCES")
 				{
-					k++;
-					c.ObjectName(ref k);
-					if (k < e && t[k].T == TT.LP) k = c.Close(k) + 1;
-					while (c.Up(k) == "ON")
-					{
-						k += 2;
-						k += c.Up(k) == "NO" || c.Up(k) == "SET" ? 2 : 1;
-					}
+					string references = References(ref k, e);
+					if (!forAlter)
+						extra.Append(references);
 				}
 				else if ((u == "CHECK" || u == "WITH") && k + 1 < e && t[k + 1].T == TT.LP) k = c.Close(k + 1) + 1;
 				else if (u == "ON") k += 2;
