@@ -1,0 +1,120 @@
+-- The rows a new catalog starts with, each written only when it is missing: the catalog's
+-- identifier and schema version (cssysSchemaInfo; Upgrade.xml's Target is the same identifier),
+-- the root groups (the application root, Properties 1, whose row id CatalogDataLayer
+-- GetApplicationRootID gives; the patches root, Properties 8), the classes that have an
+-- ObjectType column, and the application properties the code looks up by name.
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[CSSysSchemaInfo] WHERE [UniqueId] = 13286611)
+INSERT INTO [dbo].[CSSysSchemaInfo] ([RowId], [SchemaVersion], [UniqueId], [LastUser], [LastUsed], [ExtendedAttributesFile], [ExtendedAttributesData])
+SELECT ISNULL(MAX([RowId]), 0) + 1, N'14.0.1', 13286611, NULL, GETDATE(), NULL, NULL FROM [dbo].[CSSysSchemaInfo]
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[cstblGroups] WHERE [Properties] = 1)
+INSERT INTO [dbo].[cstblGroups] ([GroupName], [Description], [Comments], [Properties], [CreatedDate], [ModifiedDate])
+VALUES (N'Applications', N'', N'', 1, GETDATE(), GETDATE())
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[cstblGroups] WHERE [Properties] = 8)
+INSERT INTO [dbo].[cstblGroups] ([GroupName], [Description], [Comments], [Properties], [CreatedDate], [ModifiedDate])
+VALUES (N'Patches', N'', N'', 8, GETDATE(), GETDATE())
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMApkDeepLinkInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMApkDeepLinkInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMApkInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMApkInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMAppV5XInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMAppV5XInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMAppvInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMAppvInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMAppxDeepLinkInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMAppxDeepLinkInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMAppxInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMAppxInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMCustomRequirementTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMCustomRequirementTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMFileRequirementTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMFileRequirementTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMIISRequirementTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMIISRequirementTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMIpaDeepLinkInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMIpaDeepLinkInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMIpaInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMIpaInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMMsiInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMMsiInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMMsixInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMMsixInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMRegistryRequirementTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMRegistryRequirementTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMRequirementExpression')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMRequirementExpression', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMScriptInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMScriptInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMScriptRequirementTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMScriptRequirementTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMSqlRequirementTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMSqlRequirementTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMWQLRequirementTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMWQLRequirementTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMXPathReqTemplate')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMXPathReqTemplate', N'AdminStudio.SCCM.Model')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMXapDeepLinkInstaller')
+INSERT INTO [dbo].[XPObjectType] ([TypeName], [AssemblyName]) VALUES (N'AdminStudio.SCCM.Model.ASCMXapDeepLinkInstaller', N'AdminStudio.SCCM.Model')
+GO
+
+-- Application properties: the FID identifier (CatalogDataLayer.AddApplicationFUID/GetFuid)
+-- and the application portal catalog id (UpdateAppPortalCatalogId; -1 when unassigned).
+IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'FID')
+INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
+VALUES (N'ASApplication', N'FID', N'FID', 0, N'string', N'', 0)
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'CatalogId')
+INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
+VALUES (N'ASAppPortal', N'CatalogId', N'Catalog Id', 0, N'string', N'-1', 0)
+GO
