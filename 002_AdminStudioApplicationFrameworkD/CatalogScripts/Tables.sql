@@ -663,7 +663,9 @@ CREATE TABLE [dbo].[cstblPackage] (
 	[OriginalMsiFileName] nvarchar(255) NULL,
 	[SoftwareRepositoryFlag] int NULL,
 	[OriginalPackageLocation] nvarchar(512) NULL,
-	[PkgType] int NULL
+	[PkgType] int NULL,
+	[DeploymentToolInformationId] int NULL,
+	[HasAdvTSTransform] bit NULL
 )
 GO
 
@@ -1208,6 +1210,19 @@ CREATE TABLE [dbo].[cstblConflictResults] (
 )
 GO
 
+-- AdminStudio.SCCM.Model.ASDeploymentToolInformation
+IF OBJECT_ID(N'[dbo].[ASDeploymentToolInformation]', N'U') IS NULL
+CREATE TABLE [dbo].[ASDeploymentToolInformation] (
+	[OID] int IDENTITY(0000000001,1) NOT NULL PRIMARY KEY,
+	[ConvertedTo] int NULL,
+	[ConvertedFrom] int NULL,
+	[ConversionHelperOutputId] int NULL,
+	[MsiOrMstId] int NULL,
+	[OptimisticLockField] int NULL,
+	[GCRecord] int NULL
+)
+GO
+
 -- AdminStudio.SCCM.Model.ASExtendedAttributeData
 IF OBJECT_ID(N'[dbo].[cstblExtendedAttributeData]', N'U') IS NULL
 CREATE TABLE [dbo].[cstblExtendedAttributeData] (
@@ -1364,6 +1379,7 @@ CREATE TABLE [dbo].[ASPluginUpgradeRequest] (
 	[PkgRowId_] int NULL,
 	[UpgradeStatus] nvarchar(25) NULL,
 	[DateUpgraded] datetime NULL,
+	[UpgradeStatusDescription] nvarchar(255) NULL,
 	[OptimisticLockField] int NULL,
 	[GCRecord] int NULL
 )
@@ -1607,6 +1623,17 @@ CREATE TABLE [dbo].[cssysHistory] (
 	[CurrentUser] nvarchar(255) NULL,
 	[TextDetails] nvarchar(max) NULL,
 	[BinaryDetails] varbinary(max) NULL
+)
+GO
+
+-- AdminStudio.SCCM.Model.Target
+IF OBJECT_ID(N'[dbo].[Target]', N'U') IS NULL
+CREATE TABLE [dbo].[Target] (
+	[OID] int IDENTITY(0000000001,1) NOT NULL PRIMARY KEY,
+	[PkgRowID_] int NULL,
+	[SMSID] nvarchar(255) NULL,
+	[OptimisticLockField] int NULL,
+	[GCRecord] int NULL
 )
 GO
 

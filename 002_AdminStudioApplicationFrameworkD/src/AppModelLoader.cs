@@ -1,4 +1,3 @@
-using AdminStudio.ApplicationFramework.Shared;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Utilities;

@@ -1,5 +1,3 @@
-using AdminStudio.SCCM;
-
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {
 

@@ -15,7 +15,7 @@ using AdminStudio.TestCenter;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
-using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces.Catalog;
+using RequestStatus = AdminStudio.ApplicationFramework.SharedObjects.RequestStatus;
 
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
@@ -29,7 +29,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public void SetPluginUpgradesOnSupportedTypes(Guid pluginId, string pluginVersion)
         {
-            XpoTransaction(session =>
+            ExecuteInTransaction(session =>
             {
                 ASCMSupportedPackageTypes pkgSupportType = session.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("PluginID", pluginId));
 
@@ -45,9 +45,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     request.PluginRowId = pkgSupportType;
                     request.PluginVersion = pluginVersion;
                     request.PkgRowId_ = package;
-                    // Unknown marks the request as open. UpdateAutoImportStatus only finds
+                    // Created marks the request as open. UpdateAutoImportStatus only finds
                     // requests still in this state.
-                    request.UpgradeStatus = AutoImportStatus.Unknown.ToString();
+                    request.UpgradeStatus = AutoImportStatus.Created.ToString();
                     request.DateUpgraded = DateTime.Now;
                 }
 
@@ -58,18 +58,18 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
         /// <summary>
         /// Closes a package's open upgrade request by setting its final status. Returns false when
-        /// the package has no request still in Unknown state, or when the transaction fails.
+        /// the package has no request still in Created state, or when the transaction fails.
         /// </summary>
         public bool UpdateAutoImportStatus(int packageId, AutoImportStatus status)
         {
-            if (XpoTransaction(session =>
+            if (ExecuteInTransaction(session =>
             {
-                // Only a request still Unknown matches, so a second call for the same package
+                // Only a request still Created matches, so a second call for the same package
                 // finds nothing and returns false.
                 ASPluginUpgradeRequest request =
                     session.FindObject<ASPluginUpgradeRequest>(
                         new BinaryOperator("PkgRowId_", packageId) &&
-                        new BinaryOperator("UpgradeStatus", AutoImportStatus.Unknown.ToString()));
+                        new BinaryOperator("UpgradeStatus", AutoImportStatus.Created.ToString()));
 
                 if (request == null)
                     return false;
@@ -103,7 +103,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public bool PerformImportInitialize(IImportData importdata)
         {
-            if (XpoTransaction(uow => {
+            if (ExecuteInTransaction(uow => {
                 ASCMPackage pkgs = uow.GetObjectByKey<ASCMPackage>(importdata.ExistingPackageId);
                 this.SendTransactionMessage("Adding custom data");
                 PackageServices.InsertCustomData(importdata.Catalog, uow, pkgs, ReceiptID, true);
@@ -137,7 +137,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public bool ImportDataFromTables(Int32 packageId, IEnumerable<string> tableList, IImportData importData)
         {
-            if (XpoTransaction(session =>
+            if (ExecuteInTransaction(session =>
             {
                 //Get current package
                 ASCMPackage aSCMPackage = session.FindObject<ASCMPackage>(new BinaryOperator("RowID", packageId));
@@ -171,7 +171,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public bool AddImportValues(IImportData importData, int packageId)
         {
-            var session = XpoHelper.GetNewUnitOfWork();
+            var session = GetNewUnitOfWork();
             ASCMPackage package = this.GetASCMPackageById(packageId, session);
 
             // ASCMCustomTableLog rows hold table names in EntityValue. Those tables are loaded
@@ -264,7 +264,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public bool AddImportValues(int packageId, IImportData importData, IEnumerable<string> additionalTables)
         {
-            if (XpoTransaction(session =>
+            if (ExecuteInTransaction(session =>
             {
                 ASCMPackage package = this.GetASCMPackageById(packageId, session);
 
@@ -357,7 +357,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public bool UpdateInstallProgramCommandLine(int targetPackageId, string filename)
         {
-            if (XpoTransaction(session =>
+            if (ExecuteInTransaction(session =>
             {
                 var target = GetASCMPackageById(targetPackageId, session);
                 if (target == null)
@@ -393,7 +393,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public bool UpdateProgramsValues(IImportData importData)
         {
-            if (XpoTransaction(session =>
+            if (ExecuteInTransaction(session =>
             {
                 var target = GetASCMPackageById(importData.PackageId, session);
 
@@ -444,7 +444,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             string newPackageName = null;
 
-            XpoTransaction(session =>
+            ExecuteInTransaction(session =>
             {
                 ASCMPackage package = session.FindObject<ASCMPackage>(new BinaryOperator("RowID", packageId));
                 if (package == null)
@@ -502,7 +502,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             string propertyValue = null;
 
-            XpoTransaction(session =>
+            ExecuteInTransaction(session =>
             {
                 try
                 {
@@ -534,7 +534,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// </summary>
         public bool UpdateRequestStatus(IEnumerable<int> packageIds, bool isCreate, RequestType requestType, RequestStatus requestStatus)
         {
-            return XpoTransaction(uow =>
+            return ExecuteInTransaction(uow =>
             {
                 if (packageIds == null)
                 {

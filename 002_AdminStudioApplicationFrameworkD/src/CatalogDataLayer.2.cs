@@ -8,12 +8,8 @@ using System.Text.RegularExpressions;
 
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
-using log4net.Ext.Trace;
 
-using AdminStudio.DistributionServices;
-using AdminStudio.ApplicationFramework.EventNexus;
 using AdminStudio.ApplicationFramework.SharedObjects;
-using AdminStudio.TranformAgentEngine;
 using AdminStudio.SCCM.Model;
 using AdminStudio.DeploymentTypeHelpers;
 using AdminStudio.Utilities;
@@ -22,7 +18,6 @@ using AdminStudio.Utilities.Provider;
 using PluginInfo;
 using AdminStudio.ApplicationFramework.SharedObjects.Interfaces;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
-using AdminStudio.ApplicationFramework.OptionsObjects;
 using AdminStudio.Logger;
 using AdminStudio.ESB.Integration;
 
@@ -46,7 +41,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         {
                             throw new Exception("parentID is required for DeleteType.Application and DeleteType.ApplicationByGroup");
                         }
-                        return DeleteApplication(uow, id, parentID ?? 0, false);
+                        return DeleteApplication(uow, id, parentID ?? 0, false, false);
 
                     case DeleteType.ApplicationMultiple:
                     case DeleteType.ApplicationMultipleByGroup:
@@ -67,7 +62,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     default:
                         throw new Exception(string.Format("Unexpected value in DeleteItem : {0}", deleteType));
                 }
-            }, DeleteResults.UnexpectedFailure);
+            // The second argument is the result that commits (IASDataLayer); a failed delete rolls back.
+            }, DeleteResults.Success);
         }
 
         #endregion
@@ -177,7 +173,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             return Execute<DistributionPackageState>(uow =>
              {
                  // must locate DeploymentType because we need a rowid to see I we are doing a reimport or import - find the rowid to reimport
-                 ASCMDeploymentTypeProgramName existingPkg = PackageServices.LocateDeploymentTypeByDistribution(uow, data.CMDeploymentID);
+                 ASCMPackageDeployment existingPkg = PackageServices.LocateDeploymentTypeByDistribution(uow, data.CMDeploymentID);
 
                  if (existingPkg != null)
                  {
@@ -260,10 +256,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 {
                     data.ExistingPackageId = Execute<int>(uow=>
                     {
-                        ASCMDeploymentTypeProgramName existingPkg = PackageServices.LocateDeploymentTypeByDistribution(uow, data.CMDeploymentID);
+                        ASCMPackageDeployment existingPkg = PackageServices.LocateDeploymentTypeByDistribution(uow, data.CMDeploymentID);
                         // -1 is stored when the deployment type is no longer found on this second
                         // lookup.
-                        return existingPkg != null ? existingPkg.PkgRowID_.RowID : -1;
+                        return existingPkg != null ? existingPkg.Package.RowID : -1;
                     });
                     return ReImportPackageInCatalog(pluginID, data);
                 }
@@ -316,7 +312,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 ExecuteInTransaction( uow2 => data.CleanUpBackup(pluginID, uow2));
 
                 if (data.SuitePackages != null && data.SuitePackages.Count > 0)
-                    ExecuteInTransaction( uow2 => AddSuitePackagesToCatalog(packageID, uow2));
+                    ExecuteInTransaction( uow2 => AddSuitePackagesToCatalog(packageID, uow2, data));
 
                 Logging.logger.DebugFormat("AddPackageToCatalog Pkgid {0}", packageID);
 
@@ -330,8 +326,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                             new ASPackageFeedPackageMap(uow3)
                             {
                                 // Convert.ToInt32 throws on a feed id that is not a whole number.
-                                FeedPackageID = String.IsNullOrEmpty(packageFeedId) ? 0 : Convert.ToInt32(packageFeedId),
-                                PackageID = packageID
+                                PackageFeedId = String.IsNullOrEmpty(packageFeedId) ? 0 : Convert.ToInt32(packageFeedId),
+                                PackageId = packageID
                             };
                             return true;
                         });
@@ -351,7 +347,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             {
                  Execute( session => { 
                 suite = session.FindObject<ASCMSuitePackages>(new BinaryOperator("Oid", data.SuiteData.SuitPackageOID));
-                return suite.ParentPkgRowID_.PkgType.IsPackageType(PackageType.WrappedSetup);
+                return suite.ParentPkgRowID_.PkgType.IsPackageType(PackageType.eptEXE);
                  });
             }
             suitePackage = suite;
@@ -686,7 +682,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         pt = new ASCMSupportedPackageTypes(session);
                         pt.PluginName = x.PluginName;
                         pt.PluginID = x.ID;
-                        pt.PluginType = x.SupportedAction.GetEnumDescription();
+                        pt.PluginType = GeneralUtilities.GetEnumDescription(x.SupportedAction);
                         pt.PackageTypeDescription = x.Description;
                         pt.FileExtension = x.FileExtensions;
                         pt.Icon = x.Icon;
@@ -706,7 +702,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         pt.OlderPluginVersion = pt.PluginVersion;
                         if (newerPluginVersion > olderPluginVersion)
                         {
-                            pt.ChangeType = PluginChangeType.Changed;
+                            pt.ChangeType = PluginChangeType.Update;
                             pt.PluginVersion = x.PluginVersion;
                             pt.FileExtension = x.FileExtensions;
                             pt.PluginName = x.PluginName;

@@ -2,7 +2,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {
     using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
     using AdminStudio.ApplicationFramework.Events;
-    using AdminStudio.ApplicationFramework.PluginInfo;
+    using PluginInfo;
     using AdminStudio.ApplicationFramework.Shared.Interfaces;
     using AdminStudio.ApplicationFramework.SharedObjects;
     using AdminStudio.Logger;
@@ -199,12 +199,12 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             ExecuteInTransaction((UnitOfWork session) =>
             {
-                ASCMCatalogHistory history = new ASCMCatalogHistory(session);
-                history.Catalog = ASCMCatalog.LoadCatalog(session); ;
-                history.Username = UserCredentialData.Username;
-                history.Description = description;
+                // The catalog's history is kept in cssysHistory (SysHistory), one row per action.
+                SysHistory history = new SysHistory(session);
+                history.CurrentUser = UserCredentialData.Username;
+                history.TextDetails = description;
                 history.ActionDate = DateTime.Now;
-                history.Action = (byte)action;
+                history.Operation = action.ToString();
                 return true;
             });
         }

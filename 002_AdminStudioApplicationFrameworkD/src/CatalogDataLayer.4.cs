@@ -1,6 +1,6 @@
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.Events;
-using AdminStudio.ApplicationFramework.PluginInfo;
+using PluginInfo;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;

@@ -1,13 +1,11 @@
 using AdminStudio.ApplicationFramework.DataAccessLayer.Constants;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Utilities;
-using AdminStudio.ApplicationFramework.EventNexus;
-using AdminStudio.ApplicationFramework.PluginInfo;
+using PluginInfo;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.DeploymentTypeHelpers;
 using AdminStudio.ESB.Integration;
-using AdminStudio.Integrations;
 using AdminStudio.Logger;
 using AdminStudio.SCCM.Model;
 using AdminStudio.SCCM.Model.Disconnected;
@@ -393,18 +391,6 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             return pkgID;
         }
 
-        /// <summary>
-        /// Makes a value safe for use inside a quoted SQL string literal
-        /// </summary>
-        /// <param name="value">The value to be quoted</param>
-        /// <returns>The value with its single quotes doubled</returns>
-        private static string EscapeSqlLiteral(object value)
-        {
-            // Doubling single quotes keeps a value inside its quoted literal. For example, O'Brien
-            // becomes O''Brien. A null value becomes an empty string.
-            return Convert.ToString(value).Replace("'", "''");
-        }
-
         #region Static Execution
 
         /// <summary>
@@ -699,13 +685,14 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         package = session.GetObjectByKey<ASCMPackage>(packageConversionData.PackageID);
                         if (package != null)
                         {
-                            ASCMPackagesReference pkgLinkFileType = session.FindObject<ASCMPackagesReference>(new BinaryOperator("ASCMPackage", package) & new BinaryOperator("AttachmentType", AttachmentType.Package));
-                            if (pkgLinkFileType != null)
-                                file = pkgLinkFileType.Location;
+                            // The package's file is where its path leads; its group name is the
+                            // name of the group its cstblGroupPackages link puts it in.
+                            file = package.GetPackagePath();
 
-                            ASCMApplicationsReference reference = session.FindObject<ASCMApplicationsReference>(new BinaryOperator("PackageID", package));
-                            if (reference != null)
-                                groupName = reference.GroupName;
+                            ASCMGroupPackages reference = session.FindObject<ASCMGroupPackages>(new BinaryOperator("PkgRowID_", package.RowID));
+                            ASCMGroups group = reference == null ? null : session.FindObject<ASCMGroups>(new BinaryOperator("RowID", reference.ParentGroupCode));
+                            if (group != null)
+                                groupName = group.GroupName;
                         }
                     }
 
@@ -717,13 +704,13 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     GetPackagePathUOW getPackagePath = null;
                     if (packageDT != null)
                     {
-                        getPackagePath = new GetPackagePathUOW(transactionID, packageDT.Application.GroupID, file, groupName, packageDT.OID, null);
+                        getPackagePath = new GetPackagePathUOW(transactionID, packageDT.Application.GroupID, file, groupName, packageDT.Oid, null);
                     }
                     else
                     {
                         // For a bare package, the package oid takes the place of the group id, and
                         // the deployment type is 0.
-                        getPackagePath = new GetPackagePathUOW(transactionID, package.oid, file, groupName, 0, null);
+                        getPackagePath = new GetPackagePathUOW(transactionID, package.RowID, file, groupName, 0, null);
                     }
 
                     Dictionary<string, string> temp = GetPluginOptionsValuesByPluginID(session, packageConversionData.PluginOption.OID);

@@ -84,7 +84,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 ExecuteInNestedTransaction((session) =>
                 {
                     ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
-                    ASCMGroups group = session.FindObject<ASCMGroups>(CriteriaOperator.Parse("RowID=?", package.ParentGroupCode));
+                    // The package stays in its group: its cstblGroupPackages link (ASCMGroupPackages)
+                    // is left as it is.
 
                     ASDeploymentToolInformation toolInformation = package.DeploymentToolInformationId;
                     if (toolInformation == null)
@@ -109,19 +110,18 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     toolInformation.Save();
 
                     package.DeploymentToolInformationId = toolInformation;
-                    package.ParentGroupCode = group;
 
                     package.HasAdvTSTransform = (ConversionOptionType)conversionData.ConversionType == ConversionOptionType.AdvertisementScriptWithTransform ? true : false;
-                    package.PkgType = ((PackageType)conversionData.ConvertedTo).GetDescription();
-                    package.Flags = (int)conversionData.ConvertedTo;
+                    package.PkgType = new XPCollection<ASCMSupportedPackageTypes>(session).FirstOrDefault(t => t.ToPackageType() == (PackageType)conversionData.ConvertedTo) ?? package.PkgType;
+                    package.Flags = (PackageType)conversionData.ConvertedTo;
 
                     session.Save(package);
 
                     newPackageName = package.ProductName;
-                    // A non-null displayed-name override takes precedence over the product name.
-                    if (package.DisplayedProductNameOverride != null)
+                    // A non-null displayed name takes precedence over the product name.
+                    if (package.DisplayedProductName != null)
                     {
-                        newPackageName = package.DisplayedProductNameOverride;
+                        newPackageName = package.DisplayedProductName;
                     }
                     return true;
                 });
@@ -603,7 +603,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         ASAutoImportRequest autoImportRequestObj = new ASAutoImportRequest(session);
                         autoImportRequestObj.SubscribedDirectoryId = subscribedDirectoryObj;
                         autoImportRequestObj.FileName = fileName;
-                        autoImportRequestObj.ImportStatus = AutoImportStatus.NotInitialized.GetEnumDescription();
+                        autoImportRequestObj.ImportStatus = GeneralUtilities.GetEnumDescription(AutoImportStatus.Created);
                         autoImportRequestObj.AFInstanceID = afInstanceID;
                         autoImportRequestObj.DateModified = DateTime.Now;
                         // Changes are flushed so the new request row is written as part of this
@@ -653,7 +653,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     // either not yet started or is being processed by a different instance. This
                     // lets one instance take over another's unfinished request.
                     CriteriaOperator criteria = CriteriaOperator.Parse("PkgRowId_=? AND SubscribedDirectoryId=? AND (ImportStatus=? OR (ImportStatus=? AND AFInstanceID!=?)) ",
-                        0, subscribedDirectoryId, AutoImportStatus.NotInitialized.GetEnumDescription(), AutoImportStatus.Processing.GetEnumDescription(), afInstanceID);
+                        0, subscribedDirectoryId, GeneralUtilities.GetEnumDescription(AutoImportStatus.Created), GeneralUtilities.GetEnumDescription(AutoImportStatus.Processing), afInstanceID);
 
                     autoImportRequest = session.FindObject<ASAutoImportRequest>(criteria);
 
@@ -669,7 +669,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                             // null returned below.
                             if ((groupPackage != null) && (groupPackage.RowID == autoImportRequest.SubscribedDirectoryId.GroupRowID_))
                             {
-                                autoImportRequest.ImportStatus = AutoImportStatus.SkipImported.GetEnumDescription();
+                                autoImportRequest.ImportStatus = GeneralUtilities.GetEnumDescription(AutoImportStatus.SkipImported);
                                 autoImportRequest.PkgRowId_ = existingPackage.RowID;
                                 autoImportRequest.DateModified = DateTime.Now;
                                 doesPackageExists = true;
@@ -678,9 +678,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
                         }
 
-                        // Marking the request Initialized claims it, so the next call does not
+                        // Marking the request Processing claims it, so the next call does not
                         // return it again.
-                        autoImportRequest.ImportStatus = AutoImportStatus.Initialized.GetEnumDescription();
+                        autoImportRequest.ImportStatus = GeneralUtilities.GetEnumDescription(AutoImportStatus.Processing);
                         autoImportRequest.DateModified = DateTime.Now;
                     }
                     return true;

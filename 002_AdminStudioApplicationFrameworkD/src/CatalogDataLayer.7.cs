@@ -8,8 +8,6 @@ using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ESB.Integration;
 using AdminStudio.Logger;
 using AdminStudio.SCCM.Model;
-using AdminStudio.SCCM.Model.PsuedoTables;
-using AdminStudio.SharedObjects;
 using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
@@ -37,7 +35,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         public bool UpdateAutoImportRequest(string fileName, string afInstanceID, AutoImportStatus status, int subscribedDirectoryId)
         {
             // The lock serializes status updates so two watcher callbacks cannot both find and
-            // update the same NotImported request.
+            // update the same Processing request.
             lock (objLock)
             {
 
@@ -46,9 +44,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 return ExecuteInTransaction(delegate (UnitOfWork session)
                 {
                     // Matches only requests not yet linked to a package (PkgRowId_ = 0) and still
-                    // in the NotImported state, so a request that was already completed or
+                    // in the Processing state, so a request that was already completed or
                     // terminated is never updated again.
-                    CriteriaOperator criteria = CriteriaOperator.Parse("PkgRowId_=? AND FileName =? AND ImportStatus=? AND AFInstanceID=? AND SubscribedDirectoryId=?", 0, fileName, AdminStudio.Utilities.Provider.GeneralUtilities.GetEnumDescription(AutoImportStatus.NotImported), afInstanceID, subscribedDirectoryId);
+                    CriteriaOperator criteria = CriteriaOperator.Parse("PkgRowId_=? AND FileName =? AND ImportStatus=? AND AFInstanceID=? AND SubscribedDirectoryId=?", 0, fileName, AdminStudio.Utilities.Provider.GeneralUtilities.GetEnumDescription(AutoImportStatus.Processing), afInstanceID, subscribedDirectoryId);
                     autoImportRequest = session.FindObject<ASAutoImportRequest>(criteria);
 
                     ASCMPackage package = session.FindObject<ASCMPackage>(new BinaryOperator("FileName", fileName));
@@ -505,7 +503,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 						{
 							new ASPluginUpgradeRequest(session)
 							{
-								PluginId = pluginId,
+								PluginRowId = session.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("PluginID", pluginId)),
 								PluginVersion = pluginVersion,
 								DateUpgraded = DateTime.UtcNow
 							};
@@ -557,7 +555,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					pluginUpgradeRequest.UpgradeStatus = GeneralUtilities.GetEnumDescription(status);
 
 					// Set the description for import failure.
-					if (status == AutoImportStatus.Fail)
+					if (status == AutoImportStatus.Fatal)
 					{
 						pluginUpgradeRequest.UpgradeStatusDescription = "Package migration has completely failed. " +
 							"Check the Activity Log for details.";
@@ -764,8 +762,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 				if (collection != null)
 				{
-					AdminStudio.Utilities.Provider.MigrationHelper.LoadCMPackageData(tableList,
-							packageId, importData);
+					ImportDataFromTables(packageId, tableList, importData);
 				}
 
 				return true;

@@ -6,24 +6,17 @@ using System.Linq;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.ChangeByDesign.DataLayer.Properties;
-using AdminStudio.DeploymentTypeServices;
-using AdminStudio.DeploymentTypeServices.ASCM;
-using AdminStudio.DeploymentTypeServices.ASCM.PropertyNames;
-using AdminStudio.DeploymentTypeServices.ASCM.PropertyValues;
 using AdminStudio.SCCM.Model;
 using AdminStudio.SCCM.Service;
 using AdminStudio.Logger;
-using AdminStudio.ESB.Integration.Util;
-using AdminStudio.ESB.Integration.Util.Constants;
-using AdminStudio.TaskEngine.Plugins;
-using AdminStudio.TaskEngine.Utilities;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider.Reg;
-using AdminStudio.TaskEngine.DataAccessLayer;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using DevExpress.Xpo.DB.Exceptions;
+using Microsoft.ConfigurationManagement.ApplicationManagement;
+using RequestStatus = AdminStudio.ApplicationFramework.SharedObjects.RequestStatus;
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {
@@ -60,9 +53,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             {
                 foreach (ASCMSupercedence superWhat in supercedences)
                 {
-                    // Supersedences that came from Xml keep their owning Package and only move to
+                    // Supersedences that came from SCCM keep their owning Package and only move to
                     // the target's deployment type.
-                    if (superWhat.Source != PackageSource.Xml)
+                    if (superWhat.Source != PackageSource.SCCM)
                     {
                         superWhat.Package = target;
                     }
@@ -88,8 +81,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             {
                 foreach (ASCMDependency oWhat in dependencies)
                 {
-                    // As with supersedences, dependencies from Xml keep their owning Package.
-                    if (oWhat.Source != PackageSource.Xml)
+                    // As with supersedences, dependencies from SCCM keep their owning Package.
+                    if (oWhat.Source != PackageSource.SCCM)
                     {
                         oWhat.Package = target;
                     }
@@ -136,14 +129,14 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     // from. MSI properties are read with the MSI class name, script properties
                     // with the script class name. In both cases they are written into the target's
                     // script-installer properties.
-                    if (source.Flags == PackageType.Msi)
+                    if (source.Flags == PackageType.eptMSI)
                     {
                         appPropertySource =
                                 new XPCollection<ASCMPropertyValue>(source.Session,
                                 new BinaryOperator(msiInstallerMSIClass, source.ASCMDeploymentTypes[0].Installer.Oid) &
                                 new BinaryOperator(propertyNameClass, "ASCMMsiInstaller"));
                     }
-                    else if (source.Flags == PackageType.Script)
+                    else if (source.Flags == PackageType.eptEXE)
                     {
                         appPropertySource =
                                 new XPCollection<ASCMPropertyValue>(source.Session,
@@ -174,14 +167,14 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         new BinaryOperator(scriptInstallerClass, target.ASCMDeploymentTypes[0].Installer.Oid) &
                         new BinaryOperator(propertyNameClass, userExperienceClass)))
                 {
-                    if (source.Flags == PackageType.Msi)
+                    if (source.Flags == PackageType.eptMSI)
                     {
                         uesropertySource =
                                 new XPCollection<ASCMPropertyValue>(source.Session,
                                 new BinaryOperator(msiInstallerMSIClass, source.ASCMDeploymentTypes[0].Installer.Oid) &
                                 new BinaryOperator(propertyNameClass, "ASCMMsiUserExperience"));
                     }
-                    else if (source.Flags == PackageType.Script)
+                    else if (source.Flags == PackageType.eptEXE)
                     {
                         uesropertySource =
                                 new XPCollection<ASCMPropertyValue>(source.Session,
@@ -413,7 +406,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 return false;
             }
             var webPackageType = GetPackageTypeByID(parentPackageID);
-            if (webPackageType == PackageType.Wrapper)
+            if (webPackageType == PackageType.eptEXE)
             {
                 return true;
             }
@@ -425,34 +418,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
         public bool CreateOrUpdateRequestStatus(bool isCreate, string message, IEnumerable<int> packageIds, RequestType requestType, RequestStatus requestStatus)
         {
-            return ExecuteInTransaction(uow =>
-            {
-                // Creating adds one new AFRequest per package ID, stamped with the current Windows
-                // user and the local time. Updating only changes the status of existing
-                // AFRequestStatus rows whose package is in the list. An empty list does nothing in
-                // either case.
-                if (isCreate)
-                {
-                    foreach (var packageId in packageIds)
-                    {
-                        var request = new AFRequest((Session)uow);
-                        request.PackageID = packageId;
-                        request.RequestType = requestType;
-                        request.RequestStatus = requestStatus;
-                        request.SubmittedUserName = Environment.UserName;
-                        request.SubmittedDate = DateTime.Now;
-                    }
-                }
-                else
-                {
-
-                    foreach (var afReqStatus in uow.Query<AFRequestStatus>().Where(rqs => packageIds.Contains(rqs.RequestPackageID)))
-                    {
-                        afReqStatus.RequestStatus = requestStatus;
-                    }
-                }
-                return true;
-            });
+            // Request status rows are the ASRequestStatus rows that UpdateRequestStatus creates and
+            // updates.
+            return UpdateRequestStatus(packageIds, isCreate, requestType, requestStatus);
         }
 
         public IEnumerable<int> GetPackageIdsByGroupId(int groupId)
@@ -520,7 +488,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 importData = new ImportData();
 
                 ASCMPackage sccmPackage = GetASCMPackageById(packageId, session); // Load Package Based on the Given Package ID
-                importData.Guid = sccmPackage.PackageGuid.ToString();
+                importData.Guid = sccmPackage.PackageCode;
 
                 // Table names other than Detections, Requirements and MSI Properties are ignored.
                 foreach (string additionalTable in additionalTables) // Load Additional Data for given Tables for only First Installer
@@ -529,48 +497,44 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     {
                         case PluginConstants.SpecTab.Detections:
 
-                            // Deleted groups and deleted rules are skipped.
-                            foreach (ASCMDetectionMethodGroup detectionRulesGroup in sccmPackage.ASCMDetectionMethodGroups.Where(d => d.IsDeleted == false))
+                            // Deleted groups and deleted rules are skipped. A group is the detection
+                            // rule list of one of the package's deployment types.
+                            foreach (ASCMDeploymentType detectionRulesGroup in sccmPackage.ASCMDeploymentTypes.Where(d => d.IsDeleted == false && d.DetectionMethods != null))
                             {
                                 Detection detection = new Detection();
                                 // Each group becomes one Detection, and its rules become
                                 // DetectionComponents attached to it.
                                 detection.AddTo(importData, "DetectionMethod_Group");
 
-                                foreach (ASCMDetectionMethod csDetectionRule in detectionRulesGroup.ASCMDetectionMethods.Where(d => d.IsDeleted == false))
+                                foreach (ASCMDetectionMethod csDetectionRule in detectionRulesGroup.DetectionMethods.Where(d => d.IsDeleted == false))
                                 {
                                     DetectionComponent detRule = new DetectionComponent();
                                     detRule.AddTo(importData, "DetectionMethod");
 
-                                    detRule.InPackageDetectionType = GetDetectionType(csDetectionRule.GetType());
+                                    detRule.InPackageDetectionType = GetDetectionType(csDetectionRule);
                                     // Detection types outside these five are still added to
                                     // importData but get no DetectionTypeID and are not applied to
                                     // the group.
                                     switch (detRule.InPackageDetectionType)
                                     {
                                         case InPackageDetectionType.File:
-                                            ASCMDetectFile fileDetectionMethod = (ASCMDetectFile)csDetectionRule;
-                                            detRule.DetectionTypeID = fileDetectionMethod.Oid;
+                                            detRule.DetectionTypeID = csDetectionRule.Oid;
                                             detRule.ApplyTo(detection);
                                             break;
                                         case InPackageDetectionType.Folder:
-                                            ASCMDetectFolder folderDetectionMethod = (ASCMDetectFolder)csDetectionRule;
-                                            detRule.DetectionTypeID = folderDetectionMethod.Oid;
+                                            detRule.DetectionTypeID = csDetectionRule.Oid;
                                             detRule.ApplyTo(detection);
                                             break;
                                         case InPackageDetectionType.MsiProductCode:
-                                            ASCMDetectMSI productCodeDetectionMethod = (ASCMDetectMSI)csDetectionRule;
-                                            detRule.DetectionTypeID = productCodeDetectionMethod.Oid;
+                                            detRule.DetectionTypeID = csDetectionRule.Oid;
                                             detRule.ApplyTo(detection);
                                             break;
                                         case InPackageDetectionType.MsiComponentCode:
-                                            ASCMDetectMSIComponent componentDetectionMethod = (ASCMDetectMSIComponent)csDetectionRule;
-                                            detRule.DetectionTypeID = componentDetectionMethod.Oid;
+                                            detRule.DetectionTypeID = csDetectionRule.Oid;
                                             detRule.ApplyTo(detection);
                                             break;
                                         case InPackageDetectionType.Registry:
-                                            ASCMDetectRegistry registryDetectionMethod = (ASCMDetectRegistry)csDetectionRule;
-                                            detRule.DetectionTypeID = registryDetectionMethod.Oid;
+                                            detRule.DetectionTypeID = csDetectionRule.Oid;
                                             detRule.ApplyTo(detection);
                                             break;
                                     }
@@ -583,9 +547,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                             foreach (ASCMRequirement requirement in sccmPackage.ASCMRequirements.Where(r => r.IsDeleted == false))
                             {
                                 Requirement importRequirement = new Requirement();
-                                importRequirement.Source = requirement.Source;
-                                importRequirement.Name = requirement.Name;
-                                importRequirement.Description = requirement.Description;
+                                importRequirement.Source = requirement.Category;
+                                importRequirement.Name = requirement.DisplayName;
+                                importRequirement.Description = requirement.Clause;
                                 importRequirement.AddTo(importData, CatalogConst.REQUIREMENT);
                             }
 
@@ -599,8 +563,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                             //Get properties for the MSI installer of the first Deployment type
                             XPCollection<ASCMPropertyValue> msiPropertiesCS =
                                 new XPCollection<ASCMPropertyValue>(session,
-                                        new BinaryOperator(CatalogConst.MSIINSTALLER, session.Query<ASCMMsiInstaller>().Where(
-                                        s => s.DeploymentType.Package.RowID == sccmPackage.RowID && s.IsDeleted == false).ToList().OrderBy(p => p.DeploymentType.Priority).FirstOrDefault().Oid));
+                                        new BinaryOperator(CatalogConst.MSIINSTALLER, sccmPackage.ASCMDeploymentTypes.Where(
+                                        d => d.Installer is ASCMMsiInstaller && d.Installer.IsDeleted == false).OrderBy(d => d.Priority).FirstOrDefault().Installer.Oid));
 
                             foreach (ASCMPropertyValue cspropertyValue in msiPropertiesCS)
                             {
@@ -640,7 +604,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 // user.
                 foreach (Target dt in deploymentTargets)
                 {
-                    if (dt.SMSID.IsNullOrWhiteSpace())
+                    if (string.IsNullOrWhiteSpace(dt.SMSID))
                     {
                         importData.NumberOfMachines++;
                     }

@@ -2,33 +2,22 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
-using AdminStudio.Logging;
 using DevExpress.Data.Filtering;
 using DevExpress.Data.Linq;
 using DevExpress.Xpo;
 using log4net;
-using AdminStudio.ApplicationFramework.PluginInfo;
+using PluginInfo;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.PluginHelpers;
-using AdminStudio.Utilities.PluginHelpers.PSWrapperHelper;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
-using AdminStudio.ApplicationFramework.Shared;
-using FileLogger = AdminStudio.ApplicationFramework.Shared.SharedData.FileLogger;
-using AdminStudio.ApplicationFramework.Shared.CommandLine;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.DeploymentTypeHelpers;
-using AdminStudio.SharedObjects;
 using Microsoft.Win32;
-using AdminStudio.ApplicationFramework.DataAccessLayer.DA_Object;
-using AdminStudio.ApplicationFramework.DataAccessLayer.DA_Query;
-using AdminStudio.SCCM;
-using AdminStudio.SCCM.Licensing;
 using AdminStudio.SCCM.Model;
 using AdminStudio.SCCM.Model.Disconnected;
 using AdminStudio.SCCM.Service;
-using AdminStudio.Shared;
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {

@@ -13,18 +13,15 @@ using DevExpress.Xpo.DB.Exceptions;
 
 using log4net;
 
-using Interop.AdminStudioSharedLib;
 
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
 using AdminStudio.SCCM.Model.Disconnected;
-using AdminStudio.SCCM.Integrator.DataAccessLayer.SCCM;
 using AdminStudio.SCCM.Integrator;
 using AdminStudio.SCCM.Service;
 using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
-using softrep9;
 using static AdminStudio.Logger.Logging;
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
@@ -180,7 +177,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			return Execute<string>(uow =>
 			{
 				ASCMPackage sourcePackage = uow.GetObjectByKey<ASCMPackage>(sourcePackageId);
-				ASSCCMPackageInfo sccmPackageInfo = ASSCCMPackageInfo.GetSCCMPackageInformation(sourcePackageId);
+				ASSCCMPackageInfo sccmPackageInfo = sourcePackage.GetSCCMPackageInformation();
 
 				// The command line is looked up only when the package info lists the requested
 				// property (case-insensitive). A set override takes precedence over the first
@@ -226,10 +223,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		{
 			return Execute<string>(uow =>
 			{
-				// First() throws if no package has this id. Packages that are not executable wraps
+				// First() throws if no package has this id. Packages that are not executables
 				// always return empty.
 				ASCMPackage sourcePackage = uow.Query<ASCMPackage>().First(pkg => pkg.RowID == sourcePackageId);
-				if (sourcePackage.ProductType != ProductTypes.ExecutableWrapping)
+				if (sourcePackage.Flags != PackageType.eptEXE)
 				{ return string.Empty; }
 				ASSCCMPackageInfo sccmPackageInfo = sourcePackage.GetSCCMPackageInformation();
 				ASSCCMSubSoftwareProgram sccmSubSoftwareProgram = sccmPackageInfo.Programs.FirstOrDefault();

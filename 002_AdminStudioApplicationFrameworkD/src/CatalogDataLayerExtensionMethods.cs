@@ -1,6 +1,4 @@
 using AdminStudio.SCCM.Model.Disconnected;
-using AdminStudio.SCCM.Model.Disconnected.Schema;
-using AdminStudio.SCCM.Model.AdminStudioCodeModel;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using AdminStudio.DeploymentTypeHelpers;

@@ -64,7 +64,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
             CatalogConstructionResults results = base.Execute();
 
-            Logger.Logging.logger.Debug(results == CatalogConstructionResults.Success ? "The catalog upgrade request completed successfully" : results.GetEnumDescription());
+            Logger.Logging.logger.Debug(results == CatalogConstructionResults.Success ? "The catalog upgrade request completed successfully" : GeneralUtilities.GetEnumDescription(results));
 
             return results;
         }

@@ -341,7 +341,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				{
 					PackageRowId = package.RowID,
 					FilePath = packagePath,
-					FullDirectoryCopy = (package.Flags == PackageType.WindowsAppV)
+					FullDirectoryCopy = (package.Flags == PackageType.eptEXE)
 				};
 
 				package.OriginalPackageLocation = BuildOriginalPackageLocationForRepository(clientWorkstation, package);
@@ -381,33 +381,33 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		private static ManagedRepositoryType PackageTypeToRepositoryType(PackageType packageType)
         {
             // Most virtual formats share the WindowsAppV repository type, while
-            // PackageType.WindowsAppV itself maps to File. The explicit File cases and the default
+            // executable packages (PackageType.eptEXE) map to File. The explicit File cases and the default
             // case give the same result.
             switch(packageType)
             {
-                case PackageType.Msi:
+                case PackageType.eptMSI:
                     return ManagedRepositoryType.Msi;
-                case PackageType.SwdPackageFile:
+                case PackageType.eptSWD:
                     return ManagedRepositoryType.Swd;
-                case PackageType.Cab:
+                case PackageType.eptCAB:
                     return ManagedRepositoryType.Cab;
-                case PackageType.AppV:
-                case PackageType.ThinApp:
-                case PackageType.CitrixProfile:
-                case PackageType.MsiVirtual:
+                case PackageType.eptAppV:
+                case PackageType.eptThinApp:
+                case PackageType.eptCitrix:
+                case PackageType.eptMsiVirtual:
                     return ManagedRepositoryType.WindowsAppV;
-                case PackageType.Msp:
-                case PackageType.WindowsAppV:
-                case PackageType.MsixPackage:
-                case PackageType.AppxPackage:
-                case PackageType.AppxBundlePackage:
-                case PackageType.IpaPackage:
-                case PackageType.ApkPackage:
-                case PackageType.XapPackage:
-                case PackageType.IpaDeepLink:
-                case PackageType.ApkDeepLink:
-                case PackageType.AppxDeepLink:
-                case PackageType.XapDeepLink:
+                case PackageType.eptMSP:
+                case PackageType.eptEXE:
+                case PackageType.eptMSIX:
+                case PackageType.eptAppx:
+                case PackageType.eptAppxC:
+                case PackageType.eptIOS:
+                case PackageType.eptAPK:
+                case PackageType.eptXAP:
+                case PackageType.eptIOSDL:
+                case PackageType.eptAPKDL:
+                case PackageType.eptAPPXDL:
+                case PackageType.eptXAPDL:
                     return ManagedRepositoryType.File;
                 default:
                     return ManagedRepositoryType.File;
@@ -448,7 +448,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			// repository records refer to it.
 			uow.FlushChanges();
 
-			if (package.Flags != PackageType.WebApp)
+			if (package.Flags != PackageType.eptWebApp)
 			{
 				// Child packages of a suite get no application or group link of their own. They
 				// are reached through the ASCMSuitePackages rows instead.
@@ -729,7 +729,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 			return new ASCMDependency(uow)
 			{
-				Source = PackageSource.Platform,
+				Source = PackageSource.Auto,
 				DependencyGroup = dependencyGroup,
 				Package = currentDT.Package,
 				DependencyPackage = currentDT.Package,
@@ -766,7 +766,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					//
 					// MSI / MST / MSP
 					//
-					case PackageType.Msi:
+					case PackageType.eptMSI:
 						ASCMMsiInstaller msiInstaller = new ASCMMsiInstaller(uow);
 
 						deploymentType.Installer = msiInstaller;
@@ -786,39 +786,39 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 						return msiInstaller;
 
 					// Script Installer
-					case PackageType.DeviceManagement:
-					case PackageType.WindowsAppV:
-						// Device-management and Windows App-V packages both use the script
+					case PackageType.eptPS1:
+					case PackageType.eptEXE:
+						// PowerShell and executable packages both use the script
 						// installer.
 						var scriptInstaller = AddDetectionMethodsToScriptInstaller(uow, application, package, deploymentType, createDetectionMethods, defaultValues);								
 						return scriptInstaller;
 
-					case PackageType.MsixPackage:
+					case PackageType.eptMSIX:
 						var msixInstaller = new ASCMMsixInstaller(uow);
 						deploymentType.Installer = msixInstaller;
 						msixInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
 						return msixInstaller;
 
-					case PackageType.AppxPackage:
-					case PackageType.AppxBundlePackage:
+					case PackageType.eptAppx:
+					case PackageType.eptAppxC:
 						var appxInstaller = new ASCMAppxInstaller(uow);
 						deploymentType.Installer = appxInstaller;
 						appxInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
 						return appxInstaller;
 
-					case PackageType.IpaPackage:
+					case PackageType.eptIOS:
 						var ipaInstaller = new ASCMIpaInstaller(uow);
 						deploymentType.Installer = ipaInstaller;
 						ipaInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
 						return ipaInstaller;
 
-					case PackageType.ApkPackage:
+					case PackageType.eptAPK:
 						var apkInstaller = new ASCMApkInstaller(uow);
 						deploymentType.Installer = apkInstaller;
 						apkInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
 						return apkInstaller;
 
-					case PackageType.AppV:
+					case PackageType.eptAppV:
 						// The App-V variant comes from a separate table. Without that row, no
 						// installer is built.
 						var appVPackage = uow.FindObject<csVpAppVPackage>(new BinaryOperator("PkgRowID_", package.RowID));
@@ -829,14 +829,14 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 						switch (appVPackage.PackageType)
 						{
-							case AppVPackageType.AppV45:
-							case AppVPackageType.AppV46:
+							case AppVPackageType.eptAppV4xDesktop:
+							case AppVPackageType.eptAppV4xServer:
 								// App-V 4.5 and 4.6 installers are created without installer
 								// properties. Only App-V 5 receives extra package details.
 								var appvInstaller = new ASCMAppvInstaller(uow);
 								deploymentType.Installer = appvInstaller;
 								return appvInstaller;
-							case AppVPackageType.AppV5:
+							case AppVPackageType.eptAppV5xDesktop:
 								var appV5Installer = new ASCMAppV5XInstaller(uow);
 								deploymentType.Installer = appV5Installer;
 								appV5Installer.AddAppVDetails(package, appVPackage);
@@ -846,25 +846,25 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 						}
 
 					// Deep Linking Types
-					case PackageType.ApkDeepLink:
+					case PackageType.eptAPKDL:
 						var apkDeepLinkInstaller = new ASCMApkDeepLinkInstaller(uow);
 						deploymentType.Installer = apkDeepLinkInstaller;
 						apkDeepLinkInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
 						return apkDeepLinkInstaller;
 
-					case PackageType.IpaDeepLink:
+					case PackageType.eptIOSDL:
 						var ipaDeepLinkInstaller = new ASCMIpaDeepLinkInstaller(uow);
 						deploymentType.Installer = ipaDeepLinkInstaller;
 						ipaDeepLinkInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
 						return ipaDeepLinkInstaller;
 
-					case PackageType.AppxDeepLink:
+					case PackageType.eptAPPXDL:
 						var appxDeepLinkInstaller = new ASCMAppxDeepLinkInstaller(uow);
 						deploymentType.Installer = appxDeepLinkInstaller;
 						appxDeepLinkInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
 						return appxDeepLinkInstaller;
 
-					case PackageType.XapDeepLink:
+					case PackageType.eptXAPDL:
 						var xapDeepLinkInstaller = new ASCMXapDeepLinkInstaller(uow);
 						deploymentType.Installer = xapDeepLinkInstaller;
 						xapDeepLinkInstaller.CreateInstallerProperties(application, deploymentType, defaultValues);
@@ -1160,7 +1160,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 {
                     // Each statement runs on its own. When ErrorOnSqlInsert is off, a failed
                     // statement is reported and skipped while the remaining statements still run.
-                    session.ExecuteNonQuery(query);
+                    session.ExecuteNonQuery(query.Sql, query.ParameterNames, query.ParameterValues);
                 }
 				catch (SqlExecutionErrorException x)
 				{
@@ -1444,16 +1444,16 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 							new BinaryOperator(scriptInstallerPropContent, target.ASCMDeploymentTypes[0].Installer.Oid)
 							& new BinaryOperator(scriptInstallerOID, scriptInstallerClass)))
 				{
-					// Program properties come from the MSI installer or the App-V script
+					// Program properties come from the MSI installer or the executable's script
 					// installer. Any other source type leaves programsSource null, so the loop
 					// throws and the rest of the copy stops.
-					if (source.Flags == PackageType.Msi)
+					if (source.Flags == PackageType.eptMSI)
 					{
 						programsSource = new XPCollection<ASCMPropertyValue>(source.Session,
 									new BinaryOperator(msiInstallerClass, source.ASCMDeploymentTypes[0].Installer.Oid)
 									& new BinaryOperator(scriptInstallerOID, "ASCMMsiInstaller"));
 					}
-					else if (source.Flags == PackageType.WindowsAppV)
+					else if (source.Flags == PackageType.eptEXE)
 					{
 						programsSource = new XPCollection<ASCMPropertyValue>(source.Session,
 									new BinaryOperator(scriptInstallerPropContent, source.ASCMDeploymentTypes[0].Installer.Oid)
@@ -1478,13 +1478,13 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 							new BinaryOperator(scriptInstallerPropContent, target.ASCMDeploymentTypes[0].Installer.Oid)
 							& new BinaryOperator(scriptInstallerOID, userExperienceClass)))
 				{
-					if (source.Flags == PackageType.Msi)
+					if (source.Flags == PackageType.eptMSI)
 					{
 						userexperienceSource = new XPCollection<ASCMPropertyValue>(source.Session,
 									new BinaryOperator(msiInstallerClass, source.ASCMDeploymentTypes[0].Installer.Oid)
 									& new BinaryOperator(scriptInstallerOID, "ASCMMsiUserExperience"));
 					}
-					else if (source.Flags == PackageType.WindowsAppV)
+					else if (source.Flags == PackageType.eptEXE)
 					{
 						userexperienceSource = new XPCollection<ASCMPropertyValue>(source.Session,
 									new BinaryOperator(scriptInstallerPropContent, source.ASCMDeploymentTypes[0].Installer.Oid)

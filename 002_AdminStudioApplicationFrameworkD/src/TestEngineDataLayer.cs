@@ -41,7 +41,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			return Execute(delegate(UnitOfWork session)
 			{
 				return (from tests in new XPQuery<ASTest>(session)
-						where (TestType)tests.TestType == TestType.Ice &&
+						where (TestType)tests.TestType == TestType.ttICE &&
 						tests.TestStatus == 1
 						select tests.TestName).ToList();
 			});
@@ -275,7 +275,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			{
 				// The run stats total errors and warnings by querying the rows saved above, so
 				// this must run after the commit.
-				retVal = AddTestRunStats(packageId, testResults, StatType.Tests);
+				retVal = AddTestRunStats(packageId, testResults, StatType.TestRun);
 
 				Execute(delegate(UnitOfWork session)
 				{
@@ -289,9 +289,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 		public bool SaveFixResults(int packageId, int parentPackageId, TestCenterResults testCenterResults, StatType statType)
 		{
-			// A Fixes run keeps the fix results already stored for the package, while other stat
+			// An adhoc (selective) fix run keeps the fix results already stored for the package, while other stat
 			// types replace them.
-			if (statType != StatType.Fixes)
+			if (statType != StatType.AdhocFixRun)
 			{
 				DeleteFixResultsForPacakge(packageId);
 			}
@@ -592,7 +592,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			else
 			{
 				// Only results marked IsFixable are counted in the error and warning totals.
-				return Execute(uow => uow.Query<ASTestResult>().Count(results => results.PkgRowID_.RowID == PackageRowId && results.ResultTestType == TestType && results.ResultSeverity == Severity && results.IsFixable));
+				return Execute(uow => uow.Query<ASTestResult>().Count(results => results.PkgRowID_.RowID == PackageRowId && results.ResultTestType == TestType && results.ResultSeverity == Severity && results.IsFixable != 0));
 			}
 
 		}
@@ -781,11 +781,11 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 		public LastFixState GetLastFixState(int packageId, out string lastFixTransform)
 		{
-			LastFixState retVal = LastFixState.None;
+			LastFixState retVal = LastFixState.lfsNone;
 			lastFixTransform = Execute(delegate(UnitOfWork session)
 			{
 				// Finds the history row with the latest FixRunDateUTC among the package's rows
-				// where FullRun >= 0. FullRun 1 is reported as FixFull and 0 as FixPartial.
+				// where FullRun >= 0. FullRun 1 is reported as lfsFull and 0 as lfsAdhoc.
 				var criteria = CriteriaOperator.Parse("PkgRowID_=? AND FixRunDateUTC = [<ASFixesHistory>][PkgRowID_=? And FullRun>=0].Max(FixRunDateUTC)",
 													packageId, packageId);
 
@@ -795,11 +795,11 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				{
 					if (result.FullRun > 0)
 					{
-						retVal = LastFixState.FixFull;
+						retVal = LastFixState.lfsFull;
 					}
 					else if (result.FullRun == 0)
 					{
-						retVal = LastFixState.FixPartial;
+						retVal = LastFixState.lfsAdhoc;
 					}
 
 					return result.TransformName;
@@ -825,11 +825,11 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 				// For any other state FullRun keeps its default, which may leave the row out of
 				// GetLastFixState's FullRun >= 0 filter.
-				if (fixState == LastFixState.FixFull)
+				if (fixState == LastFixState.lfsFull)
 				{
 					fixesHistory.FullRun = 1;
 				}
-				else if (fixState == LastFixState.FixPartial)
+				else if (fixState == LastFixState.lfsAdhoc)
 				{
 					fixesHistory.FullRun = 0;
 				}
@@ -1076,7 +1076,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 			// Always runs when optimization is off. Otherwise it runs only if either the conflict
 			// or the best practice tests need running.
-			if (!options.OptimizeTestRuns || (package.NeedsTesting(TestType.ConflictTest) || package.NeedsTesting(TestType.BestPractice)))
+			if (!options.OptimizeTestRuns || (package.NeedsTesting(TestType.ttACE_CONFLICTS) || package.NeedsTesting(TestType.ttACE)))
 			{
 				return true;
 			}
@@ -1248,15 +1248,15 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					{
 						using (var xpCollection = new XPCollection<ASTest>(uow,
 							new BinaryOperator("TestStatus", 1) &
-							(new BinaryOperator("TestType", TestType.ConflictTest) | 
-								new BinaryOperator("TestType", TestType.BestPractice) |
-							    new BinaryOperator("TestType", TestType.Upgrade) |
-								new BinaryOperator("TestType", TestType.AdvancedUpgrade) |
-								new BinaryOperator("TestType", TestType.Fusion) |
-								new BinaryOperator("TestType", TestType.SuiteConflict) |
-								new BinaryOperator("TestType", TestType.ApplicationDepDriverSignature) |
-								new BinaryOperator("TestType", TestType.PackageDepDriverSignature) |
-								new BinaryOperator("TestType", TestType.MobileAndroid)
+							(new BinaryOperator("TestType", TestType.ttACE_CONFLICTS) | 
+								new BinaryOperator("TestType", TestType.ttACE) |
+							    new BinaryOperator("TestType", TestType.ttUpgrade) |
+								new BinaryOperator("TestType", TestType.ttAdvancedUpgrade) |
+								new BinaryOperator("TestType", TestType.ttFusion) |
+								new BinaryOperator("TestType", TestType.ttSuiteConflict) |
+								new BinaryOperator("TestType", TestType.ttApplicationDepDriverSignature) |
+								new BinaryOperator("TestType", TestType.ttPackageDepDriverSignature) |
+								new BinaryOperator("TestType", TestType.ttMobileAndroid)
 								)))
 						{
 							return DynamicConverter.Reconstitute<List<ASTestDisconnected>>(DynamicConverter.Convert(xpCollection.ToList(), false));
@@ -1309,7 +1309,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			List<string> issues = new List<string>();
 			if (sprocName.Length > 0)
 			{
-				TestMessageTypeEnum severity = TestMessageTypeEnum.MsgTypePass;
+				TestMessageTypeEnum severity = TestMessageTypeEnum.Info;
 				return Execute(delegate(UnitOfWork UOW)
 				{
 					foreach (SelectStatementResultRow row in UOW.ExecuteSproc(sprocName, new OperandValue(PackageId), new OperandValue(OsVersion)).ResultSet[0].Rows)
@@ -1317,8 +1317,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 						// The severity becomes Error the first time a row's first column equals 1
 						// and does not change back after that. Every row's second column is
 						// collected as an issue.
-						severity = (severity == TestMessageTypeEnum.MsgTypePass && !string.IsNullOrEmpty(row.Values[0].ToString()) && Convert.ToInt32(row.Values[0]) == 1) ?
-									TestMessageTypeEnum.MsgTypeError : severity;
+						severity = (severity == TestMessageTypeEnum.Info && !string.IsNullOrEmpty(row.Values[0].ToString()) && Convert.ToInt32(row.Values[0]) == 1) ?
+									TestMessageTypeEnum.Error : severity;
 						issues.Add(row.Values[1].ToString());
 					}
 
@@ -1398,7 +1398,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 		public bool IsWrappedPackage(int parentPackageID)
 		{
-			PackageType packageType = PackageType.Unknown;
+			PackageType packageType = PackageType.eptUnknown;
 
 			Execute(delegate(UnitOfWork session)
 			{
@@ -1416,7 +1416,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				return true;
 			});
 
-			if (packageType != PackageType.WRAPPED)
+			if (packageType != PackageType.eptEXE)
 			{
 				return false;
 			}

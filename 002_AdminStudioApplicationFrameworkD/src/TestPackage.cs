@@ -38,47 +38,47 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         Dictionary<int, TestType> _testTypesByRuleId = new Dictionary<int, TestType>();
         static Dictionary<TestCenter.eRuleSet, TestType> _ruleSetTestTypeMapping = new Dictionary<TestCenter.eRuleSet, TestType>()
         {
-            { TestCenter.eRuleSet.None, TestType.UnKnown },
-            { TestCenter.eRuleSet.Windows7, TestType.Windows7Upgrade },
-            { TestCenter.eRuleSet.Windows7SP1, TestType.Windows7SP1Upgrade },
-            { TestCenter.eRuleSet.Windows8, TestType.Windows8Upgrade },
-            { TestCenter.eRuleSet.Windows81, TestType.Windows81Upgrade },
-            { TestCenter.eRuleSet.Windows10, TestType.Windows10Upgrade },
-            { TestCenter.eRuleSet.WindowsVista, TestType.WindowsVistaUpgrade },
-            { TestCenter.eRuleSet.Server2008, TestType.Server2008Upgrade },
-            { TestCenter.eRuleSet.DesktopUpgradeAssessment, TestType.DesktopUpgradeAssessment },
-            { TestCenter.eRuleSet.PackageOSCompatibility, TestType.OperatingSystemCompatibility },
-            { TestCenter.eRuleSet.Server2008R2, TestType.Server2008R2Upgrade },
-            { TestCenter.eRuleSet.Server2012, TestType.Server2012Upgrade },
-            { TestCenter.eRuleSet.Server2016, TestType.Server2016Upgrade },
-            { TestCenter.eRuleSet.Win10Version1703x86, TestType.Windows10Version1703x86 },
-            { TestCenter.eRuleSet.Win10Version1703x64, TestType.Windows10Version1703x64 },
-            { TestCenter.eRuleSet.Win10Version1709x86, TestType.Windows10Version1709x86 },
-            { TestCenter.eRuleSet.Win10Version1709x64, TestType.Windows10Version1709x64 },
-            { TestCenter.eRuleSet.Win10Version1803x86, TestType.Windows10Version1803x86 },
-            { TestCenter.eRuleSet.Win10Version1803x64, TestType.Windows10Version1803x64 },
-            { TestCenter.eRuleSet.Win10Version1809x86, TestType.Windows10Version1809x86 },
-            { TestCenter.eRuleSet.Win10Version1809x64, TestType.Windows10Version1809x64 },
-            { TestCenter.eRuleSet.Win10Version1903x86, TestType.Windows10Version1903x86 },
-            { TestCenter.eRuleSet.Win10Version1903x64, TestType.Windows10Version1903x64 },
-            { TestCenter.eRuleSet.InternetExplorer8, TestType.InternetExplorer8Compatibility },
-            { TestCenter.eRuleSet.InternetExplorer9, TestType.InternetExplorer9Compatibility },
-            { TestCenter.eRuleSet.InternetExplorer10, TestType.InternetExplorer10Compatibility },
-            { TestCenter.eRuleSet.InternetExplorer11, TestType.InternetExplorer11Compatibility },
-            { TestCenter.eRuleSet.MicrosoftEdge, TestType.MicrosoftEdgeCompatibility },
-            { TestCenter.eRuleSet.Chrome, TestType.ChromeCompatibility },
-            { TestCenter.eRuleSet.Firefox, TestType.FirefoxCompatibility },
-            { TestCenter.eRuleSet.Safari, TestType.SafariCompatibility },
-            { TestCenter.eRuleSet.Opera, TestType.OperaCompatibility },
-            { TestCenter.eRuleSet.OpenRegistryGlobal, TestType.OpenRegistry },
-            { TestCenter.eRuleSet.OpenRegistryUser, TestType.OpenRegistryUser },
-            { TestCenter.eRuleSet.OpenFileExtensionsWUserShellApi, TestType.OEFE },
-            { TestCenter.eRuleSet.OpenOSReferences, TestType.OpenOSReferences },
-            { TestCenter.eRuleSet.ExternalTools, TestType.ExternalTools },
-            { TestCenter.eRuleSet.OpenDriverLoaderFolderBasedApi, TestType.OpenDriverLoaderFolderBased },
-            { TestCenter.eRuleSet.OpenDriverLoaderPublicApi, TestType.OpenDriverLoaderPublicApi },
-            { TestCenter.eRuleSet.Server2012Deployability, TestType.Server2012ADDeployability },
-            { TestCenter.eRuleSet.Win10Deployability, TestType.Windows10ADDeployability },
+            { TestCenter.eRuleSet.rsUnknown, TestType.ttUnknown },
+            { TestCenter.eRuleSet.rsWindows7_64BitCompatibility, TestType.ttW764 },
+            { TestCenter.eRuleSet.rsWindows7SP1, TestType.ttW7SP1 },
+            { TestCenter.eRuleSet.rsWindows8ConsumerPreview64Compatibility, TestType.ttW8 },
+            { TestCenter.eRuleSet.rsWindows8R1_64BitCompatibility, TestType.ttW864 },
+            { TestCenter.eRuleSet.rsWindows10, TestType.ttW10 },
+            { TestCenter.eRuleSet.rsWindowsVista, TestType.ttVista },
+            { TestCenter.eRuleSet.rsWindowsServer2008, TestType.ttW2K8 },
+            { TestCenter.eRuleSet.rsDesktopUpgradeAssessment, TestType.ttDesktopUpgradeAssessment },
+            { TestCenter.eRuleSet.rsPackageOSCompatibility, TestType.ttOSCompatibility },
+            { TestCenter.eRuleSet.rsWindowsServer2008R2Compatibility, TestType.ttWR2 },
+            { TestCenter.eRuleSet.rsWindowsServer2012R2, TestType.ttW2K12 },
+            { TestCenter.eRuleSet.rsWindowsServer2016, TestType.ttW2K16 },
+            { TestCenter.eRuleSet.rsWindows101703_32BitCompatibility, TestType.ttW170332 },
+            { TestCenter.eRuleSet.rsWindows101703_64BitCompatibility, TestType.ttW170364 },
+            { TestCenter.eRuleSet.rsWindows101709_32BitCompatibility, TestType.ttW170932 },
+            { TestCenter.eRuleSet.rsWindows101709_64BitCompatibility, TestType.ttW170964 },
+            { TestCenter.eRuleSet.rsWindows101803_32BitCompatibility, TestType.ttW180332 },
+            { TestCenter.eRuleSet.rsWindows101803_64BitCompatibility, TestType.ttW180364 },
+            { TestCenter.eRuleSet.rsWindows101809_32BitCompatibility, TestType.ttW180932 },
+            { TestCenter.eRuleSet.rsWindows101809_64BitCompatibility, TestType.ttW180964 },
+            { TestCenter.eRuleSet.rsWindows101903_32BitCompatibility, TestType.ttW190332 },
+            { TestCenter.eRuleSet.rsWindows101903_64BitCompatibility, TestType.ttW190364 },
+            { TestCenter.eRuleSet.rsWindowsInternetExplorer8Compatibility, TestType.ttIE8 },
+            { TestCenter.eRuleSet.rsWindowsInternetExplorer9Compatibility, TestType.ttIE9 },
+            { TestCenter.eRuleSet.rsWindowsInternetExplorer10ConsumerPreview, TestType.ttIE10 },
+            { TestCenter.eRuleSet.rsWindowsInternetExplorer11, TestType.ttIE11 },
+            { TestCenter.eRuleSet.rsWindowsEdge, TestType.ttEdge },
+            { TestCenter.eRuleSet.rsChrome, TestType.ttChrome },
+            { TestCenter.eRuleSet.rsFirefox, TestType.ttFirefox },
+            { TestCenter.eRuleSet.rsSafari, TestType.ttSafari },
+            { TestCenter.eRuleSet.rsOpera, TestType.ttOpera },
+            { TestCenter.eRuleSet.rsOpenRegistryGlobal, TestType.ttOpenRegistry },
+            { TestCenter.eRuleSet.rsOpenRegistryUser, TestType.ttOpenRegistryUser },
+            { TestCenter.eRuleSet.rsOpenFileExtensionsWUserShellApi, TestType.ttOEFE },
+            { TestCenter.eRuleSet.rsOpenOSReferences, TestType.ttOpenOSReferences },
+            { TestCenter.eRuleSet.rsExternalTools, TestType.ttExternalTools },
+            { TestCenter.eRuleSet.rsOpenDriverLoaderFolderBasedApi, TestType.ttOpenDriverLoaderFolderBased },
+            { TestCenter.eRuleSet.rsOpenDriverLoaderPublicApi, TestType.ttOpenDriverLoaderPublicApi },
+            { TestCenter.eRuleSet.rsWindowsServer2012Deployability, TestType.ttW2K12ADDeployability },
+            { TestCenter.eRuleSet.rsWindows10Deployability, TestType.ttW10ADDeployability },
         };
 
         int _packageId;
@@ -123,7 +123,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             if (InitializePackage(path))
             {
 
-                if (_packageType == PackageType.WebInstaller && AdminStudioLicense.HasWebCompatibilityTesting())
+                if (_packageType == PackageType.eptWebApp && AdminStudioLicense.HasWebCompatibilityTesting())
                     AddWebCredentials();
 
 
@@ -310,33 +310,33 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             if (!_isFixPackage)
             {
                 // These tests we might frequently need to reference.
-                var issueTotal = _dataLayer.GetAllTestsByType(TestType.IssueSummary, true);
-                var adTest = _dataLayer.GetAllTestsByType(TestType.ADDeployability, true);
-                var vActiveTests = _dataLayer.GetAllTestsByType(TestType.VirtualizationActive, true);
-                var w2012ADTests = _dataLayer.GetAllTestsByType(TestType.Server2012ActiveDirectory, true);
-                var w2016Tests = _dataLayer.GetAllTestsByType(TestType.Windows2016ActiveDirectory, true);
+                var issueTotal = _dataLayer.GetAllTestsByType(TestType.ttIssueSummary, true);
+                var adTest = _dataLayer.GetAllTestsByType(TestType.ttADDeployability, true);
+                var vActiveTests = _dataLayer.GetAllTestsByType(TestType.ttVirtualizationActive, true);
+                var w2012ADTests = _dataLayer.GetAllTestsByType(TestType.ttW2K12ActiveDirectory, true);
+                var w2016Tests = _dataLayer.GetAllTestsByType(TestType.ttW2K16ActiveDirectory, true);
 
                 // Dictionary.Add throws ArgumentException on a duplicate key, which stops this
                 // block part-way; types added before the failure remain, and later ones are
                 // skipped.
                 try
                 {
-                    _testsToRun.Add(TestType.MSIValidation, _dataLayer.GetAllTestsByType(TestType.MSIValidation, true));
-                    _testsToRun.Add(TestType.CustomTest, _dataLayer.GetAllTestsByType(TestType.CustomTest, true));
-                    _testsToRun.Add(TestType.ADVisibility, _dataLayer.GetAllTestsByType(TestType.ADVisibility, true));
-                    _testsToRun.Add(TestType.ADUpgradeDetection, _dataLayer.GetAllTestsByType(TestType.ADUpgradeDetection, true));
-                    _testsToRun.Add(TestType.OSD, _dataLayer.GetAllTestsByType(TestType.OSD, true));
-                    _testsToRun.Add(TestType.PatchValidation, _dataLayer.GetAllTestsByType(TestType.PatchValidation, true));
+                    _testsToRun.Add(TestType.ttMSIValidation, _dataLayer.GetAllTestsByType(TestType.ttMSIValidation, true));
+                    _testsToRun.Add(TestType.ttACE_Custom, _dataLayer.GetAllTestsByType(TestType.ttACE_Custom, true));
+                    _testsToRun.Add(TestType.ttADVisibility, _dataLayer.GetAllTestsByType(TestType.ttADVisibility, true));
+                    _testsToRun.Add(TestType.ttADUpgradeDetection, _dataLayer.GetAllTestsByType(TestType.ttADUpgradeDetection, true));
+                    _testsToRun.Add(TestType.ttOSD, _dataLayer.GetAllTestsByType(TestType.ttOSD, true));
+                    _testsToRun.Add(TestType.ttPatchValidation, _dataLayer.GetAllTestsByType(TestType.ttPatchValidation, true));
 
                     // Reuse the collection instead of calling the SP again.
-                    _testsToRun.Add(TestType.IssueSummary, issueTotal);
-                    _testsToRun.Add(TestType.ADDeployability, adTest);
-                    _testsToRun.Add(TestType.VirtualizationActive, vActiveTests);
-                    _testsToRun.Add(TestType.Server2012ActiveDirectory, w2012ADTests);
-                    _testsToRun.Add(TestType.Windows2016ActiveDirectory, w2016Tests);
-                    _testsToRun.Add(TestType.AdvertisementValidation, _dataLayer.GetAllTestsByType(TestType.AdvertisementValidation, true));
-                    _testsToRun.Add(TestType.QualityAssuranceChecks, _dataLayer.GetAllTestsByType(TestType.QualityAssuranceChecks, true));
-                    _testsToRun.Add(TestType.MSIPackageHealthCheck, _dataLayer.GetAllTestsByType(TestType.MSIPackageHealthCheck, true));
+                    _testsToRun.Add(TestType.ttIssueSummary, issueTotal);
+                    _testsToRun.Add(TestType.ttADDeployability, adTest);
+                    _testsToRun.Add(TestType.ttVirtualizationActive, vActiveTests);
+                    _testsToRun.Add(TestType.ttW2K12ActiveDirectory, w2012ADTests);
+                    _testsToRun.Add(TestType.ttW2K16ActiveDirectory, w2016Tests);
+                    _testsToRun.Add(TestType.ttAdvertisementValidation, _dataLayer.GetAllTestsByType(TestType.ttAdvertisementValidation, true));
+                    _testsToRun.Add(TestType.ttQualityAssuranceChecks, _dataLayer.GetAllTestsByType(TestType.ttQualityAssuranceChecks, true));
+                    _testsToRun.Add(TestType.ttMSIPackageHealthCheck, _dataLayer.GetAllTestsByType(TestType.ttMSIPackageHealthCheck, true));
                     // Mac OS X lists are added for every package type; applicability is decided
                     // elsewhere through the CanBe... checks.
                     AddMacOSXTests();
@@ -376,10 +376,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
         private void AddMacOSXTests()
         {
-            _testsToRun.Add(TestType.MacOSXProperties, _dataLayer.GetAllTestsByType(TestType.MacOSXProperties, true));
-            _testsToRun.Add(TestType.MacOSXSparseness, _dataLayer.GetAllTestsByType(TestType.MacOSXSparseness, true));
-            _testsToRun.Add(TestType.MacOSXSandbox, _dataLayer.GetAllTestsByType(TestType.MacOSXSandbox, true));
-            _testsToRun.Add(TestType.MacOSXRemoteTarget, _dataLayer.GetAllTestsByType(TestType.MacOSXRemoteTarget, true));
+            _testsToRun.Add(TestType.ttMacOSXProperties, _dataLayer.GetAllTestsByType(TestType.ttMacOSXProperties, true));
+            _testsToRun.Add(TestType.ttMacOSXSparseness, _dataLayer.GetAllTestsByType(TestType.ttMacOSXSparseness, true));
+            _testsToRun.Add(TestType.ttMacOSXSandbox, _dataLayer.GetAllTestsByType(TestType.ttMacOSXSandbox, true));
+            _testsToRun.Add(TestType.ttMacOSXRemoteTarget, _dataLayer.GetAllTestsByType(TestType.ttMacOSXRemoteTarget, true));
         }
 
         private void InitFixableTests()
@@ -416,7 +416,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             try
             {
-                _testsToRun.Add(TestType.VirtualizationReadiness, _dataLayer.GetAllTestsByType(TestType.VirtualizationReadiness, true));
+                _testsToRun.Add(TestType.ttVDA, _dataLayer.GetAllTestsByType(TestType.ttVDA, true));
             }
             catch (ArgumentException ex)
             {
@@ -439,7 +439,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             try
             {
-                _testsToRun.Add(TestType.MobileBestPractices, _dataLayer.GetAllTestsByType(TestType.MobileBestPractices, true));
+                _testsToRun.Add(TestType.ttMobileBestPractices, _dataLayer.GetAllTestsByType(TestType.ttMobileBestPractices, true));
             }
             catch (ArgumentException ex)
             {
@@ -451,9 +451,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             try
             {
-                _testsToRun.Add(TestType.MobileRiskAssessment, _dataLayer.GetAllTestsByType(TestType.MobileRiskAssessment, true));
-                _testsToRun.Add(TestType.iOS11OperatingSystemCompatibility, _dataLayer.GetAllTestsByType(TestType.iOS11OperatingSystemCompatibility, true));
-                _testsToRun.Add(TestType.iOS12OperatingSystemCompatibility, _dataLayer.GetAllTestsByType(TestType.iOS12OperatingSystemCompatibility, true));
+                _testsToRun.Add(TestType.ttMobileRiskAssessment, _dataLayer.GetAllTestsByType(TestType.ttMobileRiskAssessment, true));
+                _testsToRun.Add(TestType.ttIOS11, _dataLayer.GetAllTestsByType(TestType.ttIOS11, true));
+                _testsToRun.Add(TestType.ttIOS12, _dataLayer.GetAllTestsByType(TestType.ttIOS12, true));
             }
             catch (ArgumentException ex)
             {
@@ -476,8 +476,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 try
                 {
                     TestType rulesetTestType = _ruleSetTestTypeMapping[(TestCenter.eRuleSet)(rulesetId)];
-                    // eRuleSet.None maps to UnKnown and is skipped, so it never gets a test list.
-                    if (rulesetTestType == TestType.UnKnown)
+                    // rsUnknown maps to ttUnknown and is skipped, so it never gets a test list.
+                    if (rulesetTestType == TestType.ttUnknown)
                         continue;
 
                     _testsToRun.Add(rulesetTestType, _dataLayer.GetAllTestsByType(rulesetTestType, true));
@@ -687,7 +687,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             {
                 // Reports the package type only when the catalog's PkgType agrees with the Flags
                 // value read at load time.
-                return _package.PkgType.IsPackageType(_packageType) ? _packageType : PackageType.UnknownPackage;
+                return _package.PkgType.IsPackageType(_packageType) ? _packageType : PackageType.eptUnknown;
             }
         }
 
@@ -773,7 +773,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 return;
             }
 
-            if (_packageType == PackageType.MSIPackage)
+            if (_packageType == PackageType.eptMSI)
             {
                 if (CheckFileModifiedDate())
                 {
@@ -835,53 +835,53 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
         public bool CanBeICETested()
         {
-            return _packageType == PackageType.MSIPackage;
+            return _packageType == PackageType.eptMSI;
         }
 
         public bool CanBeWebTested()
         {
-            return _packageType == PackageType.WebInstaller || _packageType == PackageType.CloudApplication;
+            return _packageType == PackageType.eptWebApp || _packageType == PackageType.eptWebDeploy;
         }
 
         public bool CanBeVirtReadinessTested()
         {
-            return _packageType == PackageType.MSIPackage;
+            return _packageType == PackageType.eptMSI;
         }
 
         public bool CanBeAppVTested()
         {
-            return _packageType == PackageType.Appv41;
+            return _packageType == PackageType.eptAppV;
         }
 
         public bool CanBeIPATested()
         {
-            return _packageType == PackageType.IPAPackage || _packageType == PackageType.IPAPackageInRepository;
+            return _packageType == PackageType.eptIOS || _packageType == PackageType.eptIOSDL;
         }
 
         public bool CanBeApkTested()
         {
-            return _packageType == PackageType.APK || _packageType == PackageType.APKInRepository;
+            return _packageType == PackageType.eptAPK || _packageType == PackageType.eptAPKDL;
         }
 
         public bool CanBeConflictTested()
         {
 
-            return _packageType == PackageType.MSIPackage || _packageType == PackageType.Appv41;
+            return _packageType == PackageType.eptMSI || _packageType == PackageType.eptAppV;
         }
 
         public bool CanBeWebDeployTested()
         {
-            return _packageType == PackageType.CloudApplication;
+            return _packageType == PackageType.eptWebDeploy;
         }
 
         public bool CanBeAPPXTested()
         {
-            return _packageType == PackageType.AppxPackageType || _packageType == PackageType.APPXPackageInRepository || _packageType == PackageType.APPXPackageInCloud;
+            return _packageType == PackageType.eptAppx || _packageType == PackageType.eptAPPXDL || _packageType == PackageType.eptAPPXInCloud;
         }
 
         public bool CanBeSuiteTested()
         {
-            return _packageType == PackageType.PackageView || _packageType == PackageType.MSIPackageView;
+            return _packageType == PackageType.eptPackageView || _packageType == PackageType.eptMSIPackageView;
         }
 
         //Can Be Conversion Tested
@@ -889,14 +889,14 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             // Only a top-level MSI package can be conversion tested; a child extracted from a
             // parent cannot.
-            return (_packageType == PackageType.MSIPackage && !(ParentUniqueId > 0));
+            return (_packageType == PackageType.eptMSI && !(ParentUniqueId > 0));
         }
 
         public bool IsAppxMobileOrDesktopType(string appType)
         {
             bool returnvalue = false;
 
-            if (_packageType == PackageType.AppxPackageType || _packageType == PackageType.APPXPackageInRepository)
+            if (_packageType == PackageType.eptAppx || _packageType == PackageType.eptAPPXDL)
             {
                 try
                 {
@@ -958,11 +958,11 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             get
             {
-                return _packageType == PackageType.APK
-                        || _packageType == PackageType.APKInRepository
-                        || _packageType == PackageType.IPAPackage
-                        || _packageType == PackageType.IPAPackageInRepository
-                        || _packageType == PackageType.WIMPackageInRepository;
+                return _packageType == PackageType.eptAPK
+                        || _packageType == PackageType.eptAPKDL
+                        || _packageType == PackageType.eptIOS
+                        || _packageType == PackageType.eptIOSDL
+                        || _packageType == PackageType.eptXAPDL;
             }
         }
 
@@ -1087,39 +1087,39 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             switch (testType)
             {
-                case TestType.Windows7Upgrade:
+                case TestType.ttW764:
                     return "6.1D64";
-                case TestType.Windows7SP1Upgrade:
+                case TestType.ttW7SP1:
                     return "6.1D64";
-                case TestType.Windows8Upgrade:
+                case TestType.ttW8:
                     return testIdInternal.ContainsAny(new List<string>() { "0658", "0659", "0660" }, true) ? "6.3D64" : "6.2D64";
-                case TestType.Windows81Upgrade:
+                case TestType.ttW864:
                     return testIdInternal.ContainsAny(new List<string>() { "0758", "0759", "0760" }, true) ? "6.3D64" : "6.2D64";
-                case TestType.Windows10Version1703x86:
+                case TestType.ttW170332:
                     return "10.0D32_1703";
-                case TestType.Windows10Version1709x86:
+                case TestType.ttW170932:
                     return "10.0D32_1709";
-                case TestType.Windows10Version1803x86:
+                case TestType.ttW180332:
                     return "10.0D32_1803";
-                case TestType.Windows10Version1809x86:
+                case TestType.ttW180932:
                     return "10.0D32_1809";
-                case TestType.Windows10Version1903x86:
+                case TestType.ttW190332:
                     return "10.0D32_1903";
-                case TestType.Windows10Version1703x64:
+                case TestType.ttW170364:
                     return "10.0D64_1703";
-                case TestType.Windows10Version1709x64:
+                case TestType.ttW170964:
                     return "10.0D64_1709";
-                case TestType.Windows10Version1803x64:
+                case TestType.ttW180364:
                     return "10.0D64_1803";
-                case TestType.Windows10Version1809x64:
+                case TestType.ttW180964:
                     return "10.0D64_1809";
-                case TestType.Windows10Version1903x64:
+                case TestType.ttW190364:
                     return "10.0D64_1903";
-                case TestType.Server2012Upgrade:
+                case TestType.ttW2K12:
                     return testIdInternal.ContainsAny(new List<string>() { "0858", "0859", "0860" }, true) ? "6.3S64" : "6.2S64";
-                case TestType.Server2008R2Upgrade:
+                case TestType.ttWR2:
                     return "6.1S64";
-                case TestType.Server2016Upgrade:
+                case TestType.ttW2K16:
                     return "10.0S64";
                 default:
                     return string.Empty;
@@ -1130,7 +1130,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         {
             // Suite views are never risk-assessed. A top-level package always is, and a child only
             // when its parent is not wrapped.
-            if (PackageTypeFlag == PackageType.MSIPackageView)
+            if (PackageTypeFlag == PackageType.eptMSIPackageView)
                 return false;
 
             if (ParentUniqueId <= 0)

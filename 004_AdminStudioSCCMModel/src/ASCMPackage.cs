@@ -463,6 +463,24 @@ namespace AdminStudio.SCCM.Model
             get { return fPkgType; }
             set { SetPropertyValue<ASCMSupportedPackageTypes>("PkgType", ref fPkgType, value); }
         }
+        private ASDeploymentToolInformation fDeploymentToolInformationId;
+        /// <summary>
+        /// What the last package conversion made of this package; null for a package never converted.
+        /// </summary>
+        public ASDeploymentToolInformation DeploymentToolInformationId
+        {
+            get { return fDeploymentToolInformationId; }
+            set { SetPropertyValue<ASDeploymentToolInformation>("DeploymentToolInformationId", ref fDeploymentToolInformationId, value); }
+        }
+        private bool fHasAdvTSTransform;
+        /// <summary>
+        /// True when the package was converted to an advertisement script with a transform.
+        /// </summary>
+        public bool HasAdvTSTransform
+        {
+            get { return fHasAdvTSTransform; }
+            set { SetPropertyValue<bool>("HasAdvTSTransform", ref fHasAdvTSTransform, value); }
+        }
         [Association("ASCMContentReferencescstblPackage")]
         public XPCollection<ASCMContent> ASCMContents { get { return GetCollection<ASCMContent>("ASCMContents"); } }
         [Association("ASCMDependencyReferencescstblPackage")]

@@ -14,6 +14,7 @@ namespace AdminStudio.SCCM.Model
         private ASCMPackage fPkgRowId_;
         private string fUpgradeStatus;
         private DateTime fDateUpgraded;
+        private string fUpgradeStatusDescription;
 
         public ASPluginUpgradeRequest() : base(DevExpress.Xpo.Session.DefaultSession)
         {
@@ -98,6 +99,22 @@ namespace AdminStudio.SCCM.Model
             set
             {
                 base.SetPropertyValue<DateTime>("DateUpgraded", ref this.fDateUpgraded, value);
+            }
+        }
+
+        /// <summary>
+        /// Why the upgrade ended as it did; empty unless it failed.
+        /// </summary>
+        [Size(255)]
+        public string UpgradeStatusDescription
+        {
+            get
+            {
+                return this.fUpgradeStatusDescription;
+            }
+            set
+            {
+                base.SetPropertyValue<string>("UpgradeStatusDescription", ref this.fUpgradeStatusDescription, value);
             }
         }
     }

@@ -107,7 +107,12 @@ namespace AdminStudio.Utilities
         [System.ComponentModel.Description("Fatal")]
         Fatal,
         [System.ComponentModel.Description("Updated")]
-        Updated
+        Updated,
+        /// <summary>
+        /// Not imported because the catalog already holds the file in the same group.
+        /// </summary>
+        [System.ComponentModel.Description("SkipImported")]
+        SkipImported = 7
     }
 
     public enum Classifications

@@ -73,6 +73,27 @@ namespace AdminStudio.Utilities
         eptPS1 = 0x2000000,//PowerShell script
         [Description("msix")]
         eptMSIX = 0x4000000,//MSIX package
+        /// <summary>
+        /// Kinds the data layer's repository and test code name and the members above don't cover.
+        /// The file kinds take the next free bits; the labels that are no file kind (a virtual MSI,
+        /// suite views, an appx kept in the cloud) take values below eptUnknown.
+        /// </summary>
+        [Description("msp")]
+        eptMSP = 0x8000000, // Windows Installer patch
+        [Description("cab")]
+        eptCAB = 0x10000000, // cabinet file
+        [Description("swd")]
+        eptSWD = 0x20000000, // software distribution package file
+        [Description("xap")]
+        eptXAP = 0x40000000, // Windows Phone package
+        [Description("msi virtual")]
+        eptMsiVirtual = -2, // MSI wrapped virtual package
+        [Description("package view")]
+        eptPackageView = -3, // suite package view
+        [Description("msi package view")]
+        eptMSIPackageView = -4, // MSI suite package view
+        [Description("appx in cloud")]
+        eptAPPXInCloud = -5, // appx package kept in the cloud
     }
 
 }

@@ -407,6 +407,110 @@ namespace AdminStudio.Utilities
             TestPlatform.Desktop, "Windows 10 1903", 58)]
         ttW190364,      // W10 64-bit
 
+        /// <summary>
+        /// Test types the data layer's test code names that the members above don't cover. They
+        /// carry no TestDescription, so they belong to no test category (ASTestCategoryOf gives
+        /// -1) and the category lists of TestTypeHelper leave them out. Values are explicit from
+        /// 73 on, after ttW190364 (72).
+        /// </summary>
+        [Description("W7SP1")]
+        ttW7SP1 = 73, // Windows 7 SP1 upgrade
+        [Description("W8")]
+        ttW8 = 74, // Windows 8 upgrade
+        [Description("W10")]
+        ttW10 = 75, // Windows 10 upgrade
+        [Description("VISTA")]
+        ttVista = 76, // Windows Vista upgrade
+        [Description("W2K8")]
+        ttW2K8 = 77, // Windows Server 2008 upgrade
+        [Description("DUA")]
+        ttDesktopUpgradeAssessment = 78, // desktop upgrade assessment
+        [Description("OSCOMPAT")]
+        ttOSCompatibility = 79, // package operating system compatibility
+        [Description("Chrome")]
+        ttChrome = 80, // Chrome compatibility
+        [Description("Firefox")]
+        ttFirefox = 81, // Firefox compatibility
+        [Description("Safari")]
+        ttSafari = 82, // Safari compatibility
+        [Description("Opera")]
+        ttOpera = 83, // Opera compatibility
+        [Description("OpenRegistry")]
+        ttOpenRegistry = 84, // open registry, global
+        [Description("OpenRegistryUser")]
+        ttOpenRegistryUser = 85, // open registry, user
+        [Description("OEFE")]
+        ttOEFE = 86, // open file extensions with the user shell API
+        [Description("OpenOSReferences")]
+        ttOpenOSReferences = 87, // open operating system references
+        [Description("ExternalTools")]
+        ttExternalTools = 88, // external tools
+        [Description("OpenDriverLoaderFolderBased")]
+        ttOpenDriverLoaderFolderBased = 89, // open driver loader, folder based
+        [Description("OpenDriverLoaderPublicApi")]
+        ttOpenDriverLoaderPublicApi = 90, // open driver loader, public API
+        [Description("W2K12ADDeploy")]
+        ttW2K12ADDeployability = 91, // Windows Server 2012 Active Directory deployability
+        [Description("W10ADDeploy")]
+        ttW10ADDeployability = 92, // Windows 10 Active Directory deployability
+        [Description("IssueSummary")]
+        ttIssueSummary = 93, // issue summary
+        [Description("ADDeploy")]
+        ttADDeployability = 94, // Active Directory deployability
+        [Description("VirtActive")]
+        ttVirtualizationActive = 95, // active virtualization
+        [Description("W2K12AD")]
+        ttW2K12ActiveDirectory = 96, // Windows Server 2012 Active Directory
+        [Description("W2K16AD")]
+        ttW2K16ActiveDirectory = 97, // Windows Server 2016 Active Directory
+        [Description("MSIValidation")]
+        ttMSIValidation = 98, // Windows Installer validation
+        [Description("ADVisibility")]
+        ttADVisibility = 99, // Active Directory visibility
+        [Description("ADUpgradeDetection")]
+        ttADUpgradeDetection = 100, // Active Directory upgrade detection
+        [Description("OSD")]
+        ttOSD = 101, // OSD file checks
+        [Description("PatchValidation")]
+        ttPatchValidation = 102, // patch validation
+        [Description("AdvertisementValidation")]
+        ttAdvertisementValidation = 103, // advertisement validation
+        [Description("QA")]
+        ttQualityAssuranceChecks = 104, // quality assurance checks
+        [Description("MSIHealth")]
+        ttMSIPackageHealthCheck = 105, // Windows Installer package health check
+        [Description("MACOSX_Properties")]
+        ttMacOSXProperties = 106, // Mac OS X properties
+        [Description("MACOSX_Sparseness")]
+        ttMacOSXSparseness = 107, // Mac OS X sparseness
+        [Description("MACOSX_Sandbox")]
+        ttMacOSXSandbox = 108, // Mac OS X sandbox
+        [Description("MACOSX_RemoteTarget")]
+        ttMacOSXRemoteTarget = 109, // Mac OS X remote target
+        [Description("Mobile_Quality")]
+        ttMobileBestPractices = 110, // mobile best practices
+        [Description("Mobile_Risk_Assessment")]
+        ttMobileRiskAssessment = 111, // mobile risk assessment
+        [Description("iOS11")]
+        ttIOS11 = 112, // iOS 11 operating system compatibility
+        [Description("iOS12")]
+        ttIOS12 = 113, // iOS 12 operating system compatibility
+        [Description("Upgrade")]
+        ttUpgrade = 114, // upgrade conflicts
+        [Description("AdvancedUpgrade")]
+        ttAdvancedUpgrade = 115, // advanced upgrade conflicts
+        [Description("Fusion")]
+        ttFusion = 116, // fusion (side-by-side) conflicts
+        [Description("SuiteConflict")]
+        ttSuiteConflict = 117, // suite conflicts
+        [Description("AppDepDriverSig")]
+        ttApplicationDepDriverSignature = 118, // application dependency driver signature
+        [Description("PkgDepDriverSig")]
+        ttPackageDepDriverSignature = 119, // package dependency driver signature
+        [Description("MobileAndroid")]
+        ttMobileAndroid = 120, // Android mobile checks
+
+
         UserDefined = -2 // results of every type, whatever test produced them
     }
 

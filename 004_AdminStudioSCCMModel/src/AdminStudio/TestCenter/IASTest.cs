@@ -174,7 +174,50 @@ namespace AdminStudio.TestCenter
         [System.ComponentModel.Description("Windows 10 1903 32-bit Compatibility")]
         rsWindows101903_32BitCompatibility   = 209,
         [System.ComponentModel.Description("Windows 10 1903 64-bit Compatibility")]
-        rsWindows101903_64BitCompatibility   = 210
+        rsWindows101903_64BitCompatibility   = 210,
+
+        /// <summary>
+        /// Rule sets the test package maps to test types that the members above don't cover; they take
+        /// their own range from 300 upward.
+        /// </summary>
+        [System.ComponentModel.Description("Windows 7 SP1 Compatibility")]
+        rsWindows7SP1 = 300,
+        [System.ComponentModel.Description("Windows 10 Compatibility")]
+        rsWindows10 = 301,
+        [System.ComponentModel.Description("Windows Vista Compatibility")]
+        rsWindowsVista = 302,
+        [System.ComponentModel.Description("Windows Server 2008 Compatibility")]
+        rsWindowsServer2008 = 303,
+        [System.ComponentModel.Description("Desktop Upgrade Assessment")]
+        rsDesktopUpgradeAssessment = 304,
+        [System.ComponentModel.Description("Package Operating System Compatibility")]
+        rsPackageOSCompatibility = 305,
+        [System.ComponentModel.Description("Google Chrome Compatibility")]
+        rsChrome = 306,
+        [System.ComponentModel.Description("Mozilla Firefox Compatibility")]
+        rsFirefox = 307,
+        [System.ComponentModel.Description("Apple Safari Compatibility")]
+        rsSafari = 308,
+        [System.ComponentModel.Description("Opera Compatibility")]
+        rsOpera = 309,
+        [System.ComponentModel.Description("Open Registry (Global)")]
+        rsOpenRegistryGlobal = 310,
+        [System.ComponentModel.Description("Open Registry (User)")]
+        rsOpenRegistryUser = 311,
+        [System.ComponentModel.Description("Open File Extensions with User Shell API")]
+        rsOpenFileExtensionsWUserShellApi = 312,
+        [System.ComponentModel.Description("Open Operating System References")]
+        rsOpenOSReferences = 313,
+        [System.ComponentModel.Description("External Tools")]
+        rsExternalTools = 314,
+        [System.ComponentModel.Description("Open Driver Loader (Folder Based API)")]
+        rsOpenDriverLoaderFolderBasedApi = 315,
+        [System.ComponentModel.Description("Open Driver Loader (Public API)")]
+        rsOpenDriverLoaderPublicApi = 316,
+        [System.ComponentModel.Description("Windows Server 2012 Deployability")]
+        rsWindowsServer2012Deployability = 317,
+        [System.ComponentModel.Description("Windows 10 Deployability")]
+        rsWindows10Deployability = 318
     }
 
     /// <summary>
