@@ -9,13 +9,12 @@ using System.Threading.Tasks;
 using System.Collections;
 using DevExpress.Xpo.Exceptions;
 
-using AdminStudio.ApplicationFramework.Controller.Events;
 using AdminStudio.ApplicationFramework.Controller.Tasks;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.Licensing;
 using AdminStudio.ApplicationFramework.MessageManager;
-using AdminStudio.ApplicationFramework.PluginInfo;
+using PluginInfo;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Utilities;
@@ -49,7 +48,7 @@ namespace AdminStudio.ApplicationFramework.Controller
         private static List<AvailablePlugins> _availablePlugins = new List<AvailablePlugins>();
         private const int _requestThrottleLevel = 0;
         private const int REQUEST_DELAY = 150;
-        private readonly string _pluginDirectory = Provider.GeneralUtilities.GetAFPluginDirectory();
+        private readonly string _pluginDirectory = Utilities.Provider.GeneralUtilities.GetAFPluginDirectory();
         private static readonly TransactionManager _transactionManager = new TransactionManager();
         private readonly TaskFactory _controllerTasks = new TaskFactory(new ControllerScheduler());
         private static Dictionary<string, string> _pluginViewers = new Dictionary<string, string>();
@@ -370,9 +369,9 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private void StartClientRequests(IClientAFInterface client, Receipt receipt)
         {
-            // A directory receipt is never run itself. Each child is started on its own,
-            // recursively, so errors are marked per leaf receipt.
-            if (receipt != null && receipt.IsDirectory())
+            // A directory receipt, or one grouping the items of a request, is never run itself.
+            // Each child is started on its own, recursively, so errors are marked per leaf receipt.
+            if (receipt != null && (receipt.IsDirectory() || ClientAFInterface.IsGroup(receipt)))
             {
                 receipt.ChildReceipts.ForEach(child => StartClientRequests(client, child));
             }
@@ -902,7 +901,7 @@ namespace AdminStudio.ApplicationFramework.Controller
         private void DoPluginUpdates(CatalogDataLayer cdl, IFNConnectionInfo connection, Receipt receipt, ASCMSupportedPackageTypes packageType, AvailablePlugins ap)
         {
             // Version change indicates need to run custom queries
-            if (packageType.ChangeType > PluginChangeType.None)
+            if (packageType.ChangeType > PluginChangeType.Nothing)
             {
                 // The script fetched here uses isUpgrade false, while the success log below
                 // fetches the script for the actual change type.
@@ -926,7 +925,7 @@ namespace AdminStudio.ApplicationFramework.Controller
                             }
                             else
                             {
-                                logger.Debug(string.Format("Plugin {0} successfully executed sql : {1}", ap.PluginName, ap.GetScript(packageType.ChangeType == PluginChangeType.Upgrade)));
+                                logger.Debug(string.Format("Plugin {0} successfully executed sql : {1}", ap.PluginName, ap.GetScript(packageType.ChangeType == PluginChangeType.Update)));
                                 PostMessageEvent(receipt.ReceiptID, string.Format("Plugin {0} successfully executed custom sql.", ap.PluginName));
                             }
                         }
@@ -937,7 +936,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
                 // Package features are refreshed only on upgrade, and only if the catalog already
                 // holds packages for this plugin.
-                if (packageType.ChangeType == PluginChangeType.Upgrade && cdl.GetPluginSupportedPackages(ap.ID).NotNullAndAny())
+                if (packageType.ChangeType == PluginChangeType.Update && cdl.GetPluginSupportedPackages(ap.ID).NotNullAndAny())
                 {
                     UpdatePackageFeatures(cdl, ap.GetInstance(this), receipt);
                 }
@@ -957,7 +956,7 @@ namespace AdminStudio.ApplicationFramework.Controller
         private static SupportedPlugin GetSupportedPlugin(ASCMSupportedPackageTypes packageTypes)
         {
             SupportedPlugin result = null;
-            var actionType = Provider.GeneralUtilities.GetEnumFromDescription<AFActionType>(packageTypes.PluginType);
+            var actionType = Utilities.Provider.GeneralUtilities.GetEnumFromDescription<AFActionType>(packageTypes.PluginType);
             switch (actionType)
             {
                 case AFActionType.Import:
@@ -1101,7 +1100,7 @@ namespace AdminStudio.ApplicationFramework.Controller
         {
             List<IImportData> packages = new List<IImportData>();
             var plugins = cdl.GetPluginSupportedPackages(pluginGuid);
-            foreach (var plugin in plugins)
+            foreach (dynamic plugin in plugins)
             {
                 var p = new PluginImport(plugin.FileName)
                 {

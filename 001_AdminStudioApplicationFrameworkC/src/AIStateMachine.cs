@@ -73,7 +73,7 @@ namespace AdminStudio.ApplicationFramework.Controller
             }
             else if (_activeReceipt.State == TransactionState.Completed || _activeReceipt.State == TransactionState.CompletedAsNoOp)
             {
-                AI.UpdateAutoImportRequest(_activeReceipt.FileName, _activeReceipt.State == TransactionState.Completed ? AutoImportStatus.Success : AutoImportStatus.NoOperations);
+                AI.UpdateAutoImportRequest(_activeReceipt.FileName, _activeReceipt.State == TransactionState.Completed ? AutoImportStatus.Imported : AutoImportStatus.SkipImported);
                 DeleteReceiptEventArgs e = new DeleteReceiptEventArgs(new List<Receipt>() { _activeReceipt });
                 Events.EventNexus.Raise<DeleteReceiptEventArgs>(this, e);
                 _activeReceipt = null;

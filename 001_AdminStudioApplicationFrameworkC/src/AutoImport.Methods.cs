@@ -52,9 +52,9 @@ namespace AdminStudio.ApplicationFramework.Controller
             }
             else if (_activeReceipt.State == TransactionState.Completed || _activeReceipt.State == TransactionState.CompletedAsNoOp)
             {
-                // Completed maps to Success and CompletedAsNoOp to NoOperations, so the catalog
+                // Completed maps to Imported and CompletedAsNoOp to SkipImported, so the catalog
                 // request records whether the import did any work.
-                UpdateAutoImportRequest(_activeReceipt.FileName, _activeReceipt.State == TransactionState.Completed ? AutoImportStatus.Success : AutoImportStatus.NoOperations);
+                UpdateAutoImportRequest(_activeReceipt.FileName, _activeReceipt.State == TransactionState.Completed ? AutoImportStatus.Imported : AutoImportStatus.SkipImported);
                 DeleteReceiptEventArgs e = new DeleteReceiptEventArgs(new List<Receipt>() { _activeReceipt });
                 Events.EventNexus.Raise<DeleteReceiptEventArgs>(this, e);
                 // Clearing the receipt ends this import; the next tick in Idle may start another.
@@ -237,14 +237,14 @@ namespace AdminStudio.ApplicationFramework.Controller
                 else
                 {
                     Logging.logger.DebugFormat(string.Format("Auto Import Failed for {0} due to File does not exists error.", fileName));
-                    UpdateAutoImportRequest(fileName, AutoImportStatus.FileDoesNotExist);
+                    UpdateAutoImportRequest(fileName, AutoImportStatus.FileNotExists);
                     return false;
                 }
             }
             catch (Exception ex)
             {
                 Logging.logger.DebugFormat(string.Format("Auto Import Failed for {0} due to {1}", fileName, ex.Message));
-                UpdateAutoImportRequest(fileName, AutoImportStatus.Error);
+                UpdateAutoImportRequest(fileName, AutoImportStatus.Fatal);
                 return false;
             }
 

@@ -151,12 +151,12 @@ namespace AdminStudio.ApplicationFramework.Controller
                     // A plugin data update needs an imported package whose executable type
                     // resolves to something other than Unknown; other upgrade types also accept
                     // distributed packages.
-                    isPackageValidForUpdate = package != null && package.Flags.In<PackageType>(PackageType.Imported) &&
-                                              !catalogDataLayer.GetExeType(pluginUpgradeEventArgs.Data.PackageId).GetEnumFromDescription<ExeHelper.ExeType>().EqualsAny(ExeHelper.ExeType.Unknown);
+                    isPackageValidForUpdate = package != null && package.Flags.In<PackageType>(PackageType.eptEXE) &&
+                                              !catalogDataLayer.GetExeType(pluginUpgradeEventArgs.Data.PackageId).GetEnumFromDescription<ExeHelper.ExeType>().In(ExeHelper.ExeType.Unknown);
                 }
                 else
                 {
-                    isPackageValidForUpdate = catalogDataLayer.TryGetValidPackageToUpdate(pluginUpgradeEventArgs.Data.PackageId, ref package) && package.Flags.In(PackageType.Imported, PackageType.Distributed);
+                    isPackageValidForUpdate = catalogDataLayer.TryGetValidPackageToUpdate(pluginUpgradeEventArgs.Data.PackageId, out package) && package.Flags.In(PackageType.eptEXE, PackageType.eptMSI);
                 }
                 if (!isPackageValidForUpdate)
                 {
@@ -696,7 +696,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private static ICatalogAFInterface PassCatalogConstructionRequestToController(CatalogConstructionEventArgs eventArgs)
         {
-            ICatalogAFInterface client = new CatalogAFInterface(RequestType.CatalogConstruction, eventArgs.ConnectionInfo, eventArgs.Data);
+            CatalogAFInterface client = new CatalogAFInterface(RequestType.CatalogConstruction, eventArgs.ConnectionInfo, eventArgs.Data);
 
             try
             {
@@ -800,7 +800,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private static IClientAFInterface PassImportRequestToController(ImportEventArgs importEvent)
         {
-            IClientAFInterface client = new ClientAFInterface(RequestType.Import, importEvent.ConnectionInfo);
+            ClientAFInterface client = new ClientAFInterface(RequestType.Import, importEvent.ConnectionInfo);
             try
             {
                 // Each item adds a receipt to the same client; metadata is written to
@@ -844,7 +844,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private static IClientAFInterface PassDistributeRequestToController(DistributeEventArgs distributeEvent)
         {
-            IClientAFInterface client = new ClientAFInterface(RequestType.Deployment, distributeEvent.ConnectionInfo);
+            ClientAFInterface client = new ClientAFInterface(RequestType.Deployment, distributeEvent.ConnectionInfo);
 
             try
             {
@@ -951,7 +951,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private IClientAFInterface PassAppTreeRequestToController(ApplicationTreeEventArgs connectionEvent)
         {
-            IClientAFInterface client = new ClientAFInterface(RequestType.Connector, connectionEvent.ConnectionInfo);
+            ClientAFInterface client = new ClientAFInterface(RequestType.Connector, connectionEvent.ConnectionInfo);
             try
             {
                 IDeploymentData data = new DeploymentData
@@ -977,7 +977,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private IClientAFInterface PassApplicationInformationRequestToController(ApplicationInformationEventArgs connectionEvent)
         {
-            IClientAFInterface client = new ClientAFInterface(RequestType.ApplicationInformation, connectionEvent.ConnectionInfo);
+            ClientAFInterface client = new ClientAFInterface(RequestType.ApplicationInformation, connectionEvent.ConnectionInfo);
             try
             {
                 client.CreateReceipt(connectionEvent.Data, null, connectionEvent.ConnectionInfo, true);
@@ -1082,7 +1082,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private IClientAFInterface PassValidateSupportFilesRequestToController(ValidateSupportFilesEventArgs validateEvent)
         {
-            IClientAFInterface client = new ClientAFInterface(RequestType.ValidateSupportFilesForPackage, validateEvent.ConnectionInfo);
+            ClientAFInterface client = new ClientAFInterface(RequestType.ValidateSupportFilesForPackage, validateEvent.ConnectionInfo);
             try
             {
                 // Only the first item is used; an empty item list throws, and the request is
@@ -1201,7 +1201,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
         private IClientAFInterface PassDeploymentCustomDataToController(GetDeploymentCustomDataEventArgs connectionEvent)
         {
-            IClientAFInterface client = new ClientAFInterface(RequestType.GetDeploymentCustomData, connectionEvent.ConnectionInfo);
+            ClientAFInterface client = new ClientAFInterface(RequestType.GetDeploymentCustomData, connectionEvent.ConnectionInfo);
             try
             {
                 client.CreateReceipt(connectionEvent.Data, connectionEvent.ConnectionInfo);

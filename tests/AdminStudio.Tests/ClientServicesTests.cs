@@ -11,6 +11,17 @@ namespace AdminStudio.Tests
 {
 	public class ClientServicesTests
 	{
+		/// <summary>A long job's event that no part of the program subscribes to.</summary>
+		public class DemoJobEventArgs : BaseEventArgs
+		{
+			public DemoJobEventArgs(IFNConnectionInfo connection, List<IImportItem> items) : base(connection)
+			{
+				Items = items;
+			}
+
+			public List<IImportItem> Items { get; }
+		}
+
 		static readonly FNConnectionInfo Connection = new FNConnectionInfo("Data Source=127.0.0.1,1;Initial Catalog=Demo;User ID=sa;Password=x");
 
 		[Fact]
@@ -18,7 +29,7 @@ namespace AdminStudio.Tests
 		{
 			var items = new List<IImportItem> { new ImportItem { Path = "/tmp/a.msi" } };
 			var receipt = new Receipt();
-			EventNexus.EventDelegate<ImportEventArgs> handler = (sender, args) =>
+			EventNexus.EventDelegate<DemoJobEventArgs> handler = (sender, args) =>
 			{
 				Assert.Same(items, args.Items);
 				args.ClientRequest.Add(new ClientRequest(receipt));
@@ -27,7 +38,7 @@ namespace AdminStudio.Tests
 			EventNexus.Subscribe(handler);
 			try
 			{
-				var returned = EventNexus.UniversalEventNotificationConvertReturn<ImportEventArgs, List<IImportItem>>(Connection, items).ToList();
+				var returned = EventNexus.UniversalEventNotificationConvertReturn<DemoJobEventArgs, List<IImportItem>>(Connection, items).ToList();
 				var request = DynamicConverter.Reconstitute<ClientRequest>(returned.Single());
 				Assert.Equal(receipt.ReceiptID, request.Receipt.ReceiptID);
 			}
@@ -36,7 +47,7 @@ namespace AdminStudio.Tests
 				EventNexus.Unsubscribe(handler);
 			}
 
-			Assert.Throws<InvalidOperationException>(() => EventNexus.UniversalEventNotification<ImportEventArgs, List<IImportItem>>(Connection, items));
+			Assert.Throws<InvalidOperationException>(() => EventNexus.UniversalEventNotification<DemoJobEventArgs, List<IImportItem>>(Connection, items));
 		}
 	}
 }

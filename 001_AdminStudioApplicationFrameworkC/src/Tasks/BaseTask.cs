@@ -195,13 +195,14 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 		}
 
 		/// <summary>
-		/// Sets the client's state first, then updates the controller's copy, which uses the
-		/// receipt the client returned.
+		/// Sets the client's state first, then updates the controller's copy of this task's receipt.
+		/// The task keeps its own receipt: in a request for a directory or for several items it is one
+		/// child of the request's receipt.
 		/// </summary>
 		protected void UpdateReceiptWithStatus(TransactionState state)
 		{
 			// Communicate the change in status to the Client
-			Receipt = Client.UpdateRequestState(state);
+			Client.UpdateRequestState(state);
 			// Communicate the change in status to the Controller
 			AFController.Manager.UpdateReceipt(Receipt, (r) => r.ChangeState(state));
 		}

@@ -60,7 +60,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             // History is recorded whether the build succeeded or not.
             RecordHistory("Catalog action completed;");
 
-            return CatalogCreationResult == CatalogConstructionResults.Successful;
+            return CatalogCreationResult == CatalogConstructionResults.Success;
         }
 
         public CatalogConstructionResults BuildCatalog(ICatalogAFInterface client)
@@ -78,7 +78,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 var connectionConfig = new CatalogDataLayer(new FNConnectionInfo(client.Connection.Server, "master", client.Connection.UserId, client.Connection.Password, client.Connection.ConnectionType));
                 var creationResults = connectionConfig.CreateCatalog(client.Connection.Database, out progress);
                 
-                if (creationResults != CatalogConstructionResults.Successful)
+                if (creationResults != CatalogConstructionResults.Success)
                 {
                     Logging.logger.Error(string.Format("Error in BuildCatalog : {0}", progress));
                     return creationResults;
@@ -91,7 +91,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             var results = CatalogConstructionFactory.GetCatalogConstruction(dac, client, true).Execute();
 
             int oldUniqueId = 0;
-            if (results == CatalogConstructionResults.Successful)
+            if (results == CatalogConstructionResults.Success)
             {
                 if (client.IsUpgrade)
                 {

@@ -4,11 +4,9 @@ using System.Linq;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
-using AdminStudio.ApplicationFramework.Shared.ProgressReport;
-using AdminStudio.ApplicationFramework.Shared.ProgressReport.ProgressReportEvents;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Logger;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 using AdminStudio.Utilities;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
@@ -130,7 +128,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             // connection.
             ConnectionName = Receipt.DeploymentData.ConnectionName;
 
-           var finalResult = ExecuteSequence(          
+           var finalResult = ExecuteSequence<PublishState>(          
                 SetupPluginData, 
                 ImportPackageInfo, 
                 PublishPackage, // must happen before NotifyAFP as the plugin is needed to get the application deployment id.
@@ -145,8 +143,8 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 // it is appended after a dash, e.g. "-5".
                 string version = finalResult.DistributionResult.DistributionSystemVersion == null ? "" : "-" + finalResult.DistributionResult.DistributionSystemVersion;
 
-                // An empty BuildMajor is logged as "1".
-                Instrumentation.LogCEIP(Instrumentation.Category.Distribution, pluginInstance.Description + version, !string.IsNullOrEmpty(finalResult.DistributionResult.BuildMajor) ? finalResult.DistributionResult.BuildMajor : "1", true);
+                // A BuildMajor that is not set (0) is logged as "1".
+                Instrumentation.LogCEIP(Instrumentation.Category.Distribution, pluginInstance.Description + version, finalResult.DistributionResult.BuildMajor > 0 ? finalResult.DistributionResult.BuildMajor.ToString() : "1", true);
             }
 
             // Success needs a publish result that reports success and carries an application ID; a
@@ -291,7 +289,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.Distribute;
+            return AFActionType.Deploy;
         }
 
         public override Type GetActionSupportedInterface()

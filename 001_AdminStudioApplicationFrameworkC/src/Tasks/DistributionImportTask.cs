@@ -4,10 +4,8 @@ using System.Linq;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
-using AdminStudio.ApplicationFramework.Shared.ProgressReport.ProgressReportEvents;
 using AdminStudio.ApplicationFramework.SharedObjects;
-using AdminStudio.PluginInfo;
-using AdminStudio.ProgressReport;
+using PluginInfo;
 using AdminStudio.Utilities;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
@@ -53,7 +51,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             // Must be set before the import runs.
             Receipt.GroupPath = importData.TargetASGroupPath; // needed to take work into the right group directory.
 
-            var pluginImported = ExecuteSequence(StartImport);
+            var pluginImported = ExecuteSequence<ImportDistResult>(StartImport);
             
             // An empty result from the plugin counts as a failed import.
             if (pluginImported == null || !pluginImported.ImportData.Any())
@@ -96,7 +94,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.Distribute;
+            return AFActionType.Deploy;
         }
 
         public override Type GetActionSupportedInterface()

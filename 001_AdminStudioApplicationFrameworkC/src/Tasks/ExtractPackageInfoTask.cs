@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
 {
@@ -74,7 +74,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 return new PackageInfoExtractionResult(extractedunkownInfo);
             }
 
-            ExecuteSequence(DeepLinkFinished, ExtractAppFeatures);           
+            ExecuteSequence<PackageInfoExtractionResult>(DeepLinkFinished, ExtractAppFeatures);           
             // Returns true whatever the sequence's result.
             return true;
         }       

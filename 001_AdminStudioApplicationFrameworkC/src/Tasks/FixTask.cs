@@ -242,12 +242,12 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             }
             
 
-            datalayer.SaveFixResults(packageId, this.PackageId, Results, _IsSelectiveFix ? StatType.Selective : StatType.Regular);
+            datalayer.SaveFixResults(packageId, this.PackageId, Results, _IsSelectiveFix ? StatType.AdhocFixRun : StatType.FullFixRun);
 
-            LastFixState FixesType = LastFixState.All;
+            LastFixState FixesType = LastFixState.lfsFull;
             if (_IsSelectiveFix)
             {
-                FixesType = LastFixState.Selective;
+                FixesType = LastFixState.lfsAdhoc;
             }
             datalayer.SaveFixesHistory(packageId, Results.FixTransformName , FixesType);
             Receipt.FixTransformPath = Results.FixTransformName; //last fix transform that was created or updated.

@@ -1,7 +1,7 @@
 using System;
 
 using AdminStudio.ApplicationFramework.SharedObjects;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 using log4net;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks

@@ -8,7 +8,6 @@ using System.Threading;
 
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.Events;
-using AdminStudio.ApplicationFramework.EventNexus;
 using AdminStudio.Logger;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.ApplicationFramework.Shared.Enumerations;
@@ -106,7 +105,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     var cdl = new CatalogDataLayer(Client.Connection);
 
                     // Support files are collected only when the parent is an EXE.
-                    if (cdl.GetPackageTypeByID(Convert.ToInt32(importData.SuiteData.ParentPackageID)) == PackageType.EXE)
+                    if (cdl.GetPackageTypeByID(Convert.ToInt32(importData.SuiteData.ParentPackageID)) == PackageType.eptEXE)
                         PluginInfo.PluginHelper.GetSupportFiles(importData.FileName, Receipt.CustomData);
                 }
 
@@ -197,7 +196,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                                  && Convert.ToBoolean(wrapDefaultProps?.ToLowerInvariant());
 
                 PackageType pkgType = (PackageType)importData.PkgType;
-                if (pkgType == PackageType.SecurityPatch)
+                if (pkgType == PackageType.eptMSU)
                 {
                     Func<ImportResult, ImportResult> catalog = x =>new ImportResult(finalResult,null, AddToSecurityPatchTables(pluginInstance.ID, finalResult.ImportData, Receipt.GroupPath, Receipt.ReceiptID, Client.Connection));
                     finalResult = ExecuteSequence(catalog);
@@ -220,7 +219,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     // The virtualization readiness step runs after the catalog step because it
                     // needs Receipt.PackageID, which AddToCatalog sets. It is skipped for suite
                     // child packages and when wrap on import is on.
-                    if (pkgType == PackageType.MSI && !isWrappedOnImportEnabled && !importData.SuiteData.IsChildPackage)
+                    if (pkgType == PackageType.eptMSI && !isWrappedOnImportEnabled && !importData.SuiteData.IsChildPackage)
                     {
                         Func<ImportResult,ImportResult> virtualization = x =>
                             new ImportResult(finalResult,null,RunVirtTestResults(x));
@@ -238,14 +237,14 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 {
                     if (importData.ImportProperties.ContainsKey("PackageFeedId") && !string.IsNullOrEmpty(importData.ImportProperties["PackageFeedId"]))
                     {
-                        string instrumentImportDetails = importData.PkgType == (int)PackageType.EXE 
+                        string instrumentImportDetails = importData.PkgType == (int)PackageType.eptEXE 
                                                                             ? "Import: " + cdl.GetExeType(importData.PackageId) + " (.exe)" : 
                                                                             "Import: " + pluginInstance.Description;
                         Instrumentation.LogCEIP(Instrumentation.Category.Feature, instrumentImportDetails, "1");
                     }
                 }
 
-                if ((new List<int>() { (int)PackageType.EXE, (int)PackageType.BizTalk, (int)PackageType.SilverlightCassini })
+                if ((new List<int>() { (int)PackageType.eptEXE, (int)PackageType.eptPS1, (int)PackageType.eptPackageView })
                     .Contains(importData.PkgType) 
                     && importData.SuitePackages != null && importData.SuitePackages.Count > 0)
                 {
@@ -330,13 +329,13 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 ImportCompleted(Receipt);
 
                 //Log CEP data
-                if (importData.PkgType == (int)PackageType.BizTalk && importData.WrapData.IsWrappedPackage)
+                if (importData.PkgType == (int)PackageType.eptPS1 && importData.WrapData.IsWrappedPackage)
                 {
                     Instrumentation.LogCEIP(Instrumentation.Category.Breadth, "AS " + pluginInstance.Description, "1");
                 }
                 else
                 {
-                    string instrumentImportDetails = importData.PkgType == (int)PackageType.EXE ? cdl.GetExeType(importData.PackageId) + " (.exe)" : pluginInstance.Description;
+                    string instrumentImportDetails = importData.PkgType == (int)PackageType.eptEXE ? cdl.GetExeType(importData.PackageId) + " (.exe)" : pluginInstance.Description;
                     Instrumentation.LogCEIP(Instrumentation.Category.Breadth, instrumentImportDetails, "1");
                 }
             }
@@ -361,7 +360,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         private bool IsValidatePackage(PluginInfo.PluginImport importData, CatalogDataLayer dataLayer)
         {
             return importData.WrapData != null && !importData.WrapData.IsWrappedPackage
-               && (new[] { (int)PackageType.EXE, (int)PackageType.MSI }).Contains(importData.PkgType)
+               && (new[] { (int)PackageType.eptEXE, (int)PackageType.eptMSI }).Contains(importData.PkgType)
                && Receipt.PackageID > 0 && !Receipt.CustomData.ContainsKey("IsWrappedChild")
                && dataLayer.GetParentPackageID(Receipt.PackageID) == Receipt.PackageID;
         }
@@ -371,9 +370,9 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             // When wrap on import is on, MSI and EXE packages are not tested here; other types
             // are. When it is off, everything except suite children is tested. Wrapped BizTalk
             // packages and security patches are never tested.
-            return ((isWrapOnImportEnabled && !(new[] { (int)PackageType.MSI, (int)PackageType.EXE }).Contains(importData.PkgType)) || (!isWrapOnImportEnabled && !importData.SuiteData.IsChildPackage))
-            && !(importData.PkgType == (int)PackageType.BizTalk && importData.WrapData.IsWrappedPackage)
-            && !(importData.PkgType == (int)PackageType.SecurityPatch);
+            return ((isWrapOnImportEnabled && !(new[] { (int)PackageType.eptMSI, (int)PackageType.eptEXE }).Contains(importData.PkgType)) || (!isWrapOnImportEnabled && !importData.SuiteData.IsChildPackage))
+            && !(importData.PkgType == (int)PackageType.eptPS1 && importData.WrapData.IsWrappedPackage)
+            && !(importData.PkgType == (int)PackageType.eptMSU);
         }
 
         private bool DoWrapOnImport(CatalogDataLayer cdal, string wrapOnImport)
@@ -441,7 +440,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                         Metadata = new Hashtable()
                     };
 
-                    if (importData.PkgType == (int)PackageType.BizTalk)
+                    if (importData.PkgType == (int)PackageType.eptPS1)
                     {
                         // Transforms and patches are copied to a child only for BizTalk suites,
                         // matched by file name without regard to case.
@@ -455,7 +454,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
                     // BizTalk children are marked as wrapped children, so IsValidatePackage stops
                     // them from being wrapped again on their own import.
-                    suiteImportItem.Metadata.Add("IsWrappedChild", (importData.PkgType == (int)PackageType.BizTalk).ToString());
+                    suiteImportItem.Metadata.Add("IsWrappedChild", (importData.PkgType == (int)PackageType.eptPS1).ToString());
                     suiteImportItem.Metadata.Add("IsChildPackage", "true");
                     var parentPackageID = cdl.GetParentPackageID(Receipt.PackageID);
                     suiteImportItem.Metadata.Add("ParentPackageID", parentPackageID);
@@ -509,8 +508,8 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     }
                 }
 
-                string extraInfoTableName = finalResult.ImportData.PkgType == (int)PackageType.IPA ? "csIpaDeepLinkExtraInfo" :
-                                            (finalResult.ImportData.PkgType == (int)PackageType.Android ? "csApkDeepLinkExtraInfo" :
+                string extraInfoTableName = finalResult.ImportData.PkgType == (int)PackageType.eptIOSDL ? "csIpaDeepLinkExtraInfo" :
+                                            (finalResult.ImportData.PkgType == (int)PackageType.eptAPKDL ? "csApkDeepLinkExtraInfo" :
                                             string.Empty);
                 // Extra information is written only for IPA and Android packages that have an
                 // extract path.

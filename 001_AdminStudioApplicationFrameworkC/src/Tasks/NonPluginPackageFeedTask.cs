@@ -7,6 +7,7 @@ using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.Shared.Enumerations;
 using AdminStudio.ApplicationFramework.SharedObjects;
+using AdminStudio.SCCM.Model;
 using AdminStudio.Utilities;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
@@ -94,14 +95,20 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             var catalogDatalayer = new CatalogDataLayer(base.Client.Connection, new Guid(), true);
             var reqType = base.Receipt.PackageFeedRequestData.RequestType;
             // Where means a download; the three sync and preview types fetch feed data; any other
-            // type is logged and fails.
+            // type is logged and fails. The clients name the same requests otherwise: a download is
+            // DownloadCatalog, a whole sync SyncCatalogDownload or, from the scheduler, TrueSync,
+            // and the details of one entry GetDetails.
             switch (reqType)
             {
                 case PackageFeedRequestType.Where:
+                case PackageFeedRequestType.DownloadCatalog:
                     return DownloadPackage(catalogDatalayer);
                 case PackageFeedRequestType.SyncAll:
+                case PackageFeedRequestType.SyncCatalogDownload:
+                case PackageFeedRequestType.TrueSync:
                 case PackageFeedRequestType.SyncSelected:
                 case PackageFeedRequestType.Preview:
+                case PackageFeedRequestType.GetDetails:
                     return ProcessPackageFeedRequest(catalogDatalayer);
                 default:
                     Logging.logger.Error(string.Format("Unsupported PackageFeedRequestType {0}.", reqType));  

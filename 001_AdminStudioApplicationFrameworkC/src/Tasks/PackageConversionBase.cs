@@ -7,7 +7,7 @@ using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
 {

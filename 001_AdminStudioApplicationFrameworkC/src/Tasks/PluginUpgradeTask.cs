@@ -10,7 +10,6 @@ using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.Shared.Classes;
 using System.Data.SqlClient;
 using System.IO;
-using AdminStudio.ApplicationFramework.Immutables;
 using AdminStudio.Utilities;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
@@ -132,14 +131,14 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 // Need to consolidate the results of java tests since they are on the child packages
                 cdl.ConsolidateJavaResults(importData.PackageId);
             }
-            cdl.UpdatePluginUpgradeRequest(importData.PackageId, AutoImportStatus.Succeeded);
+            cdl.UpdatePluginUpgradeRequest(importData.PackageId, AutoImportStatus.Updated);
             return importData;
         }
 
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.Upgrade;
+            return AFActionType.PluginUpgrade;
         }
 
         public override bool IsPluginType() { return true; }

@@ -10,7 +10,7 @@ using System.Xml.Linq;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.SharedObjects;
-using AdminStudio.ApplicationFramework.Shared.DataAccessLayer;
+using AdminStudio.ApplicationFramework.Shared.Enumerations;
 using AdminStudio.Logger;
 using AdminStudio.SCCM.Model.Disconnected;
 using AdminStudio.Utilities;
@@ -109,7 +109,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             ReportMessage(string.Format("Copying the Template folder structure to {0}", Receipt.WrapData.TargetPath));
             // The template is copied before the ps1 is edited, so only the copy under the target
             // folder is changed and the user's template stays as it is.
-            FileOperationHelper.RecursiveCopy(Receipt.WrapData.TemplatePath, Receipt.WrapData.TargetPath);
+            FileOperationHelper.RecursiveCopy(Receipt.WrapData.TemplatePath, Receipt.WrapData.TargetPath, true);
 
             //Copy the Source Files from the package.
             ReportMessage(string.Format("Copying the Source files to {0}", Receipt.WrapData.TargetPath));
@@ -155,7 +155,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         private void ValidatePackage(CatalogDataLayer cdl, ASCMPackageDisconnected package)
         {
             // Only plain .msi or .exe flags pass. A missing package is rejected the same way.
-            if (package == null || !package.Flags.In(PackageType.Msi,PackageType.Exe))
+            if (package == null || !package.Flags.In(PackageType.eptMSI,PackageType.eptEXE))
                 throw new ArgumentException(string.Format("{0} cannot be wrapped. Only .msi and .exe packages can be wrapped", this.Receipt.FileName));
 
             // A package whose parent id differs from its own id is treated as a wrapped child and
@@ -260,7 +260,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             var sourcePath = System.IO.Path.GetDirectoryName(package.FileName);
 
             //Intalling
-            string aexeCmd = package.Flags == PackageType.Exe
+            string aexeCmd = package.Flags == PackageType.eptEXE
                 ? string.Format("Execute-Process -path \"$dirFiles\\{0}\"", fileName)
                 : string.Format("Execute-MSI -Action Install  -path \"$dirFiles\\{0}\"", fileName);
 
@@ -276,11 +276,11 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             commandLineNCfgVaules.Add("Log", logCmd.ToString());
 
             //Uninstaling
-            if (package.Flags == PackageType.Msi)
+            if (package.Flags == PackageType.eptMSI)
                 uninstallCmd.Append(string.Format("Execute-MSI -Action Uninstall -Path \"{0}\"", package.ProductCode));
 
             var unistallStr = cdl.GetCommandLineValue(Receipt.WrapData.SourcePackageId, "UninstallCommandLine");
-            if (package.Flags == PackageType.Exe)
+            if (package.Flags == PackageType.eptEXE)
             {
                 if (string.IsNullOrEmpty(unistallStr))
                 {
@@ -309,17 +309,17 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             // The prefix only matches when the stored command line quotes the original file name
             // exactly, for example msiexec /i "setup.msi". A different form stays in the
             // parameters.
-            var commandStr = package.Flags == PackageType.Msi
+            var commandStr = package.Flags == PackageType.eptMSI
                              ? saniTised[0].Replace(string.Format("msiexec /i \"{0}\"", package.OriginalMsiFileName), "").Trim()
                              : isInstall ? saniTised[0].Replace(string.Format("\"{0}\"", package.OriginalMsiFileName), "").Trim() : commandLine;
 
             if (!isInstall)
             {
-                commandStr = package.Flags == PackageType.Msi
+                commandStr = package.Flags == PackageType.eptMSI
                             ? saniTised[0].Replace(string.Format("msiexec /x {0}", package.ProductCode), "").Trim()
                             : commandStr;
 
-                if (package.Flags == PackageType.Exe)
+                if (package.Flags == PackageType.eptEXE)
                 {
                     // Uninstall for Exe installers requires a path to the files
                     // Exe could not detect the location if called from elsewhere.
@@ -338,20 +338,20 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             }
 
             // No commands to add for Exe files
-            if (package.Flags == PackageType.Exe && commandStr.Length <= 2)
+            if (package.Flags == PackageType.eptEXE && commandStr.Length <= 2)
                 return;
 
             returnCommandLine.Append(" -Parameters");
 
             //Always have a Quite build.
-            commandStr = package.Flags == PackageType.Msi && !saniTised[0].Contains("/q")
+            commandStr = package.Flags == PackageType.eptMSI && !saniTised[0].Contains("/q")
                 ? "/q" + commandStr
                 : commandStr;
 
             returnCommandLine.Append(string.Format(" \"{0}\"", commandStr));
 
             //Check for other optional switches and add to the code.
-            if (package.Flags != PackageType.Msi)
+            if (package.Flags != PackageType.eptMSI)
                 return;
 
             //Transform
@@ -508,7 +508,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             const string x86 = "X86";
             var architecture = x86;
 
-            if (package.Flags == PackageType.Exe)
+            if (package.Flags == PackageType.eptEXE)
             {
                 // An .exe counts as X64 only when its PE header is valid and marks a 64-bit
                 // executable image. Anything else stays X86.
@@ -518,7 +518,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     architecture = peHeader.Is64Bit ? "X64" : x86;
                 }
             }
-            else if (package.Flags == PackageType.Msi)
+            else if (package.Flags == PackageType.eptMSI)
             {
                 architecture = (MsiHelper.Is64Bit(package.FileName) ? "X64" : x86);
             }

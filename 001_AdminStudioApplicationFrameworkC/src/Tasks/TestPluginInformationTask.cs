@@ -3,6 +3,7 @@ using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.SharedObjects;
+using AdminStudio.ApplicationFramework.Shared.Enumerations;
 using AdminStudio.ApplicationFramework.TestEngine;
 using AdminStudio.ApplicationFramework.TestEngine.Interfaces;
 using PluginInfo;

@@ -75,7 +75,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             // construction threw an ArgumentException, which has already been reported and the
             // receipt marked failed.
             var testablePackage = GetTestableObject(Client.Connection, options.IsAutoTest);
-            if(testablePackage != null && testablePackage.IsInitialized(ref failureMessage))
+            if(testablePackage != null && testablePackage.IsInitialized(out failureMessage))
             {
                 ReportMessage("Deployment Type ready for testing.");
 

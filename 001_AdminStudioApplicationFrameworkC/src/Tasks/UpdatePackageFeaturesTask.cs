@@ -48,7 +48,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.UpdateExtractedPackageFeatures;
+            return AFActionType.Import;
         }
 
         public override string TaskName

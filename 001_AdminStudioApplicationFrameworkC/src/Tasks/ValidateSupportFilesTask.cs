@@ -4,10 +4,8 @@ using System.Collections.Concurrent;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
-using AdminStudio.Platform.Core.PluginCore;
 using AdminStudio.Logger;
-using AdminStudio.Logger.MethodLogging;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
 {

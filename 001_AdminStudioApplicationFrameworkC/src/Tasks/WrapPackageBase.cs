@@ -6,7 +6,7 @@ using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 
 namespace AdminStudio.ApplicationFramework.Controller.Tasks
 {
@@ -45,7 +45,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.WrapTask;
+            return AFActionType.Wrap;
         }
 
         public override Type GetActionSupportedInterface()

@@ -10,7 +10,7 @@ using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 
 using static AdminStudio.Logger.Instrumentation;
 
@@ -155,7 +155,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             // 64-bit MSI. Other package types stay X86.
             String arch = "X86";
 
-            if (importData.PkgType == (int)PackageType.Exe)
+            if (importData.PkgType == (int)PackageType.eptEXE)
             {
                 var reader = new PeHeaderReader(importData.FileName);
 
@@ -164,9 +164,9 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     arch = reader.Is64Bit ? "X64" : arch;
                 }
             }
-            else if (importData.PkgType == (int)PackageType.MSI)
+            else if (importData.PkgType == (int)PackageType.eptMSI)
             {
-                arch = MSI.MsiHelper.Is64Bit(importData.FileName) ? "X64" : arch;
+                arch = Utilities.Provider.MSI.MsiHelper.Is64Bit(importData.FileName) ? "X64" : arch;
             }
 
             Dictionary<string, object> dict = new Dictionary<string, object>

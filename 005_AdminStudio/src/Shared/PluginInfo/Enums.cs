@@ -30,7 +30,9 @@ namespace PluginInfo
 		TestPackageTask,
 		UpdateExtractedPackageFeatures,
 		PackageFeed,
-		CustomAction
+		// An import plug-in that fills the catalog's custom tables (the MSI plug-in) names its
+		// action so; the controller dispatches it as an import.
+		CustomAction = Import
 	}
 
 	/// <summary>

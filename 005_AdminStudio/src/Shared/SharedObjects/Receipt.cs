@@ -88,8 +88,25 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 		[DataMember]
 		public Guid ReceiptID { get; set; }
 
+		/// <summary>
+		/// A receipt that only holds others (a directory, or the items of one request) is never run
+		/// itself: while it is New, its state follows its children's.
+		/// </summary>
 		[DataMember]
-		public TransactionState State { get; set; }
+		public TransactionState State
+		{
+			get
+			{
+				if (_state != TransactionState.New || !HasChildren())
+					return _state;
+				if (ChildReceipts.Any(x => x.State.PendingState()))
+					return ChildReceipts.All(x => x.State == TransactionState.New) ? TransactionState.New : TransactionState.Running;
+				return ChildReceipts.Any(x => x.State > TransactionState.CompletedAsNoOp) ? TransactionState.Error : TransactionState.Succeeded;
+			}
+			set { _state = value; }
+		}
+
+		private TransactionState _state;
 
 		[DataMember]
 		public List<TransactionMessage> Messages { get; set; }

@@ -2,22 +2,23 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 {
 	/// <summary>
 	/// Life of a receipt. The order matters: callers compare states with &lt; and &gt;, and a
-	/// state only moves forward. Every name in use is listed; New and Pending, and Started and
-	/// Running, are the names different parts give to the waiting and the working state.
+	/// state only moves forward. Where parts give one state different names (the tasks set
+	/// Started, Succeeded and Error; the status collector, the auto-import and feed loops and the
+	/// cmdlets read Running, Completed and Failed), the names share one value.
 	/// </summary>
 	public enum TransactionState
 	{
 		New = 0,
 		Pending,
-		Started,
 		Running,
+		Started = Running,
 		Succeeded,
-		Completed,
+		Completed = Succeeded,
 		CompletedAsNoOp,
 		Cancelled,
 		Aborted,
-		Failed,
-		Error
+		Error,
+		Failed = Error
 	}
 
 	public static class TransactionStateExtensions
