@@ -50,5 +50,16 @@ namespace AdminStudio.Tests
 			catalog.CreateTransaction();
 			Assert.Equal("CatalogTask", createTask.Invoke(null, new object[] { catalog, catalog.Receipt }).GetType().Name);
 		}
+
+		[Fact]
+		public void ControllerLoadsThePluginsBesideItButRegistersNoneWithoutALicence()
+		{
+			var controller = new AFController();
+			controller.StopController();
+
+			Assert.Contains(controller.LoadedPlugins, plugin => plugin is global::MsiPlugin.MsiPlugin);
+			Assert.Contains(controller.LoadedPlugins, plugin => plugin is global::ExePlugin.ExePlugin);
+			Assert.Empty(AFController.SupportedImportTypes);
+		}
 	}
 }
