@@ -1,0 +1,93 @@
+using System.Linq;
+using AdminStudio.ApplicationFramework.Controller.Tasks;
+using AdminStudio.ApplicationFramework.DataAccessLayer;
+using AdminStudio.ApplicationFramework.SharedObjects;
+using AdminStudio.SCCM.Model;
+using AdminStudio.Utilities;
+using DevExpress.Data.Filtering;
+using DevExpress.Xpo;
+using Xunit;
+
+namespace AdminStudio.Tests
+{
+	/// <summary>A catalog built by the project's own construction path on the SQL Server stand-in.</summary>
+	public sealed class CatalogFixture : System.IDisposable
+	{
+		public CatalogFixture()
+		{
+			Server = new SqlServerFixture();
+			Connection = new FNConnectionInfo(Server.ConnectionString("Demo"));
+			var client = new CatalogAFInterface(RequestType.CatalogConstruction, Connection, new CatalogBuilderData { CatalogName = "Demo" });
+			client.CreateTransaction();
+			Result = new CatalogTask(client, client.Receipt).BuildCatalog(client);
+		}
+
+		public SqlServerFixture Server { get; }
+
+		public FNConnectionInfo Connection { get; }
+
+		public CatalogConstructionResults Result { get; }
+
+		public void Dispose()
+		{
+			Server.Dispose();
+		}
+	}
+
+	public class CatalogTests : IClassFixture<CatalogFixture>
+	{
+		readonly CatalogFixture _catalog;
+
+		public CatalogTests(CatalogFixture catalog)
+		{
+			_catalog = catalog;
+		}
+
+		[Fact]
+		public void NewCatalogIsBuiltAndReportsItsSchema()
+		{
+			Assert.Equal(CatalogConstructionResults.Success, _catalog.Result);
+			var dataLayer = new CatalogDataLayer(_catalog.Connection);
+			Assert.True(dataLayer.DoesCatalogExist("Demo"));
+			Assert.False(string.IsNullOrEmpty(dataLayer.GetCatalogInformation().SchemaVersion));
+		}
+
+		[Fact]
+		public void KeywordsAreAddedOnceAndReadBack()
+		{
+			var dataLayer = new CatalogDataLayer(_catalog.Connection);
+			Assert.True(dataLayer.CreateKeyword("Office"));
+			Assert.False(dataLayer.CreateKeyword("office"));
+			Assert.Contains(dataLayer.GetKeywords(), keyword => keyword.Keyword == "Office");
+		}
+
+		[Fact]
+		public void PersistenceRulesTheDataLayerRestsOn()
+		{
+			var dataLayer = new CatalogDataLayer(_catalog.Connection);
+
+			// A value holding a quote reaches the server as a parameter, not as SQL text.
+			Assert.True(dataLayer.CreateKeyword("O'Brien"));
+			Assert.Equal(1, dataLayer.Execute<int>(uow => uow.FindObject<ASKeywords>(new BinaryOperator("Keyword", "O'Brien")) != null ? 1 : 0));
+
+			// A deleted object is hidden from queries while its row stays, marked as deleted.
+			Assert.True(dataLayer.ExecuteInTransaction(uow =>
+			{
+				uow.FindObject<ASKeywords>(new BinaryOperator("Keyword", "O'Brien")).Delete();
+				return true;
+			}));
+			Assert.Equal(0, dataLayer.Execute<int>(uow => uow.FindObject<ASKeywords>(new BinaryOperator("Keyword", "O'Brien")) != null ? 1 : 0));
+			Assert.Equal(1, dataLayer.Execute<int>(uow => (int)uow.ExecuteScalar("SELECT COUNT(*) FROM ASKeywords WHERE Keyword = 'O''Brien' AND GCRecord IS NOT NULL")));
+
+			// An association loads the children that refer to their parent.
+			Assert.True(dataLayer.ExecuteInTransaction(uow =>
+			{
+				var property = uow.FindObject<ASCMProperty>(new BinaryOperator("Name", "FID"));
+				new ASCMPropertyValue(uow) { Property = property, Value = "1" }.Save();
+				new ASCMPropertyValue(uow) { Property = property, Value = "2" }.Save();
+				return true;
+			}));
+			Assert.Equal(2, dataLayer.Execute<int>(uow => uow.FindObject<ASCMProperty>(new BinaryOperator("Name", "FID")).PropertyValues.Count));
+		}
+	}
+}
