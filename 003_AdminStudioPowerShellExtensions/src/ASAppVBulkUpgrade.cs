@@ -25,7 +25,7 @@ namespace AdminStudio.PowerShellExtensions
         /// <summary>
         /// The comments which should be included with the upgraded package.
         /// </summary>
-        [Parameter(Position = 0, Mandatory = false, ValueFromPipeline = true,
+        [Parameter(Position = 1, Mandatory = false, ValueFromPipeline = true,
             ValueFromPipelineByPropertyName = true, HelpMessage = "Specifies the comments to go with the upgraded package.")]
         public string UpgradeComments { get; set; }
 

@@ -25,7 +25,7 @@ namespace AdminStudio.PowerShellExtensions
             ValueFromPipelineByPropertyName = true, HelpMessage = "Specifies the Package ID in the catalog for conversion.")]
         public Int32 PackageId { get; set; }
 
-        [Parameter(Position = 0, Mandatory = true, ValueFromPipeline = true,
+        [Parameter(Position = 1, Mandatory = true, ValueFromPipeline = true,
             ValueFromPipelineByPropertyName = true, HelpMessage = "Specifies the TargetType to which the package has to be upgraded")]
         public TargetType TargetType { get; set; }
 

@@ -2,7 +2,6 @@ using System;
 using System.Management.Automation;
 
 using AdminStudio.Services.Client;
-using AdminStudio.Logging;
 
 namespace AdminStudio.PowerShellExtensions
 {

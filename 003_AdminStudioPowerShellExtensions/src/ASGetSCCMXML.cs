@@ -4,7 +4,7 @@ using System.Management.Automation;
 
 using AdminStudio.Platform.Core;
 using AdminStudio.PlatformCore.Core;
-using AdminStudio.PluginInfo;
+using PluginInfo;
 using AdminStudio.SCCM.Extension;
 using AdminStudio.Utilities.Provider;
 

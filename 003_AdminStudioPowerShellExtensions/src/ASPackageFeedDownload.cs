@@ -11,7 +11,7 @@ namespace AdminStudio.PowerShellExtensions
     /// <summary>
     /// This command will be used to download catalog meta data files to given target folder.
     /// </summary>
-    [Cmdlet(VerbsData.Invoke, "ASPackageFeedDownload")]
+    [Cmdlet(VerbsLifecycle.Invoke, "ASPackageFeedDownload")]
     public class ASPackageFeedDownload : PackageFeedBaseCmdLet
     {
         /// <summary>

@@ -11,7 +11,7 @@ namespace AdminStudio.PowerShellExtensions
     /// <summary>
     /// Search Package Feed Catalog based on the search criteria.
     /// </summary>
-    [Cmdlet(VerbsData.Invoke, "ASPackageFeedSearch")]
+    [Cmdlet(VerbsLifecycle.Invoke, "ASPackageFeedSearch")]
     public class ASPackageFeedSearch : PackageFeedBaseCmdLet
     {
         /// <summary>

@@ -13,7 +13,7 @@ namespace AdminStudio.PowerShellExtensions
     /// <summary>
     /// Synchronize AdminStudio configuration with Package Feed. Which will subscribe, download latest catalog metadata files and update package history and etc.
     /// </summary>
-    [Cmdlet(VerbsData.Invoke, "ASPackageFeedSync")]
+    [Cmdlet(VerbsLifecycle.Invoke, "ASPackageFeedSync")]
     public class ASPackageFeedSync : PackageFeedBaseCmdLet
     {
         protected override string GetScriptDisplayName()

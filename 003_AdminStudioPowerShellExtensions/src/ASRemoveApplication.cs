@@ -5,6 +5,7 @@ using System.Management.Automation;
 
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Services.Client;
+using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
 
 namespace AdminStudio.PowerShellExtensions

@@ -48,7 +48,7 @@ namespace AdminStudio.PowerShellExtensions
             set;
         }
 
-        [Parameter(Position = 2, Mandatory = false)]
+        [Parameter(Position = 3, Mandatory = false)]
         public string CategoryName
         {
             get;

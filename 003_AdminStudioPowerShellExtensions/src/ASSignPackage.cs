@@ -6,6 +6,7 @@ using AdminStudio.Utilities;
 using AdminStudio.Utilities.Signing;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Utilities.Signing.SignPackageService;
+using PfxCertificateInfo = AdminStudio.Utilities.Signing.PfxCertificateInfo;
 using AdminStudio.Logger;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
@@ -50,28 +51,28 @@ namespace AdminStudio.PowerShellExtensions
         /// Gets or sets the password in case of CertificateInfoType is PfxFile. 
         /// </summary>
         /// <value>The password.</value>
-        [Parameter(Position = 2, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "cert password.")]
+        [Parameter(Position = 3, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "cert password.")]
         public string Password { get; set; }
 
         /// <summary>
         /// Gets or sets the Subject/certificate name in case of CertificateInfoType is CertificateName. 
         /// </summary>
         /// <value>The subject.</value>
-        [Parameter(Position = 2, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Subject in case of CertificateInfoType is CertificateName.")]
+        [Parameter(Position = 4, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Subject in case of CertificateInfoType is CertificateName.")]
         public string Subject { get; set; }
 
         /// <summary>
         /// Gets or sets the StoreType in case of CertificateInfoType is CertificateName.
         /// </summary>
         /// <value>The store type.</value>
-        [Parameter(Position = 2, Mandatory = false, HelpMessage = "Store type in case of CertificateInfoType is CertificateName."), ValidateSet("User", "System", "SpecificStore")]
+        [Parameter(Position = 5, Mandatory = false, HelpMessage = "Store type in case of CertificateInfoType is CertificateName."), ValidateSet("User", "System", "SpecificStore")]
         public Store StoreType { get; set; }
 
         /// <summary>
         /// Gets or sets the Store Name in case of CertificateInfoType is CertificateName and StoreType is SpecificStore.
         /// </summary>
         /// <value>The name of the store.</value>
-        [Parameter(Position = 2, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Store Name in case of CertificateInfoType is CertificateName and StoreType is SpecificStore.")]
+        [Parameter(Position = 6, Mandatory = false, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Store Name in case of CertificateInfoType is CertificateName and StoreType is SpecificStore.")]
         public string StoreName { get; set; }
 
         protected override void BeginProcessing()
@@ -156,7 +157,7 @@ namespace AdminStudio.PowerShellExtensions
 
                 var signService = new SignPackageService();
                 var result = signService.SignPackage(certificate, msixPackage?.FileName);
-                if (result.SignResultType == SignResultType.Success)
+                if (result.SignResultType == SignResultType.Succeeded)
                 {
                     // The catalog is updated only after the sign service reports success, so a
                     // failed signing leaves IsSigned unchanged.
@@ -192,7 +193,7 @@ namespace AdminStudio.PowerShellExtensions
         private void UpdateIsSignedFlag(ASCMPackage package, SignPackageResult signPackageResult)
         {
             //Updated IsSigned flag if the file was signed explicitly and NOT signed previously.
-            if (signPackageResult.SignResultType == SignResultType.Success || signPackageResult.SignResultType == SignResultType.AlreadySigned)
+            if (signPackageResult.SignResultType == SignResultType.Succeeded)
             {
                 // The flag lives in a package data row keyed "IsSigned" in csMsixCustomTable. When
                 // that row is absent, nothing is updated.
@@ -221,7 +222,7 @@ namespace AdminStudio.PowerShellExtensions
             {
                 // Under StoreType SpecificStore, an empty StoreName is rejected. A null StoreName
                 // is not caught here, because the null comparison yields false.
-                if (string.IsNullOrWhiteSpace(Subject) || StoreType == Store.NotSet || StoreType == Store.SpecificStore && StoreName?.Length <= 0)
+                if (string.IsNullOrWhiteSpace(Subject) || StoreType == Store.None || StoreType == Store.SpecificStore && StoreName?.Length <= 0)
                 {
                     RaiseErrorAndStop("One of Subject, StoreType, StoreName is needed to sign the package in case of CertificateName as CertificateInfoType.", ARG_MISSING, ErrorCategory.InvalidArgument);
                 }

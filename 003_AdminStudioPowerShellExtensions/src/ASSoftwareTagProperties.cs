@@ -26,37 +26,37 @@ namespace AdminStudio.PowerShellExtensions
         /// <summary>
         /// Property to give details about Creator of Tag
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Tag Creator Name", Mandatory = false)]
+        [Parameter(Position = 2, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Tag Creator Name", Mandatory = false)]
         public string TagCreatorName { get; set; }
 
         /// <summary>
         /// Propery to give details about Registration ID of the Company, which has created Tag.
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Tag Creator Registration Id", Mandatory = false)]
+        [Parameter(Position = 3, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Tag Creator Registration Id", Mandatory = false)]
         public string TagCreatorRegId { get; set; }
 
         /// <summary>
         /// Property to give details about full name of the Creator of the Product, which has been Tagged
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Creator Name", Mandatory = false)]
+        [Parameter(Position = 4, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Creator Name", Mandatory = false)]
         public string SoftwareCreatorName { get; set; }
 
         /// <summary>
         /// Property to give details about Creator Registration ID of the Product.
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Creator Registration Id", Mandatory = false)]
+        [Parameter(Position = 5, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Creator Registration Id", Mandatory = false)]
         public string SoftwareCreatorRegId { get; set; }
 
         /// <summary>
         /// Property to give details about full name of Licensor to the Tagged Product
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Licensor Name", Mandatory = false)]
+        [Parameter(Position = 6, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Licensor Name", Mandatory = false)]
         public string SoftwareLicensorName { get; set; }
 
         /// <summary>
         /// Property to give details about Registration ID of Licensor.
         /// </summary>
-        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Licensor Registration Id", Mandatory = false)]
+        [Parameter(Position = 7, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Software Licensor Registration Id", Mandatory = false)]
         public string SoftwareLicensorRegId { get; set; }
 
         protected override bool EnsureMinimumParametersPassed()

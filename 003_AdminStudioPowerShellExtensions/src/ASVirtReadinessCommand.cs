@@ -10,7 +10,7 @@ namespace AdminStudio.PowerShellExtensions
         [Parameter(Position = 0, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Path to a Package", Mandatory = true)]
         public string PackagePath { get; set; }
 
-        [Parameter(Position = 0, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Package Id. If this is specified, the results are updated in the catalog.", Mandatory = false)]
+        [Parameter(Position = 1, ValueFromPipeline = true, ValueFromPipelineByPropertyName = true, HelpMessage = "Package Id. If this is specified, the results are updated in the catalog.", Mandatory = false)]
         public int PackageId { get; set; }
 
         protected override void BeginProcessing()

@@ -4,6 +4,7 @@ using System.Management.Automation;
 
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Services.Client;
+using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
 
 namespace AdminStudio.PowerShellExtensions
@@ -17,6 +18,7 @@ namespace AdminStudio.PowerShellExtensions
         #region Data Members
 
         protected const string DELETE_FAILED = "Delete failed.";
+        protected const int ONE_SECOND_PUMP = 1000;
 
         #endregion
 

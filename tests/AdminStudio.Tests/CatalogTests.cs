@@ -89,5 +89,55 @@ namespace AdminStudio.Tests
 			}));
 			Assert.Equal(2, dataLayer.Execute<int>(uow => uow.FindObject<ASCMProperty>(new BinaryOperator("Name", "FID")).PropertyValues.Count));
 		}
+
+		/// <summary>Runs a script in pwsh with the cmdlet module imported, and returns what it printed.</summary>
+		string RunCmdlets(string script)
+		{
+			string module = System.IO.Path.Combine(_catalog.Server.Root, "003_AdminStudioPowerShellExtensions", "bin", "Debug", "AdminStudio.PowerShellExtensions.dll");
+			string command = string.Format("Import-Module '{0}'; {1}", module, script);
+			var info = new System.Diagnostics.ProcessStartInfo("/opt/pwsh/pwsh", "-NoProfile -NonInteractive -EncodedCommand " + System.Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(command)))
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				RedirectStandardError = true
+			};
+			using (var pwsh = System.Diagnostics.Process.Start(info))
+			{
+				string output = pwsh.StandardOutput.ReadToEnd() + pwsh.StandardError.ReadToEnd();
+				pwsh.WaitForExit();
+				return output;
+			}
+		}
+
+		[Fact]
+		public void ConfigurationCmdletsKeepTheCatalogSettings()
+		{
+			string connection = _catalog.Server.ConnectionString("Demo");
+			string output = RunCmdlets(string.Format("Set-ASConfigPlatform -ConnectionString '{0}' -Group 'Demo\\Apps'; Get-ASConfigPlatform -ConnectionString -Group", connection));
+			Assert.Contains(connection, output);
+			Assert.Contains("Demo\\Apps", output);
+
+			Assert.Contains("is not licensed", RunCmdlets("Get-ASPlugins"));
+		}
+
+		[Fact]
+		public void ApplicationOfAPackageIsFoundByItsId()
+		{
+			var dataLayer = new CatalogDataLayer(_catalog.Connection);
+			int root = dataLayer.GetApplicationRootID();
+			int packageId = 0;
+			Assert.True(dataLayer.ExecuteInTransaction(uow =>
+			{
+				var package = new ASCMPackage(uow) { ProductName = "Demo App" };
+				package.Save();
+				uow.CommitChanges();
+				packageId = package.RowID;
+				new ASCMGroupPackages(uow) { ParentGroupCode = root, PkgRowID_ = packageId }.Save();
+				return true;
+			}));
+
+			string output = RunCmdlets(string.Format("Set-ASConfigPlatform -ConnectionString '{0}'; Get-ASApplicationID -PackageId {1}; Get-ASApplicationID -PackageId 999999", _catalog.Server.ConnectionString("Demo"), packageId));
+			Assert.Equal(new[] { root.ToString(), "-1" }, output.Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries).Select(line => line.Trim()).Take(2).ToArray());
+		}
 	}
 }
