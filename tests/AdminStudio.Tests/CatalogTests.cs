@@ -50,6 +50,10 @@ namespace AdminStudio.Tests
 			var dataLayer = new CatalogDataLayer(_catalog.Connection);
 			Assert.True(dataLayer.DoesCatalogExist("Demo"));
 			Assert.False(string.IsNullOrEmpty(dataLayer.GetCatalogInformation().SchemaVersion));
+
+			var upgrade = new CatalogAFInterface(RequestType.CatalogConstruction, _catalog.Connection, new CatalogBuilderData { CatalogName = "Demo", IsUpgrade = true });
+			upgrade.CreateTransaction();
+			Assert.Equal(CatalogConstructionResults.Success, new CatalogTask(upgrade, upgrade.Receipt).BuildCatalog(upgrade));
 		}
 
 		[Fact]
