@@ -400,7 +400,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 dynamic genericResult = proxy.DoesCatalogRequireUpgrade(Connection);
-                return (bool)genericResult.response.data.First();
+                return (bool)genericResult.response.data[0];
             }
         }
 
@@ -421,7 +421,7 @@ namespace AdminStudio.Services.Client
                 builderConnection = new FNConnectionInfo(builderConnection.Server, catalogName, builderConnection.UserId, builderConnection.Password, builderConnection.ConnectionType);
 
                 dynamic genericResult = proxy.DoesCatalogExist(builderConnection, catalogName);
-                return (bool)genericResult.response.data.First();
+                return (bool)genericResult.response.data[0];
             }
         }
 
@@ -1037,7 +1037,7 @@ namespace AdminStudio.Services.Client
                 dynamic genericResult = proxy.ResolveGroupPath(Connection, groupPath);
                 // The group path must resolve to at least one value; an empty reply throws, and
                 // the element is cast to int.
-                groupID = (int)genericResult.response.data.First();
+                groupID = (int)genericResult.response.data[0];
             }
 
             return groupID;

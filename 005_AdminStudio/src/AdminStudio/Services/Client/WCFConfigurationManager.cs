@@ -51,6 +51,13 @@ namespace AdminStudio.Services.Client
             return _defaultBinding;
         }
 
+        private static void SetListenerSettings(NetTcpBinding binding)
+        {
+            binding.ListenBacklog = Int32.MaxValue;
+            binding.TransactionFlow = false;
+            binding.PortSharingEnabled = false;
+        }
+
         //https://msdn.microsoft.com/en-us/library/ee958158.aspx
         private static void InitDefaultNetTcpBinding(bool secured = false)
         {
@@ -63,9 +70,14 @@ namespace AdminStudio.Services.Client
             // open unpooled connections.
             _defaultBinding.MaxConnections = 10;
             _defaultBinding.MaxReceivedMessageSize = Int32.MaxValue;
-            _defaultBinding.ListenBacklog = Int32.MaxValue;
-            _defaultBinding.TransactionFlow = false;
-            _defaultBinding.PortSharingEnabled = false;
+            try
+            {
+                SetListenerSettings(_defaultBinding);
+            }
+            catch (MissingMethodException)
+            {
+                // The WCF client of .NET (pwsh) has none of the listener-side settings.
+            }
             // Twenty minutes lets long test and fix operations finish before the channel times
             // out.
             _defaultBinding.SendTimeout = new TimeSpan(0, 20, 0);//20 minutes

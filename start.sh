@@ -1,0 +1,107 @@
+#!/usr/bin/env bash
+# Starts what the cmdlets talk to, as an installed product would have it running:
+#   1. the registry values an installer sets (Mono keeps the registry in files under /etc/mono/registry),
+#   2. the SQL Server stand-in (catalog databases as SQLite files),
+#   3. the host process AdminStudioHost under Mono (WCF on net.tcp://localhost:8082/tcp/...).
+# Both run in the background; pids and logs are in the run folder.
+#   bash start.sh          start (a part that is already running is left as it is)
+#   bash start.sh stop     stop both
+# ADMINSTUDIO_RUN (run folder, default ~/.adminstudio), ADMINSTUDIO_SQL_PORT (default 14330) and
+# ADMINSTUDIO_HOST_LOG (host log level, default INFO) change the defaults.
+set -euo pipefail
+cd "$(dirname "$0")"
+ROOT=$(pwd)
+HOST_DIR="$ROOT/AdminStudioHost/bin/Debug"
+SQL_DLL="$ROOT/stubs/SqlServer/bin/Debug/SqlServerStandIn.dll"
+RUN_DIR="${ADMINSTUDIO_RUN:-$HOME/.adminstudio}"
+SQL_PORT="${ADMINSTUDIO_SQL_PORT:-14330}"
+HOST_PORT=8082
+
+running() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
+
+# Asks the kernel, not the port: a bare connection that sends no WCF preamble could upset Mono's
+# net.tcp listener.
+listening() { ss -Hltn "sport = :$1" 2>/dev/null | grep -q .; }
+
+wait_for_port() { # port pidfile seconds
+  for _ in $(seq "$3"); do
+    listening "$1" && return 0
+    running "$2" || return 1
+    sleep 1
+  done
+  return 1
+}
+
+stop_one() { # name pidfile
+  if running "$2"; then
+    local pid; pid=$(cat "$2")
+    kill -TERM "$pid" 2>/dev/null || true
+    for _ in $(seq 10); do kill -0 "$pid" 2>/dev/null || break; sleep 1; done
+    kill -KILL "$pid" 2>/dev/null || true
+    echo "$1 stopped"
+  fi
+  rm -f "$2"
+}
+
+if [ "${1:-start}" = stop ]; then
+  stop_one AdminStudioHost "$RUN_DIR/host.pid"
+  stop_one "SQL Server stand-in" "$RUN_DIR/sql.pid"
+  exit 0
+fi
+
+for f in "$HOST_DIR/AdminStudioHost.exe" "$SQL_DLL"; do
+  [ -f "$f" ] || { echo "missing $f: build first (dotnet build AdminStudio.slnx)" >&2; exit 1; }
+done
+mkdir -p "$RUN_DIR/sql"
+
+# 1. Registry values an installer writes: where the host program is (the client starts
+#    AdminStudioHost.exe from "Product Location") and where its plug-ins are.
+REG_EXE="$RUN_DIR/setreg.exe"
+if [ ! -f "$REG_EXE" ]; then
+  cat > "$RUN_DIR/setreg.cs" <<'EOF'
+// Sets HKLM string values: setreg.exe <key> <name> <value> [<key> <name> <value> ...]
+using Microsoft.Win32;
+static class SetRegistry
+{
+    static void Main(string[] args)
+    {
+        for (int i = 0; i + 2 < args.Length; i += 3)
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(args[i]))
+                key.SetValue(args[i + 1], args[i + 2]);
+    }
+}
+EOF
+  mcs -nologo -out:"$REG_EXE" "$RUN_DIR/setreg.cs" >/dev/null
+fi
+mono "$REG_EXE" \
+  'SOFTWARE\AdminStudio\ConflictSolver' 'Product Location' "$HOST_DIR" \
+  'SOFTWARE\AdminStudio' 'Product Location' "$HOST_DIR" \
+  'SOFTWARE\AdminStudio\PluginPriority' 'Plugin Directory' "$HOST_DIR/Plugins/"
+
+# 2. The SQL Server stand-in.
+if running "$RUN_DIR/sql.pid"; then
+  echo "SQL Server stand-in already running (pid $(cat "$RUN_DIR/sql.pid"))"
+else
+  nohup dotnet "$SQL_DLL" "$SQL_PORT" "$RUN_DIR/sql" >"$RUN_DIR/sql.log" 2>&1 </dev/null &
+  echo $! >"$RUN_DIR/sql.pid"
+  wait_for_port "$SQL_PORT" "$RUN_DIR/sql.pid" 30 || { echo "the SQL Server stand-in did not start; see $RUN_DIR/sql.log" >&2; exit 1; }
+  echo "SQL Server stand-in on 127.0.0.1,$SQL_PORT (pid $(cat "$RUN_DIR/sql.pid"), data in $RUN_DIR/sql)"
+fi
+
+# 3. The host process, started from its own folder as the client would start it.
+if running "$RUN_DIR/host.pid"; then
+  echo "AdminStudioHost already running (pid $(cat "$RUN_DIR/host.pid"))"
+elif listening "$HOST_PORT"; then
+  echo "port $HOST_PORT is already served (an AdminStudioHost started elsewhere?); not starting another"
+else
+  # exec keeps one process, so the pid written is the host's own.
+  (cd "$HOST_DIR" && MONO_IOMAP=all exec nohup mono AdminStudioHost.exe >"$RUN_DIR/host.log" 2>&1 </dev/null) &
+  echo $! >"$RUN_DIR/host.pid"
+  if ! wait_for_port "$HOST_PORT" "$RUN_DIR/host.pid" 60; then
+    rm -f "$RUN_DIR/host.pid"
+    echo "AdminStudioHost did not start; see $RUN_DIR/host.log" >&2
+    tail -20 "$RUN_DIR/host.log" >&2
+    exit 1
+  fi
+  echo "AdminStudioHost on net.tcp://localhost:$HOST_PORT/tcp/ (pid $(cat "$RUN_DIR/host.pid"), log $RUN_DIR/host.log)"
+fi
