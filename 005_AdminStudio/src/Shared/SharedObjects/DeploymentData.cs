@@ -107,23 +107,15 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 		string ShareDirectory { get; set; }
 	}
 
+	/// <summary>
+	/// An import item is the deployment data of its receipt, so the import task reads it back from
+	/// there (Receipt.DeploymentData as IDeploymentImport).
+	/// </summary>
 	[DataContract]
 	[Serializable]
-	public class DeploymentImportItem : IDeploymentImport
+	public class DeploymentImportItem : DeploymentData, IDeploymentImport
 	{
 		[DataMember]
-		public string ApplicationID { get; set; }
-
-		[DataMember]
 		public string TargetASGroupPath { get; set; }
-
-		[DataMember]
-		public string ConnectionName { get; set; }
-
-		[DataMember]
-		public string Server { get; set; }
-
-		[DataMember]
-		public string ShareDirectory { get; set; }
 	}
 }

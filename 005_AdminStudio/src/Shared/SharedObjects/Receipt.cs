@@ -25,6 +25,7 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 	[Serializable]
 	[KnownType(typeof(FNConnectionInfo))]
 	[KnownType(typeof(DeploymentData))]
+	[KnownType(typeof(DeploymentImportItem))]
 	[KnownType(typeof(WrapData))]
 	[KnownType(typeof(UpgradeData))]
 	[KnownType(typeof(PackageConversionData))]
