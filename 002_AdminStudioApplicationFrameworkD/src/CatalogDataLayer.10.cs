@@ -15,7 +15,6 @@ using AdminStudio.TestCenter;
 using AdminStudio.ApplicationFramework.Shared.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
-using RequestStatus = AdminStudio.ApplicationFramework.SharedObjects.RequestStatus;
 
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer

@@ -16,7 +16,6 @@ using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
 using DevExpress.Xpo.DB.Exceptions;
 using Microsoft.ConfigurationManagement.ApplicationManagement;
-using RequestStatus = AdminStudio.ApplicationFramework.SharedObjects.RequestStatus;
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {

@@ -13,7 +13,6 @@ using AdminStudio.SCCM.Model;
 using AdminStudio.SCCM.Model.Disconnected;
 using AdminStudio.Utilities;
 using PluginInfo;
-using RequestStatus = AdminStudio.ApplicationFramework.SharedObjects.RequestStatus;
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {

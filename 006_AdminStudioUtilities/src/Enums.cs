@@ -45,7 +45,13 @@ namespace AdminStudio.Utilities
         Failed,
 
         [Description("Skipped")]
-        Skipped
+        Skipped,
+
+        [Description("Pending")]
+        Pending,
+
+        [Description("Cancelled")]
+        Cancelled
     }
 
     /// <summary>

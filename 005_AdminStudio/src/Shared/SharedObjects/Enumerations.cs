@@ -65,15 +65,6 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 	}
 
 	/// <summary>
-	/// Where a recorded request stands.
-	/// </summary>
-	public enum RequestStatus
-	{
-		Pending = 0,
-		Cancelled
-	}
-
-	/// <summary>
 	/// What a consumer message asks of the message handler.
 	/// </summary>
 	public enum MessageAction
