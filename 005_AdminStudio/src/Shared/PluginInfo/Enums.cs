@@ -36,23 +36,25 @@ namespace PluginInfo
 	}
 
 	/// <summary>
-	/// Kind of a transaction message. The order matters: a message of a later kind outranks an
-	/// earlier one when the last message to show is picked (Success, then Warning, then Error).
+	/// Kind of a transaction message. The cmdlets read Data, Success, Warning and Error, and rank
+	/// the last three by this order (Success, then Warning, then Error); the names the tasks and
+	/// plug-ins send share those values: a task's closing message (Normal) and plain information
+	/// read as Success, package-feed data as Data, a failure as Error.
 	/// </summary>
 	public enum TransactionMessageType
 	{
 		Normal = 0,
+		Success = Normal,
+		Info = Normal,
+		Information = Normal,
 		Verbose,
-		Info,
-		Information,
 		Progress,
-		Data,
 		PackagePath,
-		Package_Feed_Preview,
-		Success,
+		Data,
+		Package_Feed_Preview = Data,
 		Warning,
 		Error,
-		Failure
+		Failure = Error
 	}
 
 	/// <summary>
