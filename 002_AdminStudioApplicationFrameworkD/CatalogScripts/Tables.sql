@@ -1607,9 +1607,7 @@ IF OBJECT_ID(N'[dbo].[cssysConnectionPlugin]', N'U') IS NULL
 CREATE TABLE [dbo].[cssysConnectionPlugin] (
 	[RowID] int IDENTITY(0000000001,1) NOT NULL PRIMARY KEY,
 	[ConnectionRowID] int NULL,
-	[PluginRowID] int NULL,
-	-- read or written by the code's own SQL
-	[PluginID] uniqueidentifier NULL
+	[PluginRowID] int NULL
 )
 GO
 

@@ -146,10 +146,11 @@ WHERE c.[Name] = '{0}'";
 				{
 					// Execute a query to retrieve the connection RowID and Plugin ID for the connection named by the specified string
                     const string QueryTemplate =
-@"SELECT cp.[PluginID],
+@"SELECT spt.[PluginID],
   ci.[RowID]
 FROM [cssysConnectionInfo] AS ci (NOLOCK)
 INNER JOIN [cssysConnectionPlugin] AS cp (NOLOCK) ON cp.[ConnectionRowID] = ci.[RowID]
+INNER JOIN [ASCMSupportedPackageTypes] AS spt (NOLOCK) ON spt.[OID] = cp.[PluginRowID]
 WHERE ci.[Name] = @connectionName";
 
 					SelectedData results = session.ExecuteQuery(QueryTemplate, new[] { "@connectionName" }, new object[] { connectionName });
