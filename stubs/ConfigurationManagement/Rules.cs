@@ -122,12 +122,17 @@ namespace Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Rules
 		public int CIVersion { get; }
 	}
 
-	/// <summary>The rule that says whether a deployment type is installed on a device.</summary>
+	/// <summary>A rule over deployment types: whether one is installed, or which one another depends on or supersedes.</summary>
 	[Serializable]
 	public class DeploymentTypeRule : Rule
 	{
 		public DeploymentTypeRule(XPathNavigator nav, XmlNamespaceManager namespaceManager)
 			: base(nav, namespaceManager)
+		{
+		}
+
+		public DeploymentTypeRule(string id, NoncomplianceSeverity severity, Annotation annotation, ExpressionBase ruleExpression)
+			: base(id, severity, annotation, ruleExpression)
 		{
 		}
 	}

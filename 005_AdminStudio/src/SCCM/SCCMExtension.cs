@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
-using System.Management;
+using Microsoft.ConfigurationManagement.ManagementProvider;
+using Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine;
 
 using PluginInfo;
 
@@ -27,14 +28,15 @@ namespace AdminStudio.SCCM.Extension
     }
 
     /// <summary>
-    /// Reads and publishes SCCM applications through the site's SMS provider (WMI namespace
-    /// root\SMS\site_&lt;code&gt;): the application definition is the SDMPackageXML of an
-    /// SMS_Application, addressed by its model name "ScopeId_&lt;site id&gt;/&lt;name&gt;".
+    /// Reads and publishes SCCM applications through the site's SMS provider (namespace
+    /// root\SMS\site_&lt;code&gt;, reached with the SDK's provider client): the application
+    /// definition is the SDMPackageXML of an SMS_Application, addressed by its model name
+    /// "ScopeId_&lt;site id&gt;/&lt;logical name&gt;".
     /// </summary>
     public class SCCMExtension
     {
         /// <summary>SMS_ObjectContainerNode object type of application folders.</summary>
-        internal const int ApplicationObjectType = 6000;
+        public const int ApplicationObjectType = 6000;
 
         private readonly SccmExtensionBase _base;
 
@@ -43,30 +45,31 @@ namespace AdminStudio.SCCM.Extension
             _base = extensionBase;
         }
 
-        internal ManagementScope Scope { get; private set; }
+        /// <summary>The connection to the site's SMS provider, once Connect succeeded.</summary>
+        public WqlConnectionManager Connection { get; private set; }
+
+        /// <summary>Why the last Connect failed.</summary>
+        public string ConnectionError { get; private set; }
 
         /// <summary>
-        /// Connects to the SMS provider; false when the site cannot be reached (including where WMI
-        /// is not available).
+        /// Connects to the SMS provider; false when the site cannot be reached (ConnectionError
+        /// says why).
         /// </summary>
         public bool Connect()
         {
             try
             {
-                var options = new ConnectionOptions();
-                if (!string.IsNullOrEmpty(_base.UserName))
+                var connection = new WqlConnectionManager(new SmsNamedValuesDictionary());
+                if (!connection.Connect(string.Format(@"\\{0}\root\SMS\site_{1}", _base.Server, _base.SiteCode), _base.UserName, _base.Password))
                 {
-                    options.Username = _base.UserName;
-                    options.Password = _base.Password;
+                    return false;
                 }
-
-                var scope = new ManagementScope(string.Format(@"\\{0}\root\SMS\site_{1}", _base.Server, _base.SiteCode), options);
-                scope.Connect();
-                Scope = scope;
-                return scope.IsConnected;
+                Connection = connection;
+                return true;
             }
             catch (Exception ex)
             {
+                ConnectionError = ex.Message;
                 AdminStudio.Logger.Logging.logger.Error(string.Format("Unable to connect to the SMS provider on {0}: {1}", _base.Server, ex.Message));
                 return false;
             }
@@ -79,12 +82,8 @@ namespace AdminStudio.SCCM.Extension
         {
             try
             {
-                using (var identification = new ManagementClass(Scope, new ManagementPath("SMS_Identification"), null))
-                {
-                    ManagementBaseObject result = identification.InvokeMethod("GetSiteID", null, null);
-                    string siteId = result?["SiteID"] as string;
-                    return string.IsNullOrEmpty(siteId) ? string.Empty : siteId.Trim('{', '}');
-                }
+                string siteId = Connection.ExecuteMethod("SMS_Identification", "GetSiteID", null)["SiteID"].StringValue;
+                return string.IsNullOrEmpty(siteId) ? string.Empty : siteId.Trim('{', '}');
             }
             catch (Exception ex)
             {
@@ -105,17 +104,15 @@ namespace AdminStudio.SCCM.Extension
             modelName = string.Empty;
             try
             {
-                using (ManagementObject application = FindLatest("SMS_Application", applicationId, scopeId))
+                IResultObject application = FindLatest("SMS_Application", applicationId, scopeId);
+                if (application == null)
                 {
-                    if (application == null)
-                    {
-                        return string.Empty;
-                    }
-                    // SDMPackageXML is a lazy property: it is filled only by a direct Get.
-                    application.Get();
-                    modelName = application["ModelName"] as string ?? string.Empty;
-                    return application["SDMPackageXML"] as string ?? string.Empty;
+                    return string.Empty;
                 }
+                // SDMPackageXML is a lazy property: it is filled only by a direct Get.
+                application.Get();
+                modelName = application["ModelName"].StringValue ?? string.Empty;
+                return application["SDMPackageXML"].StringValue ?? string.Empty;
             }
             catch (Exception ex)
             {
@@ -131,23 +128,17 @@ namespace AdminStudio.SCCM.Extension
         {
             try
             {
-                using (var applicationClass = new ManagementClass(Scope, new ManagementPath("SMS_Application"), null))
-                using (ManagementObject application = applicationClass.CreateInstance())
-                {
-                    application["SDMPackageXML"] = xml;
-                    application.Put();
-                }
+                IResultObject application = Connection.CreateInstance("SMS_Application");
+                application["SDMPackageXML"].StringValue = xml;
+                application.Put();
 
                 if (folderId > 0)
                 {
-                    using (var itemClass = new ManagementClass(Scope, new ManagementPath("SMS_ObjectContainerItem"), null))
-                    using (ManagementObject item = itemClass.CreateInstance())
-                    {
-                        item["ContainerNodeID"] = folderId;
-                        item["InstanceKey"] = modelName;
-                        item["ObjectType"] = ApplicationObjectType;
-                        item.Put();
-                    }
+                    IResultObject item = Connection.CreateInstance("SMS_ObjectContainerItem");
+                    item["ContainerNodeID"].IntegerValue = folderId;
+                    item["InstanceKey"].StringValue = modelName;
+                    item["ObjectType"].IntegerValue = ApplicationObjectType;
+                    item.Put();
                 }
                 return true;
             }
@@ -165,17 +156,15 @@ namespace AdminStudio.SCCM.Extension
         {
             try
             {
-                using (ManagementObject application = Query(string.Format("SELECT * FROM SMS_Application WHERE IsLatest = 1 AND ModelName = '{0}'", Escape(modelName))).FirstOrDefault())
+                IResultObject application = Query(string.Format("SELECT * FROM SMS_Application WHERE IsLatest = 1 AND ModelName = '{0}'", Escape(modelName))).FirstOrDefault();
+                if (application == null)
                 {
-                    if (application == null)
-                    {
-                        return false;
-                    }
-                    application.Get();
-                    application["SDMPackageXML"] = xml;
-                    application.Put();
-                    return true;
+                    return false;
                 }
+                application.Get();
+                application["SDMPackageXML"].StringValue = xml;
+                application.Put();
+                return true;
             }
             catch (Exception ex)
             {
@@ -184,24 +173,20 @@ namespace AdminStudio.SCCM.Extension
             }
         }
 
-        internal ManagementObject FindLatest(string wmiClass, string nameOrId, string scopeId)
+        public IResultObject FindLatest(string wmiClass, string nameOrId, string scopeId)
         {
             string query = string.Format("SELECT * FROM {0} WHERE IsLatest = 1 AND (ModelName = '{1}/{2}' OR LocalizedDisplayName = '{2}')",
                 wmiClass, Escape(scopeId), Escape(nameOrId));
             return Query(query).FirstOrDefault();
         }
 
-        internal ManagementObject[] Query(string wql)
+        public IResultObject[] Query(string wql)
         {
-            using (var searcher = new ManagementObjectSearcher(Scope, new ObjectQuery(wql)))
-            using (ManagementObjectCollection results = searcher.Get())
-            {
-                return results.Cast<ManagementObject>().ToArray();
-            }
+            return Connection.QueryProcessor.ExecuteQuery(wql).ToArray();
         }
 
         /// <summary>Doubles backslashes and escapes single quotes for a WQL string literal.</summary>
-        internal static string Escape(string value)
+        public static string Escape(string value)
         {
             return (value ?? string.Empty).Replace(@"\", @"\\").Replace("'", @"\'");
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using System.Management;
+using Microsoft.ConfigurationManagement.ManagementProvider;
 
 using PluginInfo;
 using AdminStudio.SCCM.Extension;
@@ -38,25 +38,19 @@ namespace AdminStudio.PlatformCore.Core
 
             string query = string.Format("SELECT * FROM SMS_ObjectContainerNode WHERE ObjectType = {0} AND Name = '{1}'",
                 SCCMExtension.ApplicationObjectType, SCCMExtension.Escape(folderName));
-            ManagementObject folder = extension.Query(query).FirstOrDefault();
+            IResultObject folder = extension.Query(query).FirstOrDefault();
             if (folder == null)
             {
-                using (var folderClass = new ManagementClass(extension.Scope, new ManagementPath("SMS_ObjectContainerNode"), null))
-                {
-                    folder = folderClass.CreateInstance();
-                    folder["Name"] = folderName;
-                    folder["ObjectType"] = SCCMExtension.ApplicationObjectType;
-                    folder["ParentContainerNodeID"] = 0;
-                    folder.Put();
-                    folder.Get();
-                }
+                folder = extension.Connection.CreateInstance("SMS_ObjectContainerNode");
+                folder["Name"].StringValue = folderName;
+                folder["ObjectType"].IntegerValue = SCCMExtension.ApplicationObjectType;
+                folder["ParentContainerNodeID"].IntegerValue = 0;
+                folder.Put();
+                folder.Get();
             }
 
-            using (folder)
-            {
-                installPath = @"Applications\" + folderName;
-                return Convert.ToInt32(folder["ContainerNodeID"]);
-            }
+            installPath = @"Applications\" + folderName;
+            return folder["ContainerNodeID"].IntegerValue;
         }
 
         /// <summary>
@@ -65,10 +59,7 @@ namespace AdminStudio.PlatformCore.Core
         /// </summary>
         public static bool ExistInSCCM(string objectType, string nameOrId, string scopeId, SCCMExtension extension)
         {
-            using (ManagementObject found = extension.FindLatest("SMS_" + objectType, nameOrId, scopeId))
-            {
-                return found != null;
-            }
+            return extension.FindLatest("SMS_" + objectType, nameOrId, scopeId) != null;
         }
     }
 }
