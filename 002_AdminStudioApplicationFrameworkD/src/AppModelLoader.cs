@@ -124,6 +124,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					OriginalPackageLocation = package.OriginalPackageLocation,
 					PackageCode = package.PackageCode,
 					PkgType = (int)package.PkgType,
+					PackageId = package.RowID,
 					PluginID = Guid.Empty,
 					ProductCode = package.ProductCode,
 					ProductLanguage = package.ProductLanguage,

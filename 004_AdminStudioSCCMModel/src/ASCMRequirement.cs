@@ -143,6 +143,7 @@ namespace AdminStudio.SCCM.Model
             
             CustomRequirementTemplateHelper templateHelper = new CustomRequirementTemplateHelper
             {
+                Id = requirement.CustomRequirementTemplate.Oid,
                 Name = requirement.CustomRequirementTemplate.Name,
                 Description = requirement.CustomRequirementTemplate.Description,
                 LogicalName = requirementDeployment != null ? requirementDeployment.LogicalName : string.Empty,
