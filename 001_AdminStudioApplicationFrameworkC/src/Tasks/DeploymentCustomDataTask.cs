@@ -16,12 +16,14 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         {
             Func<string, string> getConfigTask = x => ((ISupportDeploymentCustomData) pluginInstance).GetDeploymentCustomData(CreateCredentialsFromDeploymentData(Receipt.DeploymentData), new BaseActionData(Receipt.ReceiptID, Receipt.CancelTokenSource.Token, Receipt.Progress), Receipt.DeploymentData.CustomData);
             string successful = ExecuteSequence(getConfigTask);
+            if (!string.IsNullOrEmpty(successful))
+                ReportMessageWithType(successful, TransactionMessageType.Data);
             return (!string.IsNullOrEmpty(successful));
         }
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.AppVFetchDynamicData;
+            return AFActionType.Deploy;
         }
 
 

@@ -35,7 +35,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.Package;
+            return AFActionType.Deploy;
         }
         public override Type GetActionSupportedInterface()
         {

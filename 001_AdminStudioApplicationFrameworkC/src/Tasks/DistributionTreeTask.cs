@@ -19,8 +19,11 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         protected override bool ExecuteTasks(bool threadSafe, BasePlugin pluginInstance)
         {
             Func<string, string> getTreeTask = x => ((ISupportApplicationTree) pluginInstance).ApplicationTree(CreateCredentialsFromDeploymentData(Receipt.DeploymentData), new BaseActionData(Receipt.ReceiptID, Receipt.CancelTokenSource.Token, Receipt.Progress));
-            // A null or empty tree counts as failure.
-            var success = !string.IsNullOrEmpty(ExecuteSequence(getTreeTask));
+            // A null or empty tree counts as failure; the tree goes back to the client as data.
+            var tree = ExecuteSequence(getTreeTask);
+            var success = !string.IsNullOrEmpty(tree);
+            if (success)
+                ReportMessageWithType(tree, TransactionMessageType.Data);
             ReportMessage(string.Format("Fetching Distribution System Application Tree {0}", success ? "Succeeded" : "Failed"));
 
             return success;
@@ -33,7 +36,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
         public override AFActionType GetTaskType()
         {
-            return AFActionType.Package;
+            return AFActionType.Deploy;
         }
 
         public override Type GetActionSupportedInterface()
