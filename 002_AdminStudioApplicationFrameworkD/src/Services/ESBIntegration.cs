@@ -135,7 +135,7 @@ namespace AdminStudio.ESB.Integration
 				return string.Empty;
 			}
 
-			string password = new AdminStudio.Utilities.Provider.GeneralUtilities(string.Empty).DecryptString(gateway.Password);
+			string password = gateway.DecryptedPassword;
 			if (!WelrotecServiceGateway.Answers(gateway.Server, gateway.Username, password))
 			{
 				Report(reportMessage, string.Format("The Welrotec gateway at {0} does not answer; no identifier for '{1}'", gateway.Server, name));
