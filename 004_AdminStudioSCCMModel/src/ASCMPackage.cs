@@ -544,6 +544,7 @@ namespace AdminStudio.SCCM.Model
         /// <summary>
         /// Returns an ImageSource that will show the proper icon for the package.
         /// </summary>
+        [DoNotDynamicConvertProperty]
         public ImageSource PackageImage
         {
             get

@@ -13,9 +13,9 @@ namespace AdminStudio.SCCM.Model
     /// </summary>
     public static void HandleTruncations(this XPBaseObject self)
     {
-      // GetMembers returns only public members, so private fields carrying the attribute are not
-      // visited.
-      foreach (var memberField in self.GetType().GetMembers().Where(
+      // GetProperties returns only public properties, so fields carrying the attribute are not
+      // visited; nor are methods, whose signatures may name types this runtime can't load (WPF).
+      foreach (var memberField in self.GetType().GetProperties().Where(
                   m => m.IsDefined(typeof(SizeAttribute), false)))
       {
         self.TruncateField(memberField);

@@ -186,7 +186,7 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 		private static IEnumerable<PropertyInfo> ReadableProperties(Type type)
 		{
 			return type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-				.Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && !p.IsDefined(typeof(DoNotDynamicConvertPropertyAttribute), true));
+				.Where(p => !p.IsDefined(typeof(DoNotDynamicConvertPropertyAttribute), true) && p.CanRead && p.GetIndexParameters().Length == 0);
 		}
 
 		private static bool IsSimple(Type type)
