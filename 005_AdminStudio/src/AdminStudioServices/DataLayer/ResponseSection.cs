@@ -62,9 +62,10 @@ namespace AdminStudioServices.DataLayer
     {
         #region Data
 
-        // Kept as a protected field with a virtual accessor so derived sections can supply a
-        // different fault key.
-        protected string FAULT_KEY = "FAULT";
+        // A constant with a virtual accessor, so derived sections can supply a different fault
+        // key; a constant, because the serializer creates a received section without running
+        // field initializers.
+        protected const string FAULT_KEY = "FAULT";
         private bool _HasFault;
         private Hashtable _Headers = new Hashtable();
         private Hashtable _MetaData = new Hashtable();

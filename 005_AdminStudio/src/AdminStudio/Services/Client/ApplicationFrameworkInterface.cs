@@ -274,7 +274,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.GetItems(Connection, id).response.data;
+                return Data(proxy.GetItems(Connection, id));
             }
         }
 
@@ -288,7 +288,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 // Gives null when the service returns no schema info.
-                return proxy.GetCatalogInformation(Connection).response.data.FirstOrDefault<CSSysSchemaInfoDisconnected>();
+                return Data(proxy.GetCatalogInformation(Connection)).FirstOrDefault<CSSysSchemaInfoDisconnected>();
             }
         }
 
@@ -296,7 +296,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return DynamicConverter.Reconstitute<ASCMGroupsDisconnected>(proxy.GetGroup(Connection, id).response.data).ToList();
+                return DynamicConverter.Reconstitute<ASCMGroupsDisconnected>(Data(proxy.GetGroup(Connection, id))).ToList();
             }
         }
 
@@ -311,7 +311,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 // First throws when no application matches the id.
-                return proxy.GetApplicationByID(Connection, id).response.data.First<ASCMApplicationDisconnected>();
+                return Data(proxy.GetApplicationByID(Connection, id)).First<ASCMApplicationDisconnected>();
             }
         }
 
@@ -325,7 +325,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return DynamicConverter.Reconstitute<ASCMGroupsDisconnected>(proxy.GetApplication(Connection, id).response.data).ToList();
+                return DynamicConverter.Reconstitute<ASCMGroupsDisconnected>(Data(proxy.GetApplication(Connection, id))).ToList();
             }
         }
 
@@ -339,7 +339,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.GetPackage(Connection, id).response.data.ToList();
+                return Data(proxy.GetPackage(Connection, id)).ToList();
             }
         }
 
@@ -377,7 +377,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 // An empty reply gives 0.
-                return proxy.GetApplicationRootID(Connection).response.data.FirstOrDefault<int>();
+                return Data(proxy.GetApplicationRootID(Connection)).FirstOrDefault<int>();
             }
         }
 
@@ -391,7 +391,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 // First throws on an empty reply.
-                return proxy.IsSubscriberCatalog(Connection).response.data.First<bool>();
+                return Data(proxy.IsSubscriberCatalog(Connection)).First<bool>();
             }
         }
 
@@ -400,7 +400,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 dynamic genericResult = proxy.DoesCatalogRequireUpgrade(Connection);
-                return (bool)genericResult.response.data[0];
+                return (bool)Data(genericResult)[0];
             }
         }
 
@@ -421,7 +421,7 @@ namespace AdminStudio.Services.Client
                 builderConnection = new FNConnectionInfo(builderConnection.Server, catalogName, builderConnection.UserId, builderConnection.Password, builderConnection.ConnectionType);
 
                 dynamic genericResult = proxy.DoesCatalogExist(builderConnection, catalogName);
-                return (bool)genericResult.response.data[0];
+                return (bool)Data(genericResult)[0];
             }
         }
 
@@ -444,7 +444,7 @@ namespace AdminStudio.Services.Client
 
                 // Goes through GetClientRequests, so an empty reply causes one host check and one
                 // retry of the conversion.
-                results = GetClientRequests(proxy.BuildCatalog(fnconn, data).response.data, true);
+                results = GetClientRequests(Data(proxy.BuildCatalog(fnconn, data)), true);
             }
             return results;
         }
@@ -454,7 +454,7 @@ namespace AdminStudio.Services.Client
             var results = new List<ClientRequest>();
             using (var proxy = GetCatalogServiceProxy())
             {
-                results = GetClientRequests(proxy.ExtractFID(Connection).response.data, true);
+                results = GetClientRequests(Data(proxy.ExtractFID(Connection)), true);
             }
             return results;
         }
@@ -464,7 +464,7 @@ namespace AdminStudio.Services.Client
             var results = new List<ClientRequest>();
             using (var proxy = GetDeploymentServiceProxy())
             {
-                results = proxy.TestConnection(Connection, data).response.data;
+                results = Data(proxy.TestConnection(Connection, data));
             }
 
             return results;
@@ -489,7 +489,7 @@ namespace AdminStudio.Services.Client
 
             using (var proxy = GetTestCenterServiceProxy())
             {
-                data = proxy.GetTestCenterResults(Connection, PackageId, TestType.UserDefined).response.data;
+                data = Data(proxy.GetTestCenterResults(Connection, PackageId, TestType.UserDefined));
             }
 
             return data;
@@ -530,7 +530,7 @@ namespace AdminStudio.Services.Client
 
             using (var proxy = GetTestCenterServiceProxy())
             {
-                results = proxy.Test(Connection, options).response.data;
+                results = Data(proxy.Test(Connection, options));
             }
 
             return results;
@@ -552,7 +552,7 @@ namespace AdminStudio.Services.Client
                 var options = Options;
                 options.PackageID = PackageOrGroupId;
                 options.IsReimportRequired = isReimportRequired;
-                results = proxy.Fix(Connection, options).response.data;
+                results = Data(proxy.Fix(Connection, options));
             }
 
             return results;
@@ -573,7 +573,7 @@ namespace AdminStudio.Services.Client
                 // group id.
                 var options = Options;
                 options.PackageID = PackageOrGroupId;
-                results = proxy.SelectiveFix(Connection, TestIDs, options).response.data;
+                results = Data(proxy.SelectiveFix(Connection, TestIDs, options));
             }
 
             return results;
@@ -583,7 +583,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetTestCenterServiceProxy())
             {
-                return proxy.GetDeploymentTypeTestAssessment(Connection, PackageId).response.data;
+                return Data(proxy.GetDeploymentTypeTestAssessment(Connection, PackageId));
             }
         }
 
@@ -591,7 +591,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetTestCenterServiceProxy())
             {
-                return proxy.GetApplicationTestAssessment(Connection, applicationID).response.data;
+                return Data(proxy.GetApplicationTestAssessment(Connection, applicationID));
             }
         }
         #endregion Test Center Service Related Methods
@@ -605,10 +605,10 @@ namespace AdminStudio.Services.Client
                 var r = proxy.CreateDistributionConnection(Connection, name, pluginID, serverAddress, siteCode, sharePath, distributionSystem, shareSystem);
 
                 // An empty reply counts as failure; otherwise the first boolean is the result.
-                if (r.response.data.Count == 0)
+                if (Data(r).Count == 0)
                     return false;
 
-                return r.response.data.FirstOrDefault();
+                return Data(r).FirstOrDefault();
             }
         }
 
@@ -626,7 +626,7 @@ namespace AdminStudio.Services.Client
             {
                 // The publish request always holds exactly one deployment item, with the group id
                 // sent as a string.
-                results = GetClientRequests(proxy.Distribute(Connection, new List<IDeploymentData> { data }).response.data, true);
+                results = GetClientRequests(Data(proxy.Distribute(Connection, new List<IDeploymentData> { data })), true);
             }
             return results;
         }
@@ -649,7 +649,7 @@ namespace AdminStudio.Services.Client
             var results = new List<ClientRequest>();
             using (var proxy = GetCatalogServiceProxy())
             {
-                results = GetClientRequests(proxy.Import(Connection, importItems).response.data, true);
+                results = GetClientRequests(Data(proxy.Import(Connection, importItems)), true);
             }
             return results;
         }
@@ -676,7 +676,7 @@ namespace AdminStudio.Services.Client
             var results = new List<ClientRequest>();
             using (var proxy = GetCatalogServiceProxy())
             {
-                results = GetClientRequests(proxy.Import(Connection, new List<PluginInfo.IImportItem> { importItem }).response.data, true);
+                results = GetClientRequests(Data(proxy.Import(Connection, new List<PluginInfo.IImportItem> { importItem })), true);
             }
             return results;
         }
@@ -713,7 +713,7 @@ namespace AdminStudio.Services.Client
             var results = new List<ClientRequest>();
             using (var proxy = GetCatalogServiceProxy())
             {
-                results = GetClientRequests(proxy.Import(Connection, new List<PluginInfo.IImportItem> { importItem }).response.data, true);
+                results = GetClientRequests(Data(proxy.Import(Connection, new List<PluginInfo.IImportItem> { importItem })), true);
             }
             return results;
         }
@@ -753,7 +753,7 @@ namespace AdminStudio.Services.Client
             var results = new List<ClientRequest>();
             using (var proxy = GetCatalogServiceProxy())
             {
-                results = GetClientRequests(proxy.Import(Connection, new List<PluginInfo.IImportItem> { importItem }).response.data, true);
+                results = GetClientRequests(Data(proxy.Import(Connection, new List<PluginInfo.IImportItem> { importItem })), true);
             }
             return results;
         }
@@ -770,7 +770,7 @@ namespace AdminStudio.Services.Client
 
             using (var proxy = GetCatalogServiceProxy())
             {
-                results = GetClientRequests(proxy.ImportFromDistribution(Connection, new List<IDeploymentImport> { importItem }).response.data, true);
+                results = GetClientRequests(Data(proxy.ImportFromDistribution(Connection, new List<IDeploymentImport> { importItem })), true);
             }
             return results;
         }
@@ -779,7 +779,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.GetApplicationInformation(Connection, url).response.data;
+                return Data(proxy.GetApplicationInformation(Connection, url));
             }
         }
 
@@ -792,7 +792,7 @@ namespace AdminStudio.Services.Client
 
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.GetDistributionTree(Connection, data).response.data;
+                return Data(proxy.GetDistributionTree(Connection, data));
             }
         }
 
@@ -805,7 +805,7 @@ namespace AdminStudio.Services.Client
                     PackageId = packageId,
                     UpgradeType = updateType
                 };
-                return proxy.InvokePluginUpgrade(Connection, data).response.data;
+                return Data(proxy.InvokePluginUpgrade(Connection, data));
             }
         }
 
@@ -813,7 +813,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.InvokePluginUpgrade(Connection, data).response.data;
+                return Data(proxy.InvokePluginUpgrade(Connection, data));
             }
         }
 
@@ -821,7 +821,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.WrapPackage(Connection, data).response.data;
+                return Data(proxy.WrapPackage(Connection, data));
             }
         }
 
@@ -829,7 +829,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.ProcessPackageFeedRequests(Connection, packageFeedRequestData).response.data;
+                return Data(proxy.ProcessPackageFeedRequests(Connection, packageFeedRequestData));
             }
         }
 
@@ -837,7 +837,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.NonPluginTestConnection(Connection, data).response.data;
+                return Data(proxy.NonPluginTestConnection(Connection, data));
             }
         }
 
@@ -911,7 +911,7 @@ namespace AdminStudio.Services.Client
             {
                 // Each reply element is itself a list of plugins. They are flattened into one list
                 // in reply order.
-                proxy.GetSupportedImportTypes().response.data.ForEach(x =>
+                Data(proxy.GetSupportedImportTypes()).ForEach(x =>
                 {
                     ((List<SupportedPlugin>)x).ForEach(p =>
                     {
@@ -927,7 +927,7 @@ namespace AdminStudio.Services.Client
             var supported = new List<SupportedPlugin>();
             using (var proxy = new CatalogServiceProxy())
             {
-                proxy.GetDeploymentPluginsSupported().response.data.ForEach(x =>
+                Data(proxy.GetDeploymentPluginsSupported()).ForEach(x =>
                 {
                     ((List<SupportedPlugin>)x).ForEach(p =>
                     {
@@ -943,7 +943,7 @@ namespace AdminStudio.Services.Client
             var supported = new List<SupportedPlugin>();
             using (var proxy = new CatalogServiceProxy())
             {
-                proxy.GetPackageConversionPluginsSupported().response.data.ForEach(x =>
+                Data(proxy.GetPackageConversionPluginsSupported()).ForEach(x =>
                 {
                     ((List<SupportedPlugin>)x).ForEach(p =>
                     {
@@ -1005,13 +1005,9 @@ namespace AdminStudio.Services.Client
             {
                 genericResult = proxy.PollReceipt(oldReceipt);
 
-                // A fault packet holds no receipt, only the reason under the fault key.
-                if (genericResult.response.HasFault)
-                    throw new FaultException(Convert.ToString(genericResult.response.headers[genericResult.response.GetFaultKey()]));
-
                 // The "as" cast gives null when the data is not a List<Receipt>, and that is
                 // handled like an empty response.
-                List<Receipt> items = genericResult.response.data as List<Receipt>;
+                List<Receipt> items = Data(genericResult) as List<Receipt>;
 
                 // Return null if we have no items
                 if (items == null || !items.Any())
@@ -1028,6 +1024,17 @@ namespace AdminStudio.Services.Client
             return r;
         }
 
+        /// <summary>
+        /// The data of a host answer. A fault packet holds no data, only the reason under the
+        /// fault key: it is thrown as a FaultException carrying that reason.
+        /// </summary>
+        private static List<T> Data<T>(AdminStudioServices.DataLayer.ReturnPacket<T> packet)
+        {
+            if (packet.response.HasFault)
+                throw new FaultException(Convert.ToString(packet.response.headers[packet.response.GetFaultKey()]));
+            return packet.response.data;
+        }
+
         public int ResolveGroupPath(string groupPath)
         {
             int groupID;
@@ -1037,7 +1044,7 @@ namespace AdminStudio.Services.Client
                 dynamic genericResult = proxy.ResolveGroupPath(Connection, groupPath);
                 // The group path must resolve to at least one value; an empty reply throws, and
                 // the element is cast to int.
-                groupID = (int)genericResult.response.data[0];
+                groupID = (int)Data(genericResult)[0];
             }
 
             return groupID;
@@ -1059,12 +1066,12 @@ namespace AdminStudio.Services.Client
                 // Nothing should cause this to happen, but it could.  We should let the
                 // developer know if that happens.
 
-                if (r.response.data.Count == 0)
+                if (Data(r).Count == 0)
                 {
                     return false;
                 }
 
-                return (bool)r.response.data.First();
+                return (bool)Data(r).First();
             }
         }
 
@@ -1083,12 +1090,12 @@ namespace AdminStudio.Services.Client
                 // Nothing should cause this to happen, but it could.  We should let the
                 // developer know if that happens.
 
-                if (r.response.data.Count == 0)
+                if (Data(r).Count == 0)
                 {
                     return false;
                 }
 
-                return (bool)r.response.data.First();
+                return (bool)Data(r).First();
             }
         }
 
@@ -1248,7 +1255,7 @@ namespace AdminStudio.Services.Client
 
                 // Any returned element means success, whatever its value. Only an empty reply
                 // gives false.
-                if (r.response.data.Count == 0)
+                if (Data(r).Count == 0)
                     return false;
                 else
                     return true;
@@ -1267,12 +1274,12 @@ namespace AdminStudio.Services.Client
                 queryResult = proxy.QueryAutoImportState(Connection);
 
                 // Returns false for an empty reply before reading element 0.
-                if (queryResult.response.data.Count == 0)
+                if (Data(queryResult).Count == 0)
                     return false;
             }
             // The reply was fully received before the proxy was disposed, so reading it here is
             // still possible.
-            if (queryResult.response.data[0])
+            if (Data(queryResult)[0])
                 return true;
 
             return false;
@@ -1291,7 +1298,7 @@ namespace AdminStudio.Services.Client
 
                 // Success means only that the reply is not empty; the returned value is not
                 // checked.
-                if (r.response.data.Count == 0)
+                if (Data(r).Count == 0)
                     return false;
                 else
                     return true;
@@ -1310,7 +1317,7 @@ namespace AdminStudio.Services.Client
                 var r = proxy.StopWatchingAutoImportPath(Connection, action);
 
                 // Same rule: any returned element counts as success.
-                if (r.response.data.Count == 0)
+                if (Data(r).Count == 0)
                     return false;
                 else
                     return true;
@@ -1336,7 +1343,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return DynamicConverter.Reconstitute<ApplicationDeploymentInfo>(proxy.GetApplicationDeploymentInfo(Connection, connectionName).response.data).ToList();
+                return DynamicConverter.Reconstitute<ApplicationDeploymentInfo>(Data(proxy.GetApplicationDeploymentInfo(Connection, connectionName))).ToList();
             }
         }
 
@@ -1348,7 +1355,7 @@ namespace AdminStudio.Services.Client
 
                 options.PackageID = packageId;
                 // First throws on an empty reply, and the cast needs the element to be a bool.
-                return (bool)proxy.GetShouldRunAceBestPractices(Connection, options).response.data.First();
+                return (bool)Data(proxy.GetShouldRunAceBestPractices(Connection, options)).First();
             }
         }
 
@@ -1373,7 +1380,7 @@ namespace AdminStudio.Services.Client
                 var cr = proxy.ValidateSupportFiles(Connection, new List<PluginInfo.IImportItem> { importItem });
 
                 // Return the request ID to the UI
-                results.Add((ClientRequest)cr.response.data.First());
+                results.Add((ClientRequest)Data(cr).First());
             }
             return results;
         }
@@ -1393,7 +1400,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 // An empty reply triggers one host check and a single retry of the conversion.
-                results = GetClientRequests(proxy.SyncToAppPortal(Connection, o).response.data);
+                results = GetClientRequests(Data(proxy.SyncToAppPortal(Connection, o)));
             }
 
             return results;
@@ -1407,7 +1414,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetTestCenterServiceProxy())
             {
-                return proxy.GetMobileOperatingSystems(Connection, id).response.data.ToList();
+                return Data(proxy.GetMobileOperatingSystems(Connection, id)).ToList();
             }
         }
 
@@ -1415,7 +1422,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetTestCenterServiceProxy())
             {
-                return proxy.GetMobileEnterprisePolicies(Connection, id).response.data.ToList();
+                return Data(proxy.GetMobileEnterprisePolicies(Connection, id)).ToList();
             }
         }
 
@@ -1423,7 +1430,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetTestCenterServiceProxy())
             {
-                return proxy.GetMobileDevices(Connection, id).response.data.ToList();
+                return Data(proxy.GetMobileDevices(Connection, id)).ToList();
             }
         }
 
@@ -1431,7 +1438,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetTestCenterServiceProxy())
             {
-                return proxy.GetMobileTestCategories(Connection).response.data.ToList();
+                return Data(proxy.GetMobileTestCategories(Connection)).ToList();
             }
         }
 
@@ -1439,7 +1446,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetTestCenterServiceProxy())
             {
-                return proxy.GetMobileTestsByParentCategoryID(Connection, parentCategoryID).response.data.ToList();
+                return Data(proxy.GetMobileTestsByParentCategoryID(Connection, parentCategoryID)).ToList();
             }
         }
 
@@ -1470,7 +1477,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.GetSnapshots(Connection).response.data;
+                return Data(proxy.GetSnapshots(Connection));
             }
         }
 
@@ -1478,7 +1485,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.GetSnapshotTests(Connection, pkgID).response.data;
+                return Data(proxy.GetSnapshotTests(Connection, pkgID));
             }
         }
 
@@ -1487,7 +1494,7 @@ namespace AdminStudio.Services.Client
             using (var proxy = GetCatalogServiceProxy())
             {
                 // First throws when the service returns no id.
-                return proxy.RepositoryCheckIn(Connection, pkgID).response.data.First<int>();
+                return Data(proxy.RepositoryCheckIn(Connection, pkgID)).First<int>();
             }
         }
 
@@ -1495,7 +1502,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.RepositoryCheckOut(Connection, pkgID, productName, username).response.data.First<int>();
+                return Data(proxy.RepositoryCheckOut(Connection, pkgID, productName, username)).First<int>();
             }
         }
 
@@ -1503,7 +1510,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.RepositoryUndoCheckOut(Connection, pkgID, deleteLocal).response.data.First<long>();
+                return Data(proxy.RepositoryUndoCheckOut(Connection, pkgID, deleteLocal)).First<long>();
             }
         }
 
@@ -1516,7 +1523,7 @@ namespace AdminStudio.Services.Client
             string view;
             using (var proxy = GetCatalogServiceProxy())
             {
-                view = proxy.GetCustomViewer(Connection, PluginID).response.data.First<string>();
+                view = Data(proxy.GetCustomViewer(Connection, PluginID)).First<string>();
             }
             return view;
         }
@@ -1525,7 +1532,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.GetPluginOptionsViewer(Connection, PluginID).response.data;
+                return Data(proxy.GetPluginOptionsViewer(Connection, PluginID));
             }
         }
 
@@ -1533,7 +1540,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.DeploymentTypeConversion(Connection, options).response.data;
+                return Data(proxy.DeploymentTypeConversion(Connection, options));
             }
         }
 
@@ -1542,7 +1549,7 @@ namespace AdminStudio.Services.Client
             var supported = new List<SupportedPlugin>();
             using (var proxy = GetCatalogServiceProxy())
             {
-                proxy.GetSupportedPluginsByType(supportedTypes).response.data.ForEach(x =>
+                Data(proxy.GetSupportedPluginsByType(supportedTypes)).ForEach(x =>
                 {
                     ((List<SupportedPlugin>)x).ForEach(p =>
                     {
@@ -1559,8 +1566,8 @@ namespace AdminStudio.Services.Client
             {
                 var r = proxy.GetTestPluginInformation(Connection, testId);
                 // Gives null, not an empty list, when the reply is null or has no data.
-                if (r != null && r.response.data.Count > 0)
-                    return r.response.data;
+                if (r != null && Data(r).Count > 0)
+                    return Data(r);
             }
             return null;
         }
@@ -1569,7 +1576,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                return proxy.SetExtendedAttribute(Connection, packageId, attributeName, attributeValue).response.data.First<bool>();
+                return Data(proxy.SetExtendedAttribute(Connection, packageId, attributeName, attributeValue)).First<bool>();
             }
         }
 
@@ -1579,8 +1586,8 @@ namespace AdminStudio.Services.Client
             {
                 var r = proxy.GetDeploymentCustomData(Connection, data, customData);
                 // Gives null when there is no reply or no data.
-                if (r != null && r.response.data.Count > 0)
-                    return r.response.data;
+                if (r != null && Data(r).Count > 0)
+                    return Data(r);
             }
             return null;
         }
@@ -1590,7 +1597,7 @@ namespace AdminStudio.Services.Client
             string value;
             using (var proxy = GetCatalogServiceProxy())
             {
-                value = proxy.GetDistributionProperty(Connection, distributionName, packageId, propertyName).response.data.First<string>();
+                value = Data(proxy.GetDistributionProperty(Connection, distributionName, packageId, propertyName)).First<string>();
             }
             return value;
         }
@@ -1600,7 +1607,7 @@ namespace AdminStudio.Services.Client
             bool result;
             using (var proxy = GetCatalogServiceProxy())
             {
-                result = proxy.SetDistributionProperty(Connection, distributionName, packageId, propertyName, propertyValue).response.data.First<bool>();
+                result = Data(proxy.SetDistributionProperty(Connection, distributionName, packageId, propertyName, propertyValue)).First<bool>();
             }
             return result;
         }
@@ -1609,7 +1616,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                var data = proxy.CreateSoftwareTag(Connection, packageId).response.data;
+                var data = Data(proxy.CreateSoftwareTag(Connection, packageId));
                 // Gives false when the reply has no elements, instead of throwing.
                 if (ExtensionMethods.HasElement(data))
                     return data.First<bool>();
@@ -1637,7 +1644,7 @@ namespace AdminStudio.Services.Client
                     SoftwareLicensorName = getValue("SoftwareLicensorName")
                 };
 
-                var data = proxy.SetSoftwareTagProperties(Connection, tagData).response.data;
+                var data = Data(proxy.SetSoftwareTagProperties(Connection, tagData));
                 if (ExtensionMethods.HasElement(data))
                     return data.First<bool>();
             }
