@@ -5,6 +5,7 @@ need=()
 command -v mono >/dev/null || need+=(mono-complete)
 command -v msibuild >/dev/null || need+=(msitools)
 command -v 7z >/dev/null || need+=(p7zip-full)
+command -v gcc >/dev/null || need+=(gcc)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
