@@ -1,92 +1,84 @@
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
+using AdminStudio.SCCM.Model;
 using Xunit;
 
 namespace AdminStudio.Tests
 {
-	public class HostTests
+	public class HostTests : IClassFixture<HostFixture>
 	{
-		static string Run(string program, string arguments, string runFolder, int sqlPort)
-		{
-			var info = new ProcessStartInfo(program, arguments)
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true,
-				RedirectStandardError = true,
-				WorkingDirectory = Root
-			};
-			info.EnvironmentVariables["ADMINSTUDIO_RUN"] = runFolder;
-			info.EnvironmentVariables["ADMINSTUDIO_SQL_PORT"] = sqlPort.ToString();
-			using (var process = Process.Start(info))
-			{
-				string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-				process.WaitForExit();
-				return output;
-			}
-		}
+		readonly HostFixture _host;
 
-		static string Root
+		public HostTests(HostFixture host)
 		{
-			get
-			{
-				var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-				while (!File.Exists(Path.Combine(folder.FullName, "AdminStudio.slnx")))
-					folder = folder.Parent;
-				return folder.FullName;
-			}
-		}
-
-		static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
+			_host = host;
 		}
 
 		[Fact]
 		public void ClientBuildsACatalogThroughTheStartedHost()
 		{
-			string runFolder = Path.Combine(Path.GetTempPath(), "adminstudio-" + Guid.NewGuid().ToString("N"));
-			int sqlPort = FreePort();
-			try
-			{
-				string started = Run("bash", "start.sh", runFolder, sqlPort);
-				Assert.Contains("AdminStudioHost on net.tcp://localhost:8082", started);
-				Assert.Contains("AdminStudioHost already running", Run("bash", "start.sh", runFolder, sqlPort));
+			Assert.Contains("AdminStudioHost on net.tcp://localhost:8082", _host.Started);
+			Assert.Contains("AdminStudioHost already running", _host.Run("bash", "start.sh"));
 
-				string script = string.Join("\n",
-					"Import-Module ./003_AdminStudioPowerShellExtensions/bin/Debug/AdminStudio.PowerShellExtensions.dll",
-					"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
-					"'ping: ' + $afiType.GetMethod('PingServer', [Reflection.BindingFlags]'NonPublic,Static').Invoke($null, $null)",
-					"$afi = $afiType::new('PROVIDER=SQLNCLI11;Data Source=127.0.0.1," + sqlPort + ";Initial Catalog=JobCatalog;User ID=sa;Password=x')",
-					"$data = [AdminStudio.ApplicationFramework.SharedObjects.CatalogBuilderData]::new()",
-					"$data.CatalogName = 'JobCatalog'",
-					"$receipt = $afi.BuildCatalog($data)[0].Receipt",
-					"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 500; $receipt = $afiType::PollReceipt($receipt) }",
-					"'final: ' + $receipt.State",
-					"$info = $afi.GetCatalogInformation()",
-					"'schema: ' + $info.SchemaVersion",
-					"'released: ' + $afiType::ReleaseRequest($receipt)",
-					"New-ASCatalog -CatalogName Other");
-				string output = Run("/opt/pwsh/pwsh", "-NoProfile -NonInteractive -EncodedCommand " + Convert.ToBase64String(Encoding.Unicode.GetBytes(script)), runFolder, sqlPort);
-				Assert.Contains("ping: True", output);
-				Assert.Contains("final: Succeeded", output);
-				Assert.Contains("schema: 14.0.1", output);
-				Assert.Contains("released: True", output);
-				Assert.Contains("is not licensed", output);
-			}
-			finally
-			{
-				Run("bash", "start.sh stop", runFolder, sqlPort);
-				Directory.Delete(runFolder, true);
-			}
+			string output = _host.Pwsh(string.Join("\n",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"'ping: ' + $afiType.GetMethod('PingServer', [Reflection.BindingFlags]'NonPublic,Static').Invoke($null, $null)",
+				"$afi = $afiType::new($cs.Replace('Demo', 'JobCatalog'))",
+				"$data = [AdminStudio.ApplicationFramework.SharedObjects.CatalogBuilderData]::new()",
+				"$data.CatalogName = 'JobCatalog'",
+				"$receipt = $afi.BuildCatalog($data)[0].Receipt",
+				"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 500; $receipt = $afiType::PollReceipt($receipt) }",
+				"'final: ' + $receipt.State",
+				"$info = $afi.GetCatalogInformation()",
+				"'schema: ' + $info.SchemaVersion",
+				"'released: ' + $afiType::ReleaseRequest($receipt)",
+				"New-ASCatalog -CatalogName Other"));
+			Assert.Contains("ping: True", output);
+			Assert.Contains("final: Succeeded", output);
+			Assert.Contains("schema: 14.0.1", output);
+			Assert.Contains("released: True", output);
+			Assert.Contains("is not licensed", output);
 		}
 
+		[Fact]
+		public void ClosingMessageOfATaskIsWhatTheCmdletWrites()
+		{
+			// Set-ASCatalog's own worker and status loop, run behind its licence check.
+			string output = _host.Pwsh(string.Join("\n",
+				"$flags = [Reflection.BindingFlags]'NonPublic,Public,Instance'",
+				"$base = [AdminStudio.PowerShellExtensions.BaseCmdLet]",
+				"$cmd = [AdminStudio.PowerShellExtensions.ASUpgradeCatalogCommand]::new()",
+				"$path = $null; [void][AdminStudio.Platform.Core.PlatformSettings]::CheckSettingsFile([ref]$path)",
+				"$base.GetProperty('Settings', $flags).SetValue($cmd, [AdminStudio.Platform.Core.PlatformSettings]::new($path))",
+				"$work = [Delegate]::CreateDelegate([ComponentModel.DoWorkEventHandler], $cmd, $cmd.GetType().GetMethod('BuildCatalog', $flags))",
+				"$base.GetMethod('LaunchWorkerThread', $flags).Invoke($cmd, @($work))",
+				"while ($base.GetField('_worker', $flags).GetValue($cmd).IsBusy) { Start-Sleep -Milliseconds 200 }",
+				"'written: ' + $base.GetProperty('LastMessage', $flags).GetValue($cmd)"));
+			Assert.Contains("written: Upgrade of catalog \"Demo\" Succeeded", output);
+		}
+
+		[Fact]
+		public void HostFaultReachesTheCallerWithItsReason()
+		{
+			string output = _host.Pwsh(string.Join("\n",
+				"$afi = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs.Replace('Demo', 'Missing'))",
+				"try { $afi.GetPackage(1) } catch { 'fault: ' + $_.Exception.InnerException.Message }"));
+			Assert.Contains("fault: GetPackage : Cannot open database \"Missing\"", output);
+		}
+
+		[Fact]
+		public void PackageWrittenByTheDataLayerIsReadThroughTheHost()
+		{
+			int packageId = 0;
+			Assert.True(_host.DataLayer.ExecuteInTransaction(uow =>
+			{
+				var package = new ASCMPackage(uow) { ProductName = "Demo App", ProductVersion = "2.5.1" };
+				package.Save();
+				uow.CommitChanges();
+				packageId = package.RowID;
+				return true;
+			}));
+
+			string output = _host.Pwsh("$afi.GetPackage(" + packageId + ") | ForEach-Object { 'package: ' + $_.ProductName + ' ' + $_.ProductVersion }");
+			Assert.Contains("package: Demo App 2.5.1", output);
+		}
 	}
 }

@@ -1,4 +1,6 @@
+using System.IO;
 using AdminStudio.Utilities;
+using AdminStudio.Utilities.Provider.INI;
 using Xunit;
 
 namespace AdminStudio.Tests
@@ -22,6 +24,23 @@ namespace AdminStudio.Tests
 			var windows = new FNConnectionInfo("Data Source=db;Initial Catalog=Demo;Integrated Security=SSPI");
 			Assert.Equal(ConnectionType.WindowsAuthentication, windows.ConnectionType);
 			Assert.True(new System.Data.SqlClient.SqlConnectionStringBuilder(windows.NoProviderConnectionString.Trim(';')).IntegratedSecurity);
+		}
+
+		[Fact]
+		public void IniValuesAreReadBackFromTheFileTheyWereWrittenTo()
+		{
+			string file = Path.GetTempFileName();
+			var ini = new INIHelper(file);
+			ini.IniWriteValue("Software ID Tag Settings", "TagCreatorName", "Demo Corp");
+			ini.IniWriteValue("Other", "EnableTagCreation", true);
+			ini.IniWriteValue("software id tag settings", "TagCreatorRegID", "regid.2026-12.example");
+
+			var read = new INIHelper(file);
+			Assert.Equal("Demo Corp", read.IniReadValue("Software ID Tag Settings", "tagcreatorname"));
+			Assert.Equal("regid.2026-12.example", read.IniReadValue("Software ID Tag Settings", "TagCreatorRegID"));
+			Assert.True(read.IniReadValue("Other", "EnableTagCreation", false));
+			Assert.Equal("none", read.IniReadValue("Software ID Tag Settings", "Missing", "none"));
+			File.Delete(file);
 		}
 	}
 }
