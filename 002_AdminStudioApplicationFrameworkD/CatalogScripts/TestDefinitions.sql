@@ -4,12 +4,13 @@
 -- "Browser Compatibility", whose CategoryInternalId is the number of the rule set (eRuleSet) the
 -- category stands for; the Windows Installer validation and conflict tests sit in "Best Practices"
 -- and "Application Conflicts". Tests (ASTest, TestType the number of the TestType member) are
--- enabled and offer no fix:
+-- enabled:
 --  * the operating system tests are the catalog's own stored-procedure checks
 --    (TestEngineDataLayer.GetTestResultsFromSProc: an internal id ending in 58 checks the
---    installer, 59 the drivers, 60 the applications, against the system of the test type);
+--    installer, 59 the drivers, 60 the applications, against the system of the test type); their
+--    failures offer the basic fix, which the operating system rules engine makes;
 --  * the others are run by the engines the test harness hands them to: Windows Installer
---    validation (ICEs, by name), the conflict solver and the browser tests.
+--    validation (ICEs, by name), the conflict solver and the browser tests; they offer no fix.
 
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASTestSet] WHERE [Name] = N'Operating System Compatibility')
 INSERT INTO [dbo].[ASTestSet] ([Name], [OptimisticLockField]) VALUES (N'Operating System Compatibility', 0)
@@ -61,7 +62,7 @@ GO
 INSERT INTO [dbo].[ASTest] ([TestType], [TestIdInternal], [TestIdExternal], [TestName], [TestBriefDescription], [TestDescription], [TestSource],
 	[TestStatus], [TestFailureMessage], [TestETR], [AvailableFixes], [DefaultFix], [ParentCategory], [IsBestPracticeACE], [ComplianceLevelId], [OptimisticLockField])
 SELECT o.[TestType], CONCAT(o.[Digits], k.[Check]), CONCAT(N'AC', o.[Digits], k.[Check]), CONCAT(k.[Name], N' on ', c.[Name]), CONCAT(k.[Brief], c.[Name], N').'), k.[Description],
-	c.[Name], 1, k.[Failure], 0, 0, 0, c.[OID], 0, 0, 0
+	c.[Name], 1, k.[Failure], 0, 1, 1, c.[OID], 0, 0, 0
 FROM (SELECT 4 AS [TestType], N'2' AS [RuleSet], N'01' AS [Digits]
 	UNION ALL SELECT 5, N'3', N'02'
 	UNION ALL SELECT 9, N'11', N'07'

@@ -344,7 +344,7 @@ namespace DevExpress.Xpo
         // Removes for good the rows that deferred deletion marked, of the classes this session's dictionary knows.
         public void PurgeDeletedObjects()
         {
-            var roots = Dictionary.Classes.Where(c => c.IsPersistent && c.Mapping.Root == c && c.Mapping.HasGCRecord).ToList();
+            var roots = Dictionary.Classes.Where(c => c.IsPersistent && (c.ClassType == null || typeof(PersistentBase).IsAssignableFrom(c.ClassType)) && c.Mapping.Root == c && c.Mapping.HasGCRecord).ToList();
             Provider.Run((c, t) =>
             {
                 foreach (var root in roots)

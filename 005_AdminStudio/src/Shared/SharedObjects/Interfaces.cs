@@ -23,6 +23,11 @@ namespace AdminStudio.ApplicationFramework.SharedObjects.Interfaces
 		Dictionary<TestType, List<IASTest>> TestsToRun { get; }
 
 		/// <summary>
+		/// The fixable failures of the package's last run, which a fix run applies.
+		/// </summary>
+		Dictionary<TestType, List<IASTest>> TestsToFix { get; }
+
+		/// <summary>
 		/// False, with the reason, when the package cannot be tested (for example its file is
 		/// missing).
 		/// </summary>
