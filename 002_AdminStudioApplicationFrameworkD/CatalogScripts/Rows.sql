@@ -2,7 +2,8 @@
 -- identifier and schema version (cssysSchemaInfo; Upgrade.xml's Target is the same identifier),
 -- the root groups (the application root, Properties 1, whose row id CatalogDataLayer
 -- GetApplicationRootID gives; the patches root, Properties 8), the classes that have an
--- ObjectType column, and the application properties the code looks up by name.
+-- ObjectType column, the application properties the code looks up by name, and the standard
+-- requirement definitions.
 
 IF NOT EXISTS (SELECT 1 FROM [dbo].[CSSysSchemaInfo] WHERE [UniqueId] = 13286611)
 INSERT INTO [dbo].[CSSysSchemaInfo] ([RowId], [SchemaVersion], [UniqueId], [LastUser], [LastUsed], [ExtendedAttributesFile], [ExtendedAttributesData])
@@ -117,4 +118,14 @@ GO
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'CatalogId')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASAppPortal', N'CatalogId', N'Catalog Id', 0, N'string', N'-1', 0)
+GO
+
+-- The standard requirement definitions, one per LogicalName, which ASCMRequirement.CreateRequirement
+-- and the installers' own requirements find by their LogicalName.
+IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMRequirementDefinition])
+INSERT INTO [dbo].[ASCMRequirementDefinition] ([LogicalName], [DisplayName], [OptimisticLockField]) VALUES
+(0, N'CPU speed', 0), (1, N'Free disk space', 0), (2, N'Number of processors', 0), (3, N'Operating system', 0),
+(4, N'Total physical memory', 0), (5, N'Primary device', 0), (6, N'Active Directory site', 0),
+(7, N'Configuration Manager site', 0), (8, N'Organizational unit (OU)', 0), (9, N'Operating system language', 0),
+(10, N'Windows Store inactive/Windows Store Global Condition', 0), (11, N'Minimum OS version', 0), (12, N'Ownership', 0)
 GO

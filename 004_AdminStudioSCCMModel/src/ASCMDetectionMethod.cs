@@ -221,6 +221,7 @@ namespace AdminStudio.SCCM.Model
             // Fields shared by every helper kind are copied once here rather than in each case.
             if (helper != null)
             {
+                helper.Id = detectionMethod.Oid;
                 helper.Connector = detectionMethod.Connector;
                 helper.DetectionType = detectionClause.DetectionType;
                 helper.Value = detectionClause.Value;

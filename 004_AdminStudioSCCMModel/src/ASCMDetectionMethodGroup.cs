@@ -107,6 +107,7 @@ namespace AdminStudio.SCCM.Model
                     {
                         new ScriptDetectionMethodHelper()
                         {
+                            Id = script.Oid,
                             ScriptType = script.DetectionClause.ScriptType,
                             ScriptContent = script.DetectionClause.ScriptContent,
                             RunScriptAs32Bit = script.DetectionClause.RunScriptAs32Bit

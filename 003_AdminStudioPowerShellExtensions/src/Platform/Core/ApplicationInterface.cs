@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
@@ -27,6 +29,30 @@ namespace AdminStudio.Platform.Core
         private const string NullValue = "Null";
         private const string PackageFeedOptionsClass = "PackageFeedOptions";
         private const string PackageFeedDownloadPathOption = "PackageFeedDownloadPath";
+        private const string DetectionMethodType = "DetectionMethod";
+        private const string SupercedenceType = "Supercedence";
+        private const string DependencyType = "Dependency";
+        private const string ReturnCodeType = "ReturnCode";
+        private const string RequirementType = "Requirement";
+        // Connection-specific ids (distribution system ids) are read for no connection.
+        private const string NoConnection = "";
+
+        /// <summary>
+        /// The concrete helper types the application model data and global condition files hold
+        /// where their members are declared as a base type or object. The permission helpers keep
+        /// their permissions in interface-typed lists, which the XML serializer cannot write.
+        /// </summary>
+        private static readonly Type[] HelperTypes =
+        {
+            typeof(DetectionMethodGroupHelper), typeof(MsiDetectionMethodHelper), typeof(RegistryDetectionMethodHelper),
+            typeof(FileDetectionMethodHelper), typeof(ScriptDetectionMethodHelper),
+            typeof(UserRequirementHelper), typeof(DeviceRequirementHelper), typeof(FreeDiskSpaceRequirementHelper),
+            typeof(CustomRequirementSettingHelper), typeof(FileRequirementHelper), typeof(FileRequirementAttributesHelper),
+            typeof(CustomRequirementExpressionHelper), typeof(CustomRequirementGroup),
+            typeof(FileRequirementTemplate), typeof(IISRequirementTemplate), typeof(RegistryKeyRequirementTemplate),
+            typeof(RegistryValueRequirementTemplate), typeof(ScriptRequirementTemplate), typeof(SqlRequirementTemplate),
+            typeof(WQLRequirementTemplate), typeof(XPathRequirementTemplate), typeof(CustomRequirementExpressionTemplate)
+        };
 
         private readonly string _connectionString;
 
@@ -351,19 +377,148 @@ namespace AdminStudio.Platform.Core
 
         #region Application model, conditions and suppressions (no implementation in the tree)
 
+        /// <summary>
+        /// One type of application model data (DetectionMethod, Supercedence, Dependency,
+        /// ReturnCode, Requirement) of the package's deployment type, as the XML its helper types
+        /// serialize to: detection methods as one group tree, the others as a list whose items
+        /// carry the id of their catalog object in Id. "Null" when there is none.
+        /// </summary>
         public string GetAppModelData(string type, int packageId)
         {
-            throw Missing("Reading application model data");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
+                if (deploymentType == null)
+                {
+                    return NullValue;
+                }
+                switch (type)
+                {
+                    case DetectionMethodType:
+                        DetectionMethodGroupHelper detection = ASCMDetectionMethodGroup.BuildDetectionMethodHelpers(session, deploymentType);
+                        return detection == null ? NullValue : ToXml(detection);
+                    case SupercedenceType:
+                        return ToXml(new XPCollection<ASCMSupercedence>(session, new BinaryOperator("DeploymentType", deploymentType.Oid))
+                            .Select(supersedence => Item(supersedence.Oid, SupersedenceHelper(supersedence))));
+                    case DependencyType:
+                        return ToXml(new XPCollection<ASCMDependencyGroup>(session, new BinaryOperator("DeploymentType", deploymentType.Oid))
+                            .SelectMany(group => group.Dependency.Zip(group.CreateHelpers(NoConnection), (dependency, helper) => Item(dependency.Oid, helper))));
+                    case ReturnCodeType:
+                        return ToXml(new XPCollection<ASCMReturnCodes>(session, new BinaryOperator("Package", package))
+                            .Select(returnCode => Item(returnCode.Oid, returnCode.CreateHelper())));
+                    case RequirementType:
+                        return ToXml(deploymentType.Requirements.Select(requirement => Item(requirement.Oid, ASCMRequirement.CreateRequirementHelper(session, requirement, NoConnection))));
+                    default:
+                        return UnknownType(type);
+                }
+            }));
         }
 
+        /// <summary>
+        /// Adds the application model data the file holds (in the form GetAppModelData gives) to
+        /// the package's deployment type; "True", or what was wrong. A superseded package or a
+        /// dependency's application in the catalog is named by its SupersededPackage (package id)
+        /// or CatalogGroupID (application id).
+        /// </summary>
         public string SetAppModelData(int packageId, string type, string xmlPath)
         {
-            throw Missing("Writing application model data");
+            return ChangePackage(packageId, (session, package, deploymentType) =>
+            {
+                switch (type)
+                {
+                    case DetectionMethodType:
+                        ASCMDetectionMethodGroup.CreateDetectionGroup(session, deploymentType, package, deploymentType.Installer, FromXml<DetectionMethodGroupHelper>(xmlPath));
+                        break;
+                    case SupercedenceType:
+                        foreach (SupersedenceHelper helper in FromXml<List<SupersedenceHelper>>(xmlPath))
+                        {
+                            ASCMSupercedence supersedence = ASCMSupercedence.CreateSupersedence(session, package, deploymentType, helper);
+                            if (helper.SupersededPackage > 0)
+                            {
+                                supersedence.SupercededPackage = session.GetObjectByKey<ASCMPackage>(helper.SupersededPackage);
+                                supersedence.SupercededDT = supersedence.SupercededPackage == null ? null : supersedence.SupercededPackage.ASCMDeploymentTypes.FirstOrDefault();
+                                if (supersedence.SupercededDT == null)
+                                {
+                                    return PackageNotFound(helper.SupersededPackage);
+                                }
+                            }
+                        }
+                        break;
+                    case DependencyType:
+                        foreach (DependencyHelper helper in FromXml<List<DependencyHelper>>(xmlPath))
+                        {
+                            ASCMDependencyGroup group = ASCMDependencyGroup.CreateGroup(session, package, deploymentType, helper);
+                            session.FlushChanges();
+                            ASCMDependency dependency = new XPCollection<ASCMDependency>(session, new BinaryOperator("DependencyGroup", group)).OrderBy(item => item.Oid).Last();
+                            if (helper.CatalogGroupID > 0)
+                            {
+                                ASCMApplication application = session.FindObject<ASCMApplication>(new BinaryOperator("Group_", helper.CatalogGroupID));
+                                dependency.DependentDT = application == null ? null : application.DeploymentTypes.FirstOrDefault();
+                                if (dependency.DependentDT == null)
+                                {
+                                    return string.Format("Application with ID[{0}] not found.", helper.CatalogGroupID);
+                                }
+                                dependency.DependencyPackage = dependency.DependentDT.Package;
+                            }
+                        }
+                        break;
+                    case ReturnCodeType:
+                        FromXml<List<ReturnCodeHelper>>(xmlPath).ForEach(helper => ASCMReturnCodes.CreateReturnCode(session, deploymentType, helper));
+                        break;
+                    case RequirementType:
+                        FromXml<List<RequirementHelper>>(xmlPath).ForEach(helper => ASCMRequirement.CreateRequirement(session, package, deploymentType, helper));
+                        break;
+                    default:
+                        return UnknownType(type);
+                }
+                return bool.TrueString;
+            });
         }
 
+        /// <summary>
+        /// Deletes the package's application model object of that type and id (the Id that
+        /// GetAppModelData gives); "True", or what was wrong.
+        /// </summary>
         public string RemoveAppModelData(string type, int packageId, int id)
         {
-            throw Missing("Removing application model data");
+            return ChangePackage(packageId, (session, package, deploymentType) =>
+            {
+                CriteriaOperator criteria = new BinaryOperator("Oid", id) & new BinaryOperator("Package", package);
+                XPObject item;
+                switch (type)
+                {
+                    case DetectionMethodType:
+                        ASCMDetectionMethod detectionMethod = session.FindObject<ASCMDetectionMethod>(criteria);
+                        if (detectionMethod != null)
+                        {
+                            session.Delete(detectionMethod.DetectionMethodGroups.ToList());
+                            session.Delete(detectionMethod.DetectionClause);
+                        }
+                        item = detectionMethod;
+                        break;
+                    case SupercedenceType:
+                        item = session.FindObject<ASCMSupercedence>(criteria);
+                        break;
+                    case DependencyType:
+                        item = session.FindObject<ASCMDependency>(criteria);
+                        break;
+                    case ReturnCodeType:
+                        item = session.FindObject<ASCMReturnCodes>(criteria);
+                        break;
+                    case RequirementType:
+                        item = session.FindObject<ASCMRequirement>(criteria);
+                        break;
+                    default:
+                        return UnknownType(type);
+                }
+                if (item == null)
+                {
+                    return string.Format("Package with RowID[{0}] has no {1} with ID[{2}].", packageId, type, id);
+                }
+                item.Delete();
+                return bool.TrueString;
+            });
         }
 
         public string GetReferences(int packageId, string relationType)
@@ -429,6 +584,78 @@ namespace AdminStudio.Platform.Core
                 throw new ArgumentException(string.Format("'{0}' is not a plugin id.", pluginId), nameof(pluginId));
             }
             return DataLayer.GetPluginRowIdByPluginId(pluginGuid);
+        }
+
+        /// <summary>
+        /// Runs a change of the package and its (first) deployment type in one transaction, kept
+        /// only when the change gives "True".
+        /// </summary>
+        private string ChangePackage(int packageId, Func<UnitOfWork, ASCMPackage, ASCMDeploymentType, string> change)
+        {
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
+                return deploymentType == null ? PackageNotFound(packageId) : change(session, package, deploymentType);
+            }), result => result == bool.TrueString);
+        }
+
+        private static string PackageNotFound(int packageId)
+        {
+            return string.Format("Package with RowID[{0}] not found.", packageId);
+        }
+
+        private static string UnknownType(string type)
+        {
+            return string.Format("'{0}' is not a type of application model data.", type);
+        }
+
+        private static SupersedenceHelper SupersedenceHelper(ASCMSupercedence supersedence)
+        {
+            SupersedenceHelper helper = supersedence.CreateHelper(NoConnection);
+            helper.SupersededPackage = supersedence.SupercededPackage == null ? 0 : supersedence.SupercededPackage.RowID;
+            return helper;
+        }
+
+        private static KeyValuePair<int, T> Item<T>(int id, T helper)
+        {
+            return new KeyValuePair<int, T>(id, helper);
+        }
+
+        /// <summary>
+        /// The helpers as the XML list their serializer writes, each item with the id of its
+        /// catalog object in Id; "Null" for none.
+        /// </summary>
+        private static string ToXml<T>(IEnumerable<KeyValuePair<int, T>> items)
+        {
+            List<KeyValuePair<int, T>> list = items.ToList();
+            if (!list.Any())
+            {
+                return NullValue;
+            }
+            XDocument document = XDocument.Parse(ToXml(list.Select(item => item.Value).ToList()));
+            foreach (var pair in document.Root.Elements().Zip(list, (element, item) => new { element, item.Key }))
+            {
+                pair.element.SetElementValue("Id", pair.Key);
+            }
+            return document.ToString();
+        }
+
+        private static string ToXml<T>(T value)
+        {
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(typeof(T), HelperTypes).Serialize(writer, value);
+                return writer.ToString();
+            }
+        }
+
+        private static T FromXml<T>(string xmlPath)
+        {
+            using (StreamReader reader = File.OpenText(xmlPath))
+            {
+                return (T)new XmlSerializer(typeof(T), HelperTypes).Deserialize(reader);
+            }
         }
 
         private static string ToJsonOrNull<T>(IEnumerable<T> items)
