@@ -124,5 +124,27 @@ namespace AdminStudio.Tests
 			}
 			Assert.Equal("Package with RowID[999999] not found.", calls.SetAppModelData(999999, "ReturnCode", _catalog.File("ReturnCode.xml", files[3].Item2)));
 		}
+
+		[Fact]
+		public void ReferencesNameTheApplicationsDependedOnAndSuperseded()
+		{
+			int runtimeApplication, application;
+			_catalog.AddPackage("Runtime", out runtimeApplication);
+			int old = _catalog.AddPackage("Editor 1", out application);
+			int package = _catalog.AddPackage("Editor 2", out application);
+			ApplicationInterface calls = _catalog.Interface;
+			Assert.Equal("Null", calls.GetReferences(package, "Dependency"));
+			Assert.Equal("True", calls.SetAppModelData(package, "Dependency", _catalog.File("references.xml",
+				"<ArrayOfDependencyHelper><DependencyHelper><GroupName>Runtimes</GroupName><CatalogGroupID>" + runtimeApplication + "</CatalogGroupID></DependencyHelper>" +
+				"<DependencyHelper><GroupName>Runtimes</GroupName><ApplicationID>ScopeId_1/Application_7|Fonts</ApplicationID><ApplicationScopeID>ScopeId_1|Fonts Setup</ApplicationScopeID><Source>SCCM</Source></DependencyHelper></ArrayOfDependencyHelper>")));
+			Assert.Equal("True", calls.SetAppModelData(package, "Supercedence", _catalog.File("references.xml",
+				"<ArrayOfSupersedenceHelper><SupersedenceHelper><SupersededPackage>" + old + "</SupersededPackage></SupersedenceHelper></ArrayOfSupersedenceHelper>")));
+
+			var dependencies = JsonConverter.Deserialize<ASCMReference[]>(calls.GetReferences(package, "Dependency"));
+			Assert.Equal(new[] { "Runtime|1|Editor 2 [MSI]|Runtime [MSI]", "Fonts||Editor 2 [MSI]|Fonts Setup" },
+				dependencies.Select(reference => string.Join("|", reference.Name, reference.Revision, reference.CurrentDeploymentType, reference.ReferredOrReplacemntDeploymentType)));
+			var supersedence = JsonConverter.Deserialize<ASCMReference[]>(calls.GetReferences(package, "Supercedence")).Single();
+			Assert.Equal("Editor 1|1|Editor 2 [MSI]|Editor 1 [MSI]", string.Join("|", supersedence.Name, supersedence.Revision, supersedence.CurrentDeploymentType, supersedence.ReferredOrReplacemntDeploymentType));
+		}
 	}
 }

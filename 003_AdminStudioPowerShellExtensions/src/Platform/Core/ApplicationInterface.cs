@@ -521,9 +521,39 @@ namespace AdminStudio.Platform.Core
             });
         }
 
+        /// <summary>
+        /// The package's dependencies or supersedences (relation type Dependency or Supercedence)
+        /// as JSON references: the application referred to or superseded, its revision, and the
+        /// package's deployment type with the one it depends on or replaces. "Null" for none.
+        /// </summary>
         public string GetReferences(int packageId, string relationType)
         {
-            throw Missing("Reading package references");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
+                if (deploymentType == null)
+                {
+                    return NullValue;
+                }
+                if (relationType == DependencyType)
+                {
+                    return ToJsonOrNull(deploymentType.DependencyList.Select(dependency => new ASCMReference
+                    {
+                        Name = dependency.ApplicationName,
+                        Revision = Revision(dependency.DependentDT),
+                        CurrentDeploymentType = string.Format("{0} [{1}]", package.ProductName, deploymentType.Installer),
+                        ReferredOrReplacemntDeploymentType = dependency.Type
+                    }));
+                }
+                return relationType == SupercedenceType ? ToJsonOrNull(deploymentType.Supersedes.Select(supersedence => new ASCMReference
+                {
+                    Name = supersedence.Application,
+                    Revision = Revision(supersedence.SupercededDT),
+                    CurrentDeploymentType = supersedence.ReplacementDeploymentType,
+                    ReferredOrReplacemntDeploymentType = supersedence.OldDeploymentType
+                })) : string.Format("'{0}' is not a relation type.", relationType);
+            }));
         }
 
         public string GetPkgInstallerSettings(int packageId)
@@ -615,6 +645,15 @@ namespace AdminStudio.Platform.Core
             SupersedenceHelper helper = supersedence.CreateHelper(NoConnection);
             helper.SupersededPackage = supersedence.SupercededPackage == null ? 0 : supersedence.SupercededPackage.RowID;
             return helper;
+        }
+
+        /// <summary>
+        /// The revision of the catalog application of the deployment type; empty for one outside
+        /// the catalog.
+        /// </summary>
+        private static string Revision(ASCMDeploymentType deploymentType)
+        {
+            return deploymentType == null || deploymentType.Application == null ? string.Empty : deploymentType.Application.Version.ToString();
         }
 
         private static KeyValuePair<int, T> Item<T>(int id, T helper)
