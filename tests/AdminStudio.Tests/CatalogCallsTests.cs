@@ -146,5 +146,33 @@ namespace AdminStudio.Tests
 			var supersedence = JsonConverter.Deserialize<ASCMReference[]>(calls.GetReferences(package, "Supercedence")).Single();
 			Assert.Equal("Editor 1|1|Editor 2 [MSI]|Editor 1 [MSI]", string.Join("|", supersedence.Name, supersedence.Revision, supersedence.CurrentDeploymentType, supersedence.ReferredOrReplacemntDeploymentType));
 		}
+
+		[Fact]
+		public void InstallerChoicesOfAPkgComeFromItsDistributionAndKeepTheSelection()
+		{
+			int application;
+			int package = _catalog.AddPackage("Viewer for Mac", out application);
+			ApplicationInterface calls = _catalog.Interface;
+			Assert.Equal("Null", calls.GetPkgInstallerSettings(package));
+			Assert.Equal(string.Format("Package with RowID[{0}] has no installer choices.", package), calls.SetPkgInstallerSettings(package, _catalog.File("choices.xml", "<choices/>")));
+
+			// A .pkg import keeps the package's Distribution file as its "Distribution" data.
+			Assert.True(_catalog.DataLayer.ExecuteInTransaction(uow =>
+			{
+				new ASCMPackageData(uow) { PkgRowID_ = uow.GetObjectByKey<ASCMPackage>(package), StorageName = "Distribution", EntityKey = "Distribution", EntityValue =
+					"<installer-gui-script minSpecVersion=\"1\"><choices-outline><line choice=\"default\"><line choice=\"app\"/><line choice=\"plugins\"/></line></choices-outline>" +
+					"<choice id=\"default\"/><choice id=\"app\" title=\"Viewer\"><pkg-ref id=\"com.demo.viewer\"/></choice>" +
+					"<choice id=\"plugins\" title=\"Plug-ins\" start_selected=\"false\"><pkg-ref id=\"com.demo.plugins\"/></choice>" +
+					"<pkg-ref id=\"com.demo.viewer\">#viewer.pkg</pkg-ref><pkg-ref id=\"com.demo.plugins\">#plugins.pkg</pkg-ref></installer-gui-script>" };
+				return true;
+			}));
+			Func<string> selection = () => string.Join(",", XElement.Parse(calls.GetPkgInstallerSettings(package)).Elements().Select(choice => choice.Attribute("id").Value + "=" + choice.Attribute("selected").Value));
+			Assert.Equal("default=true,app=true,plugins=false", selection());
+
+			Assert.Equal("True", calls.SetPkgInstallerSettings(package, _catalog.File("choices.xml", "<choices><choice id=\"app\" selected=\"false\"/><choice id=\"plugins\" selected=\"true\"/></choices>")));
+			Assert.Equal("default=true,app=false,plugins=true", selection());
+			Assert.Equal(string.Format("Package with RowID[{0}] has no installer choice 'docs'.", package), calls.SetPkgInstallerSettings(package, _catalog.File("choices.xml", "<choices><choice id=\"docs\"/></choices>")));
+			Assert.Equal("default=true,app=false,plugins=true", selection());
+		}
 	}
 }

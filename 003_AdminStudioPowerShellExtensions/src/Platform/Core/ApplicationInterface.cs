@@ -34,6 +34,10 @@ namespace AdminStudio.Platform.Core
         private const string DependencyType = "Dependency";
         private const string ReturnCodeType = "ReturnCode";
         private const string RequirementType = "Requirement";
+        // A .pkg package's Distribution file, as the package data of that key, and the installer
+        // choices set for it.
+        private const string DistributionKey = "Distribution";
+        private const string InstallerChoicesStorage = "PkgInstallerChoices";
         // Connection-specific ids (distribution system ids) are read for no connection.
         private const string NoConnection = "";
 
@@ -556,14 +560,63 @@ namespace AdminStudio.Platform.Core
             }));
         }
 
+        /// <summary>
+        /// The installer choices of a .pkg package, in the order of its Distribution's
+        /// choices-outline, as &lt;choices&gt;&lt;choice id title selected/&gt;...&lt;/choices&gt;: selected
+        /// as last set, else as the choice starts. "Null" for a package without a Distribution.
+        /// </summary>
         public string GetPkgInstallerSettings(int packageId)
         {
-            throw Missing("Reading .pkg installer choices");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                List<XElement> choices = InstallerChoices(session, packageId);
+                if (choices == null)
+                {
+                    return NullValue;
+                }
+                Dictionary<string, string> chosen = new XPCollection<ASCMPackageData>(session, new BinaryOperator("PkgRowID_", packageId) & new BinaryOperator("StorageName", InstallerChoicesStorage))
+                    .ToDictionary(data => data.EntityKey, data => data.EntityValue);
+                return new XElement("choices", choices.Select(choice =>
+                {
+                    string id = (string)choice.Attribute("id"), selected;
+                    return new XElement("choice", new XAttribute("id", id), new XAttribute("title", (string)choice.Attribute("title") ?? string.Empty),
+                        new XAttribute("selected", chosen.TryGetValue(id, out selected) ? selected : ((string)choice.Attribute("start_selected") != "false").ToString().ToLower()));
+                })).ToString();
+            }));
         }
 
+        /// <summary>
+        /// Keeps the selection of each choice the file names (in the form GetPkgInstallerSettings
+        /// gives) as the package's installer choices; "True", or what was wrong.
+        /// </summary>
         public string SetPkgInstallerSettings(int packageId, string xmlPath)
         {
-            throw Missing("Writing .pkg installer choices");
+            XElement file = XDocument.Load(xmlPath).Root;
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                List<XElement> choices = InstallerChoices(session, packageId);
+                if (choices == null)
+                {
+                    return string.Format("Package with RowID[{0}] has no installer choices.", packageId);
+                }
+                session.Delete(new XPCollection<ASCMPackageData>(session, new BinaryOperator("PkgRowID_", packageId) & new BinaryOperator("StorageName", InstallerChoicesStorage)).ToList());
+                foreach (XElement choice in file.Elements("choice"))
+                {
+                    string id = (string)choice.Attribute("id");
+                    if (!choices.Any(known => (string)known.Attribute("id") == id))
+                    {
+                        return string.Format("Package with RowID[{0}] has no installer choice '{1}'.", packageId, id);
+                    }
+                    new ASCMPackageData(session)
+                    {
+                        PkgRowID_ = session.GetObjectByKey<ASCMPackage>(packageId),
+                        StorageName = InstallerChoicesStorage,
+                        EntityKey = id,
+                        EntityValue = ((bool?)choice.Attribute("selected") ?? true).ToString().ToLower()
+                    };
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
         public string SetGlobalCondition(string xmlPath)
@@ -654,6 +707,23 @@ namespace AdminStudio.Platform.Core
         private static string Revision(ASCMDeploymentType deploymentType)
         {
             return deploymentType == null || deploymentType.Application == null ? string.Empty : deploymentType.Application.Version.ToString();
+        }
+
+        /// <summary>
+        /// The choice elements of the package's Distribution (kept as its "Distribution" data) that
+        /// the choices-outline lists, in its order; null without a Distribution.
+        /// </summary>
+        private static List<XElement> InstallerChoices(Session session, int packageId)
+        {
+            ASCMPackageData distribution = session.FindObject<ASCMPackageData>(new BinaryOperator("PkgRowID_", packageId) & new BinaryOperator("EntityKey", DistributionKey));
+            if (distribution == null)
+            {
+                return null;
+            }
+            XElement root = XDocument.Parse(distribution.EntityValue).Root;
+            return root.Elements("choices-outline").Descendants("line")
+                .Select(line => root.Elements("choice").FirstOrDefault(choice => (string)choice.Attribute("id") == (string)line.Attribute("choice")))
+                .Where(choice => choice != null).ToList();
         }
 
         private static KeyValuePair<int, T> Item<T>(int id, T helper)
