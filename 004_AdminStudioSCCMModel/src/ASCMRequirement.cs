@@ -85,6 +85,21 @@ namespace AdminStudio.SCCM.Model
             if (helper != null)
                 requirement.Drive = helper.Drive;
 
+            // A custom requirement names its global condition (by template or template name), and
+            // a setting of one keeps its rule, as CreateRequirementHelper reads them back.
+            CustomRequirementHelper customHelper = requirementHelper as CustomRequirementHelper;
+            if (customHelper != null)
+            {
+                requirement.CustomRequirementTemplate = session.FindObject<ASCMCustomRequirementTemplateMetaData>(new BinaryOperator("Name", customHelper.Template != null ? customHelper.Template.Name : customHelper.TemplateName));
+                CustomRequirementSettingHelper settingHelper = customHelper as CustomRequirementSettingHelper;
+                if (settingHelper != null)
+                {
+                    requirement.RuleType = settingHelper.RuleType;
+                    requirement.ExistOnClientDevice = settingHelper.Existential != null && settingHelper.Existential.ConditionMustExist;
+                    requirement.Property = settingHelper is FileRequirementHelper ? ((FileRequirementHelper)settingHelper).Property : requirement.Property;
+                }
+            }
+
             return requirement;
         }
 
@@ -230,7 +245,7 @@ namespace AdminStudio.SCCM.Model
         /// Permission settings reuse the registry template, because registry key permissions are
         /// defined on a registry key; unknown setting types yield null.
         /// </summary>
-        private static CustomRequirementCondition CreateRequirementSettingHelper(ASCMCustomRequirementTemplateMetaData requirementTemplateMetaData)
+        public static CustomRequirementCondition CreateRequirementSettingHelper(ASCMCustomRequirementTemplateMetaData requirementTemplateMetaData)
         {
             ASCMCustomRequirementTemplate template = requirementTemplateMetaData.CustomRequirementTemplate;
 

@@ -174,5 +174,60 @@ namespace AdminStudio.Tests
 			Assert.Equal(string.Format("Package with RowID[{0}] has no installer choice 'docs'.", package), calls.SetPkgInstallerSettings(package, _catalog.File("choices.xml", "<choices><choice id=\"docs\"/></choices>")));
 			Assert.Equal("default=true,app=false,plugins=true", selection());
 		}
+
+		[Fact]
+		public void GlobalConditionsAreAddedListedAndRemovedUnlessARequirementUsesThem()
+		{
+			ApplicationInterface calls = _catalog.Interface;
+			Assert.Equal("True", calls.SetGlobalCondition(_catalog.File("conditions.xml", "<ArrayOfCustomRequirementTemplateHelper " + Xsi + ">" +
+				"<CustomRequirementTemplateHelper><Name>Viewer licence</Name><Description>Licence key present</Description><LogicalName>GlobalCondition_Viewer</LogicalName>" +
+				"<CustomRequirement xsi:type=\"RegistryValueRequirementTemplate\"><Hive>HKEY_LOCAL_MACHINE</Hive><Key>SOFTWARE\\Viewer</Key><Value>Licence</Value><DataType>String</DataType></CustomRequirement></CustomRequirementTemplateHelper>" +
+				"<CustomRequirementTemplateHelper><Name>Fonts setup</Name><CustomRequirement xsi:type=\"ScriptRequirementTemplate\"><ScriptContent>Write-Host yes</ScriptContent><DataType>Boolean</DataType></CustomRequirement></CustomRequirementTemplateHelper>" +
+				"</ArrayOfCustomRequirementTemplateHelper>")));
+			Func<string, int> idOf = name => XElement.Parse(calls.GetGlobalCondition()).Elements().Where(condition => condition.Element("Name").Value == name).Select(condition => int.Parse(condition.Element("Id").Value)).Single();
+			XElement licence = XElement.Parse(calls.GetGlobalCondition()).Elements().Single(condition => condition.Element("Name").Value == "Viewer licence");
+			Assert.Equal(new[] { "Registryvalue", "SOFTWARE\\Viewer", "Licence", "String" }, new[] { "SettingType", "Key", "Value", "DataType" }.Select(name => licence.Element("CustomRequirement").Element(name).Value));
+
+			// A requirement of a package on the condition keeps it; one nobody uses goes.
+			int application;
+			int package = _catalog.AddPackage("Licensed Viewer", out application);
+			Assert.Equal("True", calls.SetAppModelData(package, "Requirement", _catalog.File("requirement.xml", "<ArrayOfRequirementHelper " + Xsi + ">" +
+				"<RequirementHelper xsi:type=\"CustomRequirementSettingHelper\"><Value>ok</Value><Operator>IsEquals</Operator><Category>Custom</Category><TemplateName>Viewer licence</TemplateName></RequirementHelper></ArrayOfRequirementHelper>")));
+			Assert.Contains("<Name>Viewer licence</Name>", calls.GetAppModelData("Requirement", package));
+			int used = idOf("Viewer licence"), unused = idOf("Fonts setup");
+			Assert.Equal(string.Format("Global condition with ID[{0}] is in use by a requirement and cannot be removed.", used), calls.RemoveGlobalCondition(used));
+			Assert.Equal("True", calls.RemoveGlobalCondition(unused));
+			Assert.Equal(string.Format("Global condition with ID[{0}] not found.", unused), calls.RemoveGlobalCondition(unused));
+			Assert.Equal(new[] { "Viewer licence" }, XElement.Parse(calls.GetGlobalCondition()).Elements().Select(condition => condition.Element("Name").Value));
+			Assert.Equal("No global condition is named 'Fonts setup'.", calls.SetAppModelData(package, "Requirement", _catalog.File("requirement.xml", "<ArrayOfRequirementHelper " + Xsi + ">" +
+				"<RequirementHelper xsi:type=\"CustomRequirementSettingHelper\"><Category>Custom</Category><TemplateName>Fonts setup</TemplateName></RequirementHelper></ArrayOfRequirementHelper>")));
+		}
+
+		[Fact]
+		public void AppVEnvironmentsAreSetAsPublishingReadsThem()
+		{
+			int application;
+			int client = _catalog.AddPackage("Virtual Office", out application);
+			int plugin = _catalog.AddPackage("Virtual Office Plugin", out application);
+			ApplicationInterface calls = _catalog.Interface;
+			Func<int, string, string> environment = (first, second) => "<ArrayOfAppVEnvHelper><AppVEnvHelper><GroupName>Finance</GroupName><Description>Finance desktops</Description><AppVEnvironment>" +
+				"<AppVEnvGroupHelper><GroupName>Office</GroupName><Order>1</Order><AppVDeploymentTypes>" +
+				"<AppVEnvGroupObjectHelper><Order>1</Order><CatalogDeploymentID>" + first + "</CatalogDeploymentID></AppVEnvGroupObjectHelper>" + second +
+				"</AppVDeploymentTypes></AppVEnvGroupHelper></AppVEnvironment></AppVEnvHelper></ArrayOfAppVEnvHelper>";
+			// What publishing reads for the package's deployment type.
+			Func<int, string> published = package => _catalog.DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(uow => string.Join(";",
+				ASCMAppVEnv.BuildAppVEnvironment(uow, uow.GetObjectByKey<ASCMPackage>(package).ASCMDeploymentTypes[0], "").Select(env => env.GroupName + ":" + env.Description + ":" +
+					string.Join(",", env.AppVEnvironment.Select(group => group.GroupName + "=" + string.Join("+", group.AppVDeploymentTypes.OrderBy(member => member.Order).Select(member => member.CatalogDeploymentID))))))));
+
+			Assert.Equal("True", calls.SetAppVServerEnvironment(_catalog.File("appv.xml", environment(client, "<AppVEnvGroupObjectHelper><Order>2</Order><CatalogDeploymentID>" + plugin + "</CatalogDeploymentID></AppVEnvGroupObjectHelper>"))));
+			Assert.Equal(string.Format("Finance:Finance desktops:Office={0}+{1}", client, plugin), published(plugin));
+
+			// Set again under the same name, the environment holds only what the file says.
+			Assert.Equal("True", calls.SetAppVServerEnvironment(_catalog.File("appv.xml", environment(client, ""))));
+			Assert.Equal("", published(plugin));
+			Assert.Equal(string.Format("Finance:Finance desktops:Office={0}", client), published(client));
+			Assert.Equal("Package with RowID[999999] not found.", calls.SetAppVServerEnvironment(_catalog.File("appv.xml", environment(999999, ""))));
+			Assert.Equal(string.Format("Finance:Finance desktops:Office={0}", client), published(client));
+		}
 	}
 }

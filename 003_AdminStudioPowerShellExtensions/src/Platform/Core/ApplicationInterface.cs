@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 
@@ -34,6 +35,19 @@ namespace AdminStudio.Platform.Core
         private const string DependencyType = "Dependency";
         private const string ReturnCodeType = "ReturnCode";
         private const string RequirementType = "Requirement";
+        // The catalog template class of each kind of setting a global condition holds.
+        private static readonly Dictionary<Type, Type> SettingTemplateTypes = new Dictionary<Type, Type>
+        {
+            { typeof(FileRequirementTemplate), typeof(ASCMFileRequirementTemplate) },
+            { typeof(IISRequirementTemplate), typeof(ASCMIISRequirementTemplate) },
+            { typeof(RegistryKeyRequirementTemplate), typeof(ASCMRegistryRequirementTemplate) },
+            { typeof(RegistryValueRequirementTemplate), typeof(ASCMRegistryRequirementTemplate) },
+            { typeof(ScriptRequirementTemplate), typeof(ASCMScriptRequirementTemplate) },
+            { typeof(SqlRequirementTemplate), typeof(ASCMSqlRequirementTemplate) },
+            { typeof(WQLRequirementTemplate), typeof(ASCMWQLRequirementTemplate) },
+            { typeof(XPathRequirementTemplate), typeof(ASCMXPathReqTemplate) }
+        };
+
         // A .pkg package's Distribution file, as the package data of that key, and the installer
         // choices set for it.
         private const string DistributionKey = "Distribution";
@@ -471,7 +485,13 @@ namespace AdminStudio.Platform.Core
                         FromXml<List<ReturnCodeHelper>>(xmlPath).ForEach(helper => ASCMReturnCodes.CreateReturnCode(session, deploymentType, helper));
                         break;
                     case RequirementType:
-                        FromXml<List<RequirementHelper>>(xmlPath).ForEach(helper => ASCMRequirement.CreateRequirement(session, package, deploymentType, helper));
+                        foreach (RequirementHelper helper in FromXml<List<RequirementHelper>>(xmlPath))
+                        {
+                            if (ASCMRequirement.CreateRequirement(session, package, deploymentType, helper).CustomRequirementTemplate == null && helper is CustomRequirementHelper)
+                            {
+                                return string.Format("No global condition is named '{0}'.", ((CustomRequirementHelper)helper).Template != null ? ((CustomRequirementHelper)helper).Template.Name : ((CustomRequirementHelper)helper).TemplateName);
+                            }
+                        }
                         break;
                     default:
                         return UnknownType(type);
@@ -619,24 +639,137 @@ namespace AdminStudio.Platform.Core
             }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Adds each global condition of the file (a list of CustomRequirementTemplateHelper, as
+        /// GetGlobalCondition gives) whose CustomRequirement is a setting: its template of the
+        /// setting's kind and its metadata. "True", or what was wrong.
+        /// </summary>
         public string SetGlobalCondition(string xmlPath)
         {
-            throw Missing("Adding a global condition");
+            List<CustomRequirementTemplateHelper> conditions = FromXml<List<CustomRequirementTemplateHelper>>(xmlPath);
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                foreach (CustomRequirementTemplateHelper condition in conditions)
+                {
+                    CustomRequirementSettingTemplate setting = condition.CustomRequirement as CustomRequirementSettingTemplate;
+                    Type templateType;
+                    if (setting == null || !SettingTemplateTypes.TryGetValue(setting.GetType(), out templateType))
+                    {
+                        return string.Format("Global condition '{0}' is not a setting of a known kind; only setting conditions are added.", condition.Name);
+                    }
+                    var template = (ASCMCustomRequirementTemplate)Activator.CreateInstance(templateType, session);
+                    foreach (PropertyInfo property in setting.GetType().GetProperties())
+                    {
+                        PropertyInfo templateProperty = templateType.GetProperty(property.Name);
+                        if (templateProperty != null && templateProperty.CanWrite && templateProperty.PropertyType == property.PropertyType)
+                        {
+                            templateProperty.SetValue(template, property.GetValue(setting));
+                        }
+                    }
+                    PropertyInfo dataType = setting.GetType().GetProperty("DataType");
+                    new ASCMCustomRequirementTemplateMetaData(session)
+                    {
+                        Name = condition.Name,
+                        Description = condition.Description,
+                        LogicalName = condition.LogicalName,
+                        AuthoringScopeID = condition.CMScopeId,
+                        DeviceType = condition.DeviceType,
+                        ConditionType = setting.ConditionType,
+                        SettingType = setting.SettingType,
+                        DataType = dataType == null ? default(DataType) : (DataType)dataType.GetValue(setting),
+                        CustomRequirementTemplate = template
+                    };
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Every global condition of the catalog as the XML list of CustomRequirementTemplateHelper,
+        /// each with its id in Id; "Null" for none.
+        /// </summary>
         public string GetGlobalCondition()
         {
-            throw Missing("Reading global conditions");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session => ToXml(new XPCollection<ASCMCustomRequirementTemplateMetaData>(session).Select(condition =>
+                Item(condition.Oid, new CustomRequirementTemplateHelper
+                {
+                    Name = condition.Name,
+                    Description = condition.Description,
+                    LogicalName = condition.LogicalName,
+                    CMScopeId = condition.AuthoringScopeID,
+                    DeviceType = condition.DeviceType,
+                    CustomRequirement = condition.ConditionType == ConditionType.Setting
+                        ? ASCMRequirement.CreateRequirementSettingHelper(condition)
+                        : ASCMRequirementGroup.CreateTemplate(session, condition.CustomRequirementTemplate, NoConnection)
+                })))));
         }
 
+        /// <summary>
+        /// Deletes the global condition with that id unless a requirement uses it; "True", or
+        /// why not.
+        /// </summary>
         public string RemoveGlobalCondition(int globalConditionId)
         {
-            throw Missing("Removing a global condition");
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                var condition = session.GetObjectByKey<ASCMCustomRequirementTemplateMetaData>(globalConditionId);
+                if (condition == null)
+                {
+                    return string.Format("Global condition with ID[{0}] not found.", globalConditionId);
+                }
+                if (condition.IsInUse)
+                {
+                    return string.Format("Global condition with ID[{0}] is in use by a requirement and cannot be removed.", globalConditionId);
+                }
+                session.Delete(condition.ASCMCustomRequirementDeploymentsCollection.ToList());
+                if (condition.CustomRequirementTemplate != null)
+                {
+                    condition.CustomRequirementTemplate.Delete();
+                }
+                condition.Delete();
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Sets the App-V virtual environments of the file, a list of AppVEnvHelper as its members
+        /// name them: each environment (GroupName, Description) with its groups (AppVEnvironment:
+        /// GroupName, Order) of catalog packages (AppVDeploymentTypes: CatalogDeploymentID, the
+        /// package id, and Order). An environment of the same name is replaced. "True", or what
+        /// was wrong.
+        /// </summary>
         public string SetAppVServerEnvironment(string xmlPath)
         {
-            throw Missing("Setting App-V server environments");
+            XElement file = XDocument.Load(xmlPath).Root;
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                foreach (XElement environmentElement in file.Elements())
+                {
+                    string name = (string)environmentElement.Element("GroupName");
+                    ASCMAppVEnv environment = session.FindObject<ASCMAppVEnv>(new BinaryOperator("AppVEnvName", name)) ?? new ASCMAppVEnv(session) { AppVEnvName = name };
+                    environment.Description = (string)environmentElement.Element("Description");
+                    foreach (ASCMAppVEnvGroup oldGroup in environment.AppvEnvGroups.ToList())
+                    {
+                        session.Delete(oldGroup.GroupDeploymentTypes.ToList());
+                        oldGroup.Delete();
+                    }
+                    foreach (XElement groupElement in environmentElement.Elements("AppVEnvironment").Elements())
+                    {
+                        var group = new ASCMAppVEnvGroup(session) { AppvEnv = environment, AppVEnvGroupName = (string)groupElement.Element("GroupName"), GroupOrder = (int?)groupElement.Element("Order") ?? 0 };
+                        foreach (XElement member in groupElement.Elements("AppVDeploymentTypes").Elements())
+                        {
+                            int packageId = (int?)member.Element("CatalogDeploymentID") ?? 0;
+                            var package = session.GetObjectByKey<ASCMPackage>(packageId);
+                            if (package == null)
+                            {
+                                return PackageNotFound(packageId);
+                            }
+                            new ASCMAppVEnvGroupObject(session) { AppvEnvGroup = group, Package = package, DTOrder = (int?)member.Element("Order") ?? 0 };
+                        }
+                    }
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
         public string SetASTestSuppression(int packageId, string level, string rules, string categoryName)
