@@ -229,5 +229,20 @@ namespace AdminStudio.Tests
 			Assert.Equal("Package with RowID[999999] not found.", calls.SetAppVServerEnvironment(_catalog.File("appv.xml", environment(999999, ""))));
 			Assert.Equal(string.Format("Finance:Finance desktops:Office={0}", client), published(client));
 		}
+
+		[Fact]
+		public void GatewayConnectionIsStoredAsEveryReaderDecryptsIt()
+		{
+			ApplicationInterface calls = _catalog.Interface;
+			Assert.Equal("Null", calls.GetFSGConnection());
+			foreach (string token in new[] { "token-1", "token-2" })
+			{
+				Assert.Equal("True", calls.SetFSGConnection("https://gateway.example", token, "https://fnms.example/suite"));
+				Assert.Equal("{\"Server\":\"https://gateway.example\",\"Username\":\"\",\"FNMS_URL\":\"https://fnms.example/suite\"}", calls.GetFSGConnection());
+				Assert.Equal(token, _catalog.DataLayer.GetWelrotecServiceGatewayCredentials().DecryptedPassword);
+				string connection = _catalog.Catalog.Server.ConnectionString("Demo").Substring("PROVIDER=SQLNCLI11;".Length);
+				Assert.Equal(token, new AdminStudio.Utilities.Provider.GeneralUtilities(connection).GetServerOptions("WelrotecBUS").Single().Password);
+			}
+		}
 	}
 }

@@ -12,6 +12,7 @@ using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Services.Client;
 using AdminStudio.Utilities;
+using AdminStudio.Utilities.Provider;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 
@@ -373,7 +374,8 @@ namespace AdminStudio.Platform.Core
         }
 
         /// <summary>
-        /// The gateway connection (server and user of the stored gateway credentials) as JSON,
+        /// The gateway connection (server, user and management server URL of the stored gateway
+        /// credentials) as JSON,
         /// or "Null".
         /// </summary>
         public string GetFSGConnection()
@@ -383,12 +385,25 @@ namespace AdminStudio.Platform.Core
             {
                 return NullValue;
             }
-            return JsonConverter.Serialize(new Dictionary<string, string> { { "Server", gateway.Server }, { "Username", gateway.Username } });
+            return JsonConverter.Serialize(new Dictionary<string, string> { { "Server", gateway.Server }, { "Username", gateway.Username }, { "FNMS_URL", gateway.Object } });
         }
 
+        /// <summary>
+        /// Stores the gateway connection (the catalog's "WelrotecBUS" connection): the gateway
+        /// host as its server, the access token as its password (server authentication when
+        /// given) and the URL of the management server as its object. "True", or why not.
+        /// </summary>
         public string SetFSGConnection(string gatewayHostName, string accessToken, string fnmsUrl)
         {
-            throw Missing("Storing the gateway connection");
+            var gateway = new ServerConnectionInfo(_connectionString)
+            {
+                Name = Constants.WELROTEC_BUS_NAMED_CONNECTION,
+                Server = gatewayHostName,
+                Password = accessToken,
+                Object = fnmsUrl,
+                ServerAuthentication = ServerConnectionInfo.ShareAuthenticationTypes[string.IsNullOrEmpty(accessToken) ? ServerConnectionInfo.INT_WindowsAuthentication : ServerConnectionInfo.INT_ServerAuthentication]
+            };
+            return new GeneralUtilities(_connectionString).SetServerConnectionInfo(gateway) ? bool.TrueString : "The gateway connection could not be stored in the catalog.";
         }
 
         #endregion
