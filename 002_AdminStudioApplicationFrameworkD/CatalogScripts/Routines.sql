@@ -354,7 +354,7 @@ BEGIN
 	SELECT (SELECT MIN(c.[Name]) FROM [dbo].[ASTest] t INNER JOIN [dbo].[ASTestCategory] c ON c.[Oid] = t.[ParentCategory] WHERE t.[TestType] = s.[TestType]) AS [CategoryName],
 		ISNULL(s.[TotalRan], 0) AS [TotalExecuted], ISNULL(s.[TotalErrors], 0) AS [TotalErrors], ISNULL(s.[TotalWarnings], 0) AS [TotalWarnings],
 		(SELECT COUNT(*) FROM [dbo].[ASTestResult] r WHERE r.[PkgRowID_] = @PkgRowID AND r.[ResultTestType] = s.[TestType] AND r.[IsFixable] > 0 AND r.[GCRecord] IS NULL) AS [AutoFixable],
-		(SELECT COUNT(*) FROM [dbo].[ASTestSupression] x INNER JOIN [dbo].[ASTest] t ON t.[Oid] = x.[TestID] WHERE x.[PkgRowID_] = @PkgRowID AND t.[TestType] = s.[TestType] AND x.[GCRecord] IS NULL) AS [Suppressed],
+		(SELECT COUNT(DISTINCT x.[TestID]) FROM [dbo].[ASTestSupression] x INNER JOIN [dbo].[ASTest] t ON t.[Oid] = x.[TestID] WHERE x.[PkgRowID_] = @PkgRowID AND t.[TestType] = s.[TestType] AND x.[GCRecord] IS NULL) AS [Suppressed],
 		CASE WHEN ISNULL(s.[TotalErrors], 0) > 0 THEN 6 WHEN ISNULL(s.[TotalWarnings], 0) > 0 THEN 4 ELSE 1 END AS [OverallAssessment],
 		dbo.ASTestCategoryOf(s.[TestType]) AS [CategoryId], s.[TestType],
 		CASE WHEN dbo.ASTestCategoryOf(s.[TestType]) = 5 THEN 1 ELSE 0 END AS [IsVirtualized],

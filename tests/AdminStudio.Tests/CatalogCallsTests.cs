@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.Platform.Core;
 using AdminStudio.SCCM.Model;
+using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
 using Xunit;
 
@@ -243,6 +244,37 @@ namespace AdminStudio.Tests
 				string connection = _catalog.Catalog.Server.ConnectionString("Demo").Substring("PROVIDER=SQLNCLI11;".Length);
 				Assert.Equal(token, new AdminStudio.Utilities.Provider.GeneralUtilities(connection).GetServerOptions("WelrotecBUS").Single().Password);
 			}
+		}
+
+		[Fact]
+		public void TestRulesAreSuppressedByIdOrByCategoryForEverySeverity()
+		{
+			int application;
+			int package = _catalog.AddPackage("Checked App", out application);
+			Assert.True(_catalog.DataLayer.ExecuteInTransaction(uow =>
+			{
+				var security = new ASTestCategory(uow) { Name = "Security" };
+				var signing = new ASTestCategory(uow) { Name = "Signing", ParentCategory = security };
+				var packaging = new ASTestCategory(uow) { Name = "Packaging" };
+				new ASTest(uow) { TestIdInternal = "SEC01", TestIdExternal = "1001", ParentCategory = security };
+				new ASTest(uow) { TestIdInternal = "SIG01", TestIdExternal = "1002", ParentCategory = signing };
+				new ASTest(uow) { TestIdInternal = "PKG01", TestIdExternal = "1003", ParentCategory = packaging };
+				new ASTest(uow) { TestIdInternal = "PKG02", TestIdExternal = "1004", ParentCategory = packaging };
+				return true;
+			}));
+			ApplicationInterface calls = _catalog.Interface;
+			Func<string> suppressed = () => _catalog.DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(uow => string.Join(",",
+				new DevExpress.Xpo.XPCollection<ASTestSupression>(uow, new DevExpress.Data.Filtering.BinaryOperator("PkgRowID_", package))
+					.GroupBy(row => row.TestID.TestIdInternal).OrderBy(rule => rule.Key).Select(rule => rule.Key + ":" + string.Join("/", rule.Select(row => row.SupressionSeverity).OrderBy(severity => severity))))));
+
+			Assert.Equal("True", calls.SetASTestSuppression(package, "Rule", "PKG01 1001", null));
+			Assert.Equal("PKG01:Error/Warning/Info,SEC01:Error/Warning/Info", suppressed());
+			Assert.Equal("True", calls.SetASTestSuppression(package, "Category", null, "Security"));
+			Assert.Equal("PKG01:Error/Warning/Info,SEC01:Error/Warning/Info,SIG01:Error/Warning/Info", suppressed());
+
+			Assert.Equal("No test rule has the id 'PKG09'.", calls.SetASTestSuppression(package, "Rule", "PKG02;PKG09", null));
+			Assert.Equal("No test category is named 'Nothing'.", calls.SetASTestSuppression(package, "Category", null, "Nothing"));
+			Assert.Equal("PKG01:Error/Warning/Info,SEC01:Error/Warning/Info,SIG01:Error/Warning/Info", suppressed());
 		}
 	}
 }

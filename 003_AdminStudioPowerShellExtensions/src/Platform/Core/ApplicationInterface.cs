@@ -11,6 +11,7 @@ using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Services.Client;
+using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Provider;
 using DevExpress.Data.Filtering;
@@ -787,9 +788,56 @@ namespace AdminStudio.Platform.Core
             }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Suppresses test rules of the catalog for the package, whatever the severity of their
+        /// messages: at level Rule the rules listed (their internal or external ids, separated by
+        /// commas, semicolons or spaces), at level Category every rule of the named test category
+        /// and of its subcategories. "True", or what was wrong.
+        /// </summary>
         public string SetASTestSuppression(int packageId, string level, string rules, string categoryName)
         {
-            throw Missing("Suppressing test rules");
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                if (package == null)
+                {
+                    return PackageNotFound(packageId);
+                }
+                var tests = new List<ASTest>();
+                if (level == "Rule")
+                {
+                    foreach (string rule in (rules ?? string.Empty).Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        ASTest test = session.FindObject<ASTest>(new BinaryOperator("TestIdInternal", rule) | new BinaryOperator("TestIdExternal", rule));
+                        if (test == null)
+                        {
+                            return string.Format("No test rule has the id '{0}'.", rule);
+                        }
+                        tests.Add(test);
+                    }
+                }
+                else if (level == "Category")
+                {
+                    ASTestCategory category = session.FindObject<ASTestCategory>(new BinaryOperator("Name", categoryName));
+                    if (category == null)
+                    {
+                        return string.Format("No test category is named '{0}'.", categoryName);
+                    }
+                    AddCategoryTests(category, tests);
+                }
+                else
+                {
+                    return string.Format("'{0}' is not a suppression level.", level);
+                }
+                foreach (ASTest test in tests.Distinct())
+                {
+                    foreach (Severity severity in new[] { Severity.Error, Severity.Warning, Severity.Info }.Where(severity => !ASTestSupression.IsSuppressed(session, package, test, severity)))
+                    {
+                        new ASTestSupression(session) { PkgRowID_ = package, TestID = test, SupressionSeverity = severity };
+                    }
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
         #endregion
@@ -872,6 +920,15 @@ namespace AdminStudio.Platform.Core
             return root.Elements("choices-outline").Descendants("line")
                 .Select(line => root.Elements("choice").FirstOrDefault(choice => (string)choice.Attribute("id") == (string)line.Attribute("choice")))
                 .Where(choice => choice != null).ToList();
+        }
+
+        private static void AddCategoryTests(ASTestCategory category, List<ASTest> tests)
+        {
+            tests.AddRange(category.ASTests);
+            foreach (ASTestCategory subCategory in category.ASTestCategoryCollection)
+            {
+                AddCategoryTests(subCategory, tests);
+            }
         }
 
         private static KeyValuePair<int, T> Item<T>(int id, T helper)
