@@ -1173,9 +1173,7 @@ CREATE TABLE [dbo].[ASCategories] (
 	[CategoryID] int NULL,
 	[Parent] int NULL,
 	[OptimisticLockField] int NULL,
-	[GCRecord] int NULL,
-	-- read or written by the code's own SQL
-	[Category] nvarchar(255) NULL
+	[GCRecord] int NULL
 )
 GO
 
@@ -1406,9 +1404,7 @@ CREATE TABLE [dbo].[ASTemplates] (
 	[TemplateID] int NULL,
 	[Name] nvarchar(200) NULL,
 	[OptimisticLockField] int NULL,
-	[GCRecord] int NULL,
-	-- read or written by the code's own SQL
-	[Template] nvarchar(200) NULL
+	[GCRecord] int NULL
 )
 GO
 

@@ -370,8 +370,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 		#region Predicate search
 		const string STR_GetKeywordsSQL = "SELECT [oid], [keyword] FROM ASKeywords Where GCRecord is null";
-		const string STR_GetCategoriesSQL = "SELECT [oid], [category] FROM ASCategories Where GCRecord is null";
-		const string STR_GetTemplatesSQL = "SELECT [oid], [template] FROM ASTemplates Where GCRecord is null";
+		const string STR_GetCategoriesSQL = "SELECT [oid], [CategoryID], [Parent], [Name] FROM ASCategories Where GCRecord is null";
+		const string STR_GetTemplatesSQL = "SELECT [oid], [TemplateID], [Name] FROM ASTemplates Where GCRecord is null";
 		const string STR_CreateNewKeywordSQL = "select top 1 [Keyword] from ASKeywords where [Keyword] = '{0}' and GCRecord is null";
 
 

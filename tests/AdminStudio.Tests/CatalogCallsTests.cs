@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.Platform.Core;
 using AdminStudio.SCCM.Model;
+using AdminStudio.SCCM.Model.Disconnected;
 using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
 using Xunit;
@@ -275,6 +276,27 @@ namespace AdminStudio.Tests
 			Assert.Equal("No test rule has the id 'PKG09'.", calls.SetASTestSuppression(package, "Rule", "PKG02;PKG09", null));
 			Assert.Equal("No test category is named 'Nothing'.", calls.SetASTestSuppression(package, "Category", null, "Nothing"));
 			Assert.Equal("PKG01:Error/Warning/Info,SEC01:Error/Warning/Info,SIG01:Error/Warning/Info", suppressed());
+		}
+
+		[Fact]
+		public void AppPortalTemplatesAndCategoriesAreListed()
+		{
+			ApplicationInterface calls = _catalog.Interface;
+			Assert.Equal("Null", calls.GetTemplates());
+			Assert.Equal("Null", calls.GetCategories());
+			// App Portal, which is not here, fills these tables.
+			Assert.True(_catalog.DataLayer.ExecuteInTransaction(uow =>
+			{
+				new ASTemplates(uow) { TemplateID = 11, Name = "Standard request" };
+				new ASTemplates(uow) { TemplateID = 12, Name = "Approval needed" };
+				new ASCategories(uow) { CategoryID = 21, Parent = 0, Name = "Office" };
+				new ASCategories(uow) { CategoryID = 22, Parent = 21, Name = "Writing" };
+				return true;
+			}));
+			Assert.Equal(new[] { "11 Standard request", "12 Approval needed" },
+				JsonConverter.Deserialize<ASTemplatesDisconnected[]>(calls.GetTemplates()).Select(template => template.TemplateID + " " + template.Name));
+			Assert.Equal(new[] { "21/0 Office", "22/21 Writing" },
+				JsonConverter.Deserialize<ASCategoriesDisconnected[]>(calls.GetCategories()).Select(category => category.CategoryID + "/" + category.Parent + " " + category.Name));
 		}
 	}
 }

@@ -24,8 +24,9 @@ namespace AdminStudio.Platform.Core
     /// the catalog data layer (CatalogDataLayer) and the catalog model it works on, or the
     /// framework client (ApplicationFrameworkInterface) where the host holds the answer.
     /// String results use the text "Null" for "no value", which the cmdlets print as an empty
-    /// string; lists are given as JSON. Calls for which the tree has no implementation throw
-    /// NotSupportedException naming what is missing.
+    /// string; lists are given as JSON, and the application model data, installer choices and
+    /// global conditions as the XML that their Set calls read. Changes give "True", or the text
+    /// saying what was wrong.
     /// </summary>
     public class ApplicationInterface
     {
@@ -409,7 +410,7 @@ namespace AdminStudio.Platform.Core
 
         #endregion
 
-        #region Application model, conditions and suppressions (no implementation in the tree)
+        #region Application model, conditions and suppressions
 
         /// <summary>
         /// One type of application model data (DetectionMethod, Supercedence, Dependency,
@@ -976,11 +977,6 @@ namespace AdminStudio.Platform.Core
         {
             List<T> list = items?.ToList();
             return list != null && list.Any() ? JsonConverter.Serialize(list) : NullValue;
-        }
-
-        private static NotSupportedException Missing(string what)
-        {
-            return new NotSupportedException(what + " is not implemented anywhere in this build (no catalog service for it exists in the tree).");
         }
 
         #endregion
