@@ -2,11 +2,13 @@
 # Starts what the cmdlets talk to, as an installed product would have it running:
 #   1. the registry values an installer sets (Mono keeps the registry in files under /etc/mono/registry),
 #   2. the SQL Server stand-in (catalog databases as SQLite files),
-#   3. the host process AdminStudioHost under Mono (WCF on net.tcp://localhost:8082/tcp/...).
-# Both run in the background; pids and logs are in the run folder.
+#   3. the host process AdminStudioHost under Mono (WCF on net.tcp://localhost:8082/tcp/...),
+#   4. the package feed stand-in (HTTP on a free port, the address in PackageFeedServiceUrl).
+# All run in the background; pids and logs are in the run folder.
 #   bash start.sh          start (a part that is already running is left as it is)
-#   bash start.sh stop     stop both
-# ADMINSTUDIO_RUN (run folder, default ~/.adminstudio), ADMINSTUDIO_SQL_PORT (default 14330) and
+#   bash start.sh stop     stop them
+# ADMINSTUDIO_RUN (run folder, default ~/.adminstudio), ADMINSTUDIO_SQL_PORT (default 14330),
+# ADMINSTUDIO_FEED (the feed folder the feed stand-in serves, default <run folder>/feed) and
 # ADMINSTUDIO_HOST_LOG (host log level, default INFO) change the defaults.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -15,6 +17,8 @@ HOST_DIR="$ROOT/AdminStudioHost/bin/Debug"
 SQL_DLL="$ROOT/stubs/SqlServer/bin/Debug/SqlServerStandIn.dll"
 RUN_DIR="${ADMINSTUDIO_RUN:-$HOME/.adminstudio}"
 SQL_PORT="${ADMINSTUDIO_SQL_PORT:-14330}"
+FEED_EXE="$ROOT/stubs/PackageFeedService/bin/Debug/PackageFeedService.exe"
+FEED_DIR="${ADMINSTUDIO_FEED:-$RUN_DIR/feed}"
 HOST_PORT=8082
 
 running() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
@@ -46,16 +50,25 @@ stop_one() { # name pidfile
 if [ "${1:-start}" = stop ]; then
   stop_one AdminStudioHost "$RUN_DIR/host.pid"
   stop_one "SQL Server stand-in" "$RUN_DIR/sql.pid"
+  stop_one "package feed stand-in" "$RUN_DIR/feed.pid"
   exit 0
 fi
 
-for f in "$HOST_DIR/AdminStudioHost.exe" "$SQL_DLL"; do
+for f in "$HOST_DIR/AdminStudioHost.exe" "$SQL_DLL" "$FEED_EXE"; do
   [ -f "$f" ] || { echo "missing $f: build first (dotnet build AdminStudio.slnx)" >&2; exit 1; }
 done
 mkdir -p "$RUN_DIR/sql"
 
+# The feed stand-in keeps its port while it runs; a new one takes the first free port from 14380.
+if running "$RUN_DIR/feed.pid"; then
+  FEED_PORT=$(cat "$RUN_DIR/feed.port")
+else
+  FEED_PORT=14380
+  while listening "$FEED_PORT"; do FEED_PORT=$((FEED_PORT + 1)); done
+fi
+
 # 1. Registry values an installer writes: where the host program is (the client starts
-#    AdminStudioHost.exe from "Product Location") and where its plug-ins are.
+#    AdminStudioHost.exe from "Product Location"), where its plug-ins are, and the feed service.
 REG_EXE="$RUN_DIR/setreg.exe"
 if [ ! -f "$REG_EXE" ]; then
   cat > "$RUN_DIR/setreg.cs" <<'EOF'
@@ -76,7 +89,8 @@ fi
 mono "$REG_EXE" \
   'SOFTWARE\AdminStudio\ConflictSolver' 'Product Location' "$HOST_DIR" \
   'SOFTWARE\AdminStudio' 'Product Location' "$HOST_DIR" \
-  'SOFTWARE\AdminStudio\PluginPriority' 'Plugin Directory' "$HOST_DIR/Plugins/"
+  'SOFTWARE\AdminStudio\PluginPriority' 'Plugin Directory' "$HOST_DIR/Plugins/" \
+  'SOFTWARE\AdminStudio' 'PackageFeedServiceUrl' "http://127.0.0.1:$FEED_PORT/"
 
 # 2. The SQL Server stand-in.
 if running "$RUN_DIR/sql.pid"; then
@@ -104,4 +118,16 @@ else
     exit 1
   fi
   echo "AdminStudioHost on net.tcp://localhost:$HOST_PORT/tcp/ (pid $(cat "$RUN_DIR/host.pid"), log $RUN_DIR/host.log)"
+fi
+
+# 4. The package feed stand-in, serving the files of the feed folder.
+if running "$RUN_DIR/feed.pid"; then
+  echo "package feed stand-in already running (pid $(cat "$RUN_DIR/feed.pid"))"
+else
+  mkdir -p "$FEED_DIR"
+  nohup mono "$FEED_EXE" "$FEED_PORT" "$FEED_DIR" >"$RUN_DIR/feed.log" 2>&1 </dev/null &
+  echo $! >"$RUN_DIR/feed.pid"
+  echo "$FEED_PORT" >"$RUN_DIR/feed.port"
+  wait_for_port "$FEED_PORT" "$RUN_DIR/feed.pid" 30 || { echo "the package feed stand-in did not start; see $RUN_DIR/feed.log" >&2; exit 1; }
+  echo "package feed stand-in on http://127.0.0.1:$FEED_PORT/ (pid $(cat "$RUN_DIR/feed.pid"), feed folder $FEED_DIR)"
 fi
