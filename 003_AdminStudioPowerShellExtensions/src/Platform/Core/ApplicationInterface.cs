@@ -194,14 +194,15 @@ namespace AdminStudio.Platform.Core
 
         /// <summary>
         /// The folder a package-feed download goes to: the catalog's package-feed download path
-        /// with the feed id as subfolder.
+        /// with the feed id as subfolder; empty, and logged, when the catalog has no such path.
         /// </summary>
         public static string GetPackageFeedDownloadPath(string connectionString, long packageFeedId)
         {
             string downloadPath = new ApplicationInterface(connectionString).GetOption(PackageFeedOptionsClass, PackageFeedDownloadPathOption);
             if (string.IsNullOrEmpty(downloadPath))
             {
-                throw new InvalidOperationException("The package feed download path is not set in the catalog options.");
+                AdminStudio.Logger.Logging.logger.Error("The package feed download path is not set in the catalog options.");
+                return string.Empty;
             }
             return Path.Combine(downloadPath, packageFeedId.ToString());
         }
