@@ -1035,7 +1035,6 @@ namespace AdminStudio.ApplicationFramework.Controller
             try
             {
                 client.CreateReceipt(eventArgs.PackageFeedRequestData, eventArgs.ConnectionInfo);
-                RequestQueue.PutRequest(client);
             }
             catch (Exception)
             {
@@ -1069,6 +1068,7 @@ namespace AdminStudio.ApplicationFramework.Controller
 
             client.Request.Initialize();
             TrackClientRequest(packageFeedArgs, client);
+            RequestQueue.PutRequest(client);
         }
 
         private void ValidateSupportFiles(ValidateSupportFilesEventArgs validateEvent)
