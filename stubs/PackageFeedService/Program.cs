@@ -2,11 +2,12 @@
 // requests the feed client (stubs/WelrotecIntegration) sends, over plain HTTP on 127.0.0.1:
 //   GET /packagefeed?packageFeedId=<id>&requestType=<n>   the feed data as JSON (id 0: every entry)
 //   GET /packagefeed/<id>/download                        the file of one entry
-// Every answer is computed from the files of one feed folder, read again for each request: one entry
-// a file, its id taken from the SHA-256 of its name, its type from the extension, product name,
-// vendor, version and language from an MSI's Property table (from the version resource otherwise),
-// its platform from the MSI's summary information or the PE header, hashes from the bytes, dates
-// from the file. An id the folder has no file for is refused (404).
+// Every answer is computed from the files of one feed folder, read again for each request: one
+// entry a file, its id taken from the SHA-256 of its name, its type from the extension (MSI, MSU,
+// PKG, DMG, or Legacy), product name, vendor, version and language from an MSI's Property table
+// (from the version resource otherwise), its platform from the MSI's summary information or the PE
+// header, hashes from the bytes, dates from the file. An id the folder has no file for is refused
+// (404).
 // Usage: mono PackageFeedService.exe <port> <feedFolder>
 using System;
 using System.Collections.Generic;
@@ -25,6 +26,9 @@ namespace PackageFeedService
 	public static class Program
 	{
 		const string DateFormat = "yyyy-MM-dd HH:mm:ss";
+
+		/// <summary>The types a feed entry has: its extension where it is one of these, "Legacy" (a setup program) otherwise.</summary>
+		static readonly string[] FileTypes = { "MSI", "MSU", "PKG", "DMG" };
 
 		public static int Main(string[] args)
 		{
@@ -115,9 +119,10 @@ namespace PackageFeedService
 		static Dictionary<string, object> Entry(string file)
 		{
 			byte[] bytes = File.ReadAllBytes(file);
-			string type = Path.GetExtension(file).TrimStart('.').ToLowerInvariant();
+			string type = Path.GetExtension(file).TrimStart('.').ToUpperInvariant();
+			type = FileTypes.Contains(type) ? type : "Legacy";
 			string name, vendor, version, language, platform;
-			if (type == "msi")
+			if (type == "MSI")
 			{
 				using (var msi = new Database(file))
 				{
