@@ -20,17 +20,29 @@ namespace AdminStudio.Tests
 			Root = FindRoot();
 			DataDirectory = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataDirectory);
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			Port = FreePort();
 			string server = Path.Combine(Root, "stubs", "SqlServer", "bin", "Debug", "SqlServerStandIn.dll");
 			_server = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" {1} \"{2}\"", server, Port, DataDirectory)) { UseShellExecute = false });
+			WaitForPort(Port);
+		}
+
+		internal static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>Waits until a stand-in started on the port accepts connections.</summary>
+		internal static void WaitForPort(int port)
+		{
 			for (int attempt = 0; ; attempt++)
 			{
 				try
 				{
-					using (new TcpClient("127.0.0.1", Port))
+					using (new TcpClient("127.0.0.1", port))
 						break;
 				}
 				catch (SocketException) when (attempt < 100)
