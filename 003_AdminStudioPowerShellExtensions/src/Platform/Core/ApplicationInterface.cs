@@ -378,8 +378,7 @@ namespace AdminStudio.Platform.Core
 
         /// <summary>
         /// The gateway connection (server, user and management server URL of the stored gateway
-        /// credentials) as JSON,
-        /// or "Null".
+        /// credentials) as JSON, or "Null".
         /// </summary>
         public string GetFSGConnection()
         {
