@@ -2,13 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using System.Xml.Serialization;
 
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Services.Client;
+using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
+using AdminStudio.Utilities.Provider;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 
@@ -19,14 +24,56 @@ namespace AdminStudio.Platform.Core
     /// the catalog data layer (CatalogDataLayer) and the catalog model it works on, or the
     /// framework client (ApplicationFrameworkInterface) where the host holds the answer.
     /// String results use the text "Null" for "no value", which the cmdlets print as an empty
-    /// string; lists are given as JSON. Calls for which the tree has no implementation throw
-    /// NotSupportedException naming what is missing.
+    /// string; lists are given as JSON, and the application model data, installer choices and
+    /// global conditions as the XML that their Set calls read. Changes give "True", or the text
+    /// saying what was wrong.
     /// </summary>
     public class ApplicationInterface
     {
         private const string NullValue = "Null";
         private const string PackageFeedOptionsClass = "PackageFeedOptions";
         private const string PackageFeedDownloadPathOption = "PackageFeedDownloadPath";
+        private const string DetectionMethodType = "DetectionMethod";
+        private const string SupercedenceType = "Supercedence";
+        private const string DependencyType = "Dependency";
+        private const string ReturnCodeType = "ReturnCode";
+        private const string RequirementType = "Requirement";
+        // The catalog template class of each kind of setting a global condition holds.
+        private static readonly Dictionary<Type, Type> SettingTemplateTypes = new Dictionary<Type, Type>
+        {
+            { typeof(FileRequirementTemplate), typeof(ASCMFileRequirementTemplate) },
+            { typeof(IISRequirementTemplate), typeof(ASCMIISRequirementTemplate) },
+            { typeof(RegistryKeyRequirementTemplate), typeof(ASCMRegistryRequirementTemplate) },
+            { typeof(RegistryValueRequirementTemplate), typeof(ASCMRegistryRequirementTemplate) },
+            { typeof(ScriptRequirementTemplate), typeof(ASCMScriptRequirementTemplate) },
+            { typeof(SqlRequirementTemplate), typeof(ASCMSqlRequirementTemplate) },
+            { typeof(WQLRequirementTemplate), typeof(ASCMWQLRequirementTemplate) },
+            { typeof(XPathRequirementTemplate), typeof(ASCMXPathReqTemplate) }
+        };
+
+        // A .pkg package's Distribution file, as the package data of that key, and the installer
+        // choices set for it.
+        private const string DistributionKey = "Distribution";
+        private const string InstallerChoicesStorage = "PkgInstallerChoices";
+        // Connection-specific ids (distribution system ids) are read for no connection.
+        private const string NoConnection = "";
+
+        /// <summary>
+        /// The concrete helper types the application model data and global condition files hold
+        /// where their members are declared as a base type or object. The permission helpers keep
+        /// their permissions in interface-typed lists, which the XML serializer cannot write.
+        /// </summary>
+        private static readonly Type[] HelperTypes =
+        {
+            typeof(DetectionMethodGroupHelper), typeof(MsiDetectionMethodHelper), typeof(RegistryDetectionMethodHelper),
+            typeof(FileDetectionMethodHelper), typeof(ScriptDetectionMethodHelper),
+            typeof(UserRequirementHelper), typeof(DeviceRequirementHelper), typeof(FreeDiskSpaceRequirementHelper),
+            typeof(CustomRequirementSettingHelper), typeof(FileRequirementHelper), typeof(FileRequirementAttributesHelper),
+            typeof(CustomRequirementExpressionHelper), typeof(CustomRequirementGroup),
+            typeof(FileRequirementTemplate), typeof(IISRequirementTemplate), typeof(RegistryKeyRequirementTemplate),
+            typeof(RegistryValueRequirementTemplate), typeof(ScriptRequirementTemplate), typeof(SqlRequirementTemplate),
+            typeof(WQLRequirementTemplate), typeof(XPathRequirementTemplate), typeof(CustomRequirementExpressionTemplate)
+        };
 
         private readonly string _connectionString;
 
@@ -330,8 +377,8 @@ namespace AdminStudio.Platform.Core
         }
 
         /// <summary>
-        /// The gateway connection (server and user of the stored gateway credentials) as JSON,
-        /// or "Null".
+        /// The gateway connection (server, user and management server URL of the stored gateway
+        /// credentials) as JSON, or "Null".
         /// </summary>
         public string GetFSGConnection()
         {
@@ -340,71 +387,458 @@ namespace AdminStudio.Platform.Core
             {
                 return NullValue;
             }
-            return JsonConverter.Serialize(new Dictionary<string, string> { { "Server", gateway.Server }, { "Username", gateway.Username } });
+            return JsonConverter.Serialize(new Dictionary<string, string> { { "Server", gateway.Server }, { "Username", gateway.Username }, { "FNMS_URL", gateway.Object } });
         }
 
+        /// <summary>
+        /// Stores the gateway connection (the catalog's "WelrotecBUS" connection): the gateway
+        /// host as its server, the access token as its password (server authentication when
+        /// given) and the URL of the management server as its object. "True", or why not.
+        /// </summary>
         public string SetFSGConnection(string gatewayHostName, string accessToken, string fnmsUrl)
         {
-            throw Missing("Storing the gateway connection");
+            var gateway = new ServerConnectionInfo(_connectionString)
+            {
+                Name = Constants.WELROTEC_BUS_NAMED_CONNECTION,
+                Server = gatewayHostName,
+                Password = accessToken,
+                Object = fnmsUrl,
+                ServerAuthentication = ServerConnectionInfo.ShareAuthenticationTypes[string.IsNullOrEmpty(accessToken) ? ServerConnectionInfo.INT_WindowsAuthentication : ServerConnectionInfo.INT_ServerAuthentication]
+            };
+            return new GeneralUtilities(_connectionString).SetServerConnectionInfo(gateway) ? bool.TrueString : "The gateway connection could not be stored in the catalog.";
         }
 
         #endregion
 
-        #region Application model, conditions and suppressions (no implementation in the tree)
+        #region Application model, conditions and suppressions
 
+        /// <summary>
+        /// One type of application model data (DetectionMethod, Supercedence, Dependency,
+        /// ReturnCode, Requirement) of the package's deployment type, as the XML its helper types
+        /// serialize to: detection methods as one group tree, the others as a list whose items
+        /// carry the id of their catalog object in Id. "Null" when there is none.
+        /// </summary>
         public string GetAppModelData(string type, int packageId)
         {
-            throw Missing("Reading application model data");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
+                if (deploymentType == null)
+                {
+                    return NullValue;
+                }
+                switch (type)
+                {
+                    case DetectionMethodType:
+                        DetectionMethodGroupHelper detection = ASCMDetectionMethodGroup.BuildDetectionMethodHelpers(session, deploymentType);
+                        return detection == null ? NullValue : ToXml(detection);
+                    case SupercedenceType:
+                        return ToXml(new XPCollection<ASCMSupercedence>(session, new BinaryOperator("DeploymentType", deploymentType.Oid))
+                            .Select(supersedence => Item(supersedence.Oid, SupersedenceHelper(supersedence))));
+                    case DependencyType:
+                        return ToXml(new XPCollection<ASCMDependencyGroup>(session, new BinaryOperator("DeploymentType", deploymentType.Oid))
+                            .SelectMany(group => group.Dependency.Zip(group.CreateHelpers(NoConnection), (dependency, helper) => Item(dependency.Oid, helper))));
+                    case ReturnCodeType:
+                        return ToXml(new XPCollection<ASCMReturnCodes>(session, new BinaryOperator("Package", package))
+                            .Select(returnCode => Item(returnCode.Oid, returnCode.CreateHelper())));
+                    case RequirementType:
+                        return ToXml(deploymentType.Requirements.Select(requirement => Item(requirement.Oid, ASCMRequirement.CreateRequirementHelper(session, requirement, NoConnection))));
+                    default:
+                        return UnknownType(type);
+                }
+            }));
         }
 
+        /// <summary>
+        /// Adds the application model data the file holds (in the form GetAppModelData gives) to
+        /// the package's deployment type; "True", or what was wrong. A superseded package or a
+        /// dependency's application in the catalog is named by its SupersededPackage (package id)
+        /// or CatalogGroupID (application id).
+        /// </summary>
         public string SetAppModelData(int packageId, string type, string xmlPath)
         {
-            throw Missing("Writing application model data");
+            return ChangePackage(packageId, (session, package, deploymentType) =>
+            {
+                switch (type)
+                {
+                    case DetectionMethodType:
+                        ASCMDetectionMethodGroup.CreateDetectionGroup(session, deploymentType, package, deploymentType.Installer, FromXml<DetectionMethodGroupHelper>(xmlPath));
+                        break;
+                    case SupercedenceType:
+                        foreach (SupersedenceHelper helper in FromXml<List<SupersedenceHelper>>(xmlPath))
+                        {
+                            ASCMSupercedence supersedence = ASCMSupercedence.CreateSupersedence(session, package, deploymentType, helper);
+                            if (helper.SupersededPackage > 0)
+                            {
+                                supersedence.SupercededPackage = session.GetObjectByKey<ASCMPackage>(helper.SupersededPackage);
+                                supersedence.SupercededDT = supersedence.SupercededPackage == null ? null : supersedence.SupercededPackage.ASCMDeploymentTypes.FirstOrDefault();
+                                if (supersedence.SupercededDT == null)
+                                {
+                                    return PackageNotFound(helper.SupersededPackage);
+                                }
+                            }
+                        }
+                        break;
+                    case DependencyType:
+                        foreach (DependencyHelper helper in FromXml<List<DependencyHelper>>(xmlPath))
+                        {
+                            ASCMDependencyGroup group = ASCMDependencyGroup.CreateGroup(session, package, deploymentType, helper);
+                            session.FlushChanges();
+                            ASCMDependency dependency = new XPCollection<ASCMDependency>(session, new BinaryOperator("DependencyGroup", group)).OrderBy(item => item.Oid).Last();
+                            if (helper.CatalogGroupID > 0)
+                            {
+                                ASCMApplication application = session.FindObject<ASCMApplication>(new BinaryOperator("Group_", helper.CatalogGroupID));
+                                dependency.DependentDT = application == null ? null : application.DeploymentTypes.FirstOrDefault();
+                                if (dependency.DependentDT == null)
+                                {
+                                    return string.Format("Application with ID[{0}] not found.", helper.CatalogGroupID);
+                                }
+                                dependency.DependencyPackage = dependency.DependentDT.Package;
+                            }
+                        }
+                        break;
+                    case ReturnCodeType:
+                        FromXml<List<ReturnCodeHelper>>(xmlPath).ForEach(helper => ASCMReturnCodes.CreateReturnCode(session, deploymentType, helper));
+                        break;
+                    case RequirementType:
+                        foreach (RequirementHelper helper in FromXml<List<RequirementHelper>>(xmlPath))
+                        {
+                            if (ASCMRequirement.CreateRequirement(session, package, deploymentType, helper).CustomRequirementTemplate == null && helper is CustomRequirementHelper)
+                            {
+                                return string.Format("No global condition is named '{0}'.", ((CustomRequirementHelper)helper).Template != null ? ((CustomRequirementHelper)helper).Template.Name : ((CustomRequirementHelper)helper).TemplateName);
+                            }
+                        }
+                        break;
+                    default:
+                        return UnknownType(type);
+                }
+                return bool.TrueString;
+            });
         }
 
+        /// <summary>
+        /// Deletes the package's application model object of that type and id (the Id that
+        /// GetAppModelData gives); "True", or what was wrong.
+        /// </summary>
         public string RemoveAppModelData(string type, int packageId, int id)
         {
-            throw Missing("Removing application model data");
+            return ChangePackage(packageId, (session, package, deploymentType) =>
+            {
+                CriteriaOperator criteria = new BinaryOperator("Oid", id) & new BinaryOperator("Package", package);
+                XPObject item;
+                switch (type)
+                {
+                    case DetectionMethodType:
+                        ASCMDetectionMethod detectionMethod = session.FindObject<ASCMDetectionMethod>(criteria);
+                        if (detectionMethod != null)
+                        {
+                            session.Delete(detectionMethod.DetectionMethodGroups.ToList());
+                            session.Delete(detectionMethod.DetectionClause);
+                        }
+                        item = detectionMethod;
+                        break;
+                    case SupercedenceType:
+                        item = session.FindObject<ASCMSupercedence>(criteria);
+                        break;
+                    case DependencyType:
+                        item = session.FindObject<ASCMDependency>(criteria);
+                        break;
+                    case ReturnCodeType:
+                        item = session.FindObject<ASCMReturnCodes>(criteria);
+                        break;
+                    case RequirementType:
+                        item = session.FindObject<ASCMRequirement>(criteria);
+                        break;
+                    default:
+                        return UnknownType(type);
+                }
+                if (item == null)
+                {
+                    return string.Format("Package with RowID[{0}] has no {1} with ID[{2}].", packageId, type, id);
+                }
+                item.Delete();
+                return bool.TrueString;
+            });
         }
 
+        /// <summary>
+        /// The package's dependencies or supersedences (relation type Dependency or Supercedence)
+        /// as JSON references: the application referred to or superseded, its revision, and the
+        /// package's deployment type with the one it depends on or replaces. "Null" for none.
+        /// </summary>
         public string GetReferences(int packageId, string relationType)
         {
-            throw Missing("Reading package references");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
+                if (deploymentType == null)
+                {
+                    return NullValue;
+                }
+                if (relationType == DependencyType)
+                {
+                    return ToJsonOrNull(deploymentType.DependencyList.Select(dependency => new ASCMReference
+                    {
+                        Name = dependency.ApplicationName,
+                        Revision = Revision(dependency.DependentDT),
+                        CurrentDeploymentType = string.Format("{0} [{1}]", package.ProductName, deploymentType.Installer),
+                        ReferredOrReplacemntDeploymentType = dependency.Type
+                    }));
+                }
+                return relationType == SupercedenceType ? ToJsonOrNull(deploymentType.Supersedes.Select(supersedence => new ASCMReference
+                {
+                    Name = supersedence.Application,
+                    Revision = Revision(supersedence.SupercededDT),
+                    CurrentDeploymentType = supersedence.ReplacementDeploymentType,
+                    ReferredOrReplacemntDeploymentType = supersedence.OldDeploymentType
+                })) : string.Format("'{0}' is not a relation type.", relationType);
+            }));
         }
 
+        /// <summary>
+        /// The installer choices of a .pkg package, in the order of its Distribution's
+        /// choices-outline, as &lt;choices&gt;&lt;choice id title selected/&gt;...&lt;/choices&gt;: selected
+        /// as last set, else as the choice starts. "Null" for a package without a Distribution.
+        /// </summary>
         public string GetPkgInstallerSettings(int packageId)
         {
-            throw Missing("Reading .pkg installer choices");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                List<XElement> choices = InstallerChoices(session, packageId);
+                if (choices == null)
+                {
+                    return NullValue;
+                }
+                Dictionary<string, string> chosen = new XPCollection<ASCMPackageData>(session, new BinaryOperator("PkgRowID_", packageId) & new BinaryOperator("StorageName", InstallerChoicesStorage))
+                    .ToDictionary(data => data.EntityKey, data => data.EntityValue);
+                return new XElement("choices", choices.Select(choice =>
+                {
+                    string id = (string)choice.Attribute("id"), selected;
+                    return new XElement("choice", new XAttribute("id", id), new XAttribute("title", (string)choice.Attribute("title") ?? string.Empty),
+                        new XAttribute("selected", chosen.TryGetValue(id, out selected) ? selected : ((string)choice.Attribute("start_selected") != "false").ToString().ToLower()));
+                })).ToString();
+            }));
         }
 
+        /// <summary>
+        /// Keeps the selection of each choice the file names (in the form GetPkgInstallerSettings
+        /// gives) as the package's installer choices; "True", or what was wrong.
+        /// </summary>
         public string SetPkgInstallerSettings(int packageId, string xmlPath)
         {
-            throw Missing("Writing .pkg installer choices");
+            XElement file = XDocument.Load(xmlPath).Root;
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                List<XElement> choices = InstallerChoices(session, packageId);
+                if (choices == null)
+                {
+                    return string.Format("Package with RowID[{0}] has no installer choices.", packageId);
+                }
+                session.Delete(new XPCollection<ASCMPackageData>(session, new BinaryOperator("PkgRowID_", packageId) & new BinaryOperator("StorageName", InstallerChoicesStorage)).ToList());
+                foreach (XElement choice in file.Elements("choice"))
+                {
+                    string id = (string)choice.Attribute("id");
+                    if (!choices.Any(known => (string)known.Attribute("id") == id))
+                    {
+                        return string.Format("Package with RowID[{0}] has no installer choice '{1}'.", packageId, id);
+                    }
+                    new ASCMPackageData(session)
+                    {
+                        PkgRowID_ = session.GetObjectByKey<ASCMPackage>(packageId),
+                        StorageName = InstallerChoicesStorage,
+                        EntityKey = id,
+                        EntityValue = ((bool?)choice.Attribute("selected") ?? true).ToString().ToLower()
+                    };
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Adds each global condition of the file (a list of CustomRequirementTemplateHelper, as
+        /// GetGlobalCondition gives) whose CustomRequirement is a setting: its template of the
+        /// setting's kind and its metadata. "True", or what was wrong.
+        /// </summary>
         public string SetGlobalCondition(string xmlPath)
         {
-            throw Missing("Adding a global condition");
+            List<CustomRequirementTemplateHelper> conditions = FromXml<List<CustomRequirementTemplateHelper>>(xmlPath);
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                foreach (CustomRequirementTemplateHelper condition in conditions)
+                {
+                    CustomRequirementSettingTemplate setting = condition.CustomRequirement as CustomRequirementSettingTemplate;
+                    Type templateType;
+                    if (setting == null || !SettingTemplateTypes.TryGetValue(setting.GetType(), out templateType))
+                    {
+                        return string.Format("Global condition '{0}' is not a setting of a known kind; only setting conditions are added.", condition.Name);
+                    }
+                    var template = (ASCMCustomRequirementTemplate)Activator.CreateInstance(templateType, session);
+                    foreach (PropertyInfo property in setting.GetType().GetProperties())
+                    {
+                        PropertyInfo templateProperty = templateType.GetProperty(property.Name);
+                        if (templateProperty != null && templateProperty.CanWrite && templateProperty.PropertyType == property.PropertyType)
+                        {
+                            templateProperty.SetValue(template, property.GetValue(setting));
+                        }
+                    }
+                    PropertyInfo dataType = setting.GetType().GetProperty("DataType");
+                    new ASCMCustomRequirementTemplateMetaData(session)
+                    {
+                        Name = condition.Name,
+                        Description = condition.Description,
+                        LogicalName = condition.LogicalName,
+                        AuthoringScopeID = condition.CMScopeId,
+                        DeviceType = condition.DeviceType,
+                        ConditionType = setting.ConditionType,
+                        SettingType = setting.SettingType,
+                        DataType = dataType == null ? default(DataType) : (DataType)dataType.GetValue(setting),
+                        CustomRequirementTemplate = template
+                    };
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Every global condition of the catalog as the XML list of CustomRequirementTemplateHelper,
+        /// each with its id in Id; "Null" for none.
+        /// </summary>
         public string GetGlobalCondition()
         {
-            throw Missing("Reading global conditions");
+            return DataLayer.Execute(new GenericFunctionReturnsAnyType<string>(session => ToXml(new XPCollection<ASCMCustomRequirementTemplateMetaData>(session).Select(condition =>
+                Item(condition.Oid, new CustomRequirementTemplateHelper
+                {
+                    Name = condition.Name,
+                    Description = condition.Description,
+                    LogicalName = condition.LogicalName,
+                    CMScopeId = condition.AuthoringScopeID,
+                    DeviceType = condition.DeviceType,
+                    CustomRequirement = condition.ConditionType == ConditionType.Setting
+                        ? ASCMRequirement.CreateRequirementSettingHelper(condition)
+                        : ASCMRequirementGroup.CreateTemplate(session, condition.CustomRequirementTemplate, NoConnection)
+                })))));
         }
 
+        /// <summary>
+        /// Deletes the global condition with that id unless a requirement uses it; "True", or
+        /// why not.
+        /// </summary>
         public string RemoveGlobalCondition(int globalConditionId)
         {
-            throw Missing("Removing a global condition");
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                var condition = session.GetObjectByKey<ASCMCustomRequirementTemplateMetaData>(globalConditionId);
+                if (condition == null)
+                {
+                    return string.Format("Global condition with ID[{0}] not found.", globalConditionId);
+                }
+                if (condition.IsInUse)
+                {
+                    return string.Format("Global condition with ID[{0}] is in use by a requirement and cannot be removed.", globalConditionId);
+                }
+                session.Delete(condition.ASCMCustomRequirementDeploymentsCollection.ToList());
+                if (condition.CustomRequirementTemplate != null)
+                {
+                    condition.CustomRequirementTemplate.Delete();
+                }
+                condition.Delete();
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Sets the App-V virtual environments of the file, a list of AppVEnvHelper as its members
+        /// name them: each environment (GroupName, Description) with its groups (AppVEnvironment:
+        /// GroupName, Order) of catalog packages (AppVDeploymentTypes: CatalogDeploymentID, the
+        /// package id, and Order). An environment of the same name is replaced. "True", or what
+        /// was wrong.
+        /// </summary>
         public string SetAppVServerEnvironment(string xmlPath)
         {
-            throw Missing("Setting App-V server environments");
+            XElement file = XDocument.Load(xmlPath).Root;
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                foreach (XElement environmentElement in file.Elements())
+                {
+                    string name = (string)environmentElement.Element("GroupName");
+                    ASCMAppVEnv environment = session.FindObject<ASCMAppVEnv>(new BinaryOperator("AppVEnvName", name)) ?? new ASCMAppVEnv(session) { AppVEnvName = name };
+                    environment.Description = (string)environmentElement.Element("Description");
+                    foreach (ASCMAppVEnvGroup oldGroup in environment.AppvEnvGroups.ToList())
+                    {
+                        session.Delete(oldGroup.GroupDeploymentTypes.ToList());
+                        oldGroup.Delete();
+                    }
+                    foreach (XElement groupElement in environmentElement.Elements("AppVEnvironment").Elements())
+                    {
+                        var group = new ASCMAppVEnvGroup(session) { AppvEnv = environment, AppVEnvGroupName = (string)groupElement.Element("GroupName"), GroupOrder = (int?)groupElement.Element("Order") ?? 0 };
+                        foreach (XElement member in groupElement.Elements("AppVDeploymentTypes").Elements())
+                        {
+                            int packageId = (int?)member.Element("CatalogDeploymentID") ?? 0;
+                            var package = session.GetObjectByKey<ASCMPackage>(packageId);
+                            if (package == null)
+                            {
+                                return PackageNotFound(packageId);
+                            }
+                            new ASCMAppVEnvGroupObject(session) { AppvEnvGroup = group, Package = package, DTOrder = (int?)member.Element("Order") ?? 0 };
+                        }
+                    }
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
+        /// <summary>
+        /// Suppresses test rules of the catalog for the package, whatever the severity of their
+        /// messages: at level Rule the rules listed (their internal or external ids, separated by
+        /// commas, semicolons or spaces), at level Category every rule of the named test category
+        /// and of its subcategories. "True", or what was wrong.
+        /// </summary>
         public string SetASTestSuppression(int packageId, string level, string rules, string categoryName)
         {
-            throw Missing("Suppressing test rules");
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                if (package == null)
+                {
+                    return PackageNotFound(packageId);
+                }
+                var tests = new List<ASTest>();
+                if (level == "Rule")
+                {
+                    foreach (string rule in (rules ?? string.Empty).Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        ASTest test = session.FindObject<ASTest>(new BinaryOperator("TestIdInternal", rule) | new BinaryOperator("TestIdExternal", rule));
+                        if (test == null)
+                        {
+                            return string.Format("No test rule has the id '{0}'.", rule);
+                        }
+                        tests.Add(test);
+                    }
+                }
+                else if (level == "Category")
+                {
+                    ASTestCategory category = session.FindObject<ASTestCategory>(new BinaryOperator("Name", categoryName));
+                    if (category == null)
+                    {
+                        return string.Format("No test category is named '{0}'.", categoryName);
+                    }
+                    AddCategoryTests(category, tests);
+                }
+                else
+                {
+                    return string.Format("'{0}' is not a suppression level.", level);
+                }
+                foreach (ASTest test in tests.Distinct())
+                {
+                    foreach (Severity severity in new[] { Severity.Error, Severity.Warning, Severity.Info }.Where(severity => !ASTestSupression.IsSuppressed(session, package, test, severity)))
+                    {
+                        new ASTestSupression(session) { PkgRowID_ = package, TestID = test, SupressionSeverity = severity };
+                    }
+                }
+                return bool.TrueString;
+            }), result => result == bool.TrueString);
         }
 
         #endregion
@@ -432,15 +866,117 @@ namespace AdminStudio.Platform.Core
             return DataLayer.GetPluginRowIdByPluginId(pluginGuid);
         }
 
+        /// <summary>
+        /// Runs a change of the package and its (first) deployment type in one transaction, kept
+        /// only when the change gives "True".
+        /// </summary>
+        private string ChangePackage(int packageId, Func<UnitOfWork, ASCMPackage, ASCMDeploymentType, string> change)
+        {
+            return DataLayer.ExecuteInTransaction(new GenericFunctionReturnsAnyType<string>(session =>
+            {
+                ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
+                ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
+                return deploymentType == null ? PackageNotFound(packageId) : change(session, package, deploymentType);
+            }), result => result == bool.TrueString);
+        }
+
+        private static string PackageNotFound(int packageId)
+        {
+            return string.Format("Package with RowID[{0}] not found.", packageId);
+        }
+
+        private static string UnknownType(string type)
+        {
+            return string.Format("'{0}' is not a type of application model data.", type);
+        }
+
+        private static SupersedenceHelper SupersedenceHelper(ASCMSupercedence supersedence)
+        {
+            SupersedenceHelper helper = supersedence.CreateHelper(NoConnection);
+            helper.SupersededPackage = supersedence.SupercededPackage == null ? 0 : supersedence.SupercededPackage.RowID;
+            return helper;
+        }
+
+        /// <summary>
+        /// The revision of the catalog application of the deployment type; empty for one outside
+        /// the catalog.
+        /// </summary>
+        private static string Revision(ASCMDeploymentType deploymentType)
+        {
+            return deploymentType == null || deploymentType.Application == null ? string.Empty : deploymentType.Application.Version.ToString();
+        }
+
+        /// <summary>
+        /// The choice elements of the package's Distribution (kept as its "Distribution" data) that
+        /// the choices-outline lists, in its order; null without a Distribution.
+        /// </summary>
+        private static List<XElement> InstallerChoices(Session session, int packageId)
+        {
+            ASCMPackageData distribution = session.FindObject<ASCMPackageData>(new BinaryOperator("PkgRowID_", packageId) & new BinaryOperator("EntityKey", DistributionKey));
+            if (distribution == null)
+            {
+                return null;
+            }
+            XElement root = XDocument.Parse(distribution.EntityValue).Root;
+            return root.Elements("choices-outline").Descendants("line")
+                .Select(line => root.Elements("choice").FirstOrDefault(choice => (string)choice.Attribute("id") == (string)line.Attribute("choice")))
+                .Where(choice => choice != null).ToList();
+        }
+
+        private static void AddCategoryTests(ASTestCategory category, List<ASTest> tests)
+        {
+            tests.AddRange(category.ASTests);
+            foreach (ASTestCategory subCategory in category.ASTestCategoryCollection)
+            {
+                AddCategoryTests(subCategory, tests);
+            }
+        }
+
+        private static KeyValuePair<int, T> Item<T>(int id, T helper)
+        {
+            return new KeyValuePair<int, T>(id, helper);
+        }
+
+        /// <summary>
+        /// The helpers as the XML list their serializer writes, each item with the id of its
+        /// catalog object in Id; "Null" for none.
+        /// </summary>
+        private static string ToXml<T>(IEnumerable<KeyValuePair<int, T>> items)
+        {
+            List<KeyValuePair<int, T>> list = items.ToList();
+            if (!list.Any())
+            {
+                return NullValue;
+            }
+            XDocument document = XDocument.Parse(ToXml(list.Select(item => item.Value).ToList()));
+            foreach (var pair in document.Root.Elements().Zip(list, (element, item) => new { element, item.Key }))
+            {
+                pair.element.SetElementValue("Id", pair.Key);
+            }
+            return document.ToString();
+        }
+
+        private static string ToXml<T>(T value)
+        {
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(typeof(T), HelperTypes).Serialize(writer, value);
+                return writer.ToString();
+            }
+        }
+
+        private static T FromXml<T>(string xmlPath)
+        {
+            using (StreamReader reader = File.OpenText(xmlPath))
+            {
+                return (T)new XmlSerializer(typeof(T), HelperTypes).Deserialize(reader);
+            }
+        }
+
         private static string ToJsonOrNull<T>(IEnumerable<T> items)
         {
             List<T> list = items?.ToList();
             return list != null && list.Any() ? JsonConverter.Serialize(list) : NullValue;
-        }
-
-        private static NotSupportedException Missing(string what)
-        {
-            return new NotSupportedException(what + " is not implemented anywhere in this build (no catalog service for it exists in the tree).");
         }
 
         #endregion
