@@ -57,9 +57,10 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         {
             var harness = new TestHarness(_TransactionId, Receipt.CancelTokenSource);
 
-            // The external id is used when the catalog has one. Otherwise the given id is kept.
-            TestID = GetTestIdExternal(TestID) ?? TestID;
-            Func<bool, bool> getTestPluginInformation = x => harness.GetPluginInformation(TestID);
+            // The engine knows the test by its external id when the catalog has one, otherwise by
+            // the given id; the catalog details are looked up by the given (internal) id.
+            string testIdExternal = GetTestIdExternal(TestID) ?? TestID;
+            Func<bool, bool> getTestPluginInformation = x => harness.GetPluginInformation(testIdExternal);
 
             if (!ExecuteSequence(getTestPluginInformation))
                 ReportDataMessage();
