@@ -31,9 +31,9 @@ namespace LibmsiInterop
 		[DllImport("libmsi.so.0")] private static extern IntPtr libmsi_database_get_primary_keys(IntPtr db, byte[] table, out IntPtr error);
 		[DllImport("libmsi.so.0")] private static extern bool libmsi_record_load_stream(IntPtr rec, uint field, byte[] filename);
 
-		private sealed class Column
+		internal sealed class Column
 		{
-			public string Name;
+			public string Name, Type;
 			public bool IsString, IsBinary, IsKey;
 			public int Width;
 		}
@@ -75,7 +75,8 @@ namespace LibmsiInterop
 			}
 		}
 
-		private static Dictionary<string, byte[]> ReadStorage(string file)
+		/// <summary>The streams of a transform by decoded name; of any storage (no class check) with a filter.</summary>
+		internal static Dictionary<string, byte[]> ReadStorage(string file, Func<string, bool> wanted = null)
 		{
 			IntPtr error;
 			IntPtr input = gsf_input_stdio_new(Encoding.UTF8.GetBytes(file + "\0"), out error);
@@ -88,13 +89,14 @@ namespace LibmsiInterop
 			try
 			{
 				var clsid = new byte[16];
-				if (!gsf_infile_msole_get_class_id(storage, clsid) || !clsid.SequenceEqual(TransformClsid))
+				if (wanted == null && (!gsf_infile_msole_get_class_id(storage, clsid) || !clsid.SequenceEqual(TransformClsid)))
 					throw new InstallerException(file + " is not a Windows Installer transform.");
 				var streams = new Dictionary<string, byte[]>();
 				int count = gsf_infile_num_children(storage);
 				for (int i = 0; i < count; i++)
 				{
 					string name = DecodeName(Utf8At(gsf_infile_name_by_index(storage, i)));
+					if (wanted != null && !wanted(name)) continue;
 					IntPtr child = gsf_infile_child_by_index(storage, i);
 					if (child == IntPtr.Zero) continue;
 					try
@@ -117,7 +119,7 @@ namespace LibmsiInterop
 			}
 		}
 
-		private static string Utf8At(IntPtr p)
+		internal static string Utf8At(IntPtr p)
 		{
 			var bytes = new List<byte>();
 			for (int i = 0; ; i++)
@@ -129,10 +131,12 @@ namespace LibmsiInterop
 			return Encoding.UTF8.GetString(bytes.ToArray());
 		}
 
+		internal const string NameCharacters = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz._";
+
 		/// <summary>Stream names pack two characters of [0-9A-Za-z._] into one of 0x3800-0x47FF, one into 0x4800-0x483F; 0x4840 marks tables.</summary>
 		private static string DecodeName(string encoded)
 		{
-			const string set = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz._";
+			const string set = NameCharacters;
 			var sb = new StringBuilder();
 			foreach (char c in encoded)
 			{
@@ -144,7 +148,7 @@ namespace LibmsiInterop
 		}
 
 		/// <summary>String ids start at 1; _StringPool holds (length, refcount) pairs after a codepage header.</summary>
-		private static string[] ReadStringPool(Dictionary<string, byte[]> streams, out bool longRefs)
+		internal static string[] ReadStringPool(Dictionary<string, byte[]> streams, out bool longRefs)
 		{
 			byte[] pool, data;
 			if (!streams.TryGetValue("\u4840_StringPool", out pool) || !streams.TryGetValue("\u4840_StringData", out data) || pool.Length < 4)
@@ -210,14 +214,14 @@ namespace LibmsiInterop
 
 		private static readonly object Absent = new object();
 
-		private static bool TableExists(Context tx, string table)
+		internal static bool TableExists(GObjectHandle db, string table)
 		{
-			return Count(tx, "SELECT `Name` FROM `_Tables` WHERE `Name` = ?", new object[] { table }) > 0;
+			return Count(db, "SELECT `Name` FROM `_Tables` WHERE `Name` = ?", new object[] { table }) > 0;
 		}
 
-		private static int Count(Context tx, string sql, IList<object> values)
+		private static int Count(GObjectHandle db, string sql, IList<object> values)
 		{
-			using (GObjectHandle query = Native.Query(tx.Db, sql))
+			using (GObjectHandle query = Native.Query(db, sql))
 			using (GObjectHandle rec = Native.ParameterRecord(values))
 			{
 				Native.Execute(query, rec, sql);
@@ -248,7 +252,7 @@ namespace LibmsiInterop
 			foreach (var row in ReadRows(tx, data, columns))
 			{
 				string table = (string)row.Value[0];
-				bool exists = TableExists(tx, table);
+				bool exists = TableExists(tx.Db, table);
 				if (row.Key == 0)
 				{
 					if (exists) Run(tx, "DROP TABLE `" + table + "`", null);
@@ -273,7 +277,7 @@ namespace LibmsiInterop
 				string table = (string)row.Value[0];
 				if (row.Key == 0)
 				{
-					if (TableExists(tx, table)) throw new NotSupportedException("Removing a column (" + table + ") in a transform is not supported by libmsi.");
+					if (TableExists(tx.Db, table)) throw new NotSupportedException("Removing a column (" + table + ") in a transform is not supported by libmsi.");
 					continue;
 				}
 				if (!(row.Value[2] is string) || !(row.Value[3] is int)) continue;
@@ -291,7 +295,7 @@ namespace LibmsiInterop
 				}
 				else
 				{
-					var existing = new HashSet<string>(TableColumns(tx, table.Key).Select(c => c.Name));
+					var existing = new HashSet<string>(TableColumns(tx.Db, table.Key).Select(c => c.Name));
 					foreach (var c in table.Value.Where(c => !existing.Contains(c.Key)))
 						Run(tx, "ALTER TABLE `" + table.Key + "` ADD `" + c.Key + "` " + SqlType(c.Value), null);
 				}
@@ -312,19 +316,19 @@ namespace LibmsiInterop
 		}
 
 		/// <summary>Columns of a table in order, with their types (libmsi type strings) and primary keys.</summary>
-		private static List<Column> TableColumns(Context tx, string table)
+		internal static List<Column> TableColumns(GObjectHandle db, string table)
 		{
-			if (!TableExists(tx, table)) throw new InstallerException("The transform changes table " + table + ", which the database does not have.");
+			if (!TableExists(db, table)) throw new InstallerException("The transform changes table " + table + ", which the database does not have.");
 			string[] names, types;
 			string sql = "SELECT * FROM `" + table + "`";
-			using (GObjectHandle query = Native.Query(tx.Db, sql))
+			using (GObjectHandle query = Native.Query(db, sql))
 			{
 				Native.Execute(query, null, sql);
 				Native.ColumnInfo(query, out names, out types);
 			}
 			var keys = new HashSet<string>();
 			IntPtr error;
-			using (var rec = GObjectHandle.Wrap(libmsi_database_get_primary_keys(tx.Db.Ptr, Encoding.UTF8.GetBytes(table + "\0"), out error)))
+			using (var rec = GObjectHandle.Wrap(libmsi_database_get_primary_keys(db.Ptr, Encoding.UTF8.GetBytes(table + "\0"), out error)))
 			{
 				if (error != IntPtr.Zero) g_error_free(error);
 				for (int i = 1; rec != null && i <= Native.FieldCount(rec); i++) keys.Add(Native.GetString(rec, i));
@@ -337,7 +341,7 @@ namespace LibmsiInterop
 				int.TryParse(types[i].Substring(1), out width);
 				columns.Add(new Column
 				{
-					Name = names[i], IsKey = keys.Contains(names[i]), IsBinary = kind == 'v',
+					Name = names[i], Type = types[i], IsKey = keys.Contains(names[i]), IsBinary = kind == 'v',
 					IsString = kind == 's' || kind == 'l' || kind == 'g' || kind == 'v', Width = width == 2 ? 2 : 4,
 				});
 			}
@@ -347,7 +351,7 @@ namespace LibmsiInterop
 		/// <summary>Inserts, updates or deletes the rows of one table as the transform's masks say.</summary>
 		private static void ApplyRows(Context tx, string table, byte[] data)
 		{
-			List<Column> columns = TableColumns(tx, table);
+			List<Column> columns = TableColumns(tx.Db, table);
 			string where = " WHERE " + string.Join(" AND ", columns.Where(c => c.IsKey).Select(c => "`" + c.Name + "` = ?"));
 			string tempDir = null;
 			try
@@ -356,7 +360,7 @@ namespace LibmsiInterop
 				{
 					object[] keys = columns.Select((c, i) => c.IsKey ? row.Value[i] : Absent).Where(v => v != Absent).ToArray();
 					string label = table + " row " + string.Join(".", keys);
-					bool exists = Count(tx, "SELECT * FROM `" + table + "`" + where, keys) > 0;
+					bool exists = Count(tx.Db, "SELECT * FROM `" + table + "`" + where, keys) > 0;
 					if (row.Key == 0)
 					{
 						if (exists) Run(tx, "DELETE FROM `" + table + "`" + where, keys);

@@ -2,7 +2,11 @@ using System;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
+
+using AdminStudio.Utilities.Model;
+using AdminStudio.Utilities.Provider;
 
 using Microsoft.Deployment.WindowsInstaller;
 using static AdminStudio.Logger.Logging;
@@ -11,10 +15,12 @@ namespace AdminStudio.Wrappers
 {
 	/// <summary>
 	/// Makes the software identification tag (ISO/IEC 19770-2) of a Windows Installer package:
-	/// the tag file, written beside the package, and a transform that gives the package the
-	/// tag's identity (properties SWIDTAG_REGID, SWIDTAG_UNIQUEID, SWIDTAG_FILE). The tag's
-	/// creator, software creator and licensor come from the package's row in
-	/// cstblSoftwareTags, which is written when missing.
+	/// the tag file, written beside the package, and a transform that installs it (into the
+	/// folder named by the software creator's registration id under the common application data
+	/// folder) and gives the package the tag's identity (properties SWIDTAG_REGID,
+	/// SWIDTAG_UNIQUEID, SWIDTAG_FILE). The tag's creator, software creator and licensor come from
+	/// the package's row in cstblSoftwareTags, which is written when missing: the tag creator from
+	/// the software tag options, the software creator and licensor as the package's manufacturer.
 	/// </summary>
 	public static class SoftwareTagCreator
 	{
@@ -30,6 +36,7 @@ namespace AdminStudio.Wrappers
 		{
 			taggedTransformFile = null;
 			string workCopy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".msi");
+			string transformFile = Path.Combine(outputDirectory, Path.GetFileNameWithoutExtension(packagePath) + "_SoftwareTag.mst");
 			try
 			{
 				File.Copy(packagePath, workCopy);
@@ -39,7 +46,8 @@ namespace AdminStudio.Wrappers
 				{
 					if (!string.IsNullOrEmpty(transforms))
 					{
-						foreach (string transform in transforms.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+						// A tag made before is replaced, so its own transform is not applied.
+						foreach (string transform in transforms.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Where(t => Path.GetFullPath(t) != Path.GetFullPath(transformFile)))
 						{
 							database.ApplyTransform(transform);
 						}
@@ -54,7 +62,7 @@ namespace AdminStudio.Wrappers
 
 				TagIdentity identity = ReadOrCreateTagRow(adoConnectionString, packageRowId, updateTag, productName, productVersion, manufacturer);
 				string uniqueId = (productCode ?? Guid.NewGuid().ToString("B")).Trim('{', '}');
-				string tagFile = string.Format("regid.{0}_{1}.swidtag", identity.SoftwareCreatorRegId, uniqueId);
+				string tagFile = string.Format("{0}_{1}.swidtag", identity.SoftwareCreatorRegId, uniqueId);
 
 				new XDocument(new XElement(Swid + "software_identification_tag",
 					new XElement(Swid + "entitlement_required_indicator", identity.EntitlementRequired ? "true" : "false"),
@@ -70,13 +78,13 @@ namespace AdminStudio.Wrappers
 				File.Copy(workCopy, taggedCopy);
 				try
 				{
-					string transformFile = Path.Combine(outputDirectory, Path.GetFileNameWithoutExtension(packagePath) + "_SoftwareTag.mst");
 					using (var tagged = new Database(taggedCopy, DatabaseOpenMode.Direct))
 					using (var reference = new Database(workCopy, DatabaseOpenMode.ReadOnly))
 					{
 						SetProperty(tagged, "SWIDTAG_REGID", identity.SoftwareCreatorRegId);
 						SetProperty(tagged, "SWIDTAG_UNIQUEID", uniqueId);
 						SetProperty(tagged, "SWIDTAG_FILE", tagFile);
+						AddTagFile(tagged, identity.SoftwareCreatorRegId, tagFile, new FileInfo(Path.Combine(outputDirectory, tagFile)).Length);
 						tagged.Commit();
 
 						tagged.GenerateTransform(reference, transformFile);
@@ -136,35 +144,51 @@ namespace AdminStudio.Wrappers
 					}
 				}
 
+				SoftwareTagOptions options = new OptionsProvider().GetSoftwareTagOptions();
 				var identity = new TagIdentity
 				{
-					TagCreatorName = manufacturer, TagCreatorRegId = RegIdOf(manufacturer),
-					SoftwareCreatorName = manufacturer, SoftwareCreatorRegId = RegIdOf(manufacturer),
-					SoftwareLicensorName = manufacturer, SoftwareLicensorRegId = RegIdOf(manufacturer)
+					TagCreatorName = options.TagCreator, TagCreatorRegId = options.TagCreatorRegID,
+					SoftwareCreatorName = manufacturer, SoftwareCreatorRegId = options.TagCreatorRegID,
+					SoftwareLicensorName = manufacturer, SoftwareLicensorRegId = options.TagCreatorRegID
 				};
-				var insert = new SqlCommand("INSERT INTO cstblSoftwareTags (RowId, ProductTitle, ProductVersion, SwEntitlementRequired, TagCreatorName, TagCreatorRegId, SwCreatorName, SwCreatorRegId, SwLicensorName, SwLicensorRegId) VALUES (@id, @title, @version, 0, @name, @regid, @name, @regid, @name, @regid)", connection);
+				// The row's id is the package's (SetSoftwareTagProperties finds it so), which the
+				// identity column takes only with IDENTITY_INSERT on.
+				var insert = new SqlCommand("SET IDENTITY_INSERT cstblSoftwareTags ON; " +
+					"INSERT INTO cstblSoftwareTags (RowId, Package, ProductTitle, ProductVersion, SwEntitlementRequired, TagCreatorName, TagCreatorRegId, SwCreatorName, SwCreatorRegId, SwLicensorName, SwLicensorRegId) " +
+					"VALUES (@id, @id, @title, @version, 0, @tagCreator, @regid, @name, @regid, @name, @regid); SET IDENTITY_INSERT cstblSoftwareTags OFF", connection);
 				insert.Parameters.AddWithValue("@id", packageRowId);
 				insert.Parameters.AddWithValue("@title", (object)productName ?? DBNull.Value);
 				insert.Parameters.AddWithValue("@version", (object)productVersion ?? DBNull.Value);
+				insert.Parameters.AddWithValue("@tagCreator", (object)options.TagCreator ?? DBNull.Value);
 				insert.Parameters.AddWithValue("@name", (object)manufacturer ?? DBNull.Value);
-				insert.Parameters.AddWithValue("@regid", identity.TagCreatorRegId);
+				insert.Parameters.AddWithValue("@regid", (object)options.TagCreatorRegID ?? DBNull.Value);
 				insert.ExecuteNonQuery();
 				return identity;
 			}
 		}
 
 		/// <summary>
-		/// A registration id (regid.yyyy-mm.reversed-domain form) made from a publisher name when
-		/// none is stored: "Example Corp" gives "regid.1900-01.com.examplecorp".
+		/// The rows that install the tag file, uncompressed from the package's own folder: its folder
+		/// (the registration id under CommonAppDataFolder, both with the source of their parent), a
+		/// component of the first top-level feature, and a disk for its sequence number.
 		/// </summary>
-		private static string RegIdOf(string publisher)
+		private static void AddTagFile(Database database, string regId, string tagFile, long size)
 		{
-			var name = new System.Text.StringBuilder();
-			foreach (char c in (publisher ?? "unknown").ToLowerInvariant())
+			if (database.ExecuteScalar("SELECT `Directory` FROM `Directory` WHERE `Directory` = ?", "CommonAppDataFolder") == null)
 			{
-				if (char.IsLetterOrDigit(c)) name.Append(c);
+				database.Execute("INSERT INTO `Directory` (`Directory`, `Directory_Parent`, `DefaultDir`) VALUES (?, ?, ?)", "CommonAppDataFolder", "TARGETDIR", ".");
 			}
-			return "regid.1900-01.com." + (name.Length > 0 ? name.ToString() : "unknown");
+			database.Execute("INSERT INTO `Directory` (`Directory`, `Directory_Parent`, `DefaultDir`) VALUES (?, ?, ?)", "SWIDTAG_DIR", "CommonAppDataFolder", "SWIDTAG|" + regId + ":.");
+			database.Execute("INSERT INTO `Component` (`Component`, `ComponentId`, `Directory_`, `Attributes`, `KeyPath`) VALUES (?, ?, ?, ?, ?)",
+				"SwidTag", Guid.NewGuid().ToString("B").ToUpperInvariant(), "SWIDTAG_DIR", 0, "SwidTag");
+			int sequence = database.ExecuteQuery("SELECT `Sequence` FROM `File`").Cast<object>().Select(Convert.ToInt32).DefaultIfEmpty(0).Max() + 1;
+			const int noncompressed = 0x2000;
+			database.Execute("INSERT INTO `File` (`File`, `Component_`, `FileName`, `FileSize`, `Attributes`, `Sequence`) VALUES (?, ?, ?, ?, ?, ?)",
+				"SwidTag", "SwidTag", "SWIDTAG.XML|" + tagFile, (int)size, noncompressed, sequence);
+			database.Execute("INSERT INTO `FeatureComponents` (`Feature_`, `Component_`) VALUES (?, ?)",
+				database.ExecuteStringQuery("SELECT `Feature` FROM `Feature` WHERE `Feature_Parent` IS NULL").First(), "SwidTag");
+			int disk = database.ExecuteQuery("SELECT `DiskId` FROM `Media`").Cast<object>().Select(Convert.ToInt32).DefaultIfEmpty(0).Max() + 1;
+			database.Execute("INSERT INTO `Media` (`DiskId`, `LastSequence`) VALUES (?, ?)", disk, sequence);
 		}
 
 		private static string Text(System.Data.IDataRecord record, int ordinal)
