@@ -2,7 +2,7 @@
 -- package's <Table> (csmsisys_<Table> for the system tables _Tables, _Columns and _Validation),
 -- one column per table column and PkgRowID_ for the package. Stream columns are kept for the
 -- schema; the import writes no stream data. The File table also keeps each file's target path
--- (FilePath). Run on creation and on upgrade, so each table is created only when it is missing.
+-- (FilePath), the Directory table each directory's (csFullPath). Run on creation and on upgrade, so each table is created only when it is missing.
 
 IF OBJECT_ID('csmsiActionText', 'U') IS NULL
 CREATE TABLE [csmsiActionText] (
@@ -274,7 +274,8 @@ CREATE TABLE [csmsiDirectory] (
 	[PkgRowID_] int NOT NULL,
 	[Directory] nvarchar(72) NULL,
 	[Directory_Parent] nvarchar(72) NULL,
-	[DefaultDir] nvarchar(255) NULL
+	[DefaultDir] nvarchar(255) NULL,
+	[csFullPath] nvarchar(max) NULL
 )
 GO
 IF OBJECT_ID('csmsiDrLocator', 'U') IS NULL

@@ -31,21 +31,7 @@ namespace AdminStudio.Tests
 		[Fact]
 		public void MsiPluginReadsProductNameCodeAndVersionOfAPackage()
 		{
-			string msi = Path.Combine(_folder, "demo.msi");
-			WriteIdt("Property", "Property\tValue", "s72\tl0", "Property\tProperty",
-				"ProductName\tDemo App", "ProductCode\t{6F9A3C2E-1D4B-4E8A-9C7F-2B5D8E1A4C36}", "ProductVersion\t2.5.1",
-				"Manufacturer\tDemo Corp", "ProductLanguage\t1033");
-			WriteIdt("Directory", "Directory\tDirectory_Parent\tDefaultDir", "s72\tS72\tl255", "Directory\tDirectory",
-				"TARGETDIR\t\tSourceDir", "ProgramFilesFolder\tTARGETDIR\t.", "INSTALLDIR\tProgramFilesFolder\tDEMO|Demo App");
-			WriteIdt("Component", "Component\tComponentId\tDirectory_\tAttributes\tCondition\tKeyPath", "s72\tS38\ts72\ti2\tS255\tS72", "Component\tComponent",
-				"Main\t{0B8C1F52-7E3A-4D69-A2C4-91E5F3B7D608}\tINSTALLDIR\t0\t\tapp.exe");
-			WriteIdt("File", "File\tComponent_\tFileName\tFileSize\tVersion\tLanguage\tAttributes\tSequence", "s72\ts72\tl255\ti4\tS72\tS20\tI2\ti2", "File\tFile",
-				"app.exe\tMain\tAPP.EXE|app.exe\t10\t1.0.0.0\t\t0\t1");
-			Run("msibuild", string.Format("\"{0}\" -s \"Demo App\" \"Demo Corp\" \"Intel;1033\" \"{{3D7E1B90-5C2A-4F86-B4E1-0A9C6D2F8E57}}\"", msi));
-			foreach (string table in new[] { "Property", "Directory", "Component", "File" })
-				Run("msibuild", string.Format("\"{0}\" -i \"{1}\"", msi, Path.Combine(_folder, table + ".idt")));
-			foreach (string idt in Directory.GetFiles(_folder, "*.idt"))
-				File.Delete(idt);
+			string msi = BuildMsi(_folder, "demo.msi", "Demo App", "2.5.1", "{6F9A3C2E-1D4B-4E8A-9C7F-2B5D8E1A4C36}");
 
 			var plugin = new global::MsiPlugin.MsiPlugin();
 			Assert.True(plugin.ValidateTarget(msi));
@@ -80,12 +66,37 @@ namespace AdminStudio.Tests
 			Assert.Equal("Nullsoft Installer", ExeType.NSIS_Exe.GetEnumDescription());
 		}
 
-		private void WriteIdt(string table, params string[] lines)
+		/// <summary>
+		/// A package built by msibuild in the folder: its Property table (name, code, version,
+		/// Manufacturer "Demo Corp", language 1033) and one file app.exe installed to
+		/// [ProgramFilesFolder]&lt;name&gt;.
+		/// </summary>
+		internal static string BuildMsi(string folder, string fileName, string productName, string version, string productCode)
 		{
-			File.WriteAllText(Path.Combine(_folder, table + ".idt"), string.Join("\r\n", lines) + "\r\n");
+			string msi = Path.Combine(folder, fileName);
+			WriteIdt(folder, "Property", "Property\tValue", "s72\tl0", "Property\tProperty",
+				"ProductName\t" + productName, "ProductCode\t" + productCode, "ProductVersion\t" + version,
+				"Manufacturer\tDemo Corp", "ProductLanguage\t1033");
+			WriteIdt(folder, "Directory", "Directory\tDirectory_Parent\tDefaultDir", "s72\tS72\tl255", "Directory\tDirectory",
+				"TARGETDIR\t\tSourceDir", "ProgramFilesFolder\tTARGETDIR\t.", "INSTALLDIR\tProgramFilesFolder\tDEMO|" + productName);
+			WriteIdt(folder, "Component", "Component\tComponentId\tDirectory_\tAttributes\tCondition\tKeyPath", "s72\tS38\ts72\ti2\tS255\tS72", "Component\tComponent",
+				"Main\t{0B8C1F52-7E3A-4D69-A2C4-91E5F3B7D608}\tINSTALLDIR\t0\t\tapp.exe");
+			WriteIdt(folder, "File", "File\tComponent_\tFileName\tFileSize\tVersion\tLanguage\tAttributes\tSequence", "s72\ts72\tl255\ti4\tS72\tS20\tI2\ti2", "File\tFile",
+				"app.exe\tMain\tAPP.EXE|app.exe\t10\t1.0.0.0\t\t0\t1");
+			Run("msibuild", string.Format("\"{0}\" -s \"{1}\" \"Demo Corp\" \"Intel;1033\" \"{{3D7E1B90-5C2A-4F86-B4E1-0A9C6D2F8E57}}\"", msi, productName));
+			foreach (string table in new[] { "Property", "Directory", "Component", "File" })
+				Run("msibuild", string.Format("\"{0}\" -i \"{1}\"", msi, Path.Combine(folder, table + ".idt")));
+			foreach (string idt in Directory.GetFiles(folder, "*.idt"))
+				File.Delete(idt);
+			return msi;
 		}
 
-		private static void Run(string program, string arguments)
+		private static void WriteIdt(string folder, string table, params string[] lines)
+		{
+			File.WriteAllText(Path.Combine(folder, table + ".idt"), string.Join("\r\n", lines) + "\r\n");
+		}
+
+		internal static void Run(string program, string arguments)
 		{
 			using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false }))
 			{

@@ -294,7 +294,8 @@ namespace PluginInfo
 		/// <summary>
 		/// Copies the rows of every mapped table the package has into the import data, except the
 		/// tables the catalog is told to ignore (TableExclusionList, by either name). The File table
-		/// goes through ProcessFileTable, which adds each file's target path.
+		/// goes through ProcessFileTable, which adds each file's target path; a Directory row gets
+		/// its own target path (csFullPath).
 		/// </summary>
 		protected void ProcessPackageTables(IImportData importData, Dictionary<string, TableMapping> tableMappings, InstallPackage package, MsiDirectoryParser directoryParser)
 		{
@@ -318,6 +319,8 @@ namespace PluginInfo
 
 				if (table == "File")
 					ProcessFileTable(importData, package, directoryParser);
+				else if (table == "Directory")
+					AddRows(importData, mapping.CatalogTableName, TableMapping.ReadRows(package, table).Select(row => { row["csFullPath"] = directoryParser.GetTargetPath((string)row["Directory"]); return row; }).ToList());
 				else
 					AddRows(importData, mapping.CatalogTableName, TableMapping.ReadRows(package, table));
 			}

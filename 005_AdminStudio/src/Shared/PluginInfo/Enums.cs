@@ -1,17 +1,25 @@
+using System.ComponentModel;
+
 namespace PluginInfo
 {
 	/// <summary>
 	/// What a plug-in does, and what a task asks of one. Every name in use is listed; the
 	/// controller and the tasks name some actions differently (Deploy and Distribute,
-	/// PluginUpgrade and Upgrade, Wrap and WrapTask), and those stay distinct values here.
+	/// PluginUpgrade and Upgrade, Wrap and WrapTask), and those stay distinct values here. The
+	/// actions a plug-in registers under carry the description the catalog stores for it
+	/// (ASCMSupportedPackageTypes.PluginType) and the controller reads back.
 	/// </summary>
 	public enum AFActionType
 	{
 		None = 0,
+		[Description("Import")]
 		Import,
+		[Description("Deploy")]
 		Deploy,
 		Distribute,
+		[Description("Convert")]
 		Convert,
+		[Description("Wrap")]
 		Wrap,
 		WrapTask,
 		WrapPackageTask,
@@ -32,6 +40,7 @@ namespace PluginInfo
 		PackageFeed,
 		// An import plug-in that fills the catalog's custom tables (the MSI plug-in) names its
 		// action so; the controller dispatches it as an import.
+		[Description("Import")]
 		CustomAction = Import
 	}
 

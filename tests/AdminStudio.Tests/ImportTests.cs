@@ -1,0 +1,173 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AdminStudio.ApplicationFramework.Controller;
+using AdminStudio.ApplicationFramework.Controller.Tasks;
+using AdminStudio.ApplicationFramework.DataAccessLayer;
+using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
+using AdminStudio.ApplicationFramework.Events;
+using AdminStudio.ApplicationFramework.SharedObjects;
+using AdminStudio.Utilities;
+using PluginInfo;
+using Xunit;
+
+namespace AdminStudio.Tests
+{
+	/// <summary>
+	/// The controller as the host runs it, here in the test process, for the jobs it starts only
+	/// behind its licence checks (ImportTask.ReadyTask's evaluation query, Licensing.ValidPluginLicense),
+	/// which refuse on this machine. Its request loop is stopped; a request the transaction manager
+	/// queues is taken here and started as StartTasks starts it once both checks have passed, with
+	/// the plug-in the controller loaded, and the controller's import types are those it lists then.
+	/// </summary>
+	public static class BehindLicence
+	{
+		static readonly Lazy<AFController> _controller = new Lazy<AFController>(() =>
+		{
+			var controller = new AFController();
+			controller.StopController();
+			return controller;
+		});
+
+		public static AFController Controller
+		{
+			get
+			{
+				// GatherSupportedTypes' import list, as it reads when the licence passes.
+				List<SupportedPlugin> importTypes = _controller.Value.AvailablePlugins
+					.Where(x => x.SupportedAction == AFActionType.Import && x.SupportedInterfaces.Contains(typeof(ISupportImport).Name))
+					.Select(x => new SupportedPlugin(x.PluginName, x.Description, x.FileExtensions, x.Icon, x.PluginVersion, x.SupportData, x.SupportedAction, x.ID, x.SupportedInterfaces))
+					.ToList();
+				typeof(AFController).GetField("_supportedImportTypes", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, importTypes);
+				return _controller.Value;
+			}
+		}
+
+		/// <summary>
+		/// Builds a catalog on the host's SQL Server stand-in with the controller in place, so the
+		/// catalog's first plug-in update runs the plug-ins' catalog scripts.
+		/// </summary>
+		public static FNConnectionInfo BuildCatalog(HostFixture host, string name)
+		{
+			Assert.NotNull(Controller);
+			var connection = new FNConnectionInfo(host.ConnectionString.Replace("Demo", name));
+			var client = new CatalogAFInterface(RequestType.CatalogConstruction, connection, new CatalogBuilderData { CatalogName = name });
+			client.CreateTransaction();
+			Assert.Equal(CatalogConstructionResults.Success, new CatalogTask(client, client.Receipt).BuildCatalog(client));
+			return connection;
+		}
+
+		/// <summary>Imports one file as the host's Import operation hands it on; returns its final receipt.</summary>
+		public static Receipt Import(FNConnectionInfo connection, string path, string groupPath, Hashtable metadata = null)
+		{
+			var item = new ImportItem { Path = path, GroupPath = groupPath, Metadata = metadata ?? new Hashtable(), EnforceDuplicateDetection = true };
+			IClientRequest request = EventNexus.UniversalEventNotification<ImportEventArgs, List<IImportItem>>(connection, new List<IImportItem> { item }).ClientRequest.Single();
+			IClientAFInterface client = Take(request);
+			Receipt receipt = client.Request.Receipt;
+			var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
+			AvailablePlugins plugin = Controller.AvailablePlugins.Where(task.SupportedPlugin).OrderBy(x => x.Priority)
+				.FirstOrDefault(x => x.GetInstance(Controller).ValidateTarget(receipt.FileName));
+			if (plugin == null)
+				return receipt;
+			typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(Controller, new object[] { task, plugin.GetInstance(Controller), plugin, receipt });
+			return WaitFor(receipt);
+		}
+
+		/// <summary>The queued request the transaction manager made for the given one.</summary>
+		public static IClientAFInterface Take(IClientRequest request)
+		{
+			IClientAFInterface client;
+			do
+				client = RequestQueue.GetRequest();
+			while (client != null && client.Request.Receipt.ReceiptID != request.Receipt.ReceiptID);
+			Assert.NotNull(client);
+			return client;
+		}
+
+		public static Receipt WaitFor(Receipt receipt)
+		{
+			for (int i = 0; i < 1200 && AFController.Manager.FindReceipt(receipt.ReceiptID).State.PendingState(); i++)
+				Thread.Sleep(100);
+			return AFController.Manager.FindReceipt(receipt.ReceiptID);
+		}
+
+		/// <summary>The first column of the first row the query returns.</summary>
+		public static object Scalar(FNConnectionInfo connection, string sql)
+		{
+			object value = null;
+			((IASDataLayer)new CatalogDataLayer(connection)).Execute(session =>
+			{
+				value = session.ExecuteScalar(sql);
+				return true;
+			});
+			return value;
+		}
+	}
+
+	/// <summary>The host started, with catalog "Imports" built by the controller behind the licence.</summary>
+	public sealed class ImportFixture : IDisposable
+	{
+		public ImportFixture()
+		{
+			Host = new HostFixture();
+			Connection = BehindLicence.BuildCatalog(Host, "Imports");
+			Folder = Path.Combine(Host.RunFolder, "packages");
+			Directory.CreateDirectory(Folder);
+		}
+
+		public HostFixture Host { get; }
+
+		public FNConnectionInfo Connection { get; }
+
+		/// <summary>Where the tests make their packages.</summary>
+		public string Folder { get; }
+
+		public void Dispose()
+		{
+			Host.Dispose();
+		}
+	}
+
+	public class ImportTests : IClassFixture<ImportFixture>
+	{
+		readonly ImportFixture _fixture;
+
+		public ImportTests(ImportFixture fixture)
+		{
+			_fixture = fixture;
+		}
+
+		object Scalar(string sql)
+		{
+			return BehindLicence.Scalar(_fixture.Connection, sql);
+		}
+
+		[Fact]
+		public void MsiImportLandsInTheCatalogRowsTheHostShows()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "msi")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "demo.msi", "Demo App", "2.5.1", "{6F9A3C2E-1D4B-4E8A-9C7F-2B5D8E1A4C36}");
+
+			Receipt receipt = BehindLicence.Import(_fixture.Connection, msi, "Apps");
+
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			int id = receipt.PackageID;
+			Assert.True(id > 0);
+			Assert.Equal("Demo App", Scalar("select a.Name from ASCMDeploymentType d join ASCMApplication a on a.OID = d.Application where d.Package = " + id));
+			Assert.Equal("demo.msi", Scalar("select Path from cstblSetupFiles where PkgRowID_ = " + id));
+			// The plug-in's own tables, which its catalog script made.
+			Assert.Equal(@"[ProgramFilesFolder]Demo App\app.exe", Scalar("select FilePath from csmsiFile where PkgRowID_ = " + id));
+			Assert.Equal(@"[ProgramFilesFolder]Demo App\", Scalar("select csFullPath from csmsiDirectory where Directory = 'INSTALLDIR' and PkgRowID_ = " + id));
+
+			string output = _fixture.Host.Pwsh(string.Join("\n",
+				"$afi = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs.Replace('Demo', 'Imports'))",
+				"$afi.GetPackage(" + id + ") | ForEach-Object { 'package: ' + $_.ProductName + ' ' + $_.ProductVersion + ' ' + $_.Manufacturer }"));
+			Assert.Contains("package: Demo App 2.5.1 Demo Corp", output);
+		}
+	}
+}
