@@ -345,12 +345,28 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         #endregion
 
         /// <summary>
-        /// The value of the wrapper option of that name: the on-import flag the import reads, or
-        /// an output or template location. Empty when no name is given (wrap on import is off).
+        /// Only checks whether a property with this name exists anywhere in the catalog. If none
+        /// exists, the result is Default; otherwise it is SynchronizationProposed. The stored
+        /// values are not read.
         /// </summary>
         public string GetWrapDefaultProperties(string propertyNameString)
         {
-            return string.IsNullOrEmpty(propertyNameString) ? string.Empty : GetWrapperOptionValue(propertyNameString);
+            string propertyValue = string.Empty;
+            Execute(session =>
+            {
+                var appProperties = new XPCollection<ASCMPropertyValue>(session,
+                       new BinaryOperator("PropertyName", propertyNameString));
+                if (appProperties.Count == 0)
+                {
+                    propertyValue = Resources.Default;
+                }
+                else
+                {
+                    propertyValue = Resources.SynchronizationProposed;
+                }
+                return true;
+            });
+            return propertyValue;
         }
 
 

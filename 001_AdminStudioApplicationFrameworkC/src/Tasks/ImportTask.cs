@@ -182,7 +182,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
                 var cdl = new CatalogDataLayer(Client.Connection);
                 wrapOnImport = cdl.GetWrapOnImportType();
-                string wrapDefaultProps = cdl.GetWrapDefaultProperties(wrapOnImport);
+                string wrapDefaultProps = cdl.GetWrapperOptionValue(wrapOnImport);
 
                 if (wrapDefaultProps == null)
                 {
@@ -383,8 +383,8 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             wrapData.SourcePackageId = Receipt.PackageID;
             // The PowerShell wrap type uses the PS output and template settings and targets
             // Windows Appx; every other value falls back to the EXE settings.
-            wrapData.TargetPath = cdal.GetWrapDefaultProperties(wrapOnImport == psWrapOnImport ? "PSOutputLocation" : "EXEOutputLocation");
-            wrapData.TemplatePath = cdal.GetWrapDefaultProperties(wrapOnImport == psWrapOnImport ? "PSTemplateLocation" : "EXETemplateLocation");
+            wrapData.TargetPath = cdal.GetWrapperOptionValue(wrapOnImport == psWrapOnImport ? "PSOutputLocation" : "EXEOutputLocation");
+            wrapData.TemplatePath = cdal.GetWrapperOptionValue(wrapOnImport == psWrapOnImport ? "PSTemplateLocation" : "EXETemplateLocation");
             wrapData.TargetType = wrapOnImport == psWrapOnImport ? TargetType.WindowsAppx : TargetType.EXE;
             wrapData.WrappedPackageId = 0;
             wrapData.WrapOnImport = true;
