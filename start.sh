@@ -57,7 +57,7 @@ fi
 for f in "$HOST_DIR/AdminStudioHost.exe" "$SQL_DLL" "$FEED_EXE"; do
   [ -f "$f" ] || { echo "missing $f: build first (dotnet build AdminStudio.slnx)" >&2; exit 1; }
 done
-mkdir -p "$RUN_DIR/sql"
+mkdir -p "$RUN_DIR/sql" "$RUN_DIR/shared"
 
 # The feed stand-in keeps its port while it runs; a new one takes the first free port from 14380.
 if running "$RUN_DIR/feed.pid"; then
@@ -68,7 +68,8 @@ else
 fi
 
 # 1. Registry values an installer writes: where the host program is (the client starts
-#    AdminStudioHost.exe from "Product Location"), where its plug-ins are, and the feed service.
+#    AdminStudioHost.exe from "Product Location"), where its plug-ins are, the feed service, and the
+#    shared folder whose "Shared AdminStudio.ini" holds the options.
 REG_EXE="$RUN_DIR/setreg.exe"
 if [ ! -f "$REG_EXE" ]; then
   cat > "$RUN_DIR/setreg.cs" <<'EOF'
@@ -90,7 +91,8 @@ mono "$REG_EXE" \
   'SOFTWARE\AdminStudio\ConflictSolver' 'Product Location' "$HOST_DIR" \
   'SOFTWARE\AdminStudio' 'Product Location' "$HOST_DIR" \
   'SOFTWARE\AdminStudio\PluginPriority' 'Plugin Directory' "$HOST_DIR/Plugins/" \
-  'SOFTWARE\AdminStudio' 'PackageFeedServiceUrl' "http://127.0.0.1:$FEED_PORT/"
+  'SOFTWARE\AdminStudio' 'PackageFeedServiceUrl' "http://127.0.0.1:$FEED_PORT/" \
+  'SOFTWARE\AdminStudio' 'Shared Location' "$RUN_DIR/shared"
 
 # 2. The SQL Server stand-in.
 if running "$RUN_DIR/sql.pid"; then
