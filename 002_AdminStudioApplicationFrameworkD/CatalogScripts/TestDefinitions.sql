@@ -11,6 +11,12 @@
 --    failures offer the basic fix, which the operating system rules engine makes;
 --  * the others are run by the engines the test harness hands them to: Windows Installer
 --    validation (ICEs, by name), the conflict solver and the browser tests; they offer no fix.
+-- They all belong to the one compliance level a new catalog has, its default and active one.
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[ASTestComplianceLevels] WHERE [Default] = 1)
+INSERT INTO [dbo].[ASTestComplianceLevels] ([Description], [Title], [Active], [Default], [IsCustom])
+VALUES (N'The tests a new catalog holds.', N'Default', 1, 1, 0)
+GO
 
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASTestSet] WHERE [Name] = N'Operating System Compatibility')
 INSERT INTO [dbo].[ASTestSet] ([Name], [OptimisticLockField]) VALUES (N'Operating System Compatibility', 0)
@@ -62,7 +68,7 @@ GO
 INSERT INTO [dbo].[ASTest] ([TestType], [TestIdInternal], [TestIdExternal], [TestName], [TestBriefDescription], [TestDescription], [TestSource],
 	[TestStatus], [TestFailureMessage], [TestETR], [AvailableFixes], [DefaultFix], [ParentCategory], [IsBestPracticeACE], [ComplianceLevelId], [OptimisticLockField])
 SELECT o.[TestType], CONCAT(o.[Digits], k.[Check]), CONCAT(N'AC', o.[Digits], k.[Check]), CONCAT(k.[Name], N' on ', c.[Name]), CONCAT(k.[Brief], c.[Name], N').'), k.[Description],
-	c.[Name], 1, k.[Failure], 0, 1, 1, c.[OID], 0, 0, 0
+	c.[Name], 1, k.[Failure], 0, 1, 1, c.[OID], 0, (SELECT MIN([OID]) FROM [dbo].[ASTestComplianceLevels] WHERE [Default] = 1), 0
 FROM (SELECT 4 AS [TestType], N'2' AS [RuleSet], N'01' AS [Digits]
 	UNION ALL SELECT 5, N'3', N'02'
 	UNION ALL SELECT 9, N'11', N'07'
@@ -96,7 +102,8 @@ GO
 -- conflict checks of one package against others, and a page check per browser.
 INSERT INTO [dbo].[ASTest] ([TestType], [TestIdInternal], [TestIdExternal], [TestName], [TestBriefDescription], [TestDescription], [TestSource],
 	[TestStatus], [TestFailureMessage], [TestETR], [AvailableFixes], [DefaultFix], [ParentCategory], [IsBestPracticeACE], [ComplianceLevelId], [OptimisticLockField])
-SELECT e.[TestType], e.[Id], e.[Id], e.[Name], e.[Brief], e.[Brief], c.[Name], 1, e.[Brief], 0, 0, 0, c.[OID], 0, 0, 0
+SELECT e.[TestType], e.[Id], e.[Id], e.[Name], e.[Brief], e.[Brief], c.[Name], 1, e.[Brief], 0, 0, 0, c.[OID], 0,
+	(SELECT MIN([OID]) FROM [dbo].[ASTestComplianceLevels] WHERE [Default] = 1), 0
 FROM (SELECT 1 AS [TestType], N'ICE' AS [Category], N'ICE03' AS [Id], N'ICE03' AS [Name], N'Checks the data of each column and its foreign key references.' AS [Brief]
 	UNION ALL SELECT 1, N'ICE', N'ICE04', N'ICE04', N'Checks the sequence numbers of the files against the last sequence numbers of the Media table.'
 	UNION ALL SELECT 1, N'ICE', N'ICE08', N'ICE08', N'Checks the ComponentId column of the Component table for a GUID used twice.'

@@ -161,8 +161,9 @@ namespace DevExpress.Xpo.Metadata
             get
             {
                 if (isRuntime) return baseClassInfo;
+                // A plain class (one GetObjectsFromSproc fills) inherits the members of its plain base classes too.
                 var baseType = ClassType.BaseType;
-                if (baseType == null || baseType == typeof(object) || !typeof(PersistentBase).IsAssignableFrom(ClassType) || ClassType == typeof(PersistentBase)) return null;
+                if (baseType == null || baseType == typeof(object) || ClassType == typeof(PersistentBase)) return null;
                 return Dictionary.GetClassInfo(baseType);
             }
         }
