@@ -269,6 +269,7 @@ namespace AdminStudio.PowerShellExtensions
 
         void converter_On_ConverterMessage(string strMessage)
         {
+            WriteVerbose(strMessage);
         }
     }
 }

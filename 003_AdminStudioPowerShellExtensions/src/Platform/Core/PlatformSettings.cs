@@ -215,7 +215,7 @@ namespace AdminStudio.Platform.Core
         /// The flags by name ("AppV, MSI"); MSI and MSIPackage share a value, so each flag is
         /// named here rather than by Enum.ToString.
         /// </summary>
-        private static string FormatOutputTech(enOutputTech outputTech)
+        internal static string FormatOutputTech(enOutputTech outputTech)
         {
             var names = new System.Collections.Generic.List<string>();
             if (outputTech.HasFlag(enOutputTech.AppV)) names.Add(nameof(enOutputTech.AppV));
