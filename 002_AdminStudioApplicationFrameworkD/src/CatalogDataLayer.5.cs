@@ -713,6 +713,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         getPackagePath = new GetPackagePathUOW(transactionID, package.RowID, file, groupName, 0, null);
                     }
 
+                    // The request names the plug-in's catalog row when it has it; otherwise that is
+                    // the row of the plug-in converting it.
+                    if (packageConversionData.PluginOption == null)
+                        packageConversionData.PluginOption = new AdminStudio.ApplicationFramework.Shared.Classes.PluginOption { OID = session.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("PluginID", pluginId))?.Oid ?? 0 };
                     Dictionary<string, string> temp = GetPluginOptionsValuesByPluginID(session, packageConversionData.PluginOption.OID);
                     // The path and the serialized plugin options travel as a single string
                     // separated by ";".

@@ -121,7 +121,7 @@ namespace AdminStudio.PowerShellExtensions
                     this.RaiseErrorAndStop("Invalid Target Type.  Please provide a valid target type for Conversion.", "Taget_Type_Error", ErrorCategory.InvalidData);
                 }
 
-                List<IClientRequest> requests = framework.DoConvertPackage(new AACDeploymentTypeConversionRequest(command.PackageId, targetInfo) { AACSettings = command.AACSettings, CommandLine = command.CommandLine });
+                List<IClientRequest> requests = framework.DoConvertPackage(new AACDeploymentTypeConversionRequest(command.PackageId, targetInfo) { AACSettings = command.AACSettings ?? command.Settings.AACProjectFile, CommandLine = command.CommandLine });
                 RequestStatusUpdates(requests);
                 // Blocks the worker until the requested conversion reports completion.
                 WaitForRequestToComplete();

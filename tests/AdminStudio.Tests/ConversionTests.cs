@@ -3,18 +3,42 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using AdminStudio.ApplicationFramework.Controller;
+using AdminStudio.ApplicationFramework.Controller.Tasks;
+using AdminStudio.ApplicationFramework.DataAccessLayer;
+using AdminStudio.ApplicationFramework.Events;
+using AdminStudio.ApplicationFramework.Shared.Classes;
+using AdminStudio.ApplicationFramework.Shared.Enumerations;
+using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Platform.Core;
+using PluginInfo;
 using Xunit;
 
 namespace AdminStudio.Tests
 {
-	public class ConversionTests : IDisposable
+	public class ConversionTests : IClassFixture<CatalogFixture>, IDisposable
 	{
 		readonly string _folder = Path.Combine(Path.GetTempPath(), "ConversionTests." + Guid.NewGuid().ToString("N"));
+		readonly CatalogFixture _catalog;
 
-		public ConversionTests()
+		public ConversionTests(CatalogFixture catalog)
 		{
+			_catalog = catalog;
 			Directory.CreateDirectory(_folder);
+		}
+
+		/// <summary>
+		/// The controller with the plug-ins beside it, their catalog rows written as on connecting,
+		/// and a package of the MSI plug-in in the catalog.
+		/// </summary>
+		AFController Controller(out int packageId)
+		{
+			var controller = new AFController();
+			controller.StopController();
+			controller.UpdatePluginType(_catalog.Connection);
+			var data = new PluginImport(Write("app.msi"), false) { ProductName = "Demo App", ProductVersion = "1.0", Manufacturer = "Demo Corp", GroupPath = "Apps" };
+			packageId = new CatalogDataLayer(_catalog.Connection).ImportPackage(new Guid("D0CC83B7-2B04-438f-8F8F-0C57D6B3AB1B"), data);
+			return controller;
 		}
 
 		public void Dispose()
@@ -61,6 +85,26 @@ namespace AdminStudio.Tests
 
 			Assert.True(first.AddPackage(exe, true, ref message));
 			Assert.Single(XDocument.Load(project).Descendants("Package"));
+		}
+
+		[Fact]
+		public void CatalogPackageIsHandedToTheConversionPluginTheControllerLoaded()
+		{
+			int packageId;
+			AFController controller = Controller(out packageId);
+			Assert.True(packageId > 0, "no package row");
+			AvailablePlugins plugin = controller.AvailablePlugins.Single(p => p.SupportsInterface(typeof(ISupportDeploymentTypeConversion)));
+			var target = plugin.ConversionInfoList.First(c => c.Source.Extension == ".msi").TargetInfoList.Single();
+			var request = new AACDeploymentTypeConversionRequest(packageId, new ConversionTargetInfo(target.Extension, target.Name, target.Description, target.AssociatedPluginID, target.TargetType)) { AACSettings = Write("settings.aacx") };
+			var client = new GenericAFInterface<DeploymentTypeConversionRequest>(RequestType.AutomatedApplicationConverter, _catalog.Connection, request);
+			AFController.Manager.TrackChildReceipts(client.Receipt);
+			new PackageConversionTask(client, client.Receipt).RunTask(plugin.GetInstance(controller), plugin);
+
+			Receipt receipt = AFController.Manager.FindReceipt(client.Receipt.ReceiptID);
+			var messages = receipt.Messages.Select(m => m.Text).ToList();
+			Assert.Equal(TransactionState.Error, receipt.State);
+			Assert.Contains(messages, m => m.StartsWith(Path.Combine(_folder, "app.msi") + ": no virtual machine") && m.Contains(request.AACSettings));
+			Assert.Contains("Package failed to convert!", messages);
 		}
 	}
 }

@@ -70,7 +70,8 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 return false;
             }
 
-            // get the data from the cast REceipt
+            // get the data from the cast REceipt; the plug-in's messages belong to this receipt
+            pkgConversionReceipt.Data.TransactionID = Receipt.ReceiptID;
             IDeploymentTypeConversionRequest pluginData = pkgConversionReceipt.Data;
 
             // Package IDs start at 1; zero or a negative ID is rejected here.
