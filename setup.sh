@@ -11,3 +11,6 @@ if [ ${#need[@]} -gt 0 ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 [ -x /opt/pwsh/pwsh ] || dotnet tool install --tool-path /opt/pwsh PowerShell --version 7.6.10 >/dev/null
+# The App-V sequencer's PowerShell module (a Windows program) has a stand-in, installed where pwsh
+# finds every user's modules.
+install -D -m 644 "$(dirname "$0")/stubs/AppV/AppvPkgConverter/AppvPkgConverter.psm1" /usr/local/share/powershell/Modules/AppvPkgConverter/AppvPkgConverter.psm1

@@ -11,6 +11,9 @@ using AdminStudio.ApplicationFramework.Shared.Classes;
 using AdminStudio.ApplicationFramework.Shared.Enumerations;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Platform.Core;
+using AdminStudio.DeploymentTypeHelpers;
+using AdminStudio.SCCM.Model;
+using AdminStudio.Utilities;
 using PluginInfo;
 using Xunit;
 
@@ -27,18 +30,22 @@ namespace AdminStudio.Tests
 			Directory.CreateDirectory(_folder);
 		}
 
-		/// <summary>
-		/// The controller with the plug-ins beside it, their catalog rows written as on connecting,
-		/// and a package of the MSI plug-in in the catalog.
-		/// </summary>
-		AFController Controller(out int packageId)
+		/// <summary>The controller with the plug-ins beside it, their catalog rows written as on connecting.</summary>
+		AFController Controller()
 		{
 			var controller = new AFController();
 			controller.StopController();
 			controller.UpdatePluginType(_catalog.Connection);
-			var data = new PluginImport(Write("app.msi"), false) { ProductName = "Demo App", ProductVersion = "1.0", Manufacturer = "Demo Corp", GroupPath = "Apps" };
-			packageId = new CatalogDataLayer(_catalog.Connection).ImportPackage(new Guid("D0CC83B7-2B04-438f-8F8F-0C57D6B3AB1B"), data);
 			return controller;
+		}
+
+		/// <summary>A package row of the file (App-V for .sft) in the group, as the MSI plug-in's import stores it.</summary>
+		int Row(string file, string group)
+		{
+			var data = new PluginImport(file, false) { ProductName = Path.GetFileNameWithoutExtension(file), ProductVersion = "1.0", Manufacturer = "Demo Corp", GroupPath = group };
+			if (file.EndsWith(".sft"))
+				data.PkgType = (int)PackageType.eptAppV;
+			return new CatalogDataLayer(_catalog.Connection).ImportPackage(new Guid("D0CC83B7-2B04-438f-8F8F-0C57D6B3AB1B"), data);
 		}
 
 		public void Dispose()
@@ -90,9 +97,8 @@ namespace AdminStudio.Tests
 		[Fact]
 		public void CatalogPackageIsHandedToTheConversionPluginTheControllerLoaded()
 		{
-			int packageId;
-			AFController controller = Controller(out packageId);
-			Assert.True(packageId > 0, "no package row");
+			AFController controller = Controller();
+			int packageId = Row(Write("app.msi"), "Apps");
 			AvailablePlugins plugin = controller.AvailablePlugins.Single(p => p.SupportsInterface(typeof(ISupportDeploymentTypeConversion)));
 			var target = plugin.ConversionInfoList.First(c => c.Source.Extension == ".msi").TargetInfoList.Single();
 			var request = new AACDeploymentTypeConversionRequest(packageId, new ConversionTargetInfo(target.Extension, target.Name, target.Description, target.AssociatedPluginID, target.TargetType)) { AACSettings = Write("settings.aacx") };
@@ -105,6 +111,45 @@ namespace AdminStudio.Tests
 			Assert.Equal(TransactionState.Error, receipt.State);
 			Assert.Contains(messages, m => m.StartsWith(Path.Combine(_folder, "app.msi") + ": no virtual machine") && m.Contains(request.AACSettings));
 			Assert.Contains("Package failed to convert!", messages);
+		}
+
+		[Fact]
+		public void AppVUpgradeRecordsEachConvertedPackageAndLeavesAFailedOne()
+		{
+			// A converter module of the test's own: it writes the App-V 5 package, or fails for a
+			// folder named "broken".
+			string modules = Path.Combine(_folder, "powershell", "Modules", "AppvPkgConverter");
+			Directory.CreateDirectory(modules);
+			File.WriteAllText(Path.Combine(modules, "AppvPkgConverter.psm1"), string.Join("\n",
+				"function ConvertFrom-AppvLegacyPackage { param($SourcePath, $DestinationPath)",
+				"  if ($SourcePath -like '*broken') { throw \"can't read $SourcePath\" }",
+				"  Set-Content (Join-Path $DestinationPath 'viewer.appv') 'appv' }"));
+			Controller();
+			Directory.CreateDirectory(Path.Combine(_folder, "good"));
+			Directory.CreateDirectory(Path.Combine(_folder, "broken"));
+			int good = Row(Write(Path.Combine("good", "viewer.sft")), "Legacy"), broken = Row(Write(Path.Combine("broken", "old.sft")), "Legacy");
+			var dataLayer = new CatalogDataLayer(_catalog.Connection);
+
+			// pwsh looks first in the user's modules, under XDG_DATA_HOME.
+			string path = Environment.GetEnvironmentVariable("PATH"), data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+			Environment.SetEnvironmentVariable("PATH", "/opt/pwsh" + Path.PathSeparator + path);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", _folder);
+			var helper = new AppVHelper();
+			try
+			{
+				helper.BulkUpgradeAppV4xTo5AndReimport(dataLayer.ResolveGroupPath("Legacy"), "Upgraded", _catalog.Server.ConnectionString("Demo"));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PATH", path);
+				Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+			}
+
+			ASCMPackage upgraded = dataLayer.GetASCMPackageByID(good), failed = dataLayer.GetASCMPackageByID(broken);
+			Assert.Equal(Path.Combine(_folder, "good", "AppV5", "viewer.appv"), upgraded.FileName);
+			Assert.Equal("Upgraded", upgraded.Comments);
+			Assert.Equal(Path.Combine(_folder, "broken", "old.sft"), failed.FileName);
+			Assert.Contains("can't read", helper.ErrorString);
 		}
 	}
 }

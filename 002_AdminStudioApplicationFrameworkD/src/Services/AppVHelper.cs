@@ -16,7 +16,9 @@ namespace AdminStudio.DeploymentTypeHelpers
 	/// Upgrades App-V 4.x packages of the catalog to App-V 5 with the App-V sequencer's
 	/// PowerShell cmdlet ConvertFrom-AppvLegacyPackage (module AppvPkgConverter), which needs
 	/// PowerShell 3 or later. The converted package is written beside the original, in a
-	/// folder named AppV5, for an import to pick up. ErrorString collects what went wrong.
+	/// folder named AppV5, and the catalog's package row is pointed at it (the catalog data
+	/// layer's UpgradeAppV4ToAppV5 commits that only when the conversion succeeded).
+	/// ErrorString collects what was done and what went wrong.
 	/// </summary>
 	public sealed class AppVHelper
 	{
@@ -52,7 +54,8 @@ namespace AdminStudio.DeploymentTypeHelpers
 		}
 
 		/// <summary>
-		/// Converts the App-V 4.x package the upgrade information names.
+		/// Converts the App-V 4.x package the upgrade information names and records the
+		/// converted package in its row: its file, and the upgrade comments when given.
 		/// </summary>
 		public bool UpgradeAppV4xTo5AndReImport(AppVUpgradeInformation upgradeInformation, UnitOfWork uow)
 		{
@@ -62,62 +65,80 @@ namespace AdminStudio.DeploymentTypeHelpers
 				AddError(string.Format("Package {0} is not in the catalog.", upgradeInformation.PackageId));
 				return false;
 			}
-			return Convert(package);
+
+			string converted = Convert(package);
+			if (converted == null)
+			{
+				return false;
+			}
+			package.FileName = converted;
+			package.OriginalMsiFileName = Path.GetFileName(converted);
+			if (!string.IsNullOrEmpty(upgradeInformation.Comments))
+			{
+				package.Comments = upgradeInformation.Comments;
+			}
+			package.Save();
+			AddError(string.Format("{0}: upgraded to {1}.", package.DisplayedProductName, converted));
+			return true;
 		}
 
 		/// <summary>
-		/// Converts every App-V 4.x package under the group.
+		/// Upgrades every App-V 4.x package under the group through the catalog data layer.
 		/// </summary>
 		public void BulkUpgradeAppV4xTo5AndReimport(int groupId, string comments, string connectionString)
 		{
-			using (var service = new DatabaseService(connectionString))
+			var dataLayer = new AdminStudio.ApplicationFramework.DataAccessLayer.CatalogDataLayer(new FNConnectionInfo(connectionString));
+			var packages = dataLayer.GetPackageIdsByGroupId(groupId).Where(packageId => dataLayer.GetASCMPackageByID(packageId)?.Flags == PackageType.eptAppV).ToList();
+			if (packages.Count == 0)
 			{
-				service.Execute(uow =>
-				{
-					foreach (int packageId in AdminStudio.SCCM.Service.ASCMApplicationService.GetChildRows(groupId, uow))
-					{
-						ASCMPackage package = uow.GetObjectByKey<ASCMPackage>(packageId);
-						if (package != null && package.Flags == PackageType.eptAppV && Convert(package))
-						{
-							AddError(string.Format("{0}: converted. {1}", package.DisplayedProductName, comments));
-						}
-					}
-					return true;
-				});
+				AddError(string.Format("Group {0} holds no App-V packages.", groupId));
+			}
+			foreach (int packageId in packages)
+			{
+				ErrorString += dataLayer.UpgradeAppV4ToAppV5(new AppVUpgradeInformation { PackageId = packageId, Comments = comments }).Item2;
 			}
 		}
 
-		private bool Convert(ASCMPackage package)
+		/// <summary>
+		/// The converted package's file, or null when the conversion failed.
+		/// </summary>
+		private string Convert(ASCMPackage package)
 		{
 			if (!IsAppV5Installed())
 			{
-				return false;
+				return null;
 			}
 
 			string source = package.GetPackagePath();
 			if (string.IsNullOrEmpty(source) || !File.Exists(source))
 			{
 				AddError(string.Format("{0}: the package file is not reachable.", package.DisplayedProductName));
-				return false;
+				return null;
 			}
 
 			string sourceFolder = Path.GetDirectoryName(source);
 			string destination = Path.Combine(sourceFolder, "AppV5");
 			Directory.CreateDirectory(destination);
+			string errors;
 			int exitCode = RunPowerShell(string.Format(
-				"Import-Module AppvPkgConverter; ConvertFrom-AppvLegacyPackage -SourcePath '{0}' -DestinationPath '{1}' -ErrorAction Stop | Out-Null",
-				sourceFolder.Replace("'", "''"), destination.Replace("'", "''")));
-			if (exitCode != 0)
+				"Import-Module AppvPkgConverter; try {{ ConvertFrom-AppvLegacyPackage -SourcePath '{0}' -DestinationPath '{1}' -ErrorAction Stop | Out-Null }} catch {{ [Console]::Error.WriteLine($_.Exception.Message); exit 1 }}",
+				sourceFolder.Replace("'", "''"), destination.Replace("'", "''")), out errors);
+			string converted = Directory.GetFiles(destination, "*.appv").FirstOrDefault();
+			if (exitCode != 0 || converted == null)
 			{
-				AddError(string.Format("{0}: the conversion failed (exit code {1}).", package.DisplayedProductName, exitCode));
-				return false;
+				AddError(string.Format("{0}: the conversion failed (exit code {1}). {2}", package.DisplayedProductName, exitCode, errors.Trim()));
+				return null;
 			}
-
-			AddError(string.Format("{0}: converted to {1}; import the converted package to add it to the catalog.", package.DisplayedProductName, destination));
-			return true;
+			return converted;
 		}
 
 		private int RunPowerShell(string command)
+		{
+			string errors;
+			return RunPowerShell(command, out errors);
+		}
+
+		private int RunPowerShell(string command, out string errors)
 		{
 			var start = new ProcessStartInfo(_powerShell, "-NoProfile -NonInteractive -Command \"" + command.Replace("\"", "\\\"") + "\"")
 			{
@@ -129,8 +150,9 @@ namespace AdminStudio.DeploymentTypeHelpers
 
 			using (Process process = Process.Start(start))
 			{
-				string errors = process.StandardError.ReadToEnd();
-				process.StandardOutput.ReadToEnd();
+				var output = process.StandardOutput.ReadToEndAsync();
+				errors = process.StandardError.ReadToEnd();
+				output.Wait();
 				process.WaitForExit();
 				if (!string.IsNullOrWhiteSpace(errors))
 				{

@@ -25,6 +25,9 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 	public class AppVUpgradeInformation
 	{
 		public int PackageId { get; set; }
+
+		/// <summary>Comments the upgraded package is recorded with; none keeps its own.</summary>
+		public string Comments { get; set; }
 	}
 
 	/// <summary>
