@@ -292,6 +292,27 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             return output;
         }
 
+        /// <summary>
+        /// Stores each option of a plug-in's options page (its DisplayableFeature elements: Name,
+        /// Category and Value) that the plug-in's row doesn't hold yet, with the page's value.
+        /// </summary>
+        public void AddPluginOptions(int pluginRowId, string optionsView)
+        {
+            if (string.IsNullOrEmpty(optionsView))
+                return;
+            ExecuteInTransaction((session) =>
+            {
+                var plugin = session.GetObjectByKey<ASCMSupportedPackageTypes>(pluginRowId);
+                foreach (var feature in System.Xml.Linq.XDocument.Parse(optionsView).Descendants("DisplayableFeature"))
+                {
+                    string category = (string)feature.Element("Category"), property = (string)feature.Element("Name");
+                    if (plugin != null && ASPluginProperties.GetPluginProperty(session, pluginRowId, category, property) == null)
+                        new ASPluginProperties(session) { PluginRowID = plugin, Category = category, Property = property, Value = (string)feature.Element("Value") }.Save();
+                }
+                return true;
+            });
+        }
+
         public string GetPluginProperty(string category, string property, int pluginRowId)
         {
             string output = string.Empty;

@@ -114,6 +114,23 @@ namespace AdminStudio.Tests
 		}
 
 		[Fact]
+		public void LoadedPluginsOptionsAreStoredFromItsOptionsPageAndOneIsChanged()
+		{
+			var controller = new AFController();
+			controller.StopController();
+			controller.UpdatePluginType(_catalog.Connection);
+			string plugin = controller.AvailablePlugins.Single(p => p.SupportsInterface(typeof(ISupportPluginOptions))).ID.ToString();
+			var options = new ApplicationInterface(_catalog.Server.ConnectionString("Demo").Substring("PROVIDER=SQLNCLI11;".Length));
+
+			Assert.Contains("\"Property\":\"OutputPath\"", options.ASGetPluginOptions(plugin));
+			Assert.Equal("True", options.ASSetPluginOptions(plugin, "OutputPath", "/srv/converted"));
+			Assert.Equal("Null", options.ASSetPluginOptions(plugin, "NoSuchOption", "x"));
+			controller.UpdatePluginType(_catalog.Connection);
+			var dataLayer = new CatalogDataLayer(_catalog.Connection);
+			Assert.Equal("/srv/converted", dataLayer.GetPluginProperty("Options", "OutputPath", dataLayer.GetPluginRowIdByPluginId(new Guid(plugin))));
+		}
+
+		[Fact]
 		public void AppVUpgradeRecordsEachConvertedPackageAndLeavesAFailedOne()
 		{
 			// A converter module of the test's own: it writes the App-V 5 package, or fails for a
