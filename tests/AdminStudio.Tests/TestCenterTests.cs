@@ -84,6 +84,17 @@ namespace AdminStudio.Tests
 		}
 	}
 
+	/// <summary>
+	/// Runs alone: start.sh writes the shared folder (the registry's Shared Location, which the
+	/// options INI is read from) for its own run folder, and a host started by a fixture running
+	/// beside this one could otherwise read another fixture's.
+	/// </summary>
+	[CollectionDefinition("Shared location", DisableParallelization = true)]
+	public class SharedLocationCollection
+	{
+	}
+
+	[Collection("Shared location")]
 	public class TestCenterTests : IClassFixture<TestCenterFixture>
 	{
 		readonly TestCenterFixture _fixture;
