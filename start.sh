@@ -57,7 +57,7 @@ fi
 for f in "$HOST_DIR/AdminStudioHost.exe" "$SQL_DLL" "$FEED_EXE"; do
   [ -f "$f" ] || { echo "missing $f: build first (dotnet build AdminStudio.slnx)" >&2; exit 1; }
 done
-mkdir -p "$RUN_DIR/sql" "$RUN_DIR/shared"
+mkdir -p "$RUN_DIR/sql" "$HOST_DIR/Shared"
 
 # The feed stand-in keeps its port while it runs; a new one takes the first free port from 14380.
 if running "$RUN_DIR/feed.pid"; then
@@ -92,7 +92,7 @@ mono "$REG_EXE" \
   'SOFTWARE\AdminStudio' 'Product Location' "$HOST_DIR" \
   'SOFTWARE\AdminStudio\PluginPriority' 'Plugin Directory' "$HOST_DIR/Plugins/" \
   'SOFTWARE\AdminStudio' 'PackageFeedServiceUrl' "http://127.0.0.1:$FEED_PORT/" \
-  'SOFTWARE\AdminStudio' 'Shared Location' "$RUN_DIR/shared"
+  'SOFTWARE\AdminStudio' 'Shared Location' "$HOST_DIR/Shared"
 
 # 2. The SQL Server stand-in.
 if running "$RUN_DIR/sql.pid"; then

@@ -84,17 +84,6 @@ namespace AdminStudio.Tests
 		}
 	}
 
-	/// <summary>
-	/// Runs alone: start.sh writes the shared folder (the registry's Shared Location, which the
-	/// options INI is read from) for its own run folder, and a host started by a fixture running
-	/// beside this one could otherwise read another fixture's.
-	/// </summary>
-	[CollectionDefinition("Shared location", DisableParallelization = true)]
-	public class SharedLocationCollection
-	{
-	}
-
-	[Collection("Shared location")]
 	public class TestCenterTests : IClassFixture<TestCenterFixture>
 	{
 		readonly TestCenterFixture _fixture;
@@ -196,14 +185,16 @@ namespace AdminStudio.Tests
 		[Fact]
 		public void SoftwareTagIsMadeWithTheOptionsAndItsPropertiesSet()
 		{
-			File.WriteAllText(Path.Combine(_fixture.Host.RunFolder, "shared", "Shared AdminStudio.ini"),
-				"[Software ID Tag Settings]\r\nEnableTagCreation=1\r\nTagCreatorName=Packaging Team\r\nTagCreatorRegID=regid.2026-01.org.example\r\n");
+			// The shared folder start.sh gives the host, as an installer would.
+			string ini = Path.Combine(HostFixture.Root, "AdminStudioHost", "bin", "Debug", "Shared", "Shared AdminStudio.ini");
+			File.WriteAllText(ini, "[Software ID Tag Settings]\r\nEnableTagCreation=1\r\nTagCreatorName=Packaging Team\r\nTagCreatorRegID=regid.2026-01.org.example\r\n");
 			string output = _fixture.Pwsh(string.Join("\n",
 				"'created: ' + $afi.CreateSoftwareTag(" + _fixture.Orders + ")",
 				"$p = [Collections.Generic.Dictionary[string,object]]::new()",
 				"'TagCreatorName', 'TagCreatorRegId', 'SoftwareCreatorRegId', 'SoftwareLicensorName', 'SoftwareLicensorRegId' | ForEach-Object { $p[$_] = $null }",
 				"$p['RequireSoftwareEntitlement'] = 1; $p['SoftwareCreatorName'] = 'Orders Software Ltd'",
 				"'set: ' + $afi.SetSoftwareTagProperties(" + _fixture.Orders + ", $p)"));
+			File.Delete(ini);
 
 			Assert.Contains("created: True", output);
 			Assert.Contains("set: True", output);
