@@ -39,6 +39,10 @@ namespace AdminStudio.Tests
 
 		public void Dispose()
 		{
+			// Mono writes a changed registry key out a few seconds later, as this process last
+			// read it: written now, it can't overwrite what a later start.sh writes.
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\AdminStudio"))
+				key.Flush();
 			_service.Kill();
 			_service.WaitForExit();
 			Directory.Delete(_feed, true);
