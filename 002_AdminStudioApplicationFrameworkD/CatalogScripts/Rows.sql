@@ -1,7 +1,7 @@
 -- The rows a new catalog starts with, each written only when it is missing: the catalog's
 -- identifier and schema version (cssysSchemaInfo; Upgrade.xml's Target is the same identifier),
 -- the root groups (the application root, Properties 1, whose row id CatalogDataLayer
--- GetApplicationRootID gives; the patches root, Properties 8), the classes that have an
+-- GetApplicationRootID gives; the patches root, Properties 8; rows 3 and 4), the classes that have an
 -- ObjectType column, and the application properties the code looks up by name.
 
 IF NOT EXISTS (SELECT 1 FROM [dbo].[CSSysSchemaInfo] WHERE [UniqueId] = 13286611)
@@ -17,6 +17,19 @@ GO
 IF NOT EXISTS (SELECT 1 FROM [dbo].[cstblGroups] WHERE [Properties] = 8)
 INSERT INTO [dbo].[cstblGroups] ([GroupName], [Description], [Comments], [Properties], [CreatedDate], [ModifiedDate])
 VALUES (N'Patches', N'', N'', 8, GETDATE(), GETDATE())
+GO
+
+-- Rows 3 and 4 complete the four groups CatalogDataLayer.DeleteGroup protects (user groups start
+-- at 5, as Invoke-ASPublish expects), named from the Test Center whose items DeleteResults calls
+-- them. Their kinds (Properties 2 and 4) are read by no listing, so they stay out of the tree.
+IF NOT EXISTS (SELECT 1 FROM [dbo].[cstblGroups] WHERE [Properties] = 2)
+INSERT INTO [dbo].[cstblGroups] ([GroupName], [Description], [Comments], [Properties], [CreatedDate], [ModifiedDate])
+VALUES (N'OS Snapshots', N'', N'', 2, GETDATE(), GETDATE())
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[cstblGroups] WHERE [Properties] = 4)
+INSERT INTO [dbo].[cstblGroups] ([GroupName], [Description], [Comments], [Properties], [CreatedDate], [ModifiedDate])
+VALUES (N'Test Center', N'', N'', 4, GETDATE(), GETDATE())
 GO
 
 IF NOT EXISTS (SELECT 1 FROM [dbo].[XPObjectType] WHERE [TypeName] = N'AdminStudio.SCCM.Model.ASCMApkDeepLinkInstaller')

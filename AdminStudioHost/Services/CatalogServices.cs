@@ -14,6 +14,7 @@ using AdminStudio.Utilities;
 using AdminStudio.Wrappers;
 using AdminStudioServices;
 using AdminStudioServices.DataLayer;
+using DevExpress.Data.Filtering;
 using PluginInfo;
 using static AdminStudioHost.Services.ServicePackets;
 
@@ -75,7 +76,30 @@ namespace AdminStudioHost.Services
 
         public ReturnPacket<DeleteResults> DeleteItem(FNConnectionInfo connection, DeleteType objectType, int id, int? parentID = null)
         {
-            return One(() => new CatalogDataLayer(connection).DeleteItem(objectType, id, parentID));
+            return One(() =>
+            {
+                CatalogDataLayer dataLayer = new CatalogDataLayer(connection);
+                return dataLayer.DeleteItem(objectType, id, parentID ?? ParentOf(dataLayer, objectType, id));
+            });
+        }
+
+        /// <summary>
+        /// The cmdlets name only the item. The parent of a package is the application group that
+        /// holds it, that of an application the group that holds it (cstblGroupPackages); -1 when
+        /// no group holds it, so the data layer reports the item as not found.
+        /// </summary>
+        private static int? ParentOf(CatalogDataLayer dataLayer, DeleteType objectType, int id)
+        {
+            switch (objectType)
+            {
+                case DeleteType.Package:
+                    return dataLayer.GetApplicationIDForPackage(id);
+                case DeleteType.Application:
+                case DeleteType.ApplicationByGroup:
+                    return dataLayer.Execute(uow => uow.FindObject<ASCMGroupPackages>(new BinaryOperator("MemberGroupCode", id))?.ParentGroupCode ?? -1);
+                default:
+                    return null;
+            }
         }
 
         public ReturnPacket<ASCMPackageDisconnected> GetSnapshots(IFNConnectionInfo connection)

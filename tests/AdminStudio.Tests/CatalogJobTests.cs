@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using AdminStudio.ApplicationFramework.SharedObjects;
+using AdminStudio.SCCM.Model;
+using DevExpress.Data.Filtering;
+using Xunit;
+
+namespace AdminStudio.Tests
+{
+	/// <summary>Catalog jobs of the cmdlets, run behind their licence check against the started host.</summary>
+	public class CatalogJobTests : IClassFixture<HostFixture>
+	{
+		readonly HostFixture _host;
+
+		public CatalogJobTests(HostFixture host)
+		{
+			_host = host;
+		}
+
+		/// <summary>
+		/// A user group under the application root holding one application with two packages, written
+		/// through the model as an import writes them; returns the group, application and package ids.
+		/// </summary>
+		int[] AddApplication(string groupName)
+		{
+			int root = _host.DataLayer.GetApplicationRootID();
+			int group = _host.DataLayer.AddFolder(new NewCatalogItem(groupName, root, "", "")).RowID;
+			int[] ids = new int[4];
+			Assert.True(_host.DataLayer.ExecuteInTransaction(uow =>
+			{
+				var applicationGroup = new ASCMGroups(uow) { GroupName = groupName + " App" };
+				applicationGroup.SetGroupAsApplication();
+				var packages = new[] { new ASCMPackage(uow) { ProductName = "First" }, new ASCMPackage(uow) { ProductName = "Second" } };
+				uow.FlushChanges();
+				new ASCMGroupPackages(uow) { ParentGroupCode = group, PkgRowID_ = 0, MemberGroupCode = applicationGroup.RowID };
+				new ASCMApplication(uow) { Group_ = applicationGroup, Name = groupName + " App", Version = 1 };
+				foreach (ASCMPackage package in packages)
+				{
+					new ASCMGroupPackages(uow) { ParentGroupCode = applicationGroup.RowID, PkgRowID_ = package.RowID, MemberGroupCode = -1 };
+				}
+				ids = new[] { group, applicationGroup.RowID, packages[0].RowID, packages[1].RowID };
+				return true;
+			}));
+			return ids;
+		}
+
+		/// <summary>Pwsh lines that run a Remove-AS* cmdlet's own worker, as its ProcessRecord does, and print its message.</summary>
+		static string Remove(string cmdlet, int id)
+		{
+			return string.Join("\n",
+				"$cmd = [AdminStudio.PowerShellExtensions." + cmdlet + "]::new(); $cmd.ID = " + id,
+				"$base.GetProperty('Settings', $flags).SetValue($cmd, $settings)",
+				"$base.GetMethod('LaunchWorkerThread', $flags).Invoke($cmd, @([Delegate]::CreateDelegate([ComponentModel.DoWorkEventHandler], $cmd, $cmd.GetType().GetMethod('DeleteItem', $flags))))",
+				"while ($base.GetField('_worker', $flags).GetValue($cmd).IsBusy) { Start-Sleep -Milliseconds 100 }",
+				"'" + cmdlet + " " + id + ": ' + $base.GetProperty('LastMessage', $flags).GetValue($cmd)",
+				"");
+		}
+
+		const string CmdletPrelude = "$flags = [Reflection.BindingFlags]'NonPublic,Public,Instance'\n$base = [AdminStudio.PowerShellExtensions.BaseCmdLet]\n$path = $null; [void][AdminStudio.Platform.Core.PlatformSettings]::CheckSettingsFile([ref]$path)\n$settings = [AdminStudio.Platform.Core.PlatformSettings]::new($path)\n";
+
+		[Fact]
+		public void RemoveCmdletsFindTheParentAndLeaveProtectedGroupsAlone()
+		{
+			int[] first = AddApplication("Tools");
+			int[] second = AddApplication("Games");
+			Assert.True(first[0] > 4);
+
+			string output = _host.Pwsh(CmdletPrelude
+				+ Remove("ASRemovePackage", first[2])
+				+ Remove("ASRemovePackage", first[2])
+				+ Remove("ASRemoveApplication", first[1])
+				+ Remove("ASRemoveGroup", second[0])
+				+ Remove("ASRemoveGroup", 4));
+			Assert.Contains("ASRemovePackage " + first[2] + ": The item was removed.", output);
+			Assert.Contains("ASRemovePackage " + first[2] + ": Test Center could not be searched for the item.", output);
+			Assert.Contains("ASRemoveApplication " + first[1] + ": The item was removed.", output);
+			Assert.Contains("ASRemoveGroup " + second[0] + ": The item was removed.", output);
+			Assert.Contains("ASRemoveGroup 4: The item is protected by Test Center.", output);
+
+			// The application went with its packages; the user group that held it stays.
+			Assert.Equal(0, _host.DataLayer.Execute<int>(uow => uow.FindObject<ASCMPackage>(new BinaryOperator("RowID", first[3])) == null ? 0 : 1));
+			Assert.NotNull(_host.DataLayer.GetOneGroup(first[0]));
+			Assert.Null(_host.DataLayer.GetOneGroup(second[0]));
+			Assert.Equal(0, _host.DataLayer.Execute<int>(uow => uow.FindObject<ASCMPackage>(new BinaryOperator("RowID", second[2])) == null ? 0 : 1));
+		}
+	}
+}
