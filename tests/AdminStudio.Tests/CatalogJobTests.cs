@@ -83,5 +83,27 @@ namespace AdminStudio.Tests
 			Assert.Null(_host.DataLayer.GetOneGroup(second[0]));
 			Assert.Equal(0, _host.DataLayer.Execute<int>(uow => uow.FindObject<ASCMPackage>(new BinaryOperator("RowID", second[2])) == null ? 0 : 1));
 		}
+		[Fact]
+		public void ExtendedAttributeDefinedInTheRecordedFileIsSet()
+		{
+			int package = AddApplication("Attributed")[2];
+			string file = System.IO.Path.Combine(_host.RunFolder, "EA_Default.xml");
+			System.IO.File.WriteAllText(file, "<ExtendedAttributes><Attribute Name='Tier' Type='2' DefaultValue='Gold;Silver' Caption='Support tier' /><Attribute Name='Owner' /></ExtendedAttributes>");
+			var catalog = new AdminStudio.Utilities.Provider.Catalog.CatalogHelper(_host.ConnectionString.Substring("PROVIDER=SQLNCLI11;".Length));
+			Assert.True(catalog.SetExtendedAttributesDataFile(file));
+			Assert.Equal(file, catalog.ExtendedAttributesDataFile);
+
+			string output = _host.Pwsh(string.Join("\n",
+				"$ai = [AdminStudio.Platform.Core.ApplicationInterface]::new($cs)",
+				"'gold: ' + $ai.SetExtendedAttribute(" + package + ", 'Tier', 'gold')",
+				"'bronze: ' + $ai.SetExtendedAttribute(" + package + ", 'Tier', 'Bronze')",
+				"'owner: ' + $ai.SetExtendedAttribute(" + package + ", 'Owner', 'Ops')",
+				"'unknown: ' + $ai.SetExtendedAttribute(" + package + ", 'Colour', 'Red')"));
+			Assert.Contains("gold: True", output);
+			Assert.Contains("bronze: False", output);
+			Assert.Contains("owner: True", output);
+			Assert.Contains("unknown: False", output);
+			Assert.Equal("gold", _host.DataLayer.Execute<string>(uow => uow.FindObject<ASExtendedAttributeData>(new BinaryOperator("PkgRowID_", package) & new BinaryOperator("Name_", "Tier")).DataField));
+		}
 	}
 }

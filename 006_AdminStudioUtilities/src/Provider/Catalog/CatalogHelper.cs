@@ -7,6 +7,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 using System.IO;
+using System.Xml.Linq;
 
 namespace AdminStudio.Utilities.Provider.Catalog
 {
@@ -107,7 +108,32 @@ namespace AdminStudio.Utilities.Provider.Catalog
             // when the update above reports failure.
             bool cssysExtendedAttributeSchemaEmptied = AdoHelper.ExecuteNonQuery(ConnectionString, "DELETE FROM cssysExtendedAttributeSchema", new List<IDataParameter>() { }) != null;
 
-            return cssysSchemaInfoUpdated && cssysExtendedAttributeSchemaEmptied;
+            return cssysSchemaInfoUpdated && cssysExtendedAttributeSchemaEmptied && AddExtendedAttributeSchema(extendedAttributesData);
+        }
+
+        /// <summary>
+        /// Writes the attributes the file defines into cssysExtendedAttributeSchema, where the data
+        /// layer looks them up. The file is XML: one Attribute element under the root for each
+        /// attribute, with the schema's columns as its attributes: Name, Type (0 text, 1 file,
+        /// 2 selection, whose choices DefaultValue lists separated by semicolons), DefaultValue,
+        /// FileFilter, DefaultFileExtension, Caption and HelpText.
+        /// </summary>
+        private bool AddExtendedAttributeSchema(byte[] extendedAttributesData)
+        {
+            string[] columns = { "Name", "DefaultValue", "FileFilter", "DefaultFileExtension", "Caption", "HelpText" };
+            using (MemoryStream stream = new MemoryStream(extendedAttributesData))
+            {
+                foreach (XElement attribute in XDocument.Load(stream).Root.Elements("Attribute"))
+                {
+                    List<IDataParameter> parameters = columns.Select(column => (IDataParameter)new SqlParameter("@" + column, (object)(string)attribute.Attribute(column) ?? DBNull.Value)).ToList();
+                    parameters.Add(new SqlParameter("@Type", (int?)attribute.Attribute("Type") ?? 0));
+                    if (AdoHelper.ExecuteNonQuery(ConnectionString, "INSERT INTO cssysExtendedAttributeSchema ([Type], [Name], [DefaultValue], [FileFilter], [DefaultFileExtension], [Caption], [HelpText]) VALUES (@Type, @Name, @DefaultValue, @FileFilter, @DefaultFileExtension, @Caption, @HelpText)", parameters) == null)
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
         }
 
         #endregion
