@@ -11,6 +11,8 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
             CatalogName = data?.CatalogName ?? connection?.Database;
             IsUpgrade = data != null && data.IsUpgrade;
             IsSubscriberCatalog = data != null && data.IsSubscriberCatalog;
+            ScriptPath = data?.ScriptPath;
+            SoftRepData = data?.SoftRepData;
         }
 
         public string CatalogName { get; private set; }
@@ -18,6 +20,10 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
         public bool IsUpgrade { get; private set; }
 
         public bool IsSubscriberCatalog { get; set; }
+
+        public string ScriptPath { get; private set; }
+
+        public SoftRepData SoftRepData { get; private set; }
 
         /// <summary>Makes the request's receipt, named by the catalog.</summary>
         public Receipt CreateTransaction()

@@ -16,7 +16,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {
 	/// <summary>
 	/// Runs the catalog construction scripts that Upgrade.xml lists. The file and the scripts
-	/// sit in the Catalog folder beside this assembly:
+	/// sit in the folder the request names, else in the Catalog folder beside this assembly:
 	/// <code>
 	/// &lt;AdminStudio&gt;
 	///   &lt;Upgrades&gt;
@@ -72,9 +72,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		/// <summary>
 		/// The folder that holds Upgrade.xml and the scripts it names.
 		/// </summary>
-		public static string ScriptDirectory
+		public string ScriptDirectory
 		{
-			get { return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Catalog"); }
+			get { return string.IsNullOrEmpty(Data.ScriptPath) ? Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Catalog") : Data.ScriptPath; }
 		}
 
 		/// <summary>

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Xml.Linq;
 
 using AdminStudio.ApplicationFramework.SharedObjects;
+using AdminStudio.Utilities.Provider;
+using AdminStudio.Utilities.Provider.Catalog;
 
 namespace AdminStudio.ApplicationFramework.DataAccessLayer
 {
@@ -30,6 +32,26 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				.Descendants(STR_Script)
 				.Select(x => x.Value)
 				.ToList();
+		}
+
+		/// <summary>
+		/// Runs the scripts, then records the software repository the request asks for, with its
+		/// proxy password encrypted as the repository options keep it.
+		/// </summary>
+		public override CatalogConstructionResults Execute()
+		{
+			CatalogConstructionResults results = base.Execute();
+			SoftRepData repository = Data.SoftRepData;
+			if (results != CatalogConstructionResults.Success || repository == null || !repository.SoftRepEnabled)
+			{
+				return results;
+			}
+
+			LogAndPostMessage(string.Format("Recording the software repository {0}", repository.Path));
+			string connection = Data.Connection.NoProviderConnectionString;
+			return new CatalogHelper(connection).SetSoftwareRepository(repository.User, new GeneralUtilities(connection).EncryptString(repository.Password), repository.Path, null)
+				? results
+				: CatalogConstructionResults.SoftwareRepositoryError;
 		}
 	}
 }

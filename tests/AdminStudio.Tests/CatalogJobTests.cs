@@ -1,7 +1,10 @@
 using System;
 using System.Linq;
+using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
+using AdminStudio.Utilities;
+using AdminStudio.Wrappers;
 using DevExpress.Data.Filtering;
 using Xunit;
 
@@ -83,6 +86,7 @@ namespace AdminStudio.Tests
 			Assert.Null(_host.DataLayer.GetOneGroup(second[0]));
 			Assert.Equal(0, _host.DataLayer.Execute<int>(uow => uow.FindObject<ASCMPackage>(new BinaryOperator("RowID", second[2])) == null ? 0 : 1));
 		}
+
 		[Fact]
 		public void ExtendedAttributeDefinedInTheRecordedFileIsSet()
 		{
@@ -104,6 +108,66 @@ namespace AdminStudio.Tests
 			Assert.Contains("owner: True", output);
 			Assert.Contains("unknown: False", output);
 			Assert.Equal("gold", _host.DataLayer.Execute<string>(uow => uow.FindObject<ASExtendedAttributeData>(new BinaryOperator("PkgRowID_", package) & new BinaryOperator("Name_", "Tier")).DataField));
+		}
+
+		[Fact]
+		public void NewCatalogTakesItsScriptsFolderAndRepositoryAndPackagesAreCheckedOutAndIn()
+		{
+			string repository = System.IO.Path.Combine(_host.RunFolder, "repository");
+			string noScripts = System.IO.Path.Combine(_host.RunFolder, "noscripts");
+			System.IO.Directory.CreateDirectory(repository);
+			System.IO.Directory.CreateDirectory(noScripts);
+			string newCatalog = string.Join("\n",
+				"function New-Catalog($name, $scripts, $repository) {",
+				"  $cmd = [AdminStudio.PowerShellExtensions.ASCreateCatalogCommand]::new(); $cmd.CatalogName = $name; $cmd.ScriptPath = $scripts",
+				"  if ($repository) { $cmd.UseSoftwareRepository = $true; $cmd.SoftwareRepositoryUser = 'builder'; $cmd.SoftwareRepositoryPassword = ConvertTo-SecureString 'p4ss' -AsPlainText -Force; $cmd.SoftwareRepositoryPath = $repository }",
+				"  $base.GetProperty('Settings', $flags).SetValue($cmd, $settings)",
+				"  $base.GetMethod('LaunchWorkerThread', $flags).Invoke($cmd, @([Delegate]::CreateDelegate([ComponentModel.DoWorkEventHandler], $cmd, $cmd.GetType().GetMethod('BuildCatalog', $flags))))",
+				"  while ($base.GetField('_worker', $flags).GetValue($cmd).IsBusy) { Start-Sleep -Milliseconds 200 }",
+				"  $base.GetProperty('LastMessage', $flags).GetValue($cmd) }",
+				"New-Catalog Broken '" + noScripts + "' $null",
+				"New-Catalog Shop $null '" + repository + "'",
+				"");
+			string output = _host.Pwsh(CmdletPrelude + newCatalog);
+			Assert.Contains("Creation of catalog \"Broken\" Failed : The Upgrade.xml file could not be found", output);
+			Assert.Contains("Creation of catalog \"Shop\" Succeeded", output);
+
+			// A package in the new catalog's repository, as an import puts it there.
+			var shop = new FNConnectionInfo(_host.ConnectionString.Replace("Demo", "Shop"));
+			string file = System.IO.Path.Combine(_host.RunFolder, "app.msi");
+			System.IO.File.WriteAllText(file, "package");
+			int package = 0;
+			Assert.True(new CatalogDataLayer(shop).ExecuteInTransaction(uow =>
+			{
+				var row = new ASCMPackage(uow) { ProductName = "Shop App" };
+				uow.FlushChanges();
+				package = row.RowID;
+				return true;
+			}));
+			using (var wrapper = new SoftwareRepositoryWrapper(shop.ADOConnectionString))
+			{
+				Assert.Equal(0, wrapper.Add(new RepositoryImportOptions { PackageRowId = package, FilePath = file, RepositoryType = ManagedRepositoryType.Msi }));
+			}
+
+			// Set-ASSoftwareRepositoryState's request on the new catalog, then the host's check-in.
+			string state = "[AdminStudio.PowerShellExtensions.ASSetSoftwareRepositoryState+SoftwareRepositoryState]";
+			output = _host.Pwsh("Set-ASConfigPlatform -ConnectionString '" + _host.ConnectionString.Replace("Demo", "Shop") + "'\n" + CmdletPrelude + string.Join("\n",
+				"$cmd = [AdminStudio.PowerShellExtensions.ASSetSoftwareRepositoryState]::new(); $cmd.PackageId = " + package,
+				"$base.GetProperty('Settings', $flags).SetValue($cmd, $settings)",
+				"$request = $cmd.GetType().GetMethod('ProcessRequest', $flags)",
+				"$cmd.State = " + state + "::CheckOut; 'checkout: ' + $request.Invoke($cmd, $null)",
+				"$cmd.State = " + state + "::UndoCheckOut; $cmd.DeleteLocal = $true; 'undo: ' + $request.Invoke($cmd, $null)",
+				"$cmd.State = " + state + "::CheckOut; 'again: ' + $request.Invoke($cmd, $null)",
+				"$shop = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs.Replace('Demo', 'Shop'))",
+				"'checkin: ' + $shop.CheckInRepository(" + package + ")",
+				"'second checkin: ' + $shop.CheckInRepository(" + package + ")",
+				"'no repository: ' + $afi.CheckOutRepository(" + package + ", '', 'me')"));
+			Assert.Contains("checkout: 0", output);
+			Assert.Contains("undo: 0", output);
+			Assert.Contains("again: 0", output);
+			Assert.Contains("checkin: 0", output);
+			Assert.Contains("second checkin: 1", output);
+			Assert.Contains("no repository: 1", output);
 		}
 	}
 }

@@ -38,6 +38,13 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 		bool IsUpgrade { get; }
 
 		bool IsSubscriberCatalog { get; set; }
+
+		/// <summary>
+		/// Folder of the catalog scripts; empty means the product's own.
+		/// </summary>
+		string ScriptPath { get; }
+
+		SoftRepData SoftRepData { get; }
 	}
 
 	/// <summary>

@@ -464,14 +464,14 @@ namespace AdminStudio.Utilities.Provider.Catalog
                 //there should only be 1 row in this table
                 scalarValue = AdoHelper.ExecuteScalar(ConnectionString, "DELETE FROM cssysSoftRepAttributes");
                 // SchemaVersion is written as the fixed text 1.00.
-                scalarValue = AdoHelper.ExecuteScalar(ConnectionString, string.Format("INSERT INTO cssysSoftRepAttributes (ProxyAccountName, ProxyAccountPassword, RootDirectory, SchemaVersion) VALUES ('{0}', '{1}', '{2}', '1.00')", EscapeSqlValue(proxyUserID), EscapeSqlValue(proxyPassword), EscapeSqlValue(softwareRepositoryLocation)));
+                scalarValue = AdoHelper.ExecuteNonQuery(ConnectionString, string.Format("INSERT INTO cssysSoftRepAttributes (ProxyAccountName, ProxyAccountPassword, RootDirectory, SchemaVersion) VALUES ('{0}', '{1}', '{2}', '1.00')", EscapeSqlValue(proxyUserID), EscapeSqlValue(proxyPassword), EscapeSqlValue(softwareRepositoryLocation)), null);
             }
             catch (Exception ex)
             {
                 Logging.logger.Error(ex);
             }
 
-            // This reflects only the result of the last ExecuteScalar call.
+            // This reflects only the insert: its row count, or null when it failed.
             return scalarValue != null;
         }
 
