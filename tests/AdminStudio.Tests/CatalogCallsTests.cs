@@ -282,8 +282,8 @@ namespace AdminStudio.Tests
 		public void AppPortalTemplatesAndCategoriesAreListed()
 		{
 			ApplicationInterface calls = _catalog.Interface;
-			Assert.Equal("Null", calls.GetTemplates());
-			Assert.Equal("Null", calls.GetCategories());
+			Assert.Equal("", calls.GetTemplates());
+			Assert.Equal("", calls.GetCategories());
 			// App Portal, which is not here, fills these tables.
 			Assert.True(_catalog.DataLayer.ExecuteInTransaction(uow =>
 			{

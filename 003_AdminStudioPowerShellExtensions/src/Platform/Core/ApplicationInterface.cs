@@ -24,7 +24,8 @@ namespace AdminStudio.Platform.Core
     /// the catalog data layer (CatalogDataLayer) and the catalog model it works on, or the
     /// framework client (ApplicationFrameworkInterface) where the host holds the answer.
     /// String results use the text "Null" for "no value", which the cmdlets print as an empty
-    /// string; lists are given as JSON, and the application model data, installer choices and
+    /// string (the lists that Get-ASKeywords, Get-ASPackageJavaSummary and the App Portal
+    /// cmdlets print as they are give the empty string itself); lists are given as JSON, and the application model data, installer choices and
     /// global conditions as the XML that their Set calls read. Changes give "True", or the text
     /// saying what was wrong.
     /// </summary>
@@ -196,7 +197,7 @@ namespace AdminStudio.Platform.Core
 
         public string GetKeywords()
         {
-            return ToJsonOrNull(DataLayer.GetKeywords());
+            return ToJsonOrEmpty(DataLayer.GetKeywords());
         }
 
         /// <summary>
@@ -216,12 +217,12 @@ namespace AdminStudio.Platform.Core
 
         public string GetTemplates()
         {
-            return ToJsonOrNull(DataLayer.GetTemplates());
+            return ToJsonOrEmpty(DataLayer.GetTemplates());
         }
 
         public string GetCategories()
         {
-            return ToJsonOrNull(DataLayer.GetCategories());
+            return ToJsonOrEmpty(DataLayer.GetCategories());
         }
 
         /// <summary>
@@ -318,7 +319,7 @@ namespace AdminStudio.Platform.Core
         }
 
         /// <summary>
-        /// The Java summary rows of the package as JSON, or "Null".
+        /// The Java summary rows of the package as JSON, or an empty string.
         /// </summary>
         public string GetPackageJavaSummary(int packageId)
         {
@@ -344,7 +345,7 @@ namespace AdminStudio.Platform.Core
                 }
                 return true;
             });
-            return summaries.Any() ? JsonConverter.Serialize(summaries) : NullValue;
+            return ToJsonOrEmpty(summaries);
         }
 
         /// <summary>
@@ -977,6 +978,12 @@ namespace AdminStudio.Platform.Core
         {
             List<T> list = items?.ToList();
             return list != null && list.Any() ? JsonConverter.Serialize(list) : NullValue;
+        }
+
+        private static string ToJsonOrEmpty<T>(IEnumerable<T> items)
+        {
+            string json = ToJsonOrNull(items);
+            return json == NullValue ? string.Empty : json;
         }
 
         #endregion
