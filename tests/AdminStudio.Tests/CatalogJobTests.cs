@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Utilities;
-using AdminStudio.Wrappers;
 using DevExpress.Data.Filtering;
 using Xunit;
 
@@ -132,22 +130,12 @@ namespace AdminStudio.Tests
 			Assert.Contains("Creation of catalog \"Broken\" Failed : The Upgrade.xml file could not be found", output);
 			Assert.Contains("Creation of catalog \"Shop\" Succeeded", output);
 
-			// A package in the new catalog's repository, as an import puts it there.
+			// An MSI imported into the new catalog goes into its repository.
 			var shop = new FNConnectionInfo(_host.ConnectionString.Replace("Demo", "Shop"));
-			string file = System.IO.Path.Combine(_host.RunFolder, "app.msi");
-			System.IO.File.WriteAllText(file, "package");
-			int package = 0;
-			Assert.True(new CatalogDataLayer(shop).ExecuteInTransaction(uow =>
-			{
-				var row = new ASCMPackage(uow) { ProductName = "Shop App" };
-				uow.FlushChanges();
-				package = row.RowID;
-				return true;
-			}));
-			using (var wrapper = new SoftwareRepositoryWrapper(shop.ADOConnectionString))
-			{
-				Assert.Equal(0, wrapper.Add(new RepositoryImportOptions { PackageRowId = package, FilePath = file, RepositoryType = ManagedRepositoryType.Msi }));
-			}
+			string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_host.RunFolder, "shop")).FullName;
+			Assert.NotNull(BehindLicence.Controller);
+			int package = BehindLicence.Import(shop, PluginTests.BuildMsi(folder, "writer.msi", "Writer", "1.0.0", "{1F9A3C2E-1D4B-4E8A-9C7F-2B5D8E1A4C36}"), "Apps").PackageID;
+			Assert.True(System.IO.File.Exists(System.IO.Path.Combine(repository, "Packages", package.ToString(), "writer.msi")));
 
 			// Set-ASSoftwareRepositoryState's request on the new catalog, then the host's check-in.
 			string state = "[AdminStudio.PowerShellExtensions.ASSetSoftwareRepositoryState+SoftwareRepositoryState]";

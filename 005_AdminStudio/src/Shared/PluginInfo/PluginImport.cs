@@ -26,7 +26,9 @@ namespace PluginInfo
 		public PluginImport(string fileName, bool readFileInformation)
 		{
 			FileName = fileName;
-			OriginalPackageLocation = fileName;
+			// The folder the package came from, which the catalog and the repository join with
+			// the file name.
+			OriginalPackageLocation = string.IsNullOrEmpty(fileName) ? fileName : Path.GetDirectoryName(fileName);
 			OriginalMSIFileName = Path.GetFileName(fileName);
 			if (readFileInformation && !string.IsNullOrEmpty(fileName) && File.Exists(fileName))
 				FileModifiedDate = File.GetLastWriteTime(fileName);
