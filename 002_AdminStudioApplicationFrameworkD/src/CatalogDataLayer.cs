@@ -606,7 +606,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			dynamic obj = Execute<dynamic>(uow =>
 			{
 				ASCMApplication pkg = GetApplication(uow, id, useOID);
-				return DynamicConverter.Reconstitute<ASCMApplicationDisconnected>(DynamicConverter.Convert(pkg, false));
+				return DynamicConverter.Reconstitute<ASCMApplicationDisconnected>((object)DynamicConverter.Convert(pkg, false));
 			});
 
 			return obj;

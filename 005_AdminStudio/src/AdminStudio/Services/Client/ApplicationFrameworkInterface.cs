@@ -310,7 +310,7 @@ namespace AdminStudio.Services.Client
         {
             using (var proxy = GetCatalogServiceProxy())
             {
-                // First throws when no application matches the id.
+                // An id no application has gives null; First throws only on an empty reply.
                 return Data(proxy.GetApplicationByID(Connection, id)).First<ASCMApplicationDisconnected>();
             }
         }

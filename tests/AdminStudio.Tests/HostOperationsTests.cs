@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using AdminStudio.ApplicationFramework.DataAccessLayer;
+using AdminStudio.SCCM.Model;
+using AdminStudio.TestCenter;
+using AdminStudio.Utilities;
+using DevExpress.Data.Filtering;
+using PluginInfo;
+using Xunit;
+
+namespace AdminStudio.Tests
+{
+	/// <summary>
+	/// The catalog operations no cmdlet calls, through the client against the started host.
+	/// </summary>
+	public class HostOperationsTests : IClassFixture<HostFixture>
+	{
+		readonly HostFixture _host;
+
+		public HostOperationsTests(HostFixture host)
+		{
+			_host = host;
+		}
+
+		/// <summary>
+		/// A package as an import leaves it: the data layer's ImportPackage of what the MSI
+		/// plug-in read. Packages of one package code join one application.
+		/// </summary>
+		int Import(string name, string version, string group, string packageCode)
+		{
+			var data = new PluginImport(Path.Combine(_host.RunFolder, name + " " + version + ".msi"), false)
+			{
+				ProductName = name,
+				ProductVersion = version,
+				ProductCode = "{" + Guid.NewGuid().ToString().ToUpper() + "}",
+				PackageCode = packageCode,
+				GroupPath = group
+			};
+			return new CatalogDataLayer(_host.Connection, Guid.NewGuid(), true).ImportPackage(new global::MsiPlugin.MsiPlugin().Initialize().ID, data);
+		}
+
+		[Fact]
+		public void CatalogTreeAndMenuQueriesAnswerThroughTheHost()
+		{
+			// The host's first connection to the catalog records the plug-ins' package types.
+			Assert.Contains("root: 1 subscriber: False missing group: -1", _host.Pwsh(
+				"'root: ' + $afi.GetApplicationRootID() + ' subscriber: ' + $afi.IsSubscriberCatalog() + ' missing group: ' + $afi.ResolveGroupPath('Demo\\None')"));
+			int old = Import("Tree App", "1.0", "Demo\\Tree", "{5A0E4C21-7B3D-4F9A-8E61-2C7D9B0A3F15}");
+			int current = Import("Tree App", "2.0", "Demo\\Tree", "{5A0E4C21-7B3D-4F9A-8E61-2C7D9B0A3F15}");
+			int snapshot = Import("Base Image", "1.0", "Demo\\Tree", "{9C4B7E02-3A6F-4D18-B5E9-0F2A8C6D1E74}");
+			int msiType = 0;
+			Assert.True(_host.DataLayer.ExecuteInTransaction(uow =>
+			{
+				var test = new ASTest(uow) { TestType = (TestType)3, TestName = "Snapshot check", TestStatus = 1 };
+				new ASTestResult(uow) { TestID = test, PkgRowID_ = uow.GetObjectByKey<ASCMPackage>(old), IsFixable = 1, ResultMessage = "fixable" };
+				uow.GetObjectByKey<ASCMPackage>(snapshot).Flags = PackageType.eptOSC;
+				uow.CommitChanges();
+				msiType = uow.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("PluginID", new global::MsiPlugin.MsiPlugin().Initialize().ID)).Oid;
+				return true;
+			}));
+
+			string output = _host.Pwsh(string.Join("\n",
+				"$conn = $afi.Connection",
+				"$group = $afi.ResolveGroupPath('Demo\\Tree')",
+				"$app = $afi.GetItems($group) | Where-Object { -not $_.IsPackage -and $_.Name -eq 'Tree App' }",
+				"'application: ' + $afi.GetApplicationByID($app.Member).Name + ', missing: ' + ($null -eq $afi.GetApplicationByID(999))",
+				"'packages: ' + (($afi.GetItems($app.Member) | Where-Object IsPackage | ForEach-Object PkgRowID_) -join ',')",
+				"'fixes: ' + $afi.DoesPackageHaveFixes($conn, " + old + ") + ' ' + $afi.DoesPackageHaveFixes($conn, " + current + ") + ' ' + $afi.DoesGroupHaveFixes($conn, $group)",
+				"'adjusted: ' + $afi.AdjustPackageDataForNewVersion(" + current + ", " + old + ") + ' ' + $afi.AdjustPackageDataForNewVersion(998, 999)",
+				"'after: ' + (($afi.GetItems($app.Member) | Where-Object IsPackage | ForEach-Object PkgRowID_) -join ',') + ' fixes ' + $afi.DoesPackageHaveFixes($conn, " + current + ")",
+				"'deployable: ' + $afi.IsPackageDeployable($conn, " + current + ") + ' ' + $afi.IsGroupDeployable($conn, $group) + ' ' + $afi.IsPackageDeployable($conn, 999)",
+				"'snapshots: ' + (($afi.GetSnapshots() | ForEach-Object RowID) -join ',') + ' tests ' + @($afi.GetSnapshotTests(" + snapshot + ")).Count + ' ' + @($afi.GetSnapshotTests(" + current + ")).Count",
+				"$auth = [AdminStudio.ApplicationFramework.SharedObjects.AuthenticationDetail]::new(); $auth.UseWindowsAuthentication = $true",
+				"'connection: ' + $afi.CreateDistributionConnection('Tree SCCM', " + msiType + ", 'sccm.example', 'S01', '/tmp', $auth, $auth) + ' ' + ($afi.GetConnectionNamesByPluginId([guid]'D0CC83B7-2B04-438f-8F8F-0C57D6B3AB1B') -join ',') + ' ' + $afi.IsSysConnectionDefined([guid]::NewGuid())",
+				"function Probe($server) { $d = [AdminStudio.ApplicationFramework.SharedObjects.NonPluginTestConnectionData]::new(); $d.Server = $server; $r = $afi.NonPluginTestConnection($d)[0].Receipt",
+				"  while ($r.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running) { Start-Sleep -Milliseconds 200; $r = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::PollReceipt($r) }",
+				"  \"probe ${server}: \" + $r.State + ' ' + $r.Messages[-1].Text }",
+				"Probe '127.0.0.1," + _host.SqlPort + "'",
+				"Probe '127.0.0.1:1'",
+				"try { Probe '' } catch { 'probe none: ' + $_.Exception.InnerException.Message }"));
+
+			Assert.Contains("application: Tree App, missing: True", output);
+			Assert.Contains("packages: " + old + "," + current, output);
+			Assert.Contains("fixes: True False True", output);
+			Assert.Contains("adjusted: True False", output);
+			Assert.Contains("after: " + current + " fixes True", output);
+			Assert.Contains("deployable: True True False", output);
+			Assert.Contains("snapshots: " + snapshot + " tests 1 0", output);
+			Assert.Contains("connection: True Tree SCCM False", output);
+			Assert.Contains("probe 127.0.0.1," + _host.SqlPort + ": Succeeded Connected to 127.0.0.1 port " + _host.SqlPort, output);
+			Assert.Contains("probe 127.0.0.1:1: Error No connection to 127.0.0.1 port 1", output);
+			Assert.Contains("probe none: NonPluginTestConnection : The connection test names no server.", output);
+		}
+	}
+}
