@@ -16,6 +16,7 @@ SQL_DLL="$ROOT/stubs/SqlServer/bin/Debug/SqlServerStandIn.dll"
 RUN_DIR="${ADMINSTUDIO_RUN:-$HOME/.adminstudio}"
 SQL_PORT="${ADMINSTUDIO_SQL_PORT:-14330}"
 HOST_PORT=8082
+GATEWAY_EXE="$ROOT/stubs/WelrotecGateway/bin/Debug/WelrotecGateway.exe"
 
 running() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
 
@@ -44,6 +45,7 @@ stop_one() { # name pidfile
 }
 
 if [ "${1:-start}" = stop ]; then
+  stop_one "gateway stand-in" "$RUN_DIR/gateway.pid"
   stop_one AdminStudioHost "$RUN_DIR/host.pid"
   stop_one "SQL Server stand-in" "$RUN_DIR/sql.pid"
   exit 0
@@ -86,6 +88,20 @@ else
   echo $! >"$RUN_DIR/sql.pid"
   wait_for_port "$SQL_PORT" "$RUN_DIR/sql.pid" 30 || { echo "the SQL Server stand-in did not start; see $RUN_DIR/sql.log" >&2; exit 1; }
   echo "SQL Server stand-in on 127.0.0.1,$SQL_PORT (pid $(cat "$RUN_DIR/sql.pid"), data in $RUN_DIR/sql)"
+fi
+
+# The vendor's service gateway stand-in, which a catalog's gateway connection (Set-ASFSGConnection)
+# names; it keeps its port while it runs, a new one takes the first free port from 14390.
+if running "$RUN_DIR/gateway.pid"; then
+  echo "gateway stand-in already running on http://127.0.0.1:$(cat "$RUN_DIR/gateway.port")/ (pid $(cat "$RUN_DIR/gateway.pid"))"
+else
+  GATEWAY_PORT=14390
+  while listening "$GATEWAY_PORT"; do GATEWAY_PORT=$((GATEWAY_PORT + 1)); done
+  nohup mono "$GATEWAY_EXE" "$GATEWAY_PORT" >"$RUN_DIR/gateway.log" 2>&1 </dev/null &
+  echo $! >"$RUN_DIR/gateway.pid"
+  echo "$GATEWAY_PORT" >"$RUN_DIR/gateway.port"
+  wait_for_port "$GATEWAY_PORT" "$RUN_DIR/gateway.pid" 30 || { echo "the gateway stand-in did not start; see $RUN_DIR/gateway.log" >&2; exit 1; }
+  echo "gateway stand-in on http://127.0.0.1:$GATEWAY_PORT/ (pid $(cat "$RUN_DIR/gateway.pid"))"
 fi
 
 # 3. The host process, started from its own folder as the client would start it.

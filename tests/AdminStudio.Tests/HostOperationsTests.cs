@@ -5,6 +5,7 @@ using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.SCCM.Model;
 using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
+using AdminStudio.Utilities.Provider;
 using DevExpress.Data.Filtering;
 using PluginInfo;
 using Xunit;
@@ -23,12 +24,17 @@ namespace AdminStudio.Tests
 			_host = host;
 		}
 
+		bool _catalogKnown;
+
 		/// <summary>
 		/// A package as an import leaves it: the data layer's ImportPackage of what the MSI
-		/// plug-in read. Packages of one package code join one application.
+		/// plug-in read. Packages of one package code join one application. The host's first
+		/// connection to the catalog records the plug-ins' package types an import needs.
 		/// </summary>
 		int Import(string name, string version, string group, string packageCode)
 		{
+			if (!_catalogKnown)
+				_catalogKnown = _host.Pwsh("$afi.GetApplicationRootID()").StartsWith("1");
 			var data = new PluginImport(Path.Combine(_host.RunFolder, name + " " + version + ".msi"), false)
 			{
 				ProductName = name,
@@ -43,9 +49,6 @@ namespace AdminStudio.Tests
 		[Fact]
 		public void CatalogTreeAndMenuQueriesAnswerThroughTheHost()
 		{
-			// The host's first connection to the catalog records the plug-ins' package types.
-			Assert.Contains("root: 1 subscriber: False missing group: -1", _host.Pwsh(
-				"'root: ' + $afi.GetApplicationRootID() + ' subscriber: ' + $afi.IsSubscriberCatalog() + ' missing group: ' + $afi.ResolveGroupPath('Demo\\None')"));
 			int old = Import("Tree App", "1.0", "Demo\\Tree", "{5A0E4C21-7B3D-4F9A-8E61-2C7D9B0A3F15}");
 			int current = Import("Tree App", "2.0", "Demo\\Tree", "{5A0E4C21-7B3D-4F9A-8E61-2C7D9B0A3F15}");
 			int snapshot = Import("Base Image", "1.0", "Demo\\Tree", "{9C4B7E02-3A6F-4D18-B5E9-0F2A8C6D1E74}");
@@ -63,6 +66,7 @@ namespace AdminStudio.Tests
 			string output = _host.Pwsh(string.Join("\n",
 				"$conn = $afi.Connection",
 				"$group = $afi.ResolveGroupPath('Demo\\Tree')",
+				"'root: ' + $afi.GetApplicationRootID() + ' subscriber: ' + $afi.IsSubscriberCatalog() + ' missing group: ' + $afi.ResolveGroupPath('Demo\\None')",
 				"$app = $afi.GetItems($group) | Where-Object { -not $_.IsPackage -and $_.Name -eq 'Tree App' }",
 				"'application: ' + $afi.GetApplicationByID($app.Member).Name + ', missing: ' + ($null -eq $afi.GetApplicationByID(999))",
 				"'packages: ' + (($afi.GetItems($app.Member) | Where-Object IsPackage | ForEach-Object PkgRowID_) -join ',')",
@@ -80,6 +84,7 @@ namespace AdminStudio.Tests
 				"Probe '127.0.0.1:1'",
 				"try { Probe '' } catch { 'probe none: ' + $_.Exception.InnerException.Message }"));
 
+			Assert.Contains("root: 1 subscriber: False missing group: -1", output);
 			Assert.Contains("application: Tree App, missing: True", output);
 			Assert.Contains("packages: " + old + "," + current, output);
 			Assert.Contains("fixes: True False True", output);
@@ -91,6 +96,36 @@ namespace AdminStudio.Tests
 			Assert.Contains("probe 127.0.0.1," + _host.SqlPort + ": Succeeded Connected to 127.0.0.1 port " + _host.SqlPort, output);
 			Assert.Contains("probe 127.0.0.1:1: Error No connection to 127.0.0.1 port 1", output);
 			Assert.Contains("probe none: NonPluginTestConnection : The connection test names no server.", output);
+		}
+
+		[Fact]
+		public void VendorIdentifiersOfTheCatalogsApplicationsComeFromTheGateway()
+		{
+			int first = Import("Gateway App", "4.2", "Demo\\Vendor", "{2E7F1A93-6C4B-4D05-9A38-B1F0C7E2D546}");
+			int second = Import("Other App", "1.0", "Demo\\Vendor", "{8D3A6B10-F52E-4C97-B7A4-19E6D0C3F825}");
+			string gateway = "http://127.0.0.1:" + File.ReadAllText(Path.Combine(_host.RunFolder, "gateway.port")).Trim();
+			// The catalog's gateway connection, as Set-ASFSGConnection stores it.
+			string cs = _host.Connection.NoProviderConnectionString;
+			Assert.True(new GeneralUtilities(cs).SetServerConnectionInfo(new ServerConnectionInfo(cs) { Name = "WelrotecBUS", Server = gateway, Password = "token" }));
+
+			string output = _host.Pwsh(string.Join("\n",
+				"$r = $afi.DoExtractFID()[0].Receipt",
+				"while ($r.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running) { Start-Sleep -Milliseconds 200; $r = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::PollReceipt($r) }",
+				"'sync: ' + $r.State",
+				"$r.Messages | ForEach-Object Text"));
+
+			Assert.Contains("sync: Succeeded", output);
+			string[] fids = new string[2];
+			Assert.True(_host.DataLayer.ExecuteInTransaction(uow =>
+			{
+				fids[0] = uow.GetObjectByKey<ASCMPackage>(first).ParentApplications.Single().GetPropertyObject<string>("FID");
+				fids[1] = uow.GetObjectByKey<ASCMPackage>(second).ParentApplications.Single().GetPropertyObject<string>("FID");
+				return true;
+			}));
+			Assert.Matches("^" + gateway + "/applications/[0-9a-f]{16}$", fids[0]);
+			Assert.Matches("^" + gateway + "/applications/[0-9a-f]{16}$", fids[1]);
+			Assert.NotEqual(fids[0], fids[1]);
+			Assert.Contains("Welrotec ID of 'Gateway App': " + fids[0], output);
 		}
 	}
 }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 
 using DevExpress.Data.Filtering;
@@ -72,9 +75,10 @@ namespace AdminStudio.ESB.Integration
 
 	/// <summary>
 	/// Fetches Welrotec identifiers (FIDs) for catalog applications and packages from the
-	/// Welrotec gateway named in the catalog's "WelrotecBUS" connection. The identifiers come
-	/// from the gateway; when it cannot give one, an empty string is returned and the reason is
-	/// reported through reportMessage.
+	/// Welrotec gateway named in the catalog's "WelrotecBUS" connection: GET
+	/// &lt;server&gt;/fid?publisher=&amp;name=&amp;version= with the connection's access token as a
+	/// bearer token; the answer's text is the identifier. When the gateway cannot give one, an
+	/// empty string is returned and the reason is reported through reportMessage.
 	/// </summary>
 	public sealed class FNMPIntegration
 	{
@@ -92,7 +96,7 @@ namespace AdminStudio.ESB.Integration
 				service.Execute(uow =>
 				{
 					ASCMPackage package = uow.GetObjectByKey<ASCMPackage>(packageId);
-					fid = package == null ? string.Empty : RequestIdentifier(uow, package.DisplayedProductName, reportMessage);
+					fid = package == null ? string.Empty : RequestIdentifier(uow, package.Manufacturer, package.DisplayedProductName, package.ProductVersion, reportMessage);
 					return true;
 				});
 				return fid;
@@ -100,8 +104,8 @@ namespace AdminStudio.ESB.Integration
 		}
 
 		/// <summary>
-		/// Asks for the identifiers of every package under the group; returns how many were
-		/// given.
+		/// Asks for the identifiers of every package under the group and stores each as the FID
+		/// of the package's applications; returns how many were given.
 		/// </summary>
 		public int ImportWelrotecID(Session session, int groupId, Action<string> reportMessage)
 		{
@@ -109,11 +113,17 @@ namespace AdminStudio.ESB.Integration
 			foreach (int packageId in AdminStudio.SCCM.Service.ASCMApplicationService.GetChildRows(groupId, session))
 			{
 				ASCMPackage package = session.GetObjectByKey<ASCMPackage>(packageId);
-				if (package != null && !string.IsNullOrEmpty(RequestIdentifier(session, package.DisplayedProductName, reportMessage)))
+				string fid = package == null ? string.Empty : RequestIdentifier(session, package.Manufacturer, package.DisplayedProductName, package.ProductVersion, reportMessage);
+				if (!string.IsNullOrEmpty(fid))
 				{
+					foreach (ASCMApplication application in package.ParentApplications)
+					{
+						ASCMPropertyValue.UpdatePropertyValues(session, application, new Dictionary<string, string> { { "FID", fid } });
+					}
 					found++;
 				}
 			}
+			(session as UnitOfWork)?.CommitChanges();
 			return found;
 		}
 
@@ -123,10 +133,11 @@ namespace AdminStudio.ESB.Integration
 		public string ImportApplicationWelrotecID(Session session, int applicationID, Action<string> reportMessage)
 		{
 			ASCMApplication application = session.FindObject<ASCMApplication>(new BinaryOperator("Group_", applicationID));
-			return application == null ? string.Empty : RequestIdentifier(session, application.Name, reportMessage);
+			ASCMPackage package = application == null ? null : application.ChildPackages.FirstOrDefault();
+			return application == null ? string.Empty : RequestIdentifier(session, package?.Manufacturer, application.Name, package?.ProductVersion, reportMessage);
 		}
 
-		private static string RequestIdentifier(Session session, string name, Action<string> reportMessage)
+		private static string RequestIdentifier(Session session, string publisher, string name, string version, Action<string> reportMessage)
 		{
 			SysConnectionInfo gateway = session.FindObject<SysConnectionInfo>(new BinaryOperator("Name", GatewayConnectionName));
 			if (gateway == null)
@@ -135,15 +146,30 @@ namespace AdminStudio.ESB.Integration
 				return string.Empty;
 			}
 
-			string password = new AdminStudio.Utilities.Provider.GeneralUtilities(string.Empty).DecryptString(gateway.Password);
-			if (!WelrotecServiceGateway.Answers(gateway.Server, gateway.Username, password))
+			string token = new AdminStudio.Utilities.Provider.GeneralUtilities(string.Empty).DecryptString(gateway.Password);
+			string server = (gateway.Server ?? string.Empty).Contains("://") ? gateway.Server : "http://" + gateway.Server;
+			try
 			{
-				Report(reportMessage, string.Format("The Welrotec gateway at {0} does not answer; no identifier for '{1}'", gateway.Server, name));
+				var request = WebRequest.Create(string.Format("{0}/fid?publisher={1}&name={2}&version={3}", server.TrimEnd('/'),
+					Uri.EscapeDataString(publisher ?? string.Empty), Uri.EscapeDataString(name ?? string.Empty), Uri.EscapeDataString(version ?? string.Empty)));
+				request.Timeout = 15000;
+				if (!string.IsNullOrEmpty(token))
+				{
+					request.Headers[HttpRequestHeader.Authorization] = "Bearer " + token;
+				}
+				using (WebResponse response = request.GetResponse())
+				using (var reader = new StreamReader(response.GetResponseStream()))
+				{
+					string fid = reader.ReadToEnd().Trim();
+					Report(reportMessage, string.Format("Welrotec ID of '{0}': {1}", name, fid));
+					return fid;
+				}
+			}
+			catch (Exception ex) when (ex is WebException || ex is UriFormatException)
+			{
+				Report(reportMessage, string.Format("The Welrotec gateway at {0} gave no identifier for '{1}': {2}", gateway.Server, name, ex.Message));
 				return string.Empty;
 			}
-
-			Report(reportMessage, string.Format("The Welrotec gateway at {0} gave no identifier for '{1}'", gateway.Server, name));
-			return string.Empty;
 		}
 
 		private static void Report(Action<string> reportMessage, string message)
