@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
+using AdminStudio.Platform.Core;
 using AdminStudio.SCCM.Model;
 using AdminStudio.TestCenter;
 using AdminStudio.Utilities;
-using AdminStudio.Utilities.Provider;
 using DevExpress.Data.Filtering;
 using PluginInfo;
 using Xunit;
@@ -105,8 +105,7 @@ namespace AdminStudio.Tests
 			int second = Import("Other App", "1.0", "Demo\\Vendor", "{8D3A6B10-F52E-4C97-B7A4-19E6D0C3F825}");
 			string gateway = "http://127.0.0.1:" + File.ReadAllText(Path.Combine(_host.RunFolder, "gateway.port")).Trim();
 			// The catalog's gateway connection, as Set-ASFSGConnection stores it.
-			string cs = _host.Connection.NoProviderConnectionString;
-			Assert.True(new GeneralUtilities(cs).SetServerConnectionInfo(new ServerConnectionInfo(cs) { Name = "WelrotecBUS", Server = gateway, Password = "token" }));
+			Assert.Equal("True", new ApplicationInterface(_host.Connection.NoProviderConnectionString).SetFSGConnection(gateway, "token", "https://fnms.example"));
 
 			string output = _host.Pwsh(string.Join("\n",
 				"$r = $afi.DoExtractFID()[0].Receipt",
