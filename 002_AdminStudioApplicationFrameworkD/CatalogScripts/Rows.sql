@@ -120,6 +120,16 @@ INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder]
 VALUES (N'ASAppPortal', N'CatalogId', N'Catalog Id', 0, N'string', N'-1', 0)
 GO
 
+-- The mobile feature definitions the model names (ASCMMobileBase.SUPPORTED_DEVICE and
+-- SUPPORTED_PLATFORM); a package's features (ASCMApplicationFeature) are stored against them.
+IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMFeatureDefinition] WHERE [Name] = N'Supported Platform')
+INSERT INTO [dbo].[ASCMFeatureDefinition] ([Name], [Description]) VALUES (N'Supported Platform', N'The operating system the application runs on')
+GO
+
+IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMFeatureDefinition] WHERE [Name] = N'Supported Device')
+INSERT INTO [dbo].[ASCMFeatureDefinition] ([Name], [Description]) VALUES (N'Supported Device', N'A device the application runs on')
+GO
+
 -- The standard requirement definitions, one per LogicalName, which ASCMRequirement.CreateRequirement
 -- and the installers' own requirements find by their LogicalName.
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMRequirementDefinition])

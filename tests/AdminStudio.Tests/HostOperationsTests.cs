@@ -1,6 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using AdminStudio.ApplicationFramework.Controller;
+using AdminStudio.ApplicationFramework.Events;
+using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.Platform.Core;
 using AdminStudio.SCCM.Model;
@@ -33,17 +41,21 @@ namespace AdminStudio.Tests
 		/// </summary>
 		int Import(string name, string version, string group, string packageCode)
 		{
-			if (!_catalogKnown)
-				_catalogKnown = _host.Pwsh("$afi.GetApplicationRootID()").StartsWith("1");
-			var data = new PluginImport(Path.Combine(_host.RunFolder, name + " " + version + ".msi"), false)
+			return Import(new global::MsiPlugin.MsiPlugin().Initialize().ID, new PluginImport(Path.Combine(_host.RunFolder, name + " " + version + ".msi"), false)
 			{
 				ProductName = name,
 				ProductVersion = version,
 				ProductCode = "{" + Guid.NewGuid().ToString().ToUpper() + "}",
 				PackageCode = packageCode,
 				GroupPath = group
-			};
-			return new CatalogDataLayer(_host.Connection, Guid.NewGuid(), true).ImportPackage(new global::MsiPlugin.MsiPlugin().Initialize().ID, data);
+			});
+		}
+
+		int Import(Guid plugin, IImportData data)
+		{
+			if (!_catalogKnown)
+				_catalogKnown = _host.Pwsh("$afi.GetApplicationRootID()").StartsWith("1");
+			return new CatalogDataLayer(_host.Connection, Guid.NewGuid(), true).ImportPackage(plugin, data);
 		}
 
 		[Fact]
@@ -125,6 +137,44 @@ namespace AdminStudio.Tests
 			Assert.Matches("^" + gateway + "/applications/[0-9a-f]{16}$", fids[1]);
 			Assert.NotEqual(fids[0], fids[1]);
 			Assert.Contains("Welrotec ID of 'Gateway App': " + fids[0], output);
+		}
+
+		[Fact]
+		public void FeaturesOfAStoreLinkPackageAreUpdatedByTheDeepLinkPlugin()
+		{
+			// The store page the link names answers here, as the feature update checks before it
+			// asks the plug-in.
+			var store = new HttpListener();
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			store.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			store.Start();
+			Task.Run(() => { while (store.IsListening) { HttpListenerContext page = store.GetContext(); page.Response.StatusCode = 200; page.Response.Close(); } });
+			Guid plugin = new Guid("{DF96E69E-FF8B-4A78-8E87-AAA8F27DA621}");
+			int package = Import(plugin, new PluginImport("http://127.0.0.1:" + port + "/store/apps/details?id=com.demo.notes", false) { ProductName = "Demo Notes", ProductVersion = "1.0", GroupPath = "Demo\\Mobile" });
+
+			var controller = new AFController();
+			try
+			{
+				Assert.Contains(controller.LoadedPlugins, loaded => loaded.ID == plugin);
+				var update = new UpdatePackageFeaturesEventArgs(_host.Connection, new List<Guid> { plugin });
+				EventNexus.Raise(null, update);
+				Receipt receipt = update.ClientRequest.Single().Receipt;
+				for (int i = 0; i < 150 && (receipt = AFController.Manager.FindReceipt(receipt.ReceiptID)).State <= TransactionState.Running; i++)
+					Thread.Sleep(200);
+				Assert.Equal(TransactionState.Completed, receipt.State);
+			}
+			finally
+			{
+				controller.StopController();
+				store.Close();
+			}
+
+			Dictionary<string, object> feature = _host.DataLayer.LoadApplicationFeatureData(package).Single();
+			Assert.Equal("Supported Platform", feature["FeatureDefinitionName"]);
+			Assert.Equal("Android", feature["Platform"]);
 		}
 	}
 }
