@@ -458,6 +458,11 @@ namespace AdminStudio.ApplicationFramework.Controller
                     return StartUpdatePackageFeaturesTask(task, receipt);
                 }
 
+                if (taskType == AFActionType.PluginOptions)
+                {
+                    return StartPluginOptionsTask(task, receipt, client.RequestedAction);
+                }
+
                 if (taskType == AFActionType.PluginUpgrade)
                 {
                     return StartPluginUpgradeTask(task, receipt, client.RequestedAction);
@@ -592,6 +597,29 @@ namespace AdminStudio.ApplicationFramework.Controller
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// An options request names its plug-in by id, as the receipt's file name; that plug-in
+        /// answers it, when it offers options and its licence allows it.
+        /// </summary>
+        private bool StartPluginOptionsTask(ITask task, Receipt receipt, RequestType requestedAction)
+        {
+            var plugin = AvailablePlugins.FirstOrDefault(x => x.ID.ToString().Equals(receipt.FileName, StringComparison.OrdinalIgnoreCase) && x.SupportsInterface(task.GetActionSupportedInterface()));
+            if (plugin == null)
+            {
+                logger.Error(string.Format("No plugin registered to handle the RequestType {0}", requestedAction));
+                return false;
+            }
+            if (!new Licensing.Licensing().ValidPluginLicense(plugin))
+            {
+                string errorMsg = $"\r\nYour license doesn't support the {requestedAction} request for the package specified.  A license supporting the {plugin.PluginName} is required. \r\n";
+                logger.Error(errorMsg);
+                PostMessageEvent(receipt.ReceiptID, errorMsg, TransactionMessageType.Warning);
+                return false;
+            }
+            StartLongRunningTask(task, plugin.GetInstance(this), plugin, receipt);
+            return true;
         }
 
         private bool StartDistributionTask(ITask task, Receipt receipt)

@@ -70,12 +70,15 @@ namespace ConversionPlugin
 			return new DeploymentTypeConversionRequestResult { PackageConverted = converted };
 		}
 
-		/// <summary>The plug-in's options, editable, with empty defaults.</summary>
+		/// <summary>The plug-in's options, editable, with empty defaults; sent to the asking transaction as its data.</summary>
 		public string GetPluginOptionsView(BaseActionData actionData)
 		{
-			return new XElement("DisplayableFeatures",
+			string view = new XElement("DisplayableFeatures",
 				Feature("AACSettings", "AAC settings file"),
 				Feature("OutputPath", "Output folder")).ToString();
+			TransactionID = actionData.TransactionID;
+			ReportMessage(TransactionMessageType.Data, view);
+			return view;
 		}
 
 		private static XElement Feature(string name, string displayName)

@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using AdminStudio.ApplicationFramework.Controller;
+using AdminStudio.ApplicationFramework.Controller.Tasks;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
@@ -175,6 +177,42 @@ namespace AdminStudio.Tests
 			Dictionary<string, object> feature = _host.DataLayer.LoadApplicationFeatureData(package).Single();
 			Assert.Equal("Supported Platform", feature["FeatureDefinitionName"]);
 			Assert.Equal("Android", feature["Platform"]);
+		}
+			/// <summary>
+		/// Starts the request the transaction manager queued as the controller starts it once the
+		/// plug-in's licence check has passed, with the loaded plug-in chosen; its final receipt.
+		/// </summary>
+		static Receipt RunBehindLicence(IClientRequest request, Func<ITask, AvailablePlugins, bool> chosen)
+		{
+			IClientAFInterface client = BehindLicence.Take(request);
+			Receipt receipt = client.Request.Receipt;
+			var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
+			AvailablePlugins plugin = BehindLicence.Controller.AvailablePlugins.Single(x => chosen(task, x));
+			typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(BehindLicence.Controller, new object[] { task, plugin.GetInstance(BehindLicence.Controller), plugin, receipt });
+			return BehindLicence.WaitFor(receipt);
+		}
+
+		[Fact]
+		public void PluginViewsComeFromThePluginTheRequestNames()
+		{
+			const string conversion = "302c1e0a-5fe3-48cb-949f-4aed851cb716";
+			string output = _host.Pwsh(string.Join("\n",
+				"foreach ($id in '" + conversion + "', 'D0CC83B7-2B04-438f-8F8F-0C57D6B3AB1B') {",
+				"  $r = $afi.GetPluginOptionsView($id)[0].Receipt",
+				"  while ($r.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running) { Start-Sleep -Milliseconds 200; $r = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::PollReceipt($r) }",
+				"  \"options ${id}: \" + $r.State + ' ' + ($r.Messages | ForEach-Object Text)",
+				"  \"custom view ${id}: \" + ($null -eq $afi.GetCustomView($id)) }"));
+			Assert.Contains("options " + conversion + ": Error \r\nYour license doesn't support the OpenPluginUI request", output);
+			Assert.Contains("options D0CC83B7-2B04-438f-8F8F-0C57D6B3AB1B: Error \n", output);
+			Assert.Contains("custom view " + conversion + ": True", output);
+
+			// Behind the licence the plug-in the request names sends its options page.
+			Assert.NotNull(BehindLicence.Controller);
+			IClientRequest request = EventNexus.UniversalEventNotification<PluginOptionsEventArgs, string>(_host.Connection, conversion).ClientRequest.Single();
+			Receipt receipt = RunBehindLicence(request, (task, plugin) => plugin.ID == new Guid(conversion) && plugin.SupportsInterface(task.GetActionSupportedInterface()));
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			Assert.Contains(receipt.Messages, message => message.Type == TransactionMessageType.Data && message.Text.Contains("<Name>OutputPath</Name>"));
 		}
 	}
 }
