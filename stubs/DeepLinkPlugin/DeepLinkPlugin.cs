@@ -38,10 +38,7 @@ namespace DeepLinkPlugin
 			TransactionID = actionData.TransactionID;
 			Link link = Link.Parse(url);
 			if (link == null)
-			{
-				ReportMessage(TransactionMessageType.Error, "{0} is not a link to an application in an app store.", url);
 				return null;
-			}
 			string details = new XElement("Application",
 				new XElement("Store", link.Store),
 				new XElement("Platform", link.Platform),
@@ -87,8 +84,8 @@ namespace DeepLinkPlugin
 					return null;
 				string[] segments = uri.AbsolutePath.Trim('/').Split('/');
 				int appleId = Array.FindIndex(segments, segment => Regex.IsMatch(segment, @"^id\d+$"));
-				if (appleId > 0 && segments[appleId - 1] != "app")
-					return new Link { Store = "App Store", Platform = "iOS", Id = segments[appleId].Substring(2), Name = HttpUtility.UrlDecode(segments[appleId - 1]).Replace('-', ' ') };
+				if (appleId > 0)
+					return new Link { Store = "App Store", Platform = "iOS", Id = segments[appleId].Substring(2), Name = segments[appleId - 1] == "app" ? null : HttpUtility.UrlDecode(segments[appleId - 1]).Replace('-', ' ') };
 				string package = HttpUtility.ParseQueryString(uri.Query)["id"];
 				if (uri.AbsolutePath.TrimEnd('/').EndsWith("/store/apps/details") && !string.IsNullOrEmpty(package))
 					return new Link { Store = "Google Play", Platform = "Android", Id = package };

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using AdminStudio.ApplicationFramework.Controller;
 using AdminStudio.ApplicationFramework.Controller.Tasks;
 using AdminStudio.ApplicationFramework.Events;
@@ -213,6 +214,29 @@ namespace AdminStudio.Tests
 			Receipt receipt = RunBehindLicence(request, (task, plugin) => plugin.ID == new Guid(conversion) && plugin.SupportsInterface(task.GetActionSupportedInterface()));
 			Assert.Equal(TransactionState.Succeeded, receipt.State);
 			Assert.Contains(receipt.Messages, message => message.Type == TransactionMessageType.Data && message.Text.Contains("<Name>OutputPath</Name>"));
+		}
+			[Fact]
+		public void ApplicationDetailsAreWhatAStoreLinkTells()
+		{
+			const string apple = "https://apps.apple.com/us/app/demo-notes/id1234567890";
+			string output = _host.Pwsh(string.Join("\n",
+				"foreach ($url in '" + apple + "', 'https://example.com/demo-notes') {",
+				"  $r = $afi.GetApplicationInformation($url)[0].Receipt",
+				"  while ($r.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running) { Start-Sleep -Milliseconds 200; $r = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::PollReceipt($r) }",
+				"  \"details ${url}: \" + $r.State + ' ' + ($r.Messages | ForEach-Object Text) }"));
+			Assert.Contains("details " + apple + ": Error \r\nYour license doesn't support the GetApplicationInformation request", output);
+			Assert.Contains("details https://example.com/demo-notes: Error \n", output);
+
+			// Behind the licence the plug-in that takes the link answers from the link.
+			Assert.NotNull(BehindLicence.Controller);
+			foreach (string url in new[] { apple, "https://play.google.com/store/apps/details?id=com.demo.notes" })
+			{
+				IClientRequest request = EventNexus.UniversalEventNotification<ApplicationInformationEventArgs, string>(_host.Connection, url).ClientRequest.Single();
+				Receipt receipt = RunBehindLicence(request, (task, plugin) => task.SupportedPlugin(plugin) && plugin.GetInstance(BehindLicence.Controller).ValidateTarget(url));
+				Assert.Equal(TransactionState.Succeeded, receipt.State);
+				XElement details = XElement.Parse(receipt.Messages.Single(message => message.Type == TransactionMessageType.Data).Text);
+				Assert.Equal(url == apple ? "iOS 1234567890 demo notes" : "Android com.demo.notes ", details.Element("Platform").Value + " " + details.Element("Id").Value + " " + details.Element("Name").Value);
+			}
 		}
 	}
 }
