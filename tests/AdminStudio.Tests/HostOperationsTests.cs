@@ -106,7 +106,8 @@ namespace AdminStudio.Tests
 			Assert.Contains("adjusted: True False", output);
 			Assert.Contains("after: " + current + " fixes True", output);
 			Assert.Contains("deployable: True True False", output);
-			Assert.Contains("snapshots: " + snapshot + " tests 1 0", output);
+			// The snapshot has the catalog's operating system tests, ours among them; a package none.
+			Assert.Matches("snapshots: " + snapshot + " tests [1-9][0-9]* 0\\n", output);
 			Assert.Contains("connection: True Tree SCCM False", output);
 			Assert.Contains("probe 127.0.0.1," + _host.SqlPort + ": Succeeded Connected to 127.0.0.1 port " + _host.SqlPort, output);
 			Assert.Contains("probe 127.0.0.1:1: Error No connection to 127.0.0.1 port 1", output);
