@@ -5,8 +5,12 @@ need=()
 command -v mono >/dev/null || need+=(mono-complete)
 command -v msibuild >/dev/null || need+=(msitools)
 command -v 7z >/dev/null || need+=(p7zip-full)
+command -v gcc >/dev/null || need+=(gcc)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 [ -x /opt/pwsh/pwsh ] || dotnet tool install --tool-path /opt/pwsh PowerShell --version 7.6.10 >/dev/null
+# The App-V sequencer's PowerShell module (a Windows program) has a stand-in, installed where pwsh
+# finds every user's modules.
+install -D -m 644 "$(dirname "$0")/stubs/AppV/AppvPkgConverter/AppvPkgConverter.psm1" /usr/local/share/powershell/Modules/AppvPkgConverter/AppvPkgConverter.psm1

@@ -122,8 +122,6 @@ namespace AdminStudio.Tests
 			DataLayer.ExecuteInTransaction(uow =>
 			{
 				var deploymentType = uow.FindObject<ASCMDeploymentType>(new BinaryOperator("Package.RowID", Packages[0]));
-				new ASCMRequirementDefinition(uow) { LogicalName = LogicalName.FreeDiskSpace, DisplayName = "Free disk space" };
-				uow.FlushChanges();
 				ASCMRequirement.CreateRequirement(uow, deploymentType.Package, deploymentType, new FreeDiskSpaceRequirementHelper(RequirementDefinition.FreeDiskSpace, ASExpressionOperator.GreaterEquals, "500", "C:"));
 				var condition = new ASCMCustomRequirementTemplateMetaData(uow)
 				{

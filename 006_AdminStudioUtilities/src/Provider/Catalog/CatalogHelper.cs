@@ -7,6 +7,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 using System.IO;
+using System.Xml.Linq;
 
 namespace AdminStudio.Utilities.Provider.Catalog
 {
@@ -107,7 +108,32 @@ namespace AdminStudio.Utilities.Provider.Catalog
             // when the update above reports failure.
             bool cssysExtendedAttributeSchemaEmptied = AdoHelper.ExecuteNonQuery(ConnectionString, "DELETE FROM cssysExtendedAttributeSchema", new List<IDataParameter>() { }) != null;
 
-            return cssysSchemaInfoUpdated && cssysExtendedAttributeSchemaEmptied;
+            return cssysSchemaInfoUpdated && cssysExtendedAttributeSchemaEmptied && AddExtendedAttributeSchema(extendedAttributesData);
+        }
+
+        /// <summary>
+        /// Writes the attributes the file defines into cssysExtendedAttributeSchema, where the data
+        /// layer looks them up. The file is XML: one Attribute element under the root for each
+        /// attribute, with the schema's columns as its attributes: Name, Type (0 text, 1 file,
+        /// 2 selection, whose choices DefaultValue lists separated by semicolons), DefaultValue,
+        /// FileFilter, DefaultFileExtension, Caption and HelpText.
+        /// </summary>
+        private bool AddExtendedAttributeSchema(byte[] extendedAttributesData)
+        {
+            string[] columns = { "Name", "DefaultValue", "FileFilter", "DefaultFileExtension", "Caption", "HelpText" };
+            using (MemoryStream stream = new MemoryStream(extendedAttributesData))
+            {
+                foreach (XElement attribute in XDocument.Load(stream).Root.Elements("Attribute"))
+                {
+                    List<IDataParameter> parameters = columns.Select(column => (IDataParameter)new SqlParameter("@" + column, (object)(string)attribute.Attribute(column) ?? DBNull.Value)).ToList();
+                    parameters.Add(new SqlParameter("@Type", (int?)attribute.Attribute("Type") ?? 0));
+                    if (AdoHelper.ExecuteNonQuery(ConnectionString, "INSERT INTO cssysExtendedAttributeSchema ([Type], [Name], [DefaultValue], [FileFilter], [DefaultFileExtension], [Caption], [HelpText]) VALUES (@Type, @Name, @DefaultValue, @FileFilter, @DefaultFileExtension, @Caption, @HelpText)", parameters) == null)
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
         }
 
         #endregion
@@ -438,14 +464,14 @@ namespace AdminStudio.Utilities.Provider.Catalog
                 //there should only be 1 row in this table
                 scalarValue = AdoHelper.ExecuteScalar(ConnectionString, "DELETE FROM cssysSoftRepAttributes");
                 // SchemaVersion is written as the fixed text 1.00.
-                scalarValue = AdoHelper.ExecuteScalar(ConnectionString, string.Format("INSERT INTO cssysSoftRepAttributes (ProxyAccountName, ProxyAccountPassword, RootDirectory, SchemaVersion) VALUES ('{0}', '{1}', '{2}', '1.00')", EscapeSqlValue(proxyUserID), EscapeSqlValue(proxyPassword), EscapeSqlValue(softwareRepositoryLocation)));
+                scalarValue = AdoHelper.ExecuteNonQuery(ConnectionString, string.Format("INSERT INTO cssysSoftRepAttributes (ProxyAccountName, ProxyAccountPassword, RootDirectory, SchemaVersion) VALUES ('{0}', '{1}', '{2}', '1.00')", EscapeSqlValue(proxyUserID), EscapeSqlValue(proxyPassword), EscapeSqlValue(softwareRepositoryLocation)), null);
             }
             catch (Exception ex)
             {
                 Logging.logger.Error(ex);
             }
 
-            // This reflects only the result of the last ExecuteScalar call.
+            // This reflects only the insert: its row count, or null when it failed.
             return scalarValue != null;
         }
 
