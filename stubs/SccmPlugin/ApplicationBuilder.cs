@@ -56,7 +56,7 @@ namespace SccmPlugin
 			};
 			foreach (IImportData package in _data.PackageData)
 			{
-				DeploymentType deploymentType = BuildDeploymentType(package, first, application.Name);
+				DeploymentType deploymentType = BuildDeploymentType(package, first);
 				application.DeploymentTypes.Add(deploymentType);
 				_result.DeploymentTypeIDs[package.PackageId] = deploymentType.Name;
 				_data.AddProcessedResult(package, true, string.Format("{0} is deployment type {1}", package.FileName, deploymentType.Name));
@@ -64,7 +64,7 @@ namespace SccmPlugin
 			return application;
 		}
 
-		private DeploymentType BuildDeploymentType(IImportData package, IImportData first, string applicationName)
+		private DeploymentType BuildDeploymentType(IImportData package, IImportData first)
 		{
 			bool msi = string.Equals(Path.GetExtension(package.FileName), ".msi", StringComparison.OrdinalIgnoreCase);
 			var deploymentType = new DeploymentType
@@ -76,7 +76,7 @@ namespace SccmPlugin
 			};
 
 			Installer installer = deploymentType.Installer;
-			installer.Contents.Add(CopyContent(package, applicationName, deploymentType.Name));
+			installer.Contents.Add(CopyContent(package));
 			string file = Path.GetFileName(package.FileName);
 			string transforms = package.SupportFiles.Any(x => x.EndsWith(".mst", StringComparison.OrdinalIgnoreCase))
 				? string.Format(" TRANSFORMS=\"{0}\"", string.Join(";", package.SupportFiles.Where(x => x.EndsWith(".mst", StringComparison.OrdinalIgnoreCase)).Select(Path.GetFileName)))
@@ -104,20 +104,23 @@ namespace SccmPlugin
 		}
 
 		/// <summary>
-		/// The package and its support files, copied to &lt;share&gt;\&lt;application&gt;\&lt;deployment
-		/// type&gt; where the site takes content from; without a share, the package's own folder.
+		/// The package and its support files, copied to &lt;share&gt;\&lt;catalog application id&gt;\&lt;catalog
+		/// package id&gt; where the site takes content from; without a share, the package's own folder.
 		/// </summary>
-		private Content CopyContent(IImportData package, string applicationName, string deploymentTypeName)
+		private Content CopyContent(IImportData package)
 		{
 			List<string> files = new[] { package.FileName }.Concat(package.SupportFiles).Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
 			var content = new Content { Location = Path.GetDirectoryName(package.FileName) };
 			if (!string.IsNullOrEmpty(_data.ShareDirectory))
 			{
-				content.Location = Path.Combine(_data.ShareDirectory, applicationName, deploymentTypeName);
+				content.Location = Path.Combine(_data.ShareDirectory, _data.CatalogGroupID.ToString(), package.PackageId.ToString());
 				Directory.CreateDirectory(content.Location);
 				foreach (string file in files)
 				{
-					File.Copy(file, Path.Combine(content.Location, Path.GetFileName(file)), true);
+					string target = Path.Combine(content.Location, Path.GetFileName(file));
+					// A package imported from the site already lies there.
+					if (!string.Equals(Path.GetFullPath(file), Path.GetFullPath(target)))
+						File.Copy(file, target, true);
 				}
 			}
 			content.Files.AddRange(files.Select(Path.GetFileName));
