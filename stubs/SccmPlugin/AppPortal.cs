@@ -1,7 +1,7 @@
 // Stand-in for App Portal, the vendor's self-service portal, which the SCCM plug-in tells of published
 // applications through the vendor's service gateway (the catalog's "WelrotecBUS" connection names its server).
 // The portal can't be had here: its catalog is a file under the run folder ($ADMINSTUDIO_RUN/appportal/
-// <server>.xml, default ~/.adminstudio) holding one catalog item per SCCM application, and only this machine
+// <gateway host>.xml, default ~/.adminstudio) holding one catalog item per SCCM application, and only this machine
 // serves it. Only what the plug-in calls.
 using System;
 using System.IO;
@@ -20,14 +20,16 @@ namespace SccmPlugin
 		/// </summary>
 		public static string Publish(DeploymentCredentials gateway, string title, string applicationId, string scopeId, DeploymentCredentials site)
 		{
+			Uri address;
 			var local = new[] { "localhost", ".", "127.0.0.1", "::1", Environment.MachineName, Dns.GetHostName() };
-			if (!local.Contains(gateway.Server, StringComparer.OrdinalIgnoreCase))
+			string server = gateway.Server ?? string.Empty;
+			if (!Uri.TryCreate(server.Contains("://") ? server : "http://" + server, UriKind.Absolute, out address) || !local.Contains(address.Host, StringComparer.OrdinalIgnoreCase))
 				throw new WebException(string.Format("The service gateway {0} cannot be reached.", gateway.Server));
 
 			string run = Environment.GetEnvironmentVariable("ADMINSTUDIO_RUN");
 			if (string.IsNullOrEmpty(run))
 				run = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".adminstudio");
-			string file = Path.Combine(run, "appportal", gateway.Server.ToLowerInvariant() + ".xml");
+			string file = Path.Combine(run, "appportal", address.Host.ToLowerInvariant() + ".xml");
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			XDocument catalog = File.Exists(file) ? XDocument.Load(file) : new XDocument(new XElement("Catalog"));
 
