@@ -11,7 +11,7 @@ using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.PlatformCore.Core;
 using AdminStudio.SCCM.Extension;
-using AdminStudio.SCCM.Integration;
+using AdminStudio.Platform.Core;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Utilities;
 using DevExpress.Data.Filtering;
@@ -23,41 +23,52 @@ using Xunit;
 namespace AdminStudio.Tests
 {
 	/// <summary>
-	/// A catalog with an application of two MSI packages (the first with a free disk space
-	/// requirement and a global condition), an SCCM connection "Site1" to the site stand-in of
-	/// this machine, and the controller with the plug-ins of its Plugins folder. The application
-	/// is published once, the first time a test needs it.
+	/// The host started, with catalog "Distribution" built behind the licence; an application "App
+	/// One" of two imported MSI packages (the first with a free disk space requirement and one on a
+	/// global condition), and an SCCM connection "Site1" to the site stand-in of this machine,
+	/// kept under the host's run folder. The application is published once, the first time a test
+	/// needs it.
 	/// </summary>
 	public sealed class DistributionFixture : IDisposable
 	{
 		public static readonly Guid SccmPluginID = new Guid("EDFBE09C-E305-4ABF-BEEB-77032335ACB7");
+		const string Xsi = "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"";
 		readonly Lazy<Receipt> _published;
 
 		public DistributionFixture()
 		{
-			Folder = Path.Combine(Path.GetTempPath(), "DistributionTests." + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(Folder, "share"));
-			Environment.SetEnvironmentVariable("ADMINSTUDIO_RUN", Folder);
-			Catalog = new CatalogFixture();
-			Controller = new AFController();
-			Controller.UpdatePluginType(Catalog.Connection);
-			DataLayer = new CatalogDataLayer(Catalog.Connection);
+			Host = new HostFixture();
+			Environment.SetEnvironmentVariable("ADMINSTUDIO_RUN", Host.RunFolder);
+			Connection = BehindLicence.BuildCatalog(Host, "Distribution");
+			DataLayer = new CatalogDataLayer(Connection);
+			string share = Directory.CreateDirectory(Path.Combine(Host.RunFolder, "share")).FullName;
 			int pluginRow = DataLayer.Execute<int>(uow => uow.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("PluginID", SccmPluginID)).Oid);
-			DataLayer.CreateDistributionConnection(Catalog.Connection, "Site1", pluginRow, "localhost", "PS1", Path.Combine(Folder, "share"),
-				new AuthenticationDetail(false, "admin", "secret"), new AuthenticationDetail(true, null, null));
-			CreateApplication();
+			Assert.True(DataLayer.CreateDistributionConnection(Connection, "Site1", pluginRow, "localhost", "PS1", share,
+				new AuthenticationDetail(false, "admin", "secret"), new AuthenticationDetail(true, null, null)));
+
+			string folder = Directory.CreateDirectory(Path.Combine(Host.RunFolder, "packages")).FullName;
+			Packages.Add(BehindLicence.Import(Connection, PluginTests.BuildMsi(folder, "AppOne.msi", "App One", "1.0", "{4B1E2C3D-0000-4000-8000-000000000001}"), "Apps").PackageID);
+			Packages.Add(BehindLicence.Import(Connection, PluginTests.BuildMsi(folder, "AppTwo.msi", "App Two", "2.0", "{4B1E2C3D-0000-4000-8000-000000000002}"), "Apps\\App One").PackageID);
+			ApplicationGroup = DataLayer.Execute<int>(uow => uow.GetObjectByKey<ASCMPackage>(Packages[1]).ParentApplications.Single().GroupID);
+
+			var calls = new ApplicationInterface(Connection.NoProviderConnectionString);
+			Assert.Equal("True", calls.SetGlobalCondition(File(folder, "conditions.xml", "<ArrayOfCustomRequirementTemplateHelper " + Xsi + "><CustomRequirementTemplateHelper><Name>App One licensed</Name>" +
+				"<CustomRequirement xsi:type=\"RegistryValueRequirementTemplate\"><Hive>HKEY_LOCAL_MACHINE</Hive><Key>SOFTWARE\\App One</Key><Value>Licence</Value><DataType>String</DataType></CustomRequirement>" +
+				"</CustomRequirementTemplateHelper></ArrayOfCustomRequirementTemplateHelper>")));
+			Assert.Equal("True", calls.SetAppModelData(Packages[0], "Requirement", File(folder, "requirements.xml", "<ArrayOfRequirementHelper " + Xsi + ">" +
+				"<RequirementHelper xsi:type=\"FreeDiskSpaceRequirementHelper\"><Value>500</Value><Operator>GreaterEquals</Operator><Definition>FreeDiskSpace</Definition><Category>Device</Category><Drive>C:</Drive></RequirementHelper>" +
+				"<RequirementHelper xsi:type=\"CustomRequirementSettingHelper\"><Value>OK</Value><Operator>IsEquals</Operator><Category>Custom</Category><TemplateName>App One licensed</TemplateName></RequirementHelper>" +
+				"</ArrayOfRequirementHelper>")));
 			_published = new Lazy<Receipt>(() => Run(RequestType.Deployment, new DeploymentData { ApplicationID = ApplicationGroup.ToString(), ConnectionName = "Site1", TargetGroup = "Demo" }));
 		}
 
-		public string Folder { get; }
+		public HostFixture Host { get; }
 
-		public CatalogFixture Catalog { get; }
-
-		public AFController Controller { get; }
+		public FNConnectionInfo Connection { get; }
 
 		public CatalogDataLayer DataLayer { get; }
 
-		public int ApplicationGroup { get; private set; }
+		public int ApplicationGroup { get; }
 
 		public List<int> Packages { get; } = new List<int>();
 
@@ -65,19 +76,19 @@ namespace AdminStudio.Tests
 
 		/// <summary>
 		/// Runs the controller's task for the request with the plug-in of the request's connection,
-		/// as the controller does once the plug-in's licence is accepted.
+		/// as StartDistributionTask starts it once the plug-in's licence is accepted.
 		/// </summary>
 		public Receipt Run(RequestType kind, IDeploymentData data)
 		{
-			var client = new ClientAFInterface(kind, Catalog.Connection);
-			Receipt receipt = client.CreateReceipt(data, Catalog.Connection);
+			var client = new ClientAFInterface(kind, Connection);
+			Receipt receipt = client.CreateReceipt(data, Connection);
 			AFController.Manager.TrackChildReceipts(receipt);
 			var task = (BaseTask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
 			Assert.True(task.ReadyTask());
 			Tuple<Guid, int> connectionPlugin = DataLayer.GetPluginIDForConnection(data.ConnectionName);
-			AvailablePlugins plugin = Controller.AvailablePlugins.Single(x => x.ID == connectionPlugin.Item1);
+			AvailablePlugins plugin = BehindLicence.Controller.AvailablePlugins.Single(x => x.ID == connectionPlugin.Item1);
 			Assert.True(task.SupportedPlugin(plugin));
-			BasePlugin instance = plugin.GetInstance(Controller);
+			BasePlugin instance = plugin.GetInstance(BehindLicence.Controller);
 			instance.PluginConnectionID = connectionPlugin.Item2;
 			task.RunTask(instance, plugin);
 			return client.Request.Receipt;
@@ -91,53 +102,16 @@ namespace AdminStudio.Tests
 			return site;
 		}
 
-		void CreateApplication()
+		static string File(string folder, string name, string text)
 		{
-			DataLayer.ExecuteInTransaction(uow =>
-			{
-				var group = new ASCMGroups(uow) { GroupName = "Demo Suite" };
-				group.SetGroupAsApplication();
-				uow.FlushChanges();
-				ApplicationGroup = group.RowID;
-				new ASCMGroupPackages(uow) { ParentGroupCode = DataLayer.GetApplicationRootID(), MemberGroupCode = group.RowID, PkgRowID_ = 0 };
-				var msiType = uow.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("PluginID", new Guid("D0CC83B7-2B04-438f-8F8F-0C57D6B3AB1B")));
-				foreach (string name in new[] { "AppOne", "AppTwo" })
-				{
-					string file = Path.Combine(Folder, name + ".msi");
-					File.WriteAllText(file, name);
-					var package = new ASCMPackage(uow)
-					{
-						FileName = file, OriginalMsiFileName = name + ".msi", ProductName = name, DisplayedProductName = name, Manufacturer = "Demo Corp", ProductVersion = "1.0",
-						ProductCode = "{11111111-0000-0000-0000-00000000000" + (Packages.Count + 1) + "}", Flags = PackageType.eptMSI, PkgType = msiType
-					};
-					uow.FlushChanges();
-					Packages.Add(package.RowID);
-					new ASCMGroupPackages(uow) { ParentGroupCode = group.RowID, PkgRowID_ = package.RowID, MemberGroupCode = -1 };
-				}
-				return true;
-			});
-			foreach (int package in Packages)
-				Assert.Equal(SccmCatalogOperations.Success, new SccmCatalogOperations().ImportAppModelFromPackage(ApplicationGroup, package, Catalog.Connection.NoProviderConnectionString, true, "Site1"));
-
-			DataLayer.ExecuteInTransaction(uow =>
-			{
-				var deploymentType = uow.FindObject<ASCMDeploymentType>(new BinaryOperator("Package.RowID", Packages[0]));
-				ASCMRequirement.CreateRequirement(uow, deploymentType.Package, deploymentType, new FreeDiskSpaceRequirementHelper(RequirementDefinition.FreeDiskSpace, ASExpressionOperator.GreaterEquals, "500", "C:"));
-				var condition = new ASCMCustomRequirementTemplateMetaData(uow)
-				{
-					Name = "Demo licensed", ConditionType = ConditionType.Setting, SettingType = SettingType.Registryvalue, DataType = DataType.String,
-					CustomRequirementTemplate = new ASCMRegistryRequirementTemplate(uow) { Hive = "HKEY_LOCAL_MACHINE", Key = @"Software\Demo", Value = "Licence" }
-				};
-				new ASCMRequirement(uow) { Package = deploymentType.Package, DeploymentType = deploymentType, Category = "Custom", CustomRequirementTemplate = condition, RuleType = RuleType.Value, Operator = ASExpressionOperator.IsEquals, Value = "OK" };
-				return true;
-			});
+			string path = Path.Combine(folder, name);
+			System.IO.File.WriteAllText(path, text);
+			return path;
 		}
 
 		public void Dispose()
 		{
-			Controller.StopController();
-			Catalog.Dispose();
-			Directory.Delete(Folder, true);
+			Host.Dispose();
 		}
 	}
 
@@ -160,8 +134,8 @@ namespace AdminStudio.Tests
 			SCCMExtension site = DistributionFixture.Site("PS1");
 			string model;
 			Application application = SccmSerializer.DeserializeFromString(site.GetApplicationXML(deployment.appId, deployment.scopeId, false, out model), true);
-			Assert.Equal("Demo Suite", application.Title);
-			Assert.Equal(new[] { "AppOne", "AppTwo" }, application.DeploymentTypes.Select(x => x.Title));
+			Assert.Equal("App One", application.Title);
+			Assert.Equal(new[] { "App One", "App Two" }, application.DeploymentTypes.Select(x => x.Title));
 
 			// Each package's deployment type is recorded under the id the site knows it by, and
 			// its file is where the site takes content from.
@@ -195,32 +169,41 @@ namespace AdminStudio.Tests
 			Assert.Equal(TransactionState.Succeeded, receipt.State);
 			XElement tree = XElement.Parse(receipt.GetAllMessages().Single(x => x.Type == TransactionMessageType.Data).Text);
 			XElement folder = tree.Elements("Folder").Single(x => (string)x.Attribute("Name") == "Demo");
-			Assert.Contains(folder.Elements("Application"), x => (string)x.Attribute("ID") == Deployment.scopeId + "/" + Deployment.appId && (string)x.Attribute("Name") == "Demo Suite");
+			Assert.Contains(folder.Elements("Application"), x => (string)x.Attribute("ID") == Deployment.scopeId + "/" + Deployment.appId && (string)x.Attribute("Name") == "App One");
 		}
 
 		[Fact]
-		public void ImportFromTheSiteHandsItsPackagesToTheCatalogImport()
+		public void ImportFromTheSiteBringsItsPackagesBackIntoTheCatalog()
 		{
 			Assert.Equal(TransactionState.Succeeded, _fixture.Published.State);
+			List<string> deploymentTypes = _fixture.DataLayer.Execute(uow => _fixture.Packages.Select(id =>
+				uow.FindObject<ASCMPackageDeployment>(new BinaryOperator("Package", id)).DeploymentID).ToList());
+			// The imports the task hands to the controller start as the controller starts them
+			// once their licence check passed.
 			var items = new List<IImportData>();
-			EventNexus.EventDelegate<DistributionDoPluginImportEventArgs> collect = (sender, e) => items.AddRange(e.Items);
-			EventNexus.Subscribe(collect);
+			EventNexus.EventDelegate<DistributionDoPluginImportEventArgs> start = (sender, e) =>
+			{
+				items.AddRange(e.Items);
+				foreach (IClientRequest request in e.ClientRequest)
+					Assert.True(BehindLicence.Start(BehindLicence.Take(request)));
+			};
+			EventNexus.Subscribe(start);
+			Receipt receipt;
 			try
 			{
-				_fixture.Run(RequestType.DistributionImport, new DeploymentImportItem { ApplicationID = Deployment.appId, TargetASGroupPath = "Applications", ConnectionName = "Site1" });
+				receipt = _fixture.Run(RequestType.DistributionImport, new DeploymentImportItem { ApplicationID = Deployment.appId, TargetASGroupPath = "Apps", ConnectionName = "Site1" });
 			}
 			finally
 			{
-				EventNexus.Unsubscribe(collect);
+				EventNexus.Unsubscribe(start);
 			}
 
-			Assert.Equal(new[] { "AppOne.msi", "AppTwo.msi" }, items.Select(x => Path.GetFileName(x.FileName)));
-			Assert.All(items, x => Assert.True(File.Exists(x.FileName)));
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			Assert.Equal(deploymentTypes, items.Select(x => x.CMDeploymentID));
 			Assert.All(items, x => Assert.Equal(Deployment.appId, x.CMApplicationID));
-			Assert.All(items, x => Assert.Equal("Site1", x.SystemConnectionName));
-			List<string> recorded = _fixture.DataLayer.Execute(uow => _fixture.Packages.Select(id =>
-				uow.FindObject<ASCMPackageDeployment>(new BinaryOperator("Package", id)).DeploymentID).ToList());
-			Assert.Equal(recorded, items.Select(x => x.CMDeploymentID));
+			// Each deployment type the catalog holds is imported again from the site's content.
+			Assert.Equal(_fixture.Packages, receipt.ChildReceipts.Select(x => x.PackageID));
+			Assert.Equal(items.Select(x => x.FileName), _fixture.DataLayer.Execute(uow => _fixture.Packages.Select(id => uow.GetObjectByKey<ASCMPackage>(id).FileName).ToList()));
 		}
 
 		[Fact]
@@ -229,7 +212,7 @@ namespace AdminStudio.Tests
 			Assert.Equal(TransactionState.Succeeded, _fixture.Published.State);
 			SCCMExtension source = DistributionFixture.Site("PS1");
 			string model;
-			string file = Path.Combine(_fixture.Folder, "application.xml");
+			string file = Path.Combine(_fixture.Host.RunFolder, "application.xml");
 			File.WriteAllText(file, source.GetApplicationXML(Deployment.appId, Deployment.scopeId, false, out model));
 
 			// The steps of Invoke-ASCreateApplicationFromSCCMXML: on the site it came from the

@@ -67,15 +67,21 @@ namespace AdminStudio.Tests
 			var item = new ImportItem { Path = path, GroupPath = groupPath, Metadata = metadata ?? new Hashtable(), EnforceDuplicateDetection = true };
 			IClientRequest request = EventNexus.UniversalEventNotification<ImportEventArgs, List<IImportItem>>(connection, new List<IImportItem> { item }).ClientRequest.Single();
 			IClientAFInterface client = Take(request);
+			return Start(client) ? WaitFor(client.Request.Receipt) : client.Request.Receipt;
+		}
+
+		/// <summary>Starts a queued import request with the plug-in that takes its file; false when none does.</summary>
+		public static bool Start(IClientAFInterface client)
+		{
 			Receipt receipt = client.Request.Receipt;
 			var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
 			AvailablePlugins plugin = Controller.AvailablePlugins.Where(task.SupportedPlugin).OrderBy(x => x.Priority)
 				.FirstOrDefault(x => x.GetInstance(Controller).ValidateTarget(receipt.FileName));
 			if (plugin == null)
-				return receipt;
+				return false;
 			typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
 				.Invoke(Controller, new object[] { task, plugin.GetInstance(Controller), plugin, receipt });
-			return WaitFor(receipt);
+			return true;
 		}
 
 		/// <summary>The queued request the transaction manager made for the given one.</summary>
