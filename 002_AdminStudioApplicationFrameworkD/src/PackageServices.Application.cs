@@ -18,8 +18,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		/// Returns the application a new package goes under, with the package's deployment type
 		/// and installer written. When parentGroup is itself an application group its application
 		/// is used; otherwise a new application group is made under parentGroup, named after the
-		/// import's CM application name or else its product name, with a number appended while
-		/// the name is taken there. An App-V package also gets a dependency on the newest App-V
+		/// import's CM application name or else the package's product name (which CheckNulls has
+		/// set to the file's name when the setup gave none), with a number appended while the
+		/// name is taken there. An App-V package also gets a dependency on the newest App-V
 		/// client deployment type in the catalog, when there is one.
 		/// </summary>
 		internal static ASCMApplication GetApplicationOrDefault(UnitOfWork uow, ASCMGroups parentGroup, ASCMPackage package, PluginInfo.IImportData data, System.Guid receiptID)
@@ -30,7 +31,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 			if (application == null)
 			{
-				string name = !string.IsNullOrEmpty(data.CMApplicationName) ? data.CMApplicationName : data.ProductName;
+				string name = !string.IsNullOrEmpty(data.CMApplicationName) ? data.CMApplicationName : package.ProductName;
 				string uniqueName = name;
 				for (int count = 1; !IsUniqueApplicationName(uow, parentGroup.RowID, uniqueName); count++)
 				{

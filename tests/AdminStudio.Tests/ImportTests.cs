@@ -12,6 +12,7 @@ using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Utilities;
+using AdminStudio.Utilities.PluginHelpers;
 using PluginInfo;
 using Xunit;
 
@@ -61,39 +62,42 @@ namespace AdminStudio.Tests
 			return connection;
 		}
 
-		/// <summary>Imports one file as the host's Import operation hands it on; returns its final receipt.</summary>
+		/// <summary>
+		/// Imports one file as the host's Import operation hands it on, and the imports its task
+		/// queues in turn (a suite's packages); returns the file's final receipt. Other queued
+		/// requests (the test after import) are left unrun.
+		/// </summary>
 		public static Receipt Import(FNConnectionInfo connection, string path, string groupPath, Hashtable metadata = null)
 		{
 			var item = new ImportItem { Path = path, GroupPath = groupPath, Metadata = metadata ?? new Hashtable(), EnforceDuplicateDetection = true };
 			IClientRequest request = EventNexus.UniversalEventNotification<ImportEventArgs, List<IImportItem>>(connection, new List<IImportItem> { item }).ClientRequest.Single();
-			IClientAFInterface client = Take(request);
-			Receipt receipt = client.Request.Receipt;
-			var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
-			AvailablePlugins plugin = Controller.AvailablePlugins.Where(task.SupportedPlugin).OrderBy(x => x.Priority)
-				.FirstOrDefault(x => x.GetInstance(Controller).ValidateTarget(receipt.FileName));
-			if (plugin == null)
-				return receipt;
-			typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(Controller, new object[] { task, plugin.GetInstance(Controller), plugin, receipt });
-			return WaitFor(receipt);
+			var started = new List<Receipt>(Start(RequestQueue.GetRequest()));
+			for (int i = 0; i < 1200 && (started.Any(r => AFController.Manager.FindReceipt(r.ReceiptID).State.PendingState()) || RequestQueue.QueueCount > 0); i++)
+			{
+				IClientAFInterface client = RequestQueue.GetRequest();
+				if (client != null && client.RequestedAction == RequestType.Import)
+					started.AddRange(Start(client));
+				else
+					Thread.Sleep(100);
+			}
+			return AFController.Manager.FindReceipt(request.Receipt.ReceiptID);
 		}
 
-		/// <summary>The queued request the transaction manager made for the given one.</summary>
-		public static IClientAFInterface Take(IClientRequest request)
+		/// <summary>StartTasks' plug-in search and start for each item of an import request.</summary>
+		static IEnumerable<Receipt> Start(IClientAFInterface client)
 		{
-			IClientAFInterface client;
-			do
-				client = RequestQueue.GetRequest();
-			while (client != null && client.Request.Receipt.ReceiptID != request.Receipt.ReceiptID);
-			Assert.NotNull(client);
-			return client;
-		}
-
-		public static Receipt WaitFor(Receipt receipt)
-		{
-			for (int i = 0; i < 1200 && AFController.Manager.FindReceipt(receipt.ReceiptID).State.PendingState(); i++)
-				Thread.Sleep(100);
-			return AFController.Manager.FindReceipt(receipt.ReceiptID);
+			Receipt request = client.Request.Receipt;
+			foreach (Receipt receipt in ClientAFInterface.IsGroup(request) ? request.ChildReceipts : new List<Receipt> { request })
+			{
+				var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
+				AvailablePlugins plugin = Controller.AvailablePlugins.Where(task.SupportedPlugin).OrderBy(x => x.Priority)
+					.FirstOrDefault(x => x.GetInstance(Controller).ValidateTarget(receipt.FileName));
+				if (plugin == null)
+					continue;
+				typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(Controller, new object[] { task, plugin.GetInstance(Controller), plugin, receipt });
+				yield return receipt;
+			}
 		}
 
 		/// <summary>The first column of the first row the query returns.</summary>
@@ -168,6 +172,37 @@ namespace AdminStudio.Tests
 				"$afi = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs.Replace('Demo', 'Imports'))",
 				"$afi.GetPackage(" + id + ") | ForEach-Object { 'package: ' + $_.ProductName + ' ' + $_.ProductVersion + ' ' + $_.Manufacturer }"));
 			Assert.Contains("package: Demo App 2.5.1 Demo Corp", output);
+		}
+
+		[Fact]
+		public void SetupExeIsImportedWithThePackageInsideIt()
+		{
+			// A self-extracting setup: an executable image with a zip of setup.ini and the
+			// Windows Installer package it names appended.
+			string work = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "exe-work")).FullName;
+			string inner = PluginTests.BuildMsi(work, "inner.msi", "Inner App", "3.1.0", "{5B1D6E8A-2C4F-4A9B-8E3D-7F0A1C2B3D4E}");
+			File.WriteAllText(Path.Combine(work, "setup.ini"), "[Startup]\r\nPackageName=inner.msi\r\n");
+			string zip = Path.Combine(work, "payload.zip");
+			PluginTests.Run("7z", string.Format("a -tzip \"{0}\" \"{1}\" \"{2}\"", zip, Path.Combine(work, "setup.ini"), inner));
+			string exe = Path.Combine(Directory.CreateDirectory(Path.Combine(_fixture.Folder, "exe")).FullName, "setup.exe");
+			File.WriteAllBytes(exe, PluginTests.PortableExecutable(".rsrc", "resources").Concat(File.ReadAllBytes(zip)).ToArray());
+
+			Receipt receipt = BehindLicence.Import(_fixture.Connection, exe, "Apps");
+
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			int id = receipt.PackageID;
+			Assert.Equal("Inner App", Scalar("select ProductName from cstblPackage where RowID = " + id));
+			Assert.Equal(ExeHelper.ExeType.MSI_Exe.GetEnumDescription(), Scalar("select EntityValue from ASCMPackageData where StorageName = 'csExePackageType' and PkgRowID_ = " + id));
+			// The package inside, unpacked, is the setup's bundled package.
+			Assert.EndsWith("inner.msi", (string)Scalar("select FileName from ASCMSuitePackages where ParentPkgRowID_ = " + id));
+
+			// A setup of no kind the helper knows, and without a name of its own: the plug-in's
+			// section scan tells its kind, its file names its application.
+			string nsis = Path.Combine(Directory.CreateDirectory(Path.Combine(_fixture.Folder, "nsis")).FullName, "tool-setup.exe");
+			File.WriteAllBytes(nsis, PluginTests.PortableExecutable(".ndata", "Nullsoft Install System v3.08"));
+			receipt = BehindLicence.Import(_fixture.Connection, nsis, "Apps");
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			Assert.Equal("tool-setup", Scalar("select g.GroupName from ASCMDeploymentType d join ASCMApplication a on a.OID = d.Application join cstblGroups g on g.RowID = a.Group_ where d.Package = " + receipt.PackageID));
 		}
 	}
 }

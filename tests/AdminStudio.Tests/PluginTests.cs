@@ -31,7 +31,7 @@ namespace AdminStudio.Tests
 		[Fact]
 		public void MsiPluginReadsProductNameCodeAndVersionOfAPackage()
 		{
-			string msi = BuildMsi(_folder, "demo.msi", "Demo App", "2.5.1", "{6F9A3C2E-1D4B-4E8A-9C7F-2B5D8E1A4C36}");
+			string msi = BuildMsi(_folder, "demo.msi", "Demo App", "2.5.1", "{6F9A3C2E-1D4B-4E8A-9C7F-2B5D8E1A4C36}", "{3D7E1B90-5C2A-4F86-B4E1-0A9C6D2F8E57}");
 
 			var plugin = new global::MsiPlugin.MsiPlugin();
 			Assert.True(plugin.ValidateTarget(msi));
@@ -69,9 +69,9 @@ namespace AdminStudio.Tests
 		/// <summary>
 		/// A package built by msibuild in the folder: its Property table (name, code, version,
 		/// Manufacturer "Demo Corp", language 1033) and one file app.exe installed to
-		/// [ProgramFilesFolder]&lt;name&gt;.
+		/// [ProgramFilesFolder]&lt;name&gt;; a new package code unless one is given.
 		/// </summary>
-		internal static string BuildMsi(string folder, string fileName, string productName, string version, string productCode)
+		internal static string BuildMsi(string folder, string fileName, string productName, string version, string productCode, string packageCode = null)
 		{
 			string msi = Path.Combine(folder, fileName);
 			WriteIdt(folder, "Property", "Property\tValue", "s72\tl0", "Property\tProperty",
@@ -83,7 +83,7 @@ namespace AdminStudio.Tests
 				"Main\t{0B8C1F52-7E3A-4D69-A2C4-91E5F3B7D608}\tINSTALLDIR\t0\t\tapp.exe");
 			WriteIdt(folder, "File", "File\tComponent_\tFileName\tFileSize\tVersion\tLanguage\tAttributes\tSequence", "s72\ts72\tl255\ti4\tS72\tS20\tI2\ti2", "File\tFile",
 				"app.exe\tMain\tAPP.EXE|app.exe\t10\t1.0.0.0\t\t0\t1");
-			Run("msibuild", string.Format("\"{0}\" -s \"{1}\" \"Demo Corp\" \"Intel;1033\" \"{{3D7E1B90-5C2A-4F86-B4E1-0A9C6D2F8E57}}\"", msi, productName));
+			Run("msibuild", string.Format("\"{0}\" -s \"{1}\" \"Demo Corp\" \"Intel;1033\" \"{2}\"", msi, productName, packageCode ?? Guid.NewGuid().ToString("B").ToUpperInvariant()));
 			foreach (string table in new[] { "Property", "Directory", "Component", "File" })
 				Run("msibuild", string.Format("\"{0}\" -i \"{1}\"", msi, Path.Combine(folder, table + ".idt")));
 			foreach (string idt in Directory.GetFiles(folder, "*.idt"))
@@ -108,7 +108,7 @@ namespace AdminStudio.Tests
 		/// <summary>
 		/// A 32-bit executable image with one section of the given name holding the given text.
 		/// </summary>
-		private static byte[] PortableExecutable(string sectionName, string sectionText)
+		internal static byte[] PortableExecutable(string sectionName, string sectionText)
 		{
 			var image = new byte[0x400];
 			var writer = new BinaryWriter(new MemoryStream(image));
