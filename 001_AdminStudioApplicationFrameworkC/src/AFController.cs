@@ -902,7 +902,7 @@ namespace AdminStudio.ApplicationFramework.Controller
                             // OneTimeUpdate. Other results still go through the script and
                             // required-object updates below.
                             if(result == PluginUpgradeType.Upgradeable || result == PluginUpgradeType.OneTimeUpdate)
-                                dl.CreatePluginUpgradeRequest(x.PluginID, x.OlderPluginVersion);
+                                dl.SetPluginUpgradesOnSupportedTypes(x.PluginID, x.OlderPluginVersion);
                         }
                         DoPluginUpdates(dl, connection, receipt, x, ap);
                     }

@@ -32,9 +32,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             {
                 ASCMSupportedPackageTypes pkgSupportType = session.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("PluginID", pluginId));
 
-                // When no supported type row has this PluginID, pkgSupportType is null and null is
-                // passed as the compared PkgType value instead of throwing.
-                XPCollection<ASCMPackage> packages = new XPCollection<ASCMPackage>(session, new BinaryOperator("PkgType", pkgSupportType?.ToPackageType(), BinaryOperatorType.Equal));
+                // A package's PkgType is its supported type row. When no row has this PluginID,
+                // pkgSupportType is null and the packages without a type are matched.
+                XPCollection<ASCMPackage> packages = new XPCollection<ASCMPackage>(session, new BinaryOperator("PkgType", pkgSupportType, BinaryOperatorType.Equal));
                 foreach (ASCMPackage package in packages)
                 {
                     if (package.IsChildPackage())

@@ -204,5 +204,30 @@ namespace AdminStudio.Tests
 			Assert.Equal(TransactionState.Succeeded, receipt.State);
 			Assert.Equal("tool-setup", Scalar("select g.GroupName from ASCMDeploymentType d join ASCMApplication a on a.OID = d.Application join cstblGroups g on g.RowID = a.Group_ where d.Package = " + receipt.PackageID));
 		}
+
+		[Fact]
+		public void PackageOfAnOlderPluginVersionIsUpgradedThroughTheHost()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "upgrade")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "old.msi", "Old App", "1.0.0", "{2E7C9A14-6B3D-4F58-A1C2-9D8E7F6A5B4C}");
+			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
+			// The catalog as an older MSI plug-in left it; the controller meets the newer one when
+			// it registers the plug-in types for the catalog.
+			Scalar("update ASCMSupportedPackageTypes set PluginVersion = '4.0' where PluginID = 'D0CC83B7-2B04-438F-8F8F-0C57D6B3AB1B'");
+			BehindLicence.Controller.UpdatePluginType(_fixture.Connection);
+			Assert.Equal("Created", Scalar("select UpgradeStatus from ASPluginUpgradeRequest where PluginVersion = '4.0' and PkgRowId_ = " + id));
+
+			// What Invoke-ASUpdatePackage's worker calls, and its status loop.
+			string output = _fixture.Host.Pwsh(string.Join("\n",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"$imports = $cs.Replace('Demo', 'Imports')",
+				"$data = [AdminStudio.ApplicationFramework.SharedObjects.UpgradeData]::new()",
+				"$data.PackageId = " + id,
+				"$data.UpgradeType = 'FeatureUpdate'",
+				"$receipt = $afiType::new($imports).InvokePluginUpgrade($imports, $data)[0].Receipt",
+				"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }",
+				"'upgrade: ' + $receipt.State + ' ' + $receipt.FileName"));
+			Assert.Contains("upgrade: Succeeded " + msi, output);
+		}
 	}
 }

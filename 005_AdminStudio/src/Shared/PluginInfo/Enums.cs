@@ -67,15 +67,17 @@ namespace PluginInfo
 	}
 
 	/// <summary>
-	/// What a newer plug-in version needs done to packages an older one imported.
+	/// What a newer plug-in version needs done to packages an older one imported. The controller
+	/// records an upgrade for Upgradeable and OneTimeUpdate; the MSI plug-in names its one-time
+	/// refresh of the stored file paths CompressedFilePathsStored, which shares OneTimeUpdate's value.
 	/// </summary>
 	public enum PluginUpgradeType
 	{
 		None = 0,
 		Upgradeable,
 		OneTimeUpdate,
-		ReimportRequired,
-		CompressedFilePathsStored
+		CompressedFilePathsStored = OneTimeUpdate,
+		ReimportRequired
 	}
 }
 
