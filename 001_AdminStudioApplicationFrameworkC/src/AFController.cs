@@ -719,6 +719,9 @@ namespace AdminStudio.ApplicationFramework.Controller
                 case RequestType.CheckForPluginUpgrade:
                     return new PluginUpgradeTask(client, receipt);
                 case RequestType.Wrap:
+                    // The PowerShell wrap needs no plug-in: it fills the template's deploy script.
+                    if (receipt.WrapData != null && receipt.WrapData.TargetType.In(Shared.Enumerations.TargetType.Ps1, Shared.Enumerations.TargetType.Ps1_Silent))
+                        return new PowershellWrapTask(client, receipt);
                     return new WrapTask(client, receipt);
                 case RequestType.PackageRequestFeed:
                     return NonPluginPackageFeedTask.CreatePackageFeedTask(client, receipt);

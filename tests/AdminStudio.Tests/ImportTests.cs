@@ -229,5 +229,42 @@ namespace AdminStudio.Tests
 				"'upgrade: ' + $receipt.State + ' ' + $receipt.FileName"));
 			Assert.Contains("upgrade: Succeeded " + msi, output);
 		}
+
+		[Fact]
+		public void PowerShellWrapFillsTheTemplateThroughTheHost()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "wrap")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "wrapme.msi", "Wrap App", "4.2.0", "{8C3A5E71-9D2B-4C6F-B0A1-E2D3C4B5A697}");
+			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
+			string template = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "template", "AppDeployToolkit")).Parent.FullName;
+			File.WriteAllText(Path.Combine(template, "AppDeployToolkit", "AppDeployToolkitConfig.xml"), "<AppDeployToolkit_Config />");
+			File.WriteAllText(Path.Combine(template, "Deploy-Application.ps1"), "# {appVendor} {appName} {appVersion} {appArch}\n{InstallPackage}\n{UnInstallPackage}\n");
+			string output = Path.Combine(_fixture.Folder, "wrapped");
+
+			// Set-ASOptionProperty's call, then Invoke-ASWrapPackage's: its options, its worker
+			// and its status loop.
+			_fixture.Host.Pwsh(string.Join("\n",
+				"$imports = $cs.Replace('Demo', 'Imports')",
+				"$ai = [AdminStudio.Platform.Core.ApplicationInterface]::new($imports)",
+				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', 'PSOutputLocation', '" + output + "')",
+				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', 'PSTemplateLocation', '" + template + "')",
+				"$options = $ai.GetASOptionsEntries()",
+				"$data = [AdminStudio.ApplicationFramework.SharedObjects.WrapData]::new()",
+				"$data.SourcePackageId = " + id,
+				"$data.TargetPath = $options['PSOutputLocation']",
+				"$data.TemplatePath = $options['PSTemplateLocation']",
+				"$data.TargetType = 'Ps1'",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"$receipt = $afiType::new($imports).WrapPackage($imports, $data)[0].Receipt",
+				"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }"));
+
+			string wrapped = Path.Combine(output, "wrapme_" + id);
+			Assert.True(File.Exists(Path.Combine(wrapped, "Files", "wrapme.msi")));
+			Assert.True(File.Exists(Path.Combine(wrapped, "AppDeployToolkit", "AppDeployToolkitConfig.xml")));
+			string script = File.ReadAllText(Path.Combine(wrapped, "Deploy-Application.ps1"));
+			Assert.Contains("# Demo Corp Wrap App 4.2.0 X86", script);
+			Assert.Contains("Execute-MSI -Action Install  -path \"$dirFiles\\wrapme.msi\"", script);
+			Assert.Contains("Execute-MSI -Action Uninstall -Path \"{8C3A5E71-9D2B-4C6F-B0A1-E2D3C4B5A697}\"", script);
+		}
 	}
 }
