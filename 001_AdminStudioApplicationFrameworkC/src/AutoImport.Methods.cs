@@ -226,9 +226,9 @@ namespace AdminStudio.ApplicationFramework.Controller
                 FileInfo file;
                 // Try destination.
                 DirectoryInfo dInfo = new DirectoryInfo(Path.GetDirectoryName(fileName));
-                // Reading the folder ACL throws when the folder is missing or unreadable, which
-                // the catch records as Error.
-                dInfo.GetAccessControl();
+                // Reading the folder throws when it is missing or unreadable, which the catch
+                // records as Error.
+                dInfo.EnumerateFileSystemInfos().Any();
                 // Try Source
                 if (File.Exists(fileName))
                 {

@@ -160,7 +160,7 @@ namespace AdminStudio.ApplicationFramework.Controller
             for (int i = 0; i < files.Length; i++)
             {
                 FileInfo fileInfo = files[i];
-                string path = string.Concat(fileInfo.Directory.FullName + @"\", fileInfo.Name);
+                string path = fileInfo.FullName;
 
                 // A file is queued when no catalog package has its name, or when the matching
                 // package is not the same location and timestamp.
@@ -180,8 +180,8 @@ namespace AdminStudio.ApplicationFramework.Controller
         private static bool HasBeenImported(FileInfo file, ASCMPackage pkg)
         {
             if (pkg.OriginalMsiFileName.Equals(file.Name) && pkg.OriginalPackageLocation.Equals(file.Directory.FullName))
-                if (pkg.FileModifiedDate.Date.Equals(File.GetLastWriteTimeUtc(string.Concat(file.Directory.FullName + @"\", file.Name)).Date))
-                    if (pkg.FileModifiedDate.ToLongTimeString().Equals(File.GetLastWriteTimeUtc(string.Concat(file.Directory.FullName + @"\", file.Name)).ToLongTimeString()))
+                if (pkg.FileModifiedDate.Date.Equals(File.GetLastWriteTimeUtc(file.FullName).Date))
+                    if (pkg.FileModifiedDate.ToLongTimeString().Equals(File.GetLastWriteTimeUtc(file.FullName).ToLongTimeString()))
                         return true;
             return false;
         }

@@ -1312,9 +1312,9 @@ namespace AdminStudio.ApplicationFramework.Controller
         {
             try
             {
-                // GetAccessControl throws when the path cannot be read, so access problems come
+                // Reading the folder throws when the path cannot be read, so access problems come
                 // back as false through the catch rather than escaping.
-                Directory.GetAccessControl(path);
+                Directory.EnumerateFileSystemEntries(path).Any();
                 if (!Directory.Exists(path))
                 {
                     Logger.Logging.logger.DebugFormat(String.Format("Path {0} does not exists!", path), 1);

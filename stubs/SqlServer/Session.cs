@@ -461,6 +461,39 @@ namespace SqlServerStandIn
 			W.Done(Depth == 0 ? (byte)0xFD : (byte)0xFF, withCount && (!noCount || curCmd == 0xC1) ? 0x10 : 0, curCmd, count);
 		}
 
+		/// <summary>
+		/// MERGE INTO target USING (source) AS alias ON condition WHEN MATCHED THEN UPDATE SET ...
+		/// WHEN NOT MATCHED THEN INSERT (...) VALUES (...), as the UPDATE of the matched rows and the
+		/// INSERT when none matches (SQLite has no MERGE).
+		/// </summary>
+		static string Merge(Code c, int s, int e)
+		{
+			int Find(int from, params string[] words)
+			{
+				for (int i = from; i < e; i++)
+					if (c.T[i].T == TT.LP) i = c.Close(i);
+					else if (words.Select((w, k) => c.Up(i + k) == w).All(x => x)) return i;
+				return -1;
+			}
+			int target = c.Up(s + 1) == "INTO" ? s + 2 : s + 1, usingAt = Find(target, "USING"), on = Find(usingAt, "ON");
+			int matched = Find(on, "WHEN", "MATCHED"), notMatched = Find(on, "WHEN", "NOT", "MATCHED");
+			int conditionEnd = new[] { matched, notMatched }.Where(i => i > 0).Min();
+			string table = c.Source(target, usingAt), source = c.Source(usingAt + 1, on), condition = c.Source(on + 1, conditionEnd);
+			string Clause(int at) => at < 0 ? null : c.Source(Find(at, "THEN") + 1, new[] { matched, notMatched, e }.Where(i => i > at).Min());
+			var sql = new System.Text.StringBuilder();
+			string update = Clause(matched), insert = Clause(notMatched);
+			if (update != null)
+				sql.AppendFormat("UPDATE {0} {1} WHERE EXISTS (SELECT 1 FROM {2} WHERE {3});\n", table, update.Substring("UPDATE".Length), source, condition);
+			if (insert != null)
+			{
+				var ins = new Code(insert);
+				int values = Enumerable.Range(0, ins.T.Count).First(i => ins.Up(i) == "VALUES");
+				sql.AppendFormat("INSERT INTO {0} {1} SELECT {2} FROM {3} WHERE NOT EXISTS (SELECT 1 FROM {0} WHERE {4});", table, ins.Source(1, values),
+					ins.Source(values + 2, ins.Close(values + 1)), source, condition);
+			}
+			return sql.ToString();
+		}
+
 		Flow ExecList(Code c, List<Stmt> list)
 		{
 			foreach (Stmt st in list)
@@ -548,6 +581,9 @@ namespace SqlServerStandIn
 				case "EXECUTE":
 					ExecStatement(c, s + 1, e);
 					return Flow.Normal;
+				case "MERGE":
+					var merge = new Code(Merge(c, s, e));
+					return ExecList(merge, merge.Stmts);
 				case "USE":
 					int ui = s + 1;
 					Use(c.ObjectName(ref ui));

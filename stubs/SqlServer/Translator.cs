@@ -203,7 +203,7 @@ namespace SqlServerStandIn
 		{
 			"SELECT", "INSERT", "UPDATE", "DELETE", "IF", "ELSE", "WHILE", "BEGIN", "END", "DECLARE", "SET", "EXEC", "EXECUTE",
 			"USE", "CREATE", "DROP", "ALTER", "PRINT", "RETURN", "TRUNCATE", "COMMIT", "ROLLBACK", "RAISERROR", "THROW", "BREAK",
-			"CONTINUE", "GO", "GRANT", "DENY", "REVOKE", "DBCC", "CHECKPOINT", "SAVE",
+			"CONTINUE", "GO", "GRANT", "DENY", "REVOKE", "DBCC", "CHECKPOINT", "SAVE", "MERGE",
 		};
 
 		public static List<Stmt> ParseAll(List<Tok> t)
@@ -330,6 +330,7 @@ namespace SqlServerStandIn
 				if (head == "ALTER" && (u == "SET" || u == "DROP" || u == "ALTER")) continue;
 				if ((u == "DELETE" || u == "UPDATE") && prev == "ON") continue;
 				if (u == "ROLLBACK" && prev == "WITH") continue;
+				if (head == "MERGE") continue; // its actions are UPDATE/INSERT/DELETE; it ends at ';
 				if ((head == "GRANT" || head == "DENY" || head == "REVOKE") && (u == "SELECT" || u == "INSERT" || u == "UPDATE" || u == "DELETE" || u == "EXECUTE" || u == "EXEC" || u == "ALTER" || u == "CREATE")) continue;
 				return j;
 			}

@@ -12,7 +12,9 @@ using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Utilities;
+using AdminStudio.Utilities.Model;
 using AdminStudio.Utilities.PluginHelpers;
+using AdminStudio.Utilities.Provider;
 using PluginInfo;
 using Xunit;
 
@@ -71,8 +73,19 @@ namespace AdminStudio.Tests
 		{
 			var item = new ImportItem { Path = path, GroupPath = groupPath, Metadata = metadata ?? new Hashtable(), EnforceDuplicateDetection = true };
 			IClientRequest request = EventNexus.UniversalEventNotification<ImportEventArgs, List<IImportItem>>(connection, new List<IImportItem> { item }).ClientRequest.Single();
-			var started = new List<Receipt>(Start(RequestQueue.GetRequest()));
-			for (int i = 0; i < 1200 && (started.Any(r => AFController.Manager.FindReceipt(r.ReceiptID).State.PendingState()) || RequestQueue.QueueCount > 0); i++)
+			RunQueuedImports();
+			return AFController.Manager.FindReceipt(request.Receipt.ReceiptID);
+		}
+
+		/// <summary>
+		/// Starts the queued import requests and those their tasks queue in turn (a suite's
+		/// packages), and waits for them; other queued requests (the test after import) are left
+		/// unrun.
+		/// </summary>
+		public static void RunQueuedImports()
+		{
+			var started = new List<Receipt>();
+			for (int i = 0; i < 1200 && (RequestQueue.QueueCount > 0 || started.Any(r => AFController.Manager.FindReceipt(r.ReceiptID).State.PendingState())); i++)
 			{
 				IClientAFInterface client = RequestQueue.GetRequest();
 				if (client != null && client.RequestedAction == RequestType.Import)
@@ -80,7 +93,6 @@ namespace AdminStudio.Tests
 				else
 					Thread.Sleep(100);
 			}
-			return AFController.Manager.FindReceipt(request.Receipt.ReceiptID);
 		}
 
 		/// <summary>StartTasks' plug-in search and start for each item of an import request.</summary>
@@ -265,6 +277,29 @@ namespace AdminStudio.Tests
 			Assert.Contains("# Demo Corp Wrap App 4.2.0 X86", script);
 			Assert.Contains("Execute-MSI -Action Install  -path \"$dirFiles\\wrapme.msi\"", script);
 			Assert.Contains("Execute-MSI -Action Uninstall -Path \"{8C3A5E71-9D2B-4C6F-B0A1-E2D3C4B5A697}\"", script);
+		}
+
+		[Fact]
+		public void PackageInAWatchedFolderIsImportedByTheAutoImportStep()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "watched")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "watched.msi", "Watched App", "1.2.3", "{4D2B7C19-8A6E-4F3D-9B1C-2E5A7D8F0C64}");
+			// The folder row as the options write it, then the rest of it as the options page
+			// keeps it: enabled, its file types, its group.
+			new OptionsProvider(_fixture.Connection.NoProviderConnectionString).SetAutoImportOptions(new AutoImportOption(folder, true, 0, 0, "", "", "msi") { GroupName = "Applications" });
+			Scalar("update cstblSubscribedDirectory set Status = 1, WatcherExtensions = 'msi', GroupPath = 'Watched' where Directory = '" + folder + "'");
+
+			// The host's WatchAutoImportPath, then the step the state machine's timer takes.
+			Assert.NotNull(BehindLicence.Controller);
+			EventNexus.UniversalEventNotification<AutoImportEvent, AutoImportActions>(_fixture.Connection, AutoImportActions.NewWatch);
+			Assert.Equal(msi, Scalar("select FileName from ASAutoImportRequest where ImportStatus = 'Created'"));
+			var autoImports = (List<AutoImport>)typeof(TransactionManager).GetField("_autoImports", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AFController.Manager);
+			AutoImport watcher = autoImports.Single(ai => ai.Connection.Database == "Imports");
+			Assert.True(watcher.CheckAndKickOffImport());
+			BehindLicence.RunQueuedImports();
+			watcher.StopWatching();
+
+			Assert.Equal("Watched App", Scalar("select ProductName from cstblPackage where FileName = '" + msi + "'"));
 		}
 	}
 }
