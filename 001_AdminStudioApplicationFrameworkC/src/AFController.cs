@@ -434,9 +434,11 @@ namespace AdminStudio.ApplicationFramework.Controller
 
                 if (taskType == AFActionType.ValidateSupportFiles)
                 {
-                    // When no PluginGUID is set, the receipt's FileName is expected to hold the
-                    // plugin ID as text.
-                    AvailablePlugins avPlugins = receipt.PluginGUID == Guid.Empty ? AvailablePlugins.First(x => x.ID.ToString() == receipt.FileName) :
+                    // When no PluginGUID is set, the receipt's FileName holds the plugin ID as
+                    // text, or the package whose support files are checked (the host's request):
+                    // then the plugin is the validating one that takes that file.
+                    AvailablePlugins avPlugins = receipt.PluginGUID == Guid.Empty ? AvailablePlugins.FirstOrDefault(x => x.ID.ToString() == receipt.FileName
+                        || (x.SupportsInterface(task.GetActionSupportedInterface()) && x.GetInstance(this).ValidateTarget(receipt.FileName))) :
                         AvailablePlugins.First(x => x.ID == receipt.PluginGUID);
                     BasePlugin plugin;
 

@@ -79,8 +79,8 @@ namespace AdminStudio.Tests
 
 		/// <summary>
 		/// Starts the queued import requests and those their tasks queue in turn (a suite's
-		/// packages), and waits for them; other queued requests (the test after import) are left
-		/// unrun.
+		/// packages), and waits for them; other queued requests (the test after import) are
+		/// cancelled unrun.
 		/// </summary>
 		public static void RunQueuedImports()
 		{
@@ -90,6 +90,8 @@ namespace AdminStudio.Tests
 				IClientAFInterface client = RequestQueue.GetRequest();
 				if (client != null && client.RequestedAction == RequestType.Import)
 					started.AddRange(Start(client));
+				else if (client != null)
+					AFController.Manager.UpdateReceipt(client.Request.Receipt, r => r.ChangeState(TransactionState.Cancelled));
 				else
 					Thread.Sleep(100);
 			}
