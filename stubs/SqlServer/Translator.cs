@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: T-SQL lexer, statement parser and translation to SQLite
 // (brackets, dbo., TOP, ISNULL, GETDATE, CONVERT/CAST, NOLOCK, system views, CREATE TABLE with
-// IDENTITY, ...), plus the conversions between SQLite values and SQL Server column types.
+// IDENTITY, MERGE as an UPDATE and an INSERT, ...), plus the conversions between SQLite values
+// and SQL Server column types.
 using System.Globalization;
 using System.Text;
 

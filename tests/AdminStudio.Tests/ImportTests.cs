@@ -303,5 +303,22 @@ namespace AdminStudio.Tests
 
 			Assert.Equal("Watched App", Scalar("select ProductName from cstblPackage where FileName = '" + msi + "'"));
 		}
+
+		[Fact]
+		public void SupportFilesOfAPackageAreValidatedThroughTheHost()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "support")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "base.msi", "Base App", "1.0.0", "{6A5B4C3D-2E1F-4A0B-9C8D-7E6F5A4B3C2D}");
+			// A patch for that product as its summary names it.
+			string patch = Path.Combine(folder, "fix.msp");
+			PluginTests.Run("msibuild", string.Format("\"{0}\" -s \"Base App fix\" \"Demo Corp\" \"{{6A5B4C3D-2E1F-4A0B-9C8D-7E6F5A4B3C2D}}\" \"{1}\"", patch, Guid.NewGuid().ToString("B")));
+
+			string output = _fixture.Host.Pwsh(string.Join("\n",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"$receipt = $afi.ValidateSupportFiles('" + msi + "', [string[]]@('" + patch + "'))[0].Receipt",
+				"for ($i = 0; $i -lt 120 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }",
+				"'validated: ' + $receipt.State"));
+			Assert.Contains("validated: Succeeded", output);
+		}
 	}
 }
