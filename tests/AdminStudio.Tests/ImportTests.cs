@@ -114,6 +114,24 @@ namespace AdminStudio.Tests
 			}
 		}
 
+		/// <summary>The queued request the transaction manager made for the given one.</summary>
+		public static IClientAFInterface Take(IClientRequest request)
+		{
+			IClientAFInterface client;
+			do
+				client = RequestQueue.GetRequest();
+			while (client != null && client.Request.Receipt.ReceiptID != request.Receipt.ReceiptID);
+			Assert.NotNull(client);
+			return client;
+		}
+
+		public static Receipt WaitFor(Receipt receipt)
+		{
+			for (int i = 0; i < 1200 && AFController.Manager.FindReceipt(receipt.ReceiptID).State.PendingState(); i++)
+				Thread.Sleep(100);
+			return AFController.Manager.FindReceipt(receipt.ReceiptID);
+		}
+
 		/// <summary>The first column of the first row the query returns.</summary>
 		public static object Scalar(FNConnectionInfo connection, string sql)
 		{
