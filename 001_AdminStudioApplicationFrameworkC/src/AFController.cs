@@ -434,9 +434,11 @@ namespace AdminStudio.ApplicationFramework.Controller
 
                 if (taskType == AFActionType.ValidateSupportFiles)
                 {
-                    // When no PluginGUID is set, the receipt's FileName is expected to hold the
-                    // plugin ID as text.
-                    AvailablePlugins avPlugins = receipt.PluginGUID == Guid.Empty ? AvailablePlugins.First(x => x.ID.ToString() == receipt.FileName) :
+                    // When no PluginGUID is set, the receipt's FileName holds the plugin ID as
+                    // text, or the package whose support files are checked (the host's request):
+                    // then the plugin is the validating one that takes that file.
+                    AvailablePlugins avPlugins = receipt.PluginGUID == Guid.Empty ? AvailablePlugins.FirstOrDefault(x => x.ID.ToString() == receipt.FileName
+                        || (x.SupportsInterface(task.GetActionSupportedInterface()) && x.GetInstance(this).ValidateTarget(receipt.FileName))) :
                         AvailablePlugins.First(x => x.ID == receipt.PluginGUID);
                     BasePlugin plugin;
 
@@ -747,6 +749,9 @@ namespace AdminStudio.ApplicationFramework.Controller
                 case RequestType.CheckForPluginUpgrade:
                     return new PluginUpgradeTask(client, receipt);
                 case RequestType.Wrap:
+                    // The PowerShell wrap needs no plug-in: it fills the template's deploy script.
+                    if (receipt.WrapData != null && receipt.WrapData.TargetType.In(Shared.Enumerations.TargetType.Ps1, Shared.Enumerations.TargetType.Ps1_Silent))
+                        return new PowershellWrapTask(client, receipt);
                     return new WrapTask(client, receipt);
                 case RequestType.PackageRequestFeed:
                     return NonPluginPackageFeedTask.CreatePackageFeedTask(client, receipt);
@@ -930,7 +935,7 @@ namespace AdminStudio.ApplicationFramework.Controller
                             // OneTimeUpdate. Other results still go through the script and
                             // required-object updates below.
                             if(result == PluginUpgradeType.Upgradeable || result == PluginUpgradeType.OneTimeUpdate)
-                                dl.CreatePluginUpgradeRequest(x.PluginID, x.OlderPluginVersion);
+                                dl.SetPluginUpgradesOnSupportedTypes(x.PluginID, x.OlderPluginVersion);
                         }
                         DoPluginUpdates(dl, connection, receipt, x, ap);
                     }

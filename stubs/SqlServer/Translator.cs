@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: T-SQL lexer, statement parser and translation to SQLite
 // (brackets, dbo., TOP, ISNULL, GETDATE, CONVERT/CAST, NOLOCK, system views, CREATE TABLE with
-// IDENTITY, ...), plus the conversions between SQLite values and SQL Server column types.
+// IDENTITY, MERGE as an UPDATE and an INSERT, ...), plus the conversions between SQLite values
+// and SQL Server column types.
 using System.Globalization;
 using System.Text;
 
@@ -203,7 +204,7 @@ namespace SqlServerStandIn
 		{
 			"SELECT", "INSERT", "UPDATE", "DELETE", "IF", "ELSE", "WHILE", "BEGIN", "END", "DECLARE", "SET", "EXEC", "EXECUTE",
 			"USE", "CREATE", "DROP", "ALTER", "PRINT", "RETURN", "TRUNCATE", "COMMIT", "ROLLBACK", "RAISERROR", "THROW", "BREAK",
-			"CONTINUE", "GO", "GRANT", "DENY", "REVOKE", "DBCC", "CHECKPOINT", "SAVE",
+			"CONTINUE", "GO", "GRANT", "DENY", "REVOKE", "DBCC", "CHECKPOINT", "SAVE", "MERGE",
 		};
 
 		public static List<Stmt> ParseAll(List<Tok> t)
@@ -330,6 +331,7 @@ namespace SqlServerStandIn
 				if (head == "ALTER" && (u == "SET" || u == "DROP" || u == "ALTER")) continue;
 				if ((u == "DELETE" || u == "UPDATE") && prev == "ON") continue;
 				if (u == "ROLLBACK" && prev == "WITH") continue;
+				if (head == "MERGE") continue; // its actions are UPDATE/INSERT/DELETE; it ends at ';
 				if ((head == "GRANT" || head == "DENY" || head == "REVOKE") && (u == "SELECT" || u == "INSERT" || u == "UPDATE" || u == "DELETE" || u == "EXECUTE" || u == "EXEC" || u == "ALTER" || u == "CREATE")) continue;
 				return j;
 			}

@@ -185,7 +185,7 @@ namespace AdminStudio.Tests
 			{
 				items.AddRange(e.Items);
 				foreach (IClientRequest request in e.ClientRequest)
-					Assert.True(BehindLicence.Start(BehindLicence.Take(request)));
+					Assert.NotEmpty(BehindLicence.Start(BehindLicence.Take(request)).ToList());
 			};
 			EventNexus.Subscribe(start);
 			Receipt receipt;
@@ -196,6 +196,8 @@ namespace AdminStudio.Tests
 			finally
 			{
 				EventNexus.Unsubscribe(start);
+				// The tests the imports queued after themselves are left unrun.
+				BehindLicence.RunQueuedImports();
 			}
 
 			Assert.Equal(TransactionState.Succeeded, receipt.State);

@@ -12,6 +12,9 @@ using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.Events;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Utilities;
+using AdminStudio.Utilities.Model;
+using AdminStudio.Utilities.PluginHelpers;
+using AdminStudio.Utilities.Provider;
 using PluginInfo;
 using Xunit;
 
@@ -61,27 +64,54 @@ namespace AdminStudio.Tests
 			return connection;
 		}
 
-		/// <summary>Imports one file as the host's Import operation hands it on; returns its final receipt.</summary>
+		/// <summary>
+		/// Imports one file as the host's Import operation hands it on, and the imports its task
+		/// queues in turn (a suite's packages); returns the file's final receipt. Other queued
+		/// requests (the test after import) are left unrun.
+		/// </summary>
 		public static Receipt Import(FNConnectionInfo connection, string path, string groupPath, Hashtable metadata = null)
 		{
 			var item = new ImportItem { Path = path, GroupPath = groupPath, Metadata = metadata ?? new Hashtable(), EnforceDuplicateDetection = true };
 			IClientRequest request = EventNexus.UniversalEventNotification<ImportEventArgs, List<IImportItem>>(connection, new List<IImportItem> { item }).ClientRequest.Single();
-			IClientAFInterface client = Take(request);
-			return Start(client) ? WaitFor(client.Request.Receipt) : client.Request.Receipt;
+			RunQueuedImports();
+			return AFController.Manager.FindReceipt(request.Receipt.ReceiptID);
 		}
 
-		/// <summary>Starts a queued import request with the plug-in that takes its file; false when none does.</summary>
-		public static bool Start(IClientAFInterface client)
+		/// <summary>
+		/// Starts the queued import requests and those their tasks queue in turn (a suite's
+		/// packages), and waits for them; other queued requests (the test after import) are
+		/// cancelled unrun.
+		/// </summary>
+		public static void RunQueuedImports()
 		{
-			Receipt receipt = client.Request.Receipt;
-			var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
-			AvailablePlugins plugin = Controller.AvailablePlugins.Where(task.SupportedPlugin).OrderBy(x => x.Priority)
-				.FirstOrDefault(x => x.GetInstance(Controller).ValidateTarget(receipt.FileName));
-			if (plugin == null)
-				return false;
-			typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(Controller, new object[] { task, plugin.GetInstance(Controller), plugin, receipt });
-			return true;
+			var started = new List<Receipt>();
+			for (int i = 0; i < 1200 && (RequestQueue.QueueCount > 0 || started.Any(r => AFController.Manager.FindReceipt(r.ReceiptID).State.PendingState())); i++)
+			{
+				IClientAFInterface client = RequestQueue.GetRequest();
+				if (client != null && client.RequestedAction == RequestType.Import)
+					started.AddRange(Start(client));
+				else if (client != null)
+					AFController.Manager.UpdateReceipt(client.Request.Receipt, r => r.ChangeState(TransactionState.Cancelled));
+				else
+					Thread.Sleep(100);
+			}
+		}
+
+		/// <summary>StartTasks' plug-in search and start for each item of an import request.</summary>
+		public static IEnumerable<Receipt> Start(IClientAFInterface client)
+		{
+			Receipt request = client.Request.Receipt;
+			foreach (Receipt receipt in ClientAFInterface.IsGroup(request) ? request.ChildReceipts : new List<Receipt> { request })
+			{
+				var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
+				AvailablePlugins plugin = Controller.AvailablePlugins.Where(task.SupportedPlugin).OrderBy(x => x.Priority)
+					.FirstOrDefault(x => x.GetInstance(Controller).ValidateTarget(receipt.FileName));
+				if (plugin == null)
+					continue;
+				typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(Controller, new object[] { task, plugin.GetInstance(Controller), plugin, receipt });
+				yield return receipt;
+			}
 		}
 
 		/// <summary>The queued request the transaction manager made for the given one.</summary>
@@ -174,6 +204,139 @@ namespace AdminStudio.Tests
 				"$afi = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs.Replace('Demo', 'Imports'))",
 				"$afi.GetPackage(" + id + ") | ForEach-Object { 'package: ' + $_.ProductName + ' ' + $_.ProductVersion + ' ' + $_.Manufacturer }"));
 			Assert.Contains("package: Demo App 2.5.1 Demo Corp", output);
+		}
+
+		[Fact]
+		public void SetupExeIsImportedWithThePackageInsideIt()
+		{
+			// A self-extracting setup: an executable image with a zip of setup.ini and the
+			// Windows Installer package it names appended.
+			string work = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "exe-work")).FullName;
+			string inner = PluginTests.BuildMsi(work, "inner.msi", "Inner App", "3.1.0", "{5B1D6E8A-2C4F-4A9B-8E3D-7F0A1C2B3D4E}");
+			File.WriteAllText(Path.Combine(work, "setup.ini"), "[Startup]\r\nPackageName=inner.msi\r\n");
+			string zip = Path.Combine(work, "payload.zip");
+			PluginTests.Run("7z", string.Format("a -tzip \"{0}\" \"{1}\" \"{2}\"", zip, Path.Combine(work, "setup.ini"), inner));
+			string exe = Path.Combine(Directory.CreateDirectory(Path.Combine(_fixture.Folder, "exe")).FullName, "setup.exe");
+			File.WriteAllBytes(exe, PluginTests.PortableExecutable(".rsrc", "resources").Concat(File.ReadAllBytes(zip)).ToArray());
+
+			Receipt receipt = BehindLicence.Import(_fixture.Connection, exe, "Apps");
+
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			int id = receipt.PackageID;
+			Assert.Equal("Inner App", Scalar("select ProductName from cstblPackage where RowID = " + id));
+			Assert.Equal(ExeHelper.ExeType.MSI_Exe.GetEnumDescription(), Scalar("select EntityValue from ASCMPackageData where StorageName = 'csExePackageType' and PkgRowID_ = " + id));
+			// The package inside, unpacked, is the setup's bundled package.
+			Assert.EndsWith("inner.msi", (string)Scalar("select FileName from ASCMSuitePackages where ParentPkgRowID_ = " + id));
+
+			// A setup of no kind the helper knows, and without a name of its own: the plug-in's
+			// section scan tells its kind, its file names its application.
+			string nsis = Path.Combine(Directory.CreateDirectory(Path.Combine(_fixture.Folder, "nsis")).FullName, "tool-setup.exe");
+			File.WriteAllBytes(nsis, PluginTests.PortableExecutable(".ndata", "Nullsoft Install System v3.08"));
+			receipt = BehindLicence.Import(_fixture.Connection, nsis, "Apps");
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			Assert.Equal("tool-setup", Scalar("select g.GroupName from ASCMDeploymentType d join ASCMApplication a on a.OID = d.Application join cstblGroups g on g.RowID = a.Group_ where d.Package = " + receipt.PackageID));
+		}
+
+		[Fact]
+		public void PackageOfAnOlderPluginVersionIsUpgradedThroughTheHost()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "upgrade")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "old.msi", "Old App", "1.0.0", "{2E7C9A14-6B3D-4F58-A1C2-9D8E7F6A5B4C}");
+			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
+			// The catalog as an older MSI plug-in left it; the controller meets the newer one when
+			// it registers the plug-in types for the catalog.
+			Scalar("update ASCMSupportedPackageTypes set PluginVersion = '4.0' where PluginID = 'D0CC83B7-2B04-438F-8F8F-0C57D6B3AB1B'");
+			BehindLicence.Controller.UpdatePluginType(_fixture.Connection);
+			Assert.Equal("Created", Scalar("select UpgradeStatus from ASPluginUpgradeRequest where PluginVersion = '4.0' and PkgRowId_ = " + id));
+
+			// What Invoke-ASUpdatePackage's worker calls, and its status loop.
+			string output = _fixture.Host.Pwsh(string.Join("\n",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"$imports = $cs.Replace('Demo', 'Imports')",
+				"$data = [AdminStudio.ApplicationFramework.SharedObjects.UpgradeData]::new()",
+				"$data.PackageId = " + id,
+				"$data.UpgradeType = 'FeatureUpdate'",
+				"$receipt = $afiType::new($imports).InvokePluginUpgrade($imports, $data)[0].Receipt",
+				"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }",
+				"'upgrade: ' + $receipt.State + ' ' + $receipt.FileName"));
+			Assert.Contains("upgrade: Succeeded " + msi, output);
+		}
+
+		[Fact]
+		public void PowerShellWrapFillsTheTemplateThroughTheHost()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "wrap")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "wrapme.msi", "Wrap App", "4.2.0", "{8C3A5E71-9D2B-4C6F-B0A1-E2D3C4B5A697}");
+			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
+			string template = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "template", "AppDeployToolkit")).Parent.FullName;
+			File.WriteAllText(Path.Combine(template, "AppDeployToolkit", "AppDeployToolkitConfig.xml"), "<AppDeployToolkit_Config />");
+			File.WriteAllText(Path.Combine(template, "Deploy-Application.ps1"), "# {appVendor} {appName} {appVersion} {appArch}\n{InstallPackage}\n{UnInstallPackage}\n");
+			string output = Path.Combine(_fixture.Folder, "wrapped");
+
+			// Set-ASOptionProperty's call, then Invoke-ASWrapPackage's: its options, its worker
+			// and its status loop.
+			_fixture.Host.Pwsh(string.Join("\n",
+				"$imports = $cs.Replace('Demo', 'Imports')",
+				"$ai = [AdminStudio.Platform.Core.ApplicationInterface]::new($imports)",
+				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', 'PSOutputLocation', '" + output + "')",
+				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', 'PSTemplateLocation', '" + template + "')",
+				"$options = $ai.GetASOptionsEntries()",
+				"$data = [AdminStudio.ApplicationFramework.SharedObjects.WrapData]::new()",
+				"$data.SourcePackageId = " + id,
+				"$data.TargetPath = $options['PSOutputLocation']",
+				"$data.TemplatePath = $options['PSTemplateLocation']",
+				"$data.TargetType = 'Ps1'",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"$receipt = $afiType::new($imports).WrapPackage($imports, $data)[0].Receipt",
+				"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }"));
+
+			string wrapped = Path.Combine(output, "wrapme_" + id);
+			Assert.True(File.Exists(Path.Combine(wrapped, "Files", "wrapme.msi")));
+			Assert.True(File.Exists(Path.Combine(wrapped, "AppDeployToolkit", "AppDeployToolkitConfig.xml")));
+			string script = File.ReadAllText(Path.Combine(wrapped, "Deploy-Application.ps1"));
+			Assert.Contains("# Demo Corp Wrap App 4.2.0 X86", script);
+			Assert.Contains("Execute-MSI -Action Install  -path \"$dirFiles\\wrapme.msi\"", script);
+			Assert.Contains("Execute-MSI -Action Uninstall -Path \"{8C3A5E71-9D2B-4C6F-B0A1-E2D3C4B5A697}\"", script);
+		}
+
+		[Fact]
+		public void PackageInAWatchedFolderIsImportedByTheAutoImportStep()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "watched")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "watched.msi", "Watched App", "1.2.3", "{4D2B7C19-8A6E-4F3D-9B1C-2E5A7D8F0C64}");
+			// The folder row as the options write it, then the rest of it as the options page
+			// keeps it: enabled, its file types, its group.
+			new OptionsProvider(_fixture.Connection.NoProviderConnectionString).SetAutoImportOptions(new AutoImportOption(folder, true, 0, 0, "", "", "msi") { GroupName = "Applications" });
+			Scalar("update cstblSubscribedDirectory set Status = 1, WatcherExtensions = 'msi', GroupPath = 'Watched' where Directory = '" + folder + "'");
+
+			// The host's WatchAutoImportPath, then the step the state machine's timer takes.
+			Assert.NotNull(BehindLicence.Controller);
+			EventNexus.UniversalEventNotification<AutoImportEvent, AutoImportActions>(_fixture.Connection, AutoImportActions.NewWatch);
+			Assert.Equal(msi, Scalar("select FileName from ASAutoImportRequest where ImportStatus = 'Created'"));
+			var autoImports = (List<AutoImport>)typeof(TransactionManager).GetField("_autoImports", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AFController.Manager);
+			AutoImport watcher = autoImports.Single(ai => ai.Connection.Database == "Imports");
+			Assert.True(watcher.CheckAndKickOffImport());
+			BehindLicence.RunQueuedImports();
+			watcher.StopWatching();
+
+			Assert.Equal("Watched App", Scalar("select ProductName from cstblPackage where FileName = '" + msi + "'"));
+		}
+
+		[Fact]
+		public void SupportFilesOfAPackageAreValidatedThroughTheHost()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "support")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "base.msi", "Base App", "1.0.0", "{6A5B4C3D-2E1F-4A0B-9C8D-7E6F5A4B3C2D}");
+			// A patch for that product as its summary names it.
+			string patch = Path.Combine(folder, "fix.msp");
+			PluginTests.Run("msibuild", string.Format("\"{0}\" -s \"Base App fix\" \"Demo Corp\" \"{{6A5B4C3D-2E1F-4A0B-9C8D-7E6F5A4B3C2D}}\" \"{1}\"", patch, Guid.NewGuid().ToString("B")));
+
+			string output = _fixture.Host.Pwsh(string.Join("\n",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"$receipt = $afi.ValidateSupportFiles('" + msi + "', [string[]]@('" + patch + "'))[0].Receipt",
+				"for ($i = 0; $i -lt 120 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }",
+				"'validated: ' + $receipt.State"));
+			Assert.Contains("validated: Succeeded", output);
 		}
 	}
 }
