@@ -25,6 +25,7 @@ namespace LibmsiInterop
 		[DllImport(Gsf)] private static extern int gsf_infile_num_children(IntPtr infile);
 		[DllImport(Gsf)] private static extern IntPtr gsf_infile_name_by_index(IntPtr infile, int i);
 		[DllImport(Gsf)] private static extern IntPtr gsf_infile_child_by_index(IntPtr infile, int i);
+		[DllImport(Gsf)] private static extern IntPtr gsf_infile_child_by_name(IntPtr infile, byte[] name);
 		[DllImport(Gsf)] private static extern long gsf_input_size(IntPtr input);
 		[DllImport(Gsf)] private static extern IntPtr gsf_input_read(IntPtr input, UIntPtr count, byte[] buffer);
 		[DllImport("libglib-2.0.so.0")] private static extern void g_error_free(IntPtr error);
@@ -75,8 +76,8 @@ namespace LibmsiInterop
 			}
 		}
 
-		/// <summary>The streams of a transform by decoded name; of any storage (no class check) with a filter.</summary>
-		internal static Dictionary<string, byte[]> ReadStorage(string file, Func<string, bool> wanted = null)
+		/// <summary>The streams of a transform by decoded name; of any storage (no class check) with a filter, or of a sub-storage (a patch's transform).</summary>
+		internal static Dictionary<string, byte[]> ReadStorage(string file, Func<string, bool> wanted = null, string substorage = null)
 		{
 			IntPtr error;
 			IntPtr input = gsf_input_stdio_new(Encoding.UTF8.GetBytes(file + "\0"), out error);
@@ -86,10 +87,21 @@ namespace LibmsiInterop
 			Native.g_object_unref(input);
 			if (error != IntPtr.Zero) g_error_free(error);
 			if (storage == IntPtr.Zero) throw new InstallerException(file + " is not a structured storage file.");
+			IntPtr parent = IntPtr.Zero;
+			if (substorage != null)
+			{
+				parent = storage;
+				storage = gsf_infile_child_by_name(parent, Encoding.UTF8.GetBytes(substorage + "\0"));
+				if (storage == IntPtr.Zero || gsf_infile_num_children(storage) < 0)
+				{
+					Native.g_object_unref(parent);
+					throw new InstallerException(file + " has no storage " + substorage + ".");
+				}
+			}
 			try
 			{
 				var clsid = new byte[16];
-				if (wanted == null && (!gsf_infile_msole_get_class_id(storage, clsid) || !clsid.SequenceEqual(TransformClsid)))
+				if (wanted == null && substorage == null && (!gsf_infile_msole_get_class_id(storage, clsid) || !clsid.SequenceEqual(TransformClsid)))
 					throw new InstallerException(file + " is not a Windows Installer transform.");
 				var streams = new Dictionary<string, byte[]>();
 				int count = gsf_infile_num_children(storage);
@@ -116,6 +128,7 @@ namespace LibmsiInterop
 			finally
 			{
 				Native.g_object_unref(storage);
+				if (parent != IntPtr.Zero) Native.g_object_unref(parent);
 			}
 		}
 

@@ -341,7 +341,7 @@ namespace LibmsiInterop
 		}
 
 		/// <summary>Writes the streams as a transform storage; names other than the summary stream's are encoded.</summary>
-		private static void WriteStorage(string file, Dictionary<string, byte[]> streams)
+		internal static void WriteStorage(string file, Dictionary<string, byte[]> streams)
 		{
 			IntPtr error;
 			IntPtr sink = gsf_output_stdio_new(Encoding.UTF8.GetBytes(file + "\0"), out error);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using AdminStudio.ApplicationFramework.Controller;
 using AdminStudio.ApplicationFramework.Controller.Tasks;
@@ -15,6 +16,7 @@ using AdminStudio.Utilities;
 using AdminStudio.Utilities.Model;
 using AdminStudio.Utilities.PluginHelpers;
 using AdminStudio.Utilities.Provider;
+using Microsoft.Deployment.WindowsInstaller;
 using PluginInfo;
 using Xunit;
 
@@ -204,6 +206,63 @@ namespace AdminStudio.Tests
 				"$afi = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs.Replace('Demo', 'Imports'))",
 				"$afi.GetPackage(" + id + ") | ForEach-Object { 'package: ' + $_.ProductName + ' ' + $_.ProductVersion + ' ' + $_.Manufacturer }"));
 			Assert.Contains("package: Demo App 2.5.1 Demo Corp", output);
+		}
+
+		[Fact]
+		public void MsiIsImportedWithItsPatchApplied()
+		{
+			const string product = "{7B3E9D21-4C5A-4F68-8E1B-3A2C9D7F6E50}";
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "patched")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "app.msi", "Patched App", "1.0.0", product);
+			string work = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "patch-work")).FullName;
+			string patch = BuildPatch(msi, PluginTests.BuildMsi(work, "app.msi", "Patched App", "1.0.1", product), product, Path.Combine(folder, "fix.msp"));
+
+			Receipt receipt = BehindLicence.Import(_fixture.Connection, msi, "Apps", new Hashtable { { "Patches", patch } });
+
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			int id = receipt.PackageID;
+			Assert.Equal("1.0.1", Scalar("select ProductVersion from cstblPackage where RowID = " + id));
+			Assert.Equal("1.0.1", Scalar("select Value from csmsiProperty where Property = 'ProductVersion' and PkgRowID_ = " + id));
+			Assert.Equal(patch, Scalar("select OriginalPatchLocation from cstblPatchFile where PkgRowID_ = " + id));
+		}
+
+		[DllImport("libmsi.so.0")] static extern IntPtr libmsi_database_new(string path, uint flags, string persist, out IntPtr error);
+		[DllImport("libmsi.so.0")] static extern IntPtr libmsi_query_new(IntPtr database, string query, out IntPtr error);
+		[DllImport("libmsi.so.0")] static extern IntPtr libmsi_record_new(uint count);
+		[DllImport("libmsi.so.0")] static extern bool libmsi_record_set_string(IntPtr record, uint field, string value);
+		[DllImport("libmsi.so.0")] static extern bool libmsi_record_load_stream(IntPtr record, uint field, string file);
+		[DllImport("libmsi.so.0")] static extern bool libmsi_query_execute(IntPtr query, IntPtr record, out IntPtr error);
+		[DllImport("libmsi.so.0")] static extern bool libmsi_database_commit(IntPtr database, out IntPtr error);
+		[DllImport("libgobject-2.0.so.0")] static extern void g_object_unref(IntPtr instance);
+
+		/// <summary>
+		/// A patch as Windows Installer lays one out: the transform from the old package to the new
+		/// one as its sub-storage (a _Storages row), named by the summary's Last Saved By, with the
+		/// product as its target (Template).
+		/// </summary>
+		static string BuildPatch(string oldMsi, string newMsi, string productCode, string patch)
+		{
+			string transform = Path.ChangeExtension(newMsi, ".mst");
+			using (var target = new Database(newMsi))
+			using (var reference = new Database(oldMsi))
+			{
+				Assert.True(target.GenerateTransform(reference, transform));
+				target.CreateTransformSummaryInfo(reference, transform, TransformErrors.None, TransformValidations.Product);
+			}
+			PluginTests.Run("msibuild", string.Format("\"{0}\" -s Patch \"Demo Corp\" \"{1}\" \"{2}\"", patch, productCode, Guid.NewGuid().ToString("B")));
+			IntPtr error, database = libmsi_database_new(patch, 4, null, out error);
+			IntPtr query = libmsi_query_new(database, "INSERT INTO `_Storages` (`Name`, `Data`) VALUES (?, ?)", out error);
+			IntPtr record = libmsi_record_new(2);
+			libmsi_record_set_string(record, 1, "RTM");
+			Assert.True(libmsi_record_load_stream(record, 2, transform) && libmsi_query_execute(query, record, out error) && libmsi_database_commit(database, out error));
+			foreach (IntPtr instance in new[] { record, query, database })
+				g_object_unref(instance);
+			using (var summary = new SummaryInfo(patch, true))
+			{
+				summary.LastSavedBy = "RTM";
+				summary.Persist();
+			}
+			return patch;
 		}
 
 		[Fact]
