@@ -116,13 +116,15 @@ namespace AdminStudio.Tests
 			}
 		}
 
-		/// <summary>The queued request the transaction manager made for the given one.</summary>
+		/// <summary>
+		/// The queued request the transaction manager made for the given one; those queued before
+		/// it (the test after an import) are cancelled unrun.
+		/// </summary>
 		public static IClientAFInterface Take(IClientRequest request)
 		{
 			IClientAFInterface client;
-			do
-				client = RequestQueue.GetRequest();
-			while (client != null && client.Request.Receipt.ReceiptID != request.Receipt.ReceiptID);
+			while ((client = RequestQueue.GetRequest()) != null && client.Request.Receipt.ReceiptID != request.Receipt.ReceiptID)
+				AFController.Manager.UpdateReceipt(client.Request.Receipt, r => r.ChangeState(TransactionState.Cancelled));
 			Assert.NotNull(client);
 			return client;
 		}
