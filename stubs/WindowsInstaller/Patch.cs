@@ -54,7 +54,8 @@ namespace LibmsiInterop
 				try
 				{
 					// The patch's Template lists the product codes it targets.
-					if (targets.IndexOf(package.PropertyValue("ProductCode") ?? "-", StringComparison.OrdinalIgnoreCase) < 0)
+					string productCode = package.PropertyValue("ProductCode");
+					if (productCode == null || targets.IndexOf(productCode, StringComparison.OrdinalIgnoreCase) < 0)
 						return PatchTargetNotFound;
 					var files = new List<string>();
 					foreach (string name in transforms)
