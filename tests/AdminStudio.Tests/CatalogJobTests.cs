@@ -57,7 +57,7 @@ namespace AdminStudio.Tests
 				"");
 		}
 
-		const string CmdletPrelude = "$flags = [Reflection.BindingFlags]'NonPublic,Public,Instance'\n$base = [AdminStudio.PowerShellExtensions.BaseCmdLet]\n$path = $null; [void][AdminStudio.Platform.Core.PlatformSettings]::CheckSettingsFile([ref]$path)\n$settings = [AdminStudio.Platform.Core.PlatformSettings]::new($path)\n";
+		internal const string CmdletPrelude = "$flags = [Reflection.BindingFlags]'NonPublic,Public,Instance'\n$base = [AdminStudio.PowerShellExtensions.BaseCmdLet]\n$path = $null; [void][AdminStudio.Platform.Core.PlatformSettings]::CheckSettingsFile([ref]$path)\n$settings = [AdminStudio.Platform.Core.PlatformSettings]::new($path)\n";
 
 		[Fact]
 		public void RemoveCmdletsFindTheParentAndLeaveProtectedGroupsAlone()

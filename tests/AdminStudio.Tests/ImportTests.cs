@@ -16,6 +16,7 @@ using AdminStudio.Utilities;
 using AdminStudio.Utilities.Model;
 using AdminStudio.Utilities.PluginHelpers;
 using AdminStudio.Utilities.Provider;
+using AdminStudio.SCCM.Model;
 using Microsoft.Deployment.WindowsInstaller;
 using PluginInfo;
 using Xunit;
@@ -398,6 +399,44 @@ namespace AdminStudio.Tests
 				"for ($i = 0; $i -lt 120 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }",
 				"'validated: ' + $receipt.State"));
 			Assert.Contains("validated: Succeeded", output);
+		}
+
+		[Fact]
+		public void MsixPackageIsSignedAndRecordedAsSigned()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "sign")).FullName;
+			string msix = Path.Combine(folder, "demo.msix");
+			string pfx = Path.Combine(folder, "demo.pfx");
+			// The package row as an MSIX import leaves it, its IsSigned data row unset.
+			int id = 0;
+			Assert.True(_fixture.Host.DataLayer.ExecuteInTransaction(uow =>
+			{
+				var package = new ASCMPackage(uow) { ProductName = "Demo App", FileName = msix, Flags = PackageType.eptMSIX };
+				new ASCMPackageData(uow) { PkgRowID_ = package, StorageName = "csMsixCustomTable", EntityKey = "IsSigned", EntityValue = "0" };
+				uow.FlushChanges();
+				id = package.RowID;
+				return true;
+			}));
+
+			// The package (the parts a signer hashes) and a certificate made in pwsh, then
+			// Invoke-ASSignPackage's own step with the certificate its ProcessRecord makes.
+			string output = _fixture.Host.Pwsh(CatalogJobTests.CmdletPrelude + string.Join("\n",
+				"$zip = [IO.Compression.ZipFile]::Open('" + msix + "', 'Create')",
+				"foreach ($part in @(@('AppxManifest.xml', '<Package xmlns=\"http://schemas.microsoft.com/appx/manifest/foundation/windows10\"><Identity Name=\"Demo.App\" Publisher=\"CN=Demo Corp\" Version=\"1.0.0.0\"/></Package>'),",
+				"    @('AppxBlockMap.xml', '<BlockMap xmlns=\"http://schemas.microsoft.com/appx/2010/blockmap\" HashMethod=\"http://www.w3.org/2001/04/xmlenc#sha256\"/>'),",
+				"    @('[Content_Types].xml', '<Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Override PartName=\"/AppxManifest.xml\" ContentType=\"application/vnd.ms-appx.manifest+xml\"/><Override PartName=\"/AppxBlockMap.xml\" ContentType=\"application/vnd.ms-appx.blockmap+xml\"/></Types>'))) {",
+				"  $writer = [IO.StreamWriter]::new($zip.CreateEntry($part[0]).Open()); $writer.Write($part[1]); $writer.Dispose() }",
+				"$zip.Dispose()",
+				"$request = [Security.Cryptography.X509Certificates.CertificateRequest]::new('CN=Demo Corp', [Security.Cryptography.RSA]::Create(2048), 'SHA256', [Security.Cryptography.RSASignaturePadding]::Pkcs1)",
+				"[IO.File]::WriteAllBytes('" + pfx + "', $request.CreateSelfSigned([DateTimeOffset]::Now.AddDays(-1), [DateTimeOffset]::Now.AddDays(30)).Export('Pfx', 'secret'))",
+				"$cmd = [AdminStudio.PowerShellExtensions.ASSignPackage]::new(); $cmd.PackageId = " + id,
+				"$base.GetProperty('Settings', $flags).SetValue($cmd, $settings)",
+				"$certificate = [AdminStudio.Utilities.Signing.PfxCertificateInfo.PfxCertificateFileInfo]::new('" + pfx + "', 'secret')",
+				"'signed: ' + $cmd.GetType().GetMethod('SignPackage', $flags).Invoke($cmd, @($certificate))",
+				"'signature: ' + [IO.Compression.ZipFile]::OpenRead('" + msix + "').GetEntry('AppxSignature.p7x').Name"));
+			Assert.Contains("signed: True", output);
+			Assert.Contains("signature: AppxSignature.p7x", output);
+			Assert.Equal("1", BehindLicence.Scalar(_fixture.Host.Connection, "SELECT EntityValue FROM ASCMPackageData WHERE PkgRowID_ = " + id));
 		}
 	}
 }
