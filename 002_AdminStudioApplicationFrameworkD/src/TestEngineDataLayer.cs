@@ -888,7 +888,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				fsgUrl = cfg.Server;
 				// The stored password is decrypted before it is passed to the gateway. Any
 				// exception from the gateway call is treated as the VDA not being available.
-				password = new GeneralUtilities(string.Empty).DecryptString(cfg.Password);
+				password = cfg.DecryptedPassword;
 				return true;
 			}))
 			{

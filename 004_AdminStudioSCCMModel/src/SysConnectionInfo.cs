@@ -42,8 +42,13 @@ namespace AdminStudio.SCCM.Model
         {
             get
             {
-                // Every row, the gateway's "WelrotecBUS" too, is written by
-                // GeneralUtilities.SetServerConnectionInfo, which encrypts with EncryptString.
+                // The row named "WelrotecBus" is stored in a different encrypted format and must go
+                // through DecryptString2. The name comparison ignores case, so renaming that row
+                // switches it to the other decryptor.
+                if (string.Compare(this.Name, "WelrotecBus", true) == 0)
+                {
+                    return GeneralUtilities.DecryptString2(this.Password);
+                }
                 GeneralUtilities generalUtilities = new GeneralUtilities("");
                 return generalUtilities.DecryptString(this.Password);
             }

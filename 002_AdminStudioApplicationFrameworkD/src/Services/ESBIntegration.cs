@@ -146,7 +146,7 @@ namespace AdminStudio.ESB.Integration
 				return string.Empty;
 			}
 
-			string token = new AdminStudio.Utilities.Provider.GeneralUtilities(string.Empty).DecryptString(gateway.Password);
+			string token = gateway.DecryptedPassword;
 			string server = (gateway.Server ?? string.Empty).Contains("://") ? gateway.Server : "http://" + gateway.Server;
 			try
 			{

@@ -378,12 +378,20 @@ namespace AdminStudio.Utilities.Provider
                 // returns null, so callers must handle null.
                 connectionList = _catalogHelper.GetServerConnectionInfo(serverType);
 
-                // SetServerConnectionInfo encrypts every connection, the gateway's too, with
-                // EncryptString.
                 connectionList.ForEach(x =>
                     {
-                        x.Password = DecryptString(x.Password);
-                        x.SharePassword = DecryptString(x.SharePassword);
+                        // Connections named "WelrotecBus" use the second encryption scheme; all
+                        // others use the key-based scheme in DecryptString.
+                        if (string.Compare(x.Name, "WelrotecBus", true) == 0)
+                        {
+                            x.Password = DecryptString2(x.Password);
+                            x.SharePassword = DecryptString2(x.SharePassword);
+                        }
+                        else
+                        {
+                            x.Password = DecryptString(x.Password);
+                            x.SharePassword = DecryptString(x.SharePassword);
+                        }
                     });
             }
             catch (Exception ex)

@@ -402,11 +402,13 @@ namespace AdminStudio.Platform.Core
             {
                 Name = Constants.WELROTEC_BUS_NAMED_CONNECTION,
                 Server = gatewayHostName,
-                Password = accessToken,
+                // Its readers decrypt this connection with DecryptString2.
+                Password = GeneralUtilities.EncryptString2(accessToken),
+                SharePassword = GeneralUtilities.EncryptString2(string.Empty),
                 Object = fnmsUrl,
                 ServerAuthentication = ServerConnectionInfo.ShareAuthenticationTypes[string.IsNullOrEmpty(accessToken) ? ServerConnectionInfo.INT_WindowsAuthentication : ServerConnectionInfo.INT_ServerAuthentication]
             };
-            return new GeneralUtilities(_connectionString).SetServerConnectionInfo(gateway) ? bool.TrueString : "The gateway connection could not be stored in the catalog.";
+            return new AdminStudio.Utilities.Provider.Catalog.CatalogHelper(_connectionString).SetServerConnectionInfo(gateway) ? bool.TrueString : "The gateway connection could not be stored in the catalog.";
         }
 
         #endregion
