@@ -3,7 +3,8 @@
 #   1. the registry values an installer sets (Mono keeps the registry in files under /etc/mono/registry),
 #   2. the SQL Server stand-in (catalog databases as SQLite files),
 #   3. the host process AdminStudioHost under Mono (WCF on net.tcp://localhost:8082/tcp/...),
-#   4. the package feed stand-in (HTTP on a free port, the address in PackageFeedServiceUrl).
+#   4. the package feed stand-in (HTTP on a free port, the address in PackageFeedServiceUrl),
+#   5. the service gateway stand-in (HTTP on the first free port from 14390, the port in gateway.port).
 # All run in the background; pids and logs are in the run folder.
 #   bash start.sh          start (a part that is already running is left as it is)
 #   bash start.sh stop     stop them
@@ -56,7 +57,7 @@ if [ "${1:-start}" = stop ]; then
   exit 0
 fi
 
-for f in "$HOST_DIR/AdminStudioHost.exe" "$SQL_DLL" "$FEED_EXE"; do
+for f in "$HOST_DIR/AdminStudioHost.exe" "$SQL_DLL" "$FEED_EXE" "$GATEWAY_EXE"; do
   [ -f "$f" ] || { echo "missing $f: build first (dotnet build AdminStudio.slnx)" >&2; exit 1; }
 done
 mkdir -p "$RUN_DIR/sql" "$HOST_DIR/Shared"

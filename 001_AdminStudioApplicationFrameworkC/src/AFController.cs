@@ -227,16 +227,6 @@ namespace AdminStudio.ApplicationFramework.Controller
             return null;
         }
 
-        /// <summary>
-        /// The options page of the loaded plug-in with this id: XML with one DisplayableFeature
-        /// (Name, Category, Value as default, ...) per option. Null when it offers none.
-        /// </summary>
-        public static string GetPluginOptionsView(string id)
-        {
-            var plugin = _availablePlugins.Find(x => x.ID.ToString().Equals(id, StringComparison.OrdinalIgnoreCase) && x.SupportsInterface(typeof(ISupportPluginOptions)));
-            return (plugin?.GetInstance(_afInstance) as ISupportPluginOptions)?.GetPluginOptionsView(new Shared.Classes.BaseActionData());
-        }
-
         public static List<SupportedPlugin> GetSupportedPluginsByType(IEnumerable<string> supportedTypes)
         {
             var supported = new List<SupportedPlugin>();
@@ -920,7 +910,8 @@ namespace AdminStudio.ApplicationFramework.Controller
             versionUpdates.ForEach(x =>
             {
                 // A plug-in's stored options start from the values of its options page.
-                dl.AddPluginOptions(x.Oid, GetPluginOptionsView(x.PluginID.ToString()));
+                var optionsPlugin = AvailablePlugins.Find(a => a.ID == x.PluginID && a.SupportsInterface(typeof(ISupportPluginOptions)));
+                dl.AddPluginOptions(x.Oid, (optionsPlugin?.GetInstance(this) as ISupportPluginOptions)?.GetPluginOptionsView(new Shared.Classes.BaseActionData()));
                 SupportedPlugin plugin = null;
                 plugin = GetSupportedPlugin(x);
                 if (plugin != null)

@@ -139,26 +139,32 @@ IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'Publisher')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASCMApplication', N'Publisher', N'Publisher', 0, N'string', N'', 0)
 GO
+
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'SoftwareVersion')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASCMApplication', N'SoftwareVersion', N'Software Version', 0, N'string', N'', 0)
 GO
+
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'Description')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASCMApplication', N'Description', N'Description', 0, N'string', N'', 0)
 GO
+
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'LocalizedDisplayName')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASCMCatalog', N'LocalizedDisplayName', N'Localized Application Name', 0, N'string', N'', 0)
 GO
+
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'Keywords')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASCMCatalog', N'Keywords', N'Keywords', 0, N'string', N'', 0)
 GO
+
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'BriefDescription')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASAppPortal', N'BriefDescription', N'Brief Description', 0, N'string', N'', 0)
 GO
+
 IF NOT EXISTS (SELECT 1 FROM [dbo].[ASCMProperty] WHERE [Name] = N'LongDescription')
 INSERT INTO [dbo].[ASCMProperty] ([Class], [Name], [DisplayName], [DisplayOrder], [Type], [DefaultValue], [OptimisticLockField])
 VALUES (N'ASAppPortal', N'LongDescription', N'Long Description', 0, N'string', N'', 0)

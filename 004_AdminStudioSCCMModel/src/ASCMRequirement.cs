@@ -96,7 +96,9 @@ namespace AdminStudio.SCCM.Model
                 {
                     requirement.RuleType = settingHelper.RuleType;
                     requirement.ExistOnClientDevice = settingHelper.Existential != null && settingHelper.Existential.ConditionMustExist;
-                    requirement.Property = settingHelper is FileRequirementHelper ? ((FileRequirementHelper)settingHelper).Property : requirement.Property;
+                    FileRequirementHelper fileHelper = settingHelper as FileRequirementHelper;
+                    if (fileHelper != null)
+                        requirement.Property = fileHelper.Property;
                 }
             }
 

@@ -2,7 +2,8 @@
 -- package's <Table> (csmsisys_<Table> for the system tables _Tables, _Columns and _Validation),
 -- one column per table column and PkgRowID_ for the package. Stream columns are kept for the
 -- schema; the import writes no stream data. The File table also keeps each file's target path
--- (FilePath), the Directory table each directory's (csFullPath). Run on creation and on upgrade, so each table is created only when it is missing.
+-- (FilePath), the Directory table each directory's (csFullPath). Run on creation and on upgrade, so
+-- each table is created only when it is missing.
 
 IF OBJECT_ID('csmsiActionText', 'U') IS NULL
 CREATE TABLE [csmsiActionText] (

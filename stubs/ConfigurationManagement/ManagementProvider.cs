@@ -5,8 +5,8 @@
 // the same site. Only this machine serves a site; a site is set up on first connection with a new site id.
 // What the site itself does on a write is kept: keys are numbered, and an object defined by its SDM XML
 // (applications, global conditions, virtual environments) gets its model name, display name, version and
-// latest flag from that XML. Queries are WQL "SELECT ... FROM class [WHERE ...]" with AND, OR, NOT,
-// parentheses and the comparison operators. Only the members the code calls.
+// latest flag from that XML. Queries are WQL "SELECT ... FROM class [WHERE ...]" with =, AND, OR
+// and parentheses. Only the members the code calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,14 +29,6 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 	public class SmsException : Exception
 	{
 		public SmsException(string message) : base(message)
-		{
-		}
-	}
-
-	/// <summary>The SMS provider could not be reached.</summary>
-	public class SmsConnectionException : SmsException
-	{
-		public SmsConnectionException(string message) : base(message)
 		{
 		}
 	}
@@ -68,7 +60,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 	/// An instance of a provider class, a property of one (through the indexer), or the list of
 	/// instances a query or method call gives back.
 	/// </summary>
-	public class IResultObject : IEnumerable<IResultObject>, IDisposable
+	public class IResultObject : IEnumerable<IResultObject>
 	{
 		private readonly SmsSite _site;
 		private readonly string _className;
@@ -122,12 +114,6 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 			set { ObjectValue = value; }
 		}
 
-		public bool BooleanValue
-		{
-			get { return ObjectValue != null && Convert.ToBoolean(ObjectValue, CultureInfo.InvariantCulture); }
-			set { ObjectValue = value; }
-		}
-
 		/// <summary>Writes the instance to the site, which fills in what it owns (keys, names, versions).</summary>
 		public void Put()
 		{
@@ -151,10 +137,6 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 		IEnumerator IEnumerable.GetEnumerator()
 		{
 			return GetEnumerator();
-		}
-
-		public void Dispose()
-		{
 		}
 	}
 
@@ -352,7 +334,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 
 		public WqlCondition(string text)
 		{
-			_tokens = Regex.Matches(text, @"'(?:\\.|[^'\\])*'|<>|!=|<=|>=|[=<>()]|[\w.+-]+").Cast<Match>().Select(x => x.Value).ToList();
+			_tokens = Regex.Matches(text, @"'(?:\\.|[^'\\])*'|[=()]|[\w.+-]+").Cast<Match>().Select(x => x.Value).ToList();
 		}
 
 		public bool Evaluate(IDictionary<string, object> instance)
@@ -383,8 +365,6 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 
 		private bool Unary()
 		{
-			if (Accept("NOT"))
-				return !Unary();
 			if (Accept("("))
 			{
 				bool result = Or();
@@ -395,18 +375,9 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 			object value;
 			_instance.TryGetValue(Next(), out value);
 			string op = Next();
-			int order = Compare(value, Literal(Next()));
-			switch (op)
-			{
-				case "=": return order == 0;
-				case "<>":
-				case "!=": return order != 0 && order != int.MinValue;
-				case "<": return order < 0 && order != int.MinValue;
-				case ">": return order > 0;
-				case "<=": return order <= 0 && order != int.MinValue;
-				case ">=": return order >= 0;
-				default: throw new SmsException("Invalid operator " + op);
-			}
+			if (op != "=")
+				throw new SmsException("Invalid operator " + op);
+			return Compare(value, Literal(Next())) == 0;
 		}
 
 		/// <summary>How the value orders against the literal; int.MinValue when the value is missing.</summary>
@@ -423,12 +394,6 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 		{
 			if (token.StartsWith("'"))
 				return Regex.Replace(token.Substring(1, token.Length - 2), @"\\(.)", "$1");
-			if (string.Equals(token, "TRUE", StringComparison.OrdinalIgnoreCase))
-				return 1m;
-			if (string.Equals(token, "FALSE", StringComparison.OrdinalIgnoreCase))
-				return 0m;
-			if (string.Equals(token, "NULL", StringComparison.OrdinalIgnoreCase))
-				return null;
 			return decimal.Parse(token, CultureInfo.InvariantCulture);
 		}
 
@@ -454,17 +419,14 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider
 namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
 {
 	/// <summary>A connection to the SMS provider of a site.</summary>
-	public class WqlConnectionManager : IDisposable
+	public class WqlConnectionManager
 	{
 		private SmsSite _site;
 
 		public WqlConnectionManager(SmsNamedValuesDictionary namedValues)
 		{
-			NamedValueDictionary = namedValues;
 			QueryProcessor = new QueryProcessorBase(() => Site);
 		}
-
-		public SmsNamedValuesDictionary NamedValueDictionary { get; private set; }
 
 		public QueryProcessorBase QueryProcessor { get; private set; }
 
@@ -473,7 +435,7 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
 			get
 			{
 				if (_site == null)
-					throw new SmsConnectionException("Not connected to an SMS provider.");
+					throw new SmsException("Not connected to an SMS provider.");
 				return _site;
 			}
 		}
@@ -486,13 +448,12 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
 		{
 			Match match = Regex.Match(namespacePath ?? string.Empty, @"^\\\\([^\\]+)\\root\\SMS\\site_(\w+)$", RegexOptions.IgnoreCase);
 			if (!match.Success)
-				throw new SmsConnectionException("Invalid SMS provider namespace " + namespacePath);
+				throw new SmsException("Invalid SMS provider namespace " + namespacePath);
 			string server = match.Groups[1].Value;
 			var local = new[] { "localhost", ".", "127.0.0.1", "::1", Environment.MachineName, Dns.GetHostName() };
 			if (!local.Contains(server, StringComparer.OrdinalIgnoreCase))
-				throw new SmsConnectionException(string.Format("The SMS provider on {0} cannot be reached.", server));
+				throw new SmsException(string.Format("The SMS provider on {0} cannot be reached.", server));
 			_site = SmsSite.Open(match.Groups[2].Value);
-			NamedValueDictionary["ConnectedSiteCode"] = _site.SiteCode;
 			return true;
 		}
 
@@ -508,16 +469,6 @@ namespace Microsoft.ConfigurationManagement.ManagementProvider.WqlQueryEngine
 			if (string.Equals(className, SmsSite.Identification, StringComparison.OrdinalIgnoreCase) && string.Equals(methodName, "GetSiteID", StringComparison.OrdinalIgnoreCase))
 				return new IResultObject(Site, className, new Dictionary<string, object> { { "SiteID", Site.SiteId }, { "ReturnValue", 0 } });
 			throw new SmsException(string.Format("The site does not serve {0}.{1}.", className, methodName));
-		}
-
-		public void Close()
-		{
-			_site = null;
-		}
-
-		public void Dispose()
-		{
-			Close();
 		}
 	}
 }

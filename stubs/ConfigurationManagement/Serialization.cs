@@ -7,10 +7,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using Microsoft.ConfigurationManagement.DesiredConfigurationManagement;
 using Microsoft.SystemsManagementServer.DesiredConfigurationManagement.Rules;
 
 namespace Microsoft.ConfigurationManagement.ApplicationManagement
@@ -44,8 +42,6 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement
 		/// <summary>The logical name, such as "DeploymentType_&lt;guid&gt;".</summary>
 		public string Name { get; set; }
 
-		public int Version { get; set; } = 1;
-
 		public string Title { get; set; }
 
 		/// <summary>"MSI" or "Script".</summary>
@@ -68,8 +64,6 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement
 	/// </summary>
 	public class Installer
 	{
-		public ExecutionContext ExecutionContext { get; set; } = ExecutionContext.System;
-
 		public string InstallCommandLine { get; set; }
 
 		public string UninstallCommandLine { get; set; }
@@ -103,7 +97,7 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement.Serialization
 		{
 			var root = new XElement("AppMgmtDigest",
 				new XElement("Application", Identity(application.Scope, application.Name, application.Version),
-					new XElement("DeploymentTypes", application.DeploymentTypes.Select(x => new XElement("DeploymentType", Identity(x.Scope, x.Name, x.Version)))),
+					new XElement("DeploymentTypes", application.DeploymentTypes.Select(x => new XElement("DeploymentType", Identity(x.Scope, x.Name, 1)))),
 					new XElement("Title", application.Title),
 					Text("Description", application.Description),
 					Text("Publisher", application.Publisher),
@@ -143,11 +137,10 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement.Serialization
 		private static XElement Write(DeploymentType deploymentType)
 		{
 			Installer installer = deploymentType.Installer;
-			return new XElement("DeploymentType", Identity(deploymentType.Scope, deploymentType.Name, deploymentType.Version),
+			return new XElement("DeploymentType", Identity(deploymentType.Scope, deploymentType.Name, 1),
 				new XElement("Title", deploymentType.Title),
 				new XElement("Technology", deploymentType.Technology),
 				new XElement("Installer",
-					new XElement("ExecutionContext", installer.ExecutionContext),
 					new XElement("Contents", installer.Contents.Select(x => new XElement("Content", new XElement("Location", x.Location), x.Files.Select(f => new XElement("File", new XAttribute("Name", f)))))),
 					Text("InstallCommandLine", installer.InstallCommandLine),
 					Text("UninstallCommandLine", installer.UninstallCommandLine),
@@ -166,16 +159,12 @@ namespace Microsoft.ConfigurationManagement.ApplicationManagement.Serialization
 			{
 				Scope = (string)element.Attribute("AuthoringScopeId"),
 				Name = (string)element.Attribute("LogicalName"),
-				Version = (int?)element.Attribute("Version") ?? 1,
 				Title = Child(element, "Title"),
 				Technology = Child(element, "Technology")
 			};
 			XElement installer = Element(element, "Installer");
 			if (installer != null)
 			{
-				ExecutionContext context;
-				if (Enum.TryParse(Child(installer, "ExecutionContext"), out context))
-					result.Installer.ExecutionContext = context;
 				result.Installer.InstallCommandLine = Child(installer, "InstallCommandLine");
 				result.Installer.UninstallCommandLine = Child(installer, "UninstallCommandLine");
 				foreach (XElement content in Elements(Element(installer, "Contents"), "Content"))

@@ -18,17 +18,15 @@ namespace ConversionPlugin
 {
 	public class ConversionPlugin : BasePlugin, ISupportDeploymentTypeConversion, ISupportAACOptions, ISupportPluginOptions
 	{
-		private const string Version = "1.0";
-
 		public ConversionPlugin()
 			: base("Automated Application Converter Plugin", "Converts Windows Installer and setup packages by repackaging them",
-				new Guid("302c1e0a-5fe3-48cb-949f-4aed851cb716"), Version, AFActionType.Convert)
+				new Guid("302c1e0a-5fe3-48cb-949f-4aed851cb716"), "1.0", AFActionType.Convert)
 		{
 		}
 
 		public override RegisteredPlugin Initialize()
 		{
-			return new RegisteredPlugin(ID, Name, Description, "conversionplugin.dll", "msi,exe", null, Version, null, true, PluginAction);
+			return new RegisteredPlugin(ID, Name, Description, "conversionplugin.dll", "msi,exe", null, PluginVersion, null, true, PluginAction);
 		}
 
 		/// <summary>

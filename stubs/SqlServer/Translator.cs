@@ -331,7 +331,7 @@ namespace SqlServerStandIn
 				if (head == "ALTER" && (u == "SET" || u == "DROP" || u == "ALTER")) continue;
 				if ((u == "DELETE" || u == "UPDATE") && prev == "ON") continue;
 				if (u == "ROLLBACK" && prev == "WITH") continue;
-				if (head == "MERGE") continue; // its actions are UPDATE/INSERT/DELETE; it ends at ';
+				if (head == "MERGE") continue; // its actions are UPDATE/INSERT/DELETE; it ends at ';'
 				if ((head == "GRANT" || head == "DENY" || head == "REVOKE") && (u == "SELECT" || u == "INSERT" || u == "UPDATE" || u == "DELETE" || u == "EXECUTE" || u == "EXEC" || u == "ALTER" || u == "CREATE")) continue;
 				return j;
 			}

@@ -15,9 +15,9 @@ namespace LibmsiInterop
 	internal static class TransformApplier
 	{
 		private const string Gsf = "libgsf-1.so.114";
-		private static readonly byte[] TransformClsid = { 0x82, 0x10, 0x0c, 0, 0, 0, 0, 0, 0xc0, 0, 0, 0, 0, 0, 0, 0x46 };
+		internal static readonly byte[] TransformClsid = { 0x82, 0x10, 0x0c, 0, 0, 0, 0, 0, 0xc0, 0, 0, 0, 0, 0, 0, 0x46 };
 		// Column type bits of _Columns.Type.
-		private const int TypePersistent = 0x100, TypeLocalizable = 0x200, TypeNullable = 0x1000, TypeKey = 0x2000;
+		internal const int TypePersistent = 0x100, TypeLocalizable = 0x200, TypeNullable = 0x1000, TypeKey = 0x2000;
 
 		[DllImport(Gsf)] private static extern IntPtr gsf_input_stdio_new(byte[] filename, out IntPtr error);
 		[DllImport(Gsf)] private static extern IntPtr gsf_infile_msole_new(IntPtr source, out IntPtr error);
@@ -94,6 +94,7 @@ namespace LibmsiInterop
 				storage = gsf_infile_child_by_name(parent, Encoding.UTF8.GetBytes(substorage + "\0"));
 				if (storage == IntPtr.Zero || gsf_infile_num_children(storage) < 0)
 				{
+					if (storage != IntPtr.Zero) Native.g_object_unref(storage);
 					Native.g_object_unref(parent);
 					throw new InstallerException(file + " has no storage " + substorage + ".");
 				}
@@ -132,7 +133,7 @@ namespace LibmsiInterop
 			}
 		}
 
-		internal static string Utf8At(IntPtr p)
+		private static string Utf8At(IntPtr p)
 		{
 			var bytes = new List<byte>();
 			for (int i = 0; ; i++)
@@ -161,7 +162,7 @@ namespace LibmsiInterop
 		}
 
 		/// <summary>String ids start at 1; _StringPool holds (length, refcount) pairs after a codepage header.</summary>
-		internal static string[] ReadStringPool(Dictionary<string, byte[]> streams, out bool longRefs)
+		private static string[] ReadStringPool(Dictionary<string, byte[]> streams, out bool longRefs)
 		{
 			byte[] pool, data;
 			if (!streams.TryGetValue("\u4840_StringPool", out pool) || !streams.TryGetValue("\u4840_StringData", out data) || pool.Length < 4)
@@ -227,7 +228,7 @@ namespace LibmsiInterop
 
 		private static readonly object Absent = new object();
 
-		internal static bool TableExists(GObjectHandle db, string table)
+		private static bool TableExists(GObjectHandle db, string table)
 		{
 			return Count(db, "SELECT `Name` FROM `_Tables` WHERE `Name` = ?", new object[] { table }) > 0;
 		}

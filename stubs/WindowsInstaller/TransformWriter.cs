@@ -17,7 +17,6 @@ namespace LibmsiInterop
 	internal static class TransformWriter
 	{
 		private const string Gsf = "libgsf-1.so.114";
-		private static readonly byte[] TransformClsid = new Guid("000C1082-0000-0000-C000-000000000046").ToByteArray();
 		private static readonly byte[] SummaryFormat = new Guid("F29F85E0-4FF9-1068-AB91-08002B27B3D9").ToByteArray();
 
 		[DllImport(Gsf)] private static extern IntPtr gsf_output_stdio_new(byte[] filename, out IntPtr error);
@@ -130,7 +129,7 @@ namespace LibmsiInterop
 				if (pass == 0)
 				{
 					longRefs = pool.Strings.Count >= 0xffff;
-					pool = Recount(pool);
+					for (int i = 0; i < pool.Uses.Count; i++) pool.Uses[i] = 0;
 				}
 			}
 			foreach (var binary in binaries) output[binary.Key] = binary.Value;
@@ -269,10 +268,10 @@ namespace LibmsiInterop
 			char kind = char.ToLowerInvariant(column.Type[0]);
 			int width;
 			int.TryParse(column.Type.Substring(1), out width);
-			int type = 0x100 | (kind == 'v' ? 0x800 : kind == 'i' ? (width == 2 ? 0x400 | 2 : 4) : 0xC00 | width);
-			if (kind == 'l') type |= 0x200;
-			if (char.IsUpper(column.Type[0])) type |= 0x1000;
-			if (column.IsKey) type |= 0x2000;
+			int type = TransformApplier.TypePersistent | (kind == 'v' ? 0x800 : kind == 'i' ? (width == 2 ? 0x400 | 2 : 4) : 0xC00 | width);
+			if (kind == 'l') type |= TransformApplier.TypeLocalizable;
+			if (char.IsUpper(column.Type[0])) type |= TransformApplier.TypeNullable;
+			if (column.IsKey) type |= TransformApplier.TypeKey;
 			return type;
 		}
 
@@ -296,14 +295,6 @@ namespace LibmsiInterop
 				}
 			}
 			return data.ToArray();
-		}
-
-		private static StringPool Recount(StringPool first)
-		{
-			var pool = new StringPool();
-			foreach (string s in first.Strings) pool.Id(s);
-			for (int i = 0; i < pool.Uses.Count; i++) pool.Uses[i] = 0;
-			return pool;
 		}
 
 		/// <summary>_StringPool: the code page (and the long-reference flag), then length and use count per string; _StringData the text.</summary>
@@ -351,7 +342,7 @@ namespace LibmsiInterop
 			Native.g_object_unref(sink);
 			try
 			{
-				gsf_outfile_msole_set_class_id(storage, TransformClsid);
+				gsf_outfile_msole_set_class_id(storage, TransformApplier.TransformClsid);
 				foreach (var stream in streams)
 				{
 					string name = stream.Key[0] < 0x20 ? stream.Key : stream.Key[0] == '\u4840' ? "\u4840" + EncodeName(stream.Key.Substring(1)) : EncodeName(stream.Key);

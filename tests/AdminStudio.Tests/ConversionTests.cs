@@ -116,9 +116,7 @@ namespace AdminStudio.Tests
 		[Fact]
 		public void LoadedPluginsOptionsAreStoredFromItsOptionsPageAndOneIsChanged()
 		{
-			var controller = new AFController();
-			controller.StopController();
-			controller.UpdatePluginType(_catalog.Connection);
+			AFController controller = Controller();
 			string plugin = controller.AvailablePlugins.Single(p => p.SupportsInterface(typeof(ISupportPluginOptions))).ID.ToString();
 			var options = new ApplicationInterface(_catalog.Server.ConnectionString("Demo").Substring("PROVIDER=SQLNCLI11;".Length));
 

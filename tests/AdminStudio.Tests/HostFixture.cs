@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using AdminStudio.ApplicationFramework.Controller.Tasks;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
@@ -22,7 +20,7 @@ namespace AdminStudio.Tests
 		public HostFixture()
 		{
 			RunFolder = Path.Combine(Path.GetTempPath(), "adminstudio-" + Guid.NewGuid().ToString("N"));
-			SqlPort = FreePort();
+			SqlPort = SqlServerFixture.FreePort();
 			Started = Run("bash", "start.sh");
 			ConnectionString = string.Format("PROVIDER=SQLNCLI11;Data Source=127.0.0.1,{0};Initial Catalog=Demo;User ID=sa;Password=x", SqlPort);
 			Connection = new FNConnectionInfo(ConnectionString);
@@ -45,16 +43,7 @@ namespace AdminStudio.Tests
 
 		public CatalogDataLayer DataLayer => new CatalogDataLayer(Connection);
 
-		public static string Root
-		{
-			get
-			{
-				var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-				while (!File.Exists(Path.Combine(folder.FullName, "AdminStudio.slnx")))
-					folder = folder.Parent;
-				return folder.FullName;
-			}
-		}
+		public static string Root => SqlServerFixture.FindRoot();
 
 		/// <summary>Runs the script in pwsh as described above; returns what it printed.</summary>
 		public string Pwsh(string script)
@@ -87,15 +76,6 @@ namespace AdminStudio.Tests
 				process.WaitForExit();
 				return output + error.Result;
 			}
-		}
-
-		static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
 		}
 
 		public void Dispose()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -149,10 +148,7 @@ namespace AdminStudio.Tests
 			// The store page the link names answers here, as the feature update checks before it
 			// asks the plug-in.
 			var store = new HttpListener();
-			var free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
+			int port = SqlServerFixture.FreePort();
 			store.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			store.Start();
 			Task.Run(() => { while (store.IsListening) { HttpListenerContext page = store.GetContext(); page.Response.StatusCode = 200; page.Response.Close(); } });
@@ -180,7 +176,8 @@ namespace AdminStudio.Tests
 			Assert.Equal("Supported Platform", feature["FeatureDefinitionName"]);
 			Assert.Equal("Android", feature["Platform"]);
 		}
-			/// <summary>
+
+		/// <summary>
 		/// Starts the request the transaction manager queued as the controller starts it once the
 		/// plug-in's licence check has passed, with the loaded plug-in chosen; its final receipt.
 		/// </summary>
@@ -216,7 +213,8 @@ namespace AdminStudio.Tests
 			Assert.Equal(TransactionState.Succeeded, receipt.State);
 			Assert.Contains(receipt.Messages, message => message.Type == TransactionMessageType.Data && message.Text.Contains("<Name>OutputPath</Name>"));
 		}
-			[Fact]
+
+		[Fact]
 		public void ApplicationDetailsAreWhatAStoreLinkTells()
 		{
 			const string apple = "https://apps.apple.com/us/app/demo-notes/id1234567890";

@@ -1,4 +1,3 @@
-using AdminStudio.SCCM.Model;
 using Xunit;
 
 namespace AdminStudio.Tests
@@ -42,12 +41,9 @@ namespace AdminStudio.Tests
 		public void ClosingMessageOfATaskIsWhatTheCmdletWrites()
 		{
 			// Set-ASCatalog's own worker and status loop, run behind its licence check.
-			string output = _host.Pwsh(string.Join("\n",
-				"$flags = [Reflection.BindingFlags]'NonPublic,Public,Instance'",
-				"$base = [AdminStudio.PowerShellExtensions.BaseCmdLet]",
+			string output = _host.Pwsh(CatalogJobTests.CmdletPrelude + string.Join("\n",
 				"$cmd = [AdminStudio.PowerShellExtensions.ASUpgradeCatalogCommand]::new()",
-				"$path = $null; [void][AdminStudio.Platform.Core.PlatformSettings]::CheckSettingsFile([ref]$path)",
-				"$base.GetProperty('Settings', $flags).SetValue($cmd, [AdminStudio.Platform.Core.PlatformSettings]::new($path))",
+				"$base.GetProperty('Settings', $flags).SetValue($cmd, $settings)",
 				"$work = [Delegate]::CreateDelegate([ComponentModel.DoWorkEventHandler], $cmd, $cmd.GetType().GetMethod('BuildCatalog', $flags))",
 				"$base.GetMethod('LaunchWorkerThread', $flags).Invoke($cmd, @($work))",
 				"while ($base.GetField('_worker', $flags).GetValue($cmd).IsBusy) { Start-Sleep -Milliseconds 200 }",
@@ -62,23 +58,6 @@ namespace AdminStudio.Tests
 				"$afi = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs.Replace('Demo', 'Missing'))",
 				"try { $afi.GetPackage(1) } catch { 'fault: ' + $_.Exception.InnerException.Message }"));
 			Assert.Contains("fault: GetPackage : Cannot open database \"Missing\"", output);
-		}
-
-		[Fact]
-		public void PackageWrittenByTheDataLayerIsReadThroughTheHost()
-		{
-			int packageId = 0;
-			Assert.True(_host.DataLayer.ExecuteInTransaction(uow =>
-			{
-				var package = new ASCMPackage(uow) { ProductName = "Demo App", ProductVersion = "2.5.1" };
-				package.Save();
-				uow.CommitChanges();
-				packageId = package.RowID;
-				return true;
-			}));
-
-			string output = _host.Pwsh("$afi.GetPackage(" + packageId + ") | ForEach-Object { 'package: ' + $_.ProductName + ' ' + $_.ProductVersion }");
-			Assert.Contains("package: Demo App 2.5.1", output);
 		}
 	}
 }

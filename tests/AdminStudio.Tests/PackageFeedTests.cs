@@ -58,8 +58,7 @@ namespace AdminStudio.Tests
 				"ProductName\t" + product, "Manufacturer\t" + vendor, "ProductVersion\t" + version, "ProductLanguage\t1033") + "\r\n");
 			File.Delete(msi);
 			foreach (string arguments in new[] { string.Format("\"{0}\" -s \"{1}\" \"{2}\" \"Intel;1033\" \"{{{3}}}\"", msi, product, vendor, Guid.NewGuid()), string.Format("\"{0}\" -i \"{1}\"", msi, idt) })
-				using (Process process = Process.Start(new ProcessStartInfo("msibuild", arguments) { UseShellExecute = false }))
-					process.WaitForExit();
+				PluginTests.Run("msibuild", arguments);
 		}
 
 		/// <summary>What NonPluginPackageFeedTask does for a whole sync once the licence has answered.</summary>

@@ -64,7 +64,7 @@ namespace AdminStudio.Tests
 			return string.Format("PROVIDER=SQLNCLI11;Data Source=127.0.0.1,{0};Initial Catalog={1};User ID=sa;Password=x", Port, database);
 		}
 
-		static string FindRoot()
+		internal static string FindRoot()
 		{
 			var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
 			while (!File.Exists(Path.Combine(folder.FullName, "AdminStudio.slnx")))

@@ -163,13 +163,9 @@ namespace AdminStudio.Tests
 		public void ConflictCheckKeepsWhatComesBackForThePackagePair()
 		{
 			// Test-ASConflicts' own worker, behind its licence check.
-			string output = _fixture.Pwsh(string.Join("\n",
-				"Set-ASConfigPlatform -ConnectionString ('PROVIDER=SQLNCLI11;' + $cs.Replace('Demo', 'TestCenter')) -Group 'TestCenter\\Apps'",
-				"$flags = [Reflection.BindingFlags]'NonPublic,Public,Instance'",
-				"$base = [AdminStudio.PowerShellExtensions.BaseCmdLet]",
+			string output = _fixture.Pwsh("Set-ASConfigPlatform -ConnectionString ('PROVIDER=SQLNCLI11;' + $cs.Replace('Demo', 'TestCenter')) -Group 'TestCenter\\Apps'\n" + CatalogJobTests.CmdletPrelude + string.Join("\n",
 				"$cmd = [AdminStudio.PowerShellExtensions.ASConflictsCommand]::new()",
-				"$path = $null; [void][AdminStudio.Platform.Core.PlatformSettings]::CheckSettingsFile([ref]$path)",
-				"$base.GetProperty('Settings', $flags).SetValue($cmd, [AdminStudio.Platform.Core.PlatformSettings]::new($path))",
+				"$base.GetProperty('Settings', $flags).SetValue($cmd, $settings)",
 				"$cmd.PackageId = " + _fixture.Orders + "; $cmd.TargetPackageIDs = @('" + _fixture.Billing + "')",
 				"$work = [Delegate]::CreateDelegate([ComponentModel.DoWorkEventHandler], $cmd, $cmd.GetType().GetMethod('RunConflictTests', $flags))",
 				"$base.GetMethod('LaunchWorkerThread', $flags).Invoke($cmd, @($work))",

@@ -45,7 +45,7 @@ namespace AdminStudio.DeploymentTypeHelpers
 				return false;
 			}
 
-			if (RunPowerShell("if (Get-Module -ListAvailable -Name AppvPkgConverter) { exit 0 } else { exit 1 }") != 0)
+			if (RunPowerShell("if (Get-Module -ListAvailable -Name AppvPkgConverter) { exit 0 } else { exit 1 }", out _) != 0)
 			{
 				AddError("The App-V 5 sequencer (PowerShell module AppvPkgConverter) is not installed.");
 				return false;
@@ -130,12 +130,6 @@ namespace AdminStudio.DeploymentTypeHelpers
 				return null;
 			}
 			return converted;
-		}
-
-		private int RunPowerShell(string command)
-		{
-			string errors;
-			return RunPowerShell(command, out errors);
 		}
 
 		private int RunPowerShell(string command, out string errors)

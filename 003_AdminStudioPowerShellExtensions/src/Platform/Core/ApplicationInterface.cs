@@ -25,9 +25,9 @@ namespace AdminStudio.Platform.Core
     /// framework client (ApplicationFrameworkInterface) where the host holds the answer.
     /// String results use the text "Null" for "no value", which the cmdlets print as an empty
     /// string (the lists that Get-ASKeywords, Get-ASPackageJavaSummary and the App Portal
-    /// cmdlets print as they are give the empty string itself); lists are given as JSON, and the application model data, installer choices and
-    /// global conditions as the XML that their Set calls read. Changes give "True", or the text
-    /// saying what was wrong.
+    /// cmdlets print as they are give the empty string itself); lists are given as JSON, and
+    /// the application model data, installer choices and global conditions as the XML that
+    /// their Set calls read. Changes give "True", or the text saying what was wrong.
     /// </summary>
     public class ApplicationInterface
     {
@@ -437,14 +437,11 @@ namespace AdminStudio.Platform.Core
                         DetectionMethodGroupHelper detection = ASCMDetectionMethodGroup.BuildDetectionMethodHelpers(session, deploymentType);
                         return detection == null ? NullValue : ToXml(detection);
                     case SupercedenceType:
-                        return ToXml(new XPCollection<ASCMSupercedence>(session, new BinaryOperator("DeploymentType", deploymentType.Oid))
-                            .Select(supersedence => Item(supersedence.Oid, SupersedenceHelper(supersedence))));
+                        return ToXml(deploymentType.Supersedes.Select(supersedence => Item(supersedence.Oid, SupersedenceHelper(supersedence))));
                     case DependencyType:
-                        return ToXml(new XPCollection<ASCMDependencyGroup>(session, new BinaryOperator("DeploymentType", deploymentType.Oid))
-                            .SelectMany(group => group.Dependency.Zip(group.CreateHelpers(NoConnection), (dependency, helper) => Item(dependency.Oid, helper))));
+                        return ToXml(deploymentType.DependencyGroups.SelectMany(group => group.Dependency.Zip(group.CreateHelpers(NoConnection), (dependency, helper) => Item(dependency.Oid, helper))));
                     case ReturnCodeType:
-                        return ToXml(new XPCollection<ASCMReturnCodes>(session, new BinaryOperator("Package", package))
-                            .Select(returnCode => Item(returnCode.Oid, returnCode.CreateHelper())));
+                        return ToXml(package.ASCMReturnCodesCollection.Select(returnCode => Item(returnCode.Oid, returnCode.CreateHelper())));
                     case RequirementType:
                         return ToXml(deploymentType.Requirements.Select(requirement => Item(requirement.Oid, ASCMRequirement.CreateRequirementHelper(session, requirement, NoConnection))));
                     default:

@@ -65,7 +65,6 @@ namespace AdminStudio.Platform.Core
                             Category = (int)Severity.Info, State = (int)Severity.Info + 1, TargetProductName = targetName, Flags = 0
                         };
                     }
-                    uow.CommitChanges();
                     return true;
                 });
                 if (cancel)
