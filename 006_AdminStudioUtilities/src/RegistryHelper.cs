@@ -124,13 +124,13 @@ namespace AdminStudio.Utilities
             return GetKeyValueOrDefault(RegHelper.regMachineSftISASCSValidation, key);
         }
 
-        static string GetKeyValueOrDefault(RegistryKey regKey, string keyName)
+        static string GetKeyValueOrDefault(RegistryStandIn.RegistryStoreKey regKey, string keyName)
         {
             // A missing value reads as an empty string, never null.
             return (regKey.GetValue(keyName) ?? string.Empty).ToString();
         }
 
-        static void DeleteKeyValueOrDefault(RegistryKey regKey, string keyName)
+        static void DeleteKeyValueOrDefault(RegistryStandIn.RegistryStoreKey regKey, string keyName)
         {
             if (regKey == null)
                 return;

@@ -1,13 +1,13 @@
 // Stand-in for the vendor's package-feed client library (namespace WelrotecIntegration.SVM), which
 // can't be had here. It speaks plain HTTP to the feed service whose base address is the registry
-// value HKLM\SOFTWARE\AdminStudio\PackageFeedServiceUrl; without that value the feed counts as not
-// configured. Only the members the controller's package-feed task calls are here.
+// value HKLM\SOFTWARE\AdminStudio\PackageFeedServiceUrl (read from the registry's stand-in, where
+// start.sh writes it); without that value the feed counts as not configured. Only the members the controller's package-feed task calls are here.
 using System;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Win32;
+using RegistryStandIn;
 
 namespace WelrotecIntegration.SVM
 {
@@ -41,8 +41,8 @@ namespace WelrotecIntegration.SVM
 		{
 			get
 			{
-				using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\AdminStudio"))
-					return key?.GetValue("PackageFeedServiceUrl") as string;
+				using (var key = RegistryStoreKey.LocalMachine.CreateSubKey(@"SOFTWARE\AdminStudio"))
+					return key.GetValue("PackageFeedServiceUrl") as string;
 			}
 		}
 

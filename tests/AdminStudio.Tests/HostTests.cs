@@ -52,6 +52,21 @@ namespace AdminStudio.Tests
 		}
 
 		[Fact]
+		public void RegistryValuesStartShWroteAreReadInPwsh()
+		{
+			// BaseCmdLet.BeginProcessing's statements after its licence check, and the shared folder
+			// that Invoke-ASWrapPackage puts in place of [InstallLocation].
+			string output = _host.Pwsh(string.Join("\n",
+				"'product: ' + [AdminStudio.Utilities.RegistryHelper]::GetProductLocation()",
+				"'dev: ' + [AdminStudio.Utilities.Provider.GeneralUtilities].GetMethod('IsDevOrBuildEnvironment').Invoke($null, $null)",
+				"'shared: ' + [AdminStudio.Utilities.Provider.GeneralUtilities]::new('').GetSharedLocation()"));
+			string product = System.IO.Path.Combine(HostFixture.Root, "AdminStudioHost", "bin", "Debug");
+			Assert.Contains("product: " + product + "\n", output);
+			Assert.Contains("dev: False", output);
+			Assert.Contains("shared: " + System.IO.Path.Combine(product, "Shared") + "\n", output);
+		}
+
+		[Fact]
 		public void HostFaultReachesTheCallerWithItsReason()
 		{
 			string output = _host.Pwsh(string.Join("\n",

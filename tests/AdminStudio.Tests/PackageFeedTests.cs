@@ -8,7 +8,7 @@ using AdminStudio.ApplicationFramework.Shared.Enumerations;
 using AdminStudio.Platform.Core;
 using AdminStudio.SCCM.Model;
 using AdminStudio.Utilities;
-using Microsoft.Win32;
+using AdminStudio.Utilities.Provider.Reg;
 using WelrotecIntegration.SVM;
 using Xunit;
 
@@ -32,17 +32,12 @@ namespace AdminStudio.Tests
 			int port = SqlServerFixture.FreePort();
 			string service = Path.Combine(catalog.Server.Root, "stubs", "PackageFeedService", "bin", "Debug", "PackageFeedService.exe");
 			_service = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", service, port, Path.Combine(_feed, "served"))) { UseShellExecute = false });
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\AdminStudio"))
-				key.SetValue("PackageFeedServiceUrl", string.Format("http://127.0.0.1:{0}/", port));
+			RegHelper.regMachineSftISASxx.SetValue("PackageFeedServiceUrl", string.Format("http://127.0.0.1:{0}/", port));
 			SqlServerFixture.WaitForPort(port);
 		}
 
 		public void Dispose()
 		{
-			// Mono writes a changed registry key out a few seconds later, as this process last
-			// read it: written now, it can't overwrite what a later start.sh writes.
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\AdminStudio"))
-				key.Flush();
 			_service.Kill();
 			_service.WaitForExit();
 			Directory.Delete(_feed, true);
@@ -74,8 +69,8 @@ namespace AdminStudio.Tests
 		{
 			Msi("viewer.msi", "Photo Viewer", "Pixel Corp", "4.2.0");
 			Msi("zip.msi", "Zip Tool", "Archive Labs", "1.0");
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\AdminStudio"))
-				key.DeleteValue("Package Feed Last Sync Date", false);
+			if (RegHelper.regMachineSftISASxx.GetValue("Package Feed Last Sync Date") != null)
+				RegHelper.regMachineSftISASxx.DeleteValue("Package Feed Last Sync Date");
 			var search = new ApplicationInterface(ConnectionString);
 
 			// The first sync inserts every entry; a later one updates the entries it already has.

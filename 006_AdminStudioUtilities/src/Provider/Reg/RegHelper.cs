@@ -1,10 +1,11 @@
-using Microsoft.Win32;
+using RegistryStandIn;
 
 namespace AdminStudio.Utilities.Provider.Reg
 {
 	/// <summary>
-	/// The registry keys the product keeps its settings under. Each key is opened (and created when
-	/// absent) for writing on every read, so values written by the installer are seen at once.
+	/// The registry keys the product keeps its settings under, in the registry's stand-in that pwsh and
+	/// Mono share. Each key is opened (and created when absent) for writing on every read, so values
+	/// written by the installer or another process are seen at once.
 	/// </summary>
 	public static class RegHelper
 	{
@@ -13,25 +14,25 @@ namespace AdminStudio.Utilities.Provider.Reg
 
 		public const string IS_BASE_RegKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths";
 
-		public static RegistryKey regMachineSftISASxx => Machine(Product);
-		public static RegistryKey regMachineSftISASCSxxMain => Machine(ConflictSolver);
-		public static RegistryKey regMachineSftISASCSImport => Machine(ConflictSolver + @"\Import");
-		public static RegistryKey regMachineSftISASCSConflict => Machine(ConflictSolver + @"\Conflict");
-		public static RegistryKey regMachineSftISASCSValidation => Machine(ConflictSolver + @"\Validation");
-		public static RegistryKey regMachineSftISASUS => Machine(Product + @"\UserSettings");
-		public static RegistryKey regMachineSftISASUSServersExchange => Machine(Product + @"\UserSettings\Servers\Exchange");
-		public static RegistryKey regMachineSftISASPluginPriority => Machine(Product + @"\PluginPriority");
-		public static RegistryKey regMachineSftISASASES => Machine(Product + @"\ASES");
+		public static RegistryStoreKey regMachineSftISASxx => Machine(Product);
+		public static RegistryStoreKey regMachineSftISASCSxxMain => Machine(ConflictSolver);
+		public static RegistryStoreKey regMachineSftISASCSImport => Machine(ConflictSolver + @"\Import");
+		public static RegistryStoreKey regMachineSftISASCSConflict => Machine(ConflictSolver + @"\Conflict");
+		public static RegistryStoreKey regMachineSftISASCSValidation => Machine(ConflictSolver + @"\Validation");
+		public static RegistryStoreKey regMachineSftISASUS => Machine(Product + @"\UserSettings");
+		public static RegistryStoreKey regMachineSftISASUSServersExchange => Machine(Product + @"\UserSettings\Servers\Exchange");
+		public static RegistryStoreKey regMachineSftISASPluginPriority => Machine(Product + @"\PluginPriority");
+		public static RegistryStoreKey regMachineSftISASASES => Machine(Product + @"\ASES");
 
-		public static RegistryKey regUserSftISAS => User(Product);
-		public static RegistryKey regUserSftISASCSMain => User(ConflictSolver);
-		public static RegistryKey regUserSftISASCSImport => User(ConflictSolver + @"\Import");
-		public static RegistryKey regUserSftISASCSConflict => User(ConflictSolver + @"\Conflict");
-		public static RegistryKey regUserSftISASCSValidation => User(ConflictSolver + @"\Validation");
-		public static RegistryKey regUserSftISxxProfProjectSettings => User(Product + @"\Profiles\ProjectSettings");
+		public static RegistryStoreKey regUserSftISAS => User(Product);
+		public static RegistryStoreKey regUserSftISASCSMain => User(ConflictSolver);
+		public static RegistryStoreKey regUserSftISASCSImport => User(ConflictSolver + @"\Import");
+		public static RegistryStoreKey regUserSftISASCSConflict => User(ConflictSolver + @"\Conflict");
+		public static RegistryStoreKey regUserSftISASCSValidation => User(ConflictSolver + @"\Validation");
+		public static RegistryStoreKey regUserSftISxxProfProjectSettings => User(Product + @"\Profiles\ProjectSettings");
 
 		/// <summary>True when the value exists and holds a non-zero number or "true".</summary>
-		public static bool GetRegistryValue(RegistryKey key, string valueName)
+		public static bool GetRegistryValue(RegistryStoreKey key, string valueName)
 		{
 			object value = key?.GetValue(valueName);
 			if (value == null)
@@ -43,8 +44,8 @@ namespace AdminStudio.Utilities.Provider.Reg
 			return long.TryParse(value.ToString(), out number) && number != 0;
 		}
 
-		static RegistryKey Machine(string path) => Registry.LocalMachine.CreateSubKey(path);
+		static RegistryStoreKey Machine(string path) => RegistryStoreKey.LocalMachine.CreateSubKey(path);
 
-		static RegistryKey User(string path) => Registry.CurrentUser.CreateSubKey(path);
+		static RegistryStoreKey User(string path) => RegistryStoreKey.CurrentUser.CreateSubKey(path);
 	}
 }
