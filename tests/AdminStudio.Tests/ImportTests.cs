@@ -287,8 +287,15 @@ namespace AdminStudio.Tests
 			int id = receipt.PackageID;
 			Assert.Equal("Inner App", Scalar("select ProductName from cstblPackage where RowID = " + id));
 			Assert.Equal(ExeHelper.ExeType.MSI_Exe.GetEnumDescription(), Scalar("select EntityValue from ASCMPackageData where StorageName = 'csExePackageType' and PkgRowID_ = " + id));
-			// The package inside, unpacked, is the setup's bundled package.
-			Assert.EndsWith("inner.msi", (string)Scalar("select FileName from ASCMSuitePackages where ParentPkgRowID_ = " + id));
+			// The package inside, unpacked, is the setup's bundled package, imported from the
+			// unpacked folder as a package of its own; the folder is let go afterwards.
+			string unpacked = (string)Scalar("select FileName from ASCMSuitePackages where ParentPkgRowID_ = " + id);
+			Assert.EndsWith("inner.msi", unpacked);
+			int child = Convert.ToInt32(Scalar("select PkgRowID_ from ASCMSuitePackages where ParentPkgRowID_ = " + id));
+			Assert.Equal("inner.msi", Scalar("select Path from cstblSetupFiles where PkgRowID_ = " + child));
+			Assert.False(File.Exists(unpacked));
+			string bundled = _fixture.Host.Pwsh("[AdminStudio.Platform.Core.ApplicationInterface]::new($cs.Replace('Demo', 'Imports')).GetBundledPackages(" + id + ")");
+			Assert.Contains("\"PackageId\":" + child + ",", bundled);
 
 			// A setup of no kind the helper knows, and without a name of its own: the plug-in's
 			// section scan tells its kind, its file names its application.

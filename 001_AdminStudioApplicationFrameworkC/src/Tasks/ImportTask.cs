@@ -464,7 +464,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     // children A and B, the second call sends [A, B], so A is sent twice.
                     importItems.Add(suiteImportItem);
 
-                    InvokeSubTaskAndWait(new ImportEventArgs(Client.Connection, importItems), 150);
+                    InvokeSubTaskAndWait(new ImportEventArgs(Client.Connection, importItems), 150, true);
                 }
 
                 cdl.UpdatePackageTestState(importData.PackageId);

@@ -214,15 +214,11 @@ namespace AdminStudio.ApplicationFramework.SharedObjects
 		}
 
 		/// <summary>
-		/// Lets go of the folder a suite was unpacked to.
+		/// Nothing was set aside, so nothing is let go of here: the folder a suite was unpacked to
+		/// stays for the imports of its packages, and goes with Dispose.
 		/// </summary>
 		public bool CleanUpBackup(Guid pluginID, UnitOfWork uow)
 		{
-			if (SuiteData != null && SuiteData.TempPath != null && !SuiteData.IsChildPackage)
-			{
-				SuiteData.TempPath.Dispose();
-				SuiteData.TempPath = null;
-			}
 			return true;
 		}
 
