@@ -347,7 +347,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             {
                  Execute( session => { 
                 suite = session.FindObject<ASCMSuitePackages>(new BinaryOperator("Oid", data.SuiteData.SuitPackageOID));
-                return suite.ParentPkgRowID_.PkgType.IsPackageType(PackageType.eptEXE);
+                return suite != null && suite.ParentPkgRowID_.PkgType.IsPackageType(PackageType.eptEXE);
                  });
             }
             suitePackage = suite;

@@ -11,6 +11,7 @@ using AdminStudio.ApplicationFramework.Controller.Tasks;
 using AdminStudio.ApplicationFramework.DataAccessLayer;
 using AdminStudio.ApplicationFramework.DataAccessLayer.Interfaces;
 using AdminStudio.ApplicationFramework.Events;
+using AdminStudio.ApplicationFramework.Shared.Enumerations;
 using AdminStudio.ApplicationFramework.SharedObjects;
 using AdminStudio.Utilities;
 using AdminStudio.Utilities.Model;
@@ -100,7 +101,7 @@ namespace AdminStudio.Tests
 			}
 		}
 
-		/// <summary>StartTasks' plug-in search and start for each item of an import request.</summary>
+		/// <summary>StartTasks' plug-in search and start for each item of a request (a task of no plug-in starts without one).</summary>
 		public static IEnumerable<Receipt> Start(IClientAFInterface client)
 		{
 			Receipt request = client.Request.Receipt;
@@ -109,10 +110,10 @@ namespace AdminStudio.Tests
 				var task = (ITask)typeof(AFController).GetMethod("CreateTask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { client, receipt });
 				AvailablePlugins plugin = Controller.AvailablePlugins.Where(task.SupportedPlugin).OrderBy(x => x.Priority)
 					.FirstOrDefault(x => x.GetInstance(Controller).ValidateTarget(receipt.FileName));
-				if (plugin == null)
+				if (plugin == null && task.IsPluginType())
 					continue;
 				typeof(AFController).GetMethod("StartLongRunningTask", BindingFlags.NonPublic | BindingFlags.Instance)
-					.Invoke(Controller, new object[] { task, plugin.GetInstance(Controller), plugin, receipt });
+					.Invoke(Controller, new object[] { task, plugin?.GetInstance(Controller), plugin, receipt });
 				yield return receipt;
 			}
 		}
@@ -339,33 +340,81 @@ namespace AdminStudio.Tests
 			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
 			string template = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "template", "AppDeployToolkit")).Parent.FullName;
 			File.WriteAllText(Path.Combine(template, "AppDeployToolkit", "AppDeployToolkitConfig.xml"), "<AppDeployToolkit_Config />");
-			File.WriteAllText(Path.Combine(template, "Deploy-Application.ps1"), "# {appVendor} {appName} {appVersion} {appArch}\n{InstallPackage}\n{UnInstallPackage}\n");
+			File.WriteAllText(Path.Combine(template, "Deploy-Application.ps1"), "[string]$appVendor = '{appVendor}'\n[string]$appName = '{appName}'\n[string]$appVersion = '{appVersion}'\n[string]$appArch = '{appArch}'\n{InstallPackage}\n{UnInstallPackage}\n");
 			string output = Path.Combine(_fixture.Folder, "wrapped");
 
-			// Set-ASOptionProperty's call, then Invoke-ASWrapPackage's: its options, its worker
-			// and its status loop.
-			_fixture.Host.Pwsh(string.Join("\n",
-				"$imports = $cs.Replace('Demo', 'Imports')",
-				"$ai = [AdminStudio.Platform.Core.ApplicationInterface]::new($imports)",
-				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', 'PSOutputLocation', '" + output + "')",
-				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', 'PSTemplateLocation', '" + template + "')",
-				"$options = $ai.GetASOptionsEntries()",
-				"$data = [AdminStudio.ApplicationFramework.SharedObjects.WrapData]::new()",
-				"$data.SourcePackageId = " + id,
-				"$data.TargetPath = $options['PSOutputLocation']",
-				"$data.TemplatePath = $options['PSTemplateLocation']",
-				"$data.TargetType = 'Ps1'",
-				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
-				"$receipt = $afiType::new($imports).WrapPackage($imports, $data)[0].Receipt",
-				"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }"));
-
+			// In the host the import of the wrapped script stops at its licence check.
+			Assert.Contains("wrap: Error", WrapThroughHost(id, "Ps1", output, template));
 			string wrapped = Path.Combine(output, "wrapme_" + id);
 			Assert.True(File.Exists(Path.Combine(wrapped, "Files", "wrapme.msi")));
 			Assert.True(File.Exists(Path.Combine(wrapped, "AppDeployToolkit", "AppDeployToolkitConfig.xml")));
 			string script = File.ReadAllText(Path.Combine(wrapped, "Deploy-Application.ps1"));
-			Assert.Contains("# Demo Corp Wrap App 4.2.0 X86", script);
+			Assert.Contains("[string]$appVendor = 'Demo Corp'\n[string]$appName = 'Wrap App'\n[string]$appVersion = '4.2.0'\n[string]$appArch = 'X86'", script);
 			Assert.Contains("Execute-MSI -Action Install  -path \"$dirFiles\\wrapme.msi\"", script);
 			Assert.Contains("Execute-MSI -Action Uninstall -Path \"{8C3A5E71-9D2B-4C6F-B0A1-E2D3C4B5A697}\"", script);
+
+			// Behind it the script is imported as a package of its own, with the source package
+			// as its child and the source's application model data.
+			Receipt receipt = WrapBehindLicence(new WrapData { SourcePackageId = id, TargetPath = output, TemplatePath = template, TargetType = TargetType.Ps1 });
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			int ps1 = Convert.ToInt32(Scalar("select RowID from cstblPackage where FileName = '" + Path.Combine(wrapped, "Deploy-Application.ps1") + "'"));
+			Assert.Equal("Wrap App 4.2.0 Demo Corp", Scalar("select ProductName + ' ' + ProductVersion + ' ' + Manufacturer from cstblPackage where RowID = " + ps1));
+			AssertWrapped(id, ps1);
+		}
+
+		/// <summary>
+		/// Set-ASOptionProperty's calls for the wrap kind's output and template folders, then
+		/// Invoke-ASWrapPackage's: its check of the package, its options, its worker and its status
+		/// loop through the host; what it printed ("wrap: " and the outcome).
+		/// </summary>
+		string WrapThroughHost(int id, string kind, string output, string template)
+		{
+			string prefix = kind == "Ps1" ? "PS" : "EXE";
+			return _fixture.Host.Pwsh(string.Join("\n",
+				"$imports = $cs.Replace('Demo', 'Imports')",
+				"$ai = [AdminStudio.Platform.Core.ApplicationInterface]::new($imports)",
+				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', '" + prefix + "OutputLocation', '" + output + "')",
+				"[void]$ai.SetASOptionsProperty('PowerShellWrapOptions', '" + prefix + "TemplateLocation', '" + template + "')",
+				"$message = $null",
+				"if (-not $ai.CanPackageBeWrapped(" + id + ", [ref]$message)) { 'wrap: ' + $message; return }",
+				"$options = $ai.GetASOptionsEntries()",
+				"$data = [AdminStudio.ApplicationFramework.SharedObjects.WrapData]::new()",
+				"$data.SourcePackageId = " + id,
+				"$data.TargetPath = $options['" + prefix + "OutputLocation']",
+				"$data.TemplatePath = $options['" + prefix + "TemplateLocation']",
+				"$data.TargetType = '" + kind + "'",
+				"$afiType = [AdminStudio.Services.Client.ApplicationFrameworkInterface]",
+				"$receipt = $afiType::new($imports).WrapPackage($imports, $data)[0].Receipt",
+				"for ($i = 0; $i -lt 240 -and $receipt.State -le [AdminStudio.ApplicationFramework.SharedObjects.TransactionState]::Running; $i++) { Start-Sleep -Milliseconds 250; $receipt = $afiType::PollReceipt($receipt) }",
+				"'wrap: ' + $receipt.State + ' ' + ($receipt.Messages | ForEach-Object Text)"));
+		}
+
+		/// <summary>
+		/// The wrap request as the host's WrapPackage raises it, started as the controller starts
+		/// it once the licence checks have passed, and the imports it queues likewise; its final
+		/// receipt.
+		/// </summary>
+		Receipt WrapBehindLicence(WrapData data)
+		{
+			IClientRequest request = EventNexus.UniversalEventNotification<PackageWrapEventArgs, IWrapData>(_fixture.Connection, data).ClientRequest.Single();
+			Receipt receipt = BehindLicence.Start(BehindLicence.Take(request)).Single();
+			for (int i = 0; i < 600 && AFController.Manager.FindReceipt(receipt.ReceiptID).State.PendingState(); i++)
+			{
+				BehindLicence.RunQueuedImports();
+				Thread.Sleep(100);
+			}
+			return AFController.Manager.FindReceipt(receipt.ReceiptID);
+		}
+
+		/// <summary>
+		/// The wrapped package holds the source package as its child, and took over its product code
+		/// and detection method.
+		/// </summary>
+		void AssertWrapped(int source, int wrapped)
+		{
+			Assert.Equal(source, Convert.ToInt32(Scalar("select PkgRowID_ from ASCMSuitePackages where ParentPkgRowID_ = " + wrapped)));
+			Assert.Equal(Scalar("select ProductCode from cstblPackage where RowID = " + source), Scalar("select ProductCode from cstblPackage where RowID = " + wrapped));
+			Assert.Equal(0, Convert.ToInt32(Scalar("select count(*) from ASCMDetectionMethod where Package = " + source)));
 		}
 
 		[Fact]
