@@ -362,6 +362,38 @@ namespace AdminStudio.Tests
 			AssertWrapped(id, ps1);
 		}
 
+		[Fact]
+		public void ExeWrapMakesASetupTheExePluginImportsBack()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "exe-wrap")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "boxed.msi", "Boxed App", "2.0.0", "{3F6B8D2A-7C1E-4B5D-9A0F-1E2D3C4B5A6F}");
+			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
+			// The template: the setup program the wrapped setup starts with, and its setup.ini.
+			string template = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "exe-template")).FullName;
+			File.WriteAllBytes(Path.Combine(template, "launch.exe"), PluginTests.PortableExecutable(".rsrc", "resources"));
+			File.WriteAllText(Path.Combine(template, "setup.ini"), "[Startup]\r\nCmdLine=/qb\r\n");
+			string output = Path.Combine(_fixture.Folder, "exe-wrapped");
+			int appv = 0;
+			Assert.True(new CatalogDataLayer(_fixture.Connection).ExecuteInTransaction(uow =>
+			{
+				var package = new ASCMPackage(uow) { ProductName = "Virtual App", FileName = Path.Combine(folder, "virtual.appv"), Flags = PackageType.eptAppV };
+				uow.FlushChanges();
+				appv = package.RowID;
+				return true;
+			}));
+
+			// Invoke-ASWrapPackage's check refuses an App-V package; an MSI's request stops in the
+			// host at the wrap plug-in's licence check.
+			Assert.Contains("wrap: Package with RowID[" + appv + "] cannot be wrapped: only MSI and EXE packages can be wrapped.", WrapThroughHost(appv, "Exe", output, template));
+			Assert.Contains("wrap: Error \r\nYour license doesn't support the Wrap request for the package specified.  A license supporting the EXE Wrap Plugin is required.", WrapThroughHost(id, "Exe", output, template));
+
+			Receipt receipt = WrapBehindLicence(new WrapData { SourcePackageId = id, TargetPath = output, TemplatePath = template, TargetType = TargetType.EXE });
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			int setup = Convert.ToInt32(Scalar("select RowID from cstblPackage where FileName = '" + Path.Combine(output, "boxed_" + id, "boxed.exe") + "'"));
+			Assert.Equal(ExeHelper.ExeType.MSI_Exe.GetEnumDescription(), Scalar("select EntityValue from ASCMPackageData where StorageName = 'csExePackageType' and PkgRowID_ = " + setup));
+			AssertWrapped(id, setup);
+		}
+
 		/// <summary>
 		/// Set-ASOptionProperty's calls for the wrap kind's output and template folders, then
 		/// Invoke-ASWrapPackage's: its check of the package, its options, its worker and its status

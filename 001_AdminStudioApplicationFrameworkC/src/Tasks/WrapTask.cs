@@ -192,7 +192,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             item.Metadata.Add("SourcePackageId", Receipt.WrapData.SourcePackageId);
             importItems.Add(item);
 
-            bool result = InvokeSubTaskAndWait(new ImportEventArgs(Client.Connection, importItems));
+            bool result = InvokeSubTaskAndWait(new ImportEventArgs(Client.Connection, importItems), autoAddChildReceipt: true);
 
             if (result)
             {
