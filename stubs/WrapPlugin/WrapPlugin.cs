@@ -23,14 +23,12 @@ namespace WrapPlugin
 		{
 		}
 
-		/// <summary>
-		/// Not thread-safe: each wrap gets its own instance, whose WrappedFileName is that wrap's.
-		/// </summary>
 		public override RegisteredPlugin Initialize()
 		{
 			return new RegisteredPlugin(ID, Name, Description, "wrapplugin.dll", "msi,exe", null, PluginVersion, null, false, PluginAction);
 		}
 
+		/// <summary>The last wrap's setup: each wrap gets its own instance.</summary>
 		public string WrappedFileName { get; private set; }
 
 		public bool ValidateTargetType(TargetType targetType)
