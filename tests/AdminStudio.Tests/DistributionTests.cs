@@ -24,10 +24,10 @@ namespace AdminStudio.Tests
 {
 	/// <summary>
 	/// The host started, with catalog "Distribution" built behind the licence; an application "App
-	/// One" of two imported MSI packages (the first with a free disk space requirement and one on a
-	/// global condition), and an SCCM connection "Site1" to the site stand-in of this machine,
-	/// kept under the host's run folder. The application is published once, the first time a test
-	/// needs it.
+	/// One" of two imported MSI packages (the first with a free disk space requirement, one on a
+	/// global condition and detection rules), and an SCCM connection "Site1" to the site stand-in
+	/// of this machine, kept under the host's run folder. The application is published once, the
+	/// first time a test needs it.
 	/// </summary>
 	public sealed class DistributionFixture : IDisposable
 	{
@@ -59,6 +59,11 @@ namespace AdminStudio.Tests
 				"<RequirementHelper xsi:type=\"FreeDiskSpaceRequirementHelper\"><Value>500</Value><Operator>GreaterEquals</Operator><Definition>FreeDiskSpace</Definition><Category>Device</Category><Drive>C:</Drive></RequirementHelper>" +
 				"<RequirementHelper xsi:type=\"CustomRequirementSettingHelper\"><Value>OK</Value><Operator>IsEquals</Operator><Category>Custom</Category><TemplateName>App One licensed</TemplateName></RequirementHelper>" +
 				"</ArrayOfRequirementHelper>")));
+			// Detection rules set on the imported package, after the product code rule its import set.
+			Assert.Equal("True", calls.SetAppModelData(Packages[0], "DetectionMethod", File(folder, "detection.xml", "<DetectionMethodGroupHelper " + Xsi + "><ConnectorOperator>And</ConnectorOperator><DetectionMethods>" +
+				"<anyType xsi:type=\"RegistryDetectionMethodHelper\"><DetectionType>Registry</DetectionType><CheckExistsOnly>true</CheckExistsOnly><RegistryKey>SOFTWARE\\App One</RegistryKey><RegistryHive>LocalMachine</RegistryHive></anyType>" +
+				"<anyType xsi:type=\"FileDetectionMethodHelper\"><DetectionType>FileSystem</DetectionType><Connector>And</Connector><CheckExistsOnly>true</CheckExistsOnly><FileSystemName>app.exe</FileSystemName><FileSystemPath>%ProgramFiles%\\App One</FileSystemPath></anyType>" +
+				"</DetectionMethods></DetectionMethodGroupHelper>")));
 			_published = new Lazy<Receipt>(() => Run(RequestType.Deployment, new DeploymentData { ApplicationID = ApplicationGroup.ToString(), ConnectionName = "Site1", TargetGroup = "Demo" }));
 		}
 
@@ -144,7 +149,9 @@ namespace AdminStudio.Tests
 			Assert.Equal(application.DeploymentTypes.Select(x => x.Name), recorded);
 			Content content = application.DeploymentTypes[0].Installer.Contents.Single();
 			Assert.True(File.Exists(Path.Combine(content.Location, "AppOne.msi")));
-			Assert.NotNull(application.DeploymentTypes[0].Installer.EnhancedDetectionMethod);
+			// The product code rule of the import and the rules set after it, joined with And.
+			XElement detection = XElement.Parse(application.DeploymentTypes[0].Installer.EnhancedDetectionMethod.Expression.Xml);
+			Assert.Equal("And: MSI Registry File", detection.Element("Operator").Value + ":" + string.Concat(detection.Element("Operands").Elements().Select(x => " " + x.Element("Operands").Elements().First().Name)));
 
 			// The requirement on free disk space, and the one on the global condition the site
 			// now holds under the name the catalog records.

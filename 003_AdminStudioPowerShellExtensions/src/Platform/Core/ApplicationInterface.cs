@@ -463,7 +463,16 @@ namespace AdminStudio.Platform.Core
                 switch (type)
                 {
                     case DetectionMethodType:
-                        ASCMDetectionMethodGroup.CreateDetectionGroup(session, deploymentType, package, deploymentType.Installer, FromXml<DetectionMethodGroupHelper>(xmlPath));
+                        DetectionMethodGroupHelper detection = FromXml<DetectionMethodGroupHelper>(xmlPath);
+                        // The file's rules follow those already there (an import's product code),
+                        // so its first rule is joined to them: the reader splits rules only at
+                        // their connectors.
+                        DetectionMethodHelper first = FirstRule(detection);
+                        if (first != null && first.Connector == ConnectorOperator.None && deploymentType.DetectionMethods.Any())
+                        {
+                            first.Connector = ConnectorOperator.And;
+                        }
+                        ASCMDetectionMethodGroup.CreateDetectionGroup(session, deploymentType, package, deploymentType.Installer, detection);
                         break;
                     case SupercedenceType:
                         foreach (SupersedenceHelper helper in FromXml<List<SupersedenceHelper>>(xmlPath))
@@ -878,6 +887,12 @@ namespace AdminStudio.Platform.Core
                 ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
                 return deploymentType == null ? PackageNotFound(packageId) : change(session, package, deploymentType);
             }), result => result == bool.TrueString);
+        }
+
+        /// <summary>The first rule of a detection method tree, in the order its rules are stored.</summary>
+        private static DetectionMethodHelper FirstRule(DetectionMethodGroupHelper group)
+        {
+            return group.DetectionMethods.Select(item => item is DetectionMethodGroupHelper ? FirstRule((DetectionMethodGroupHelper)item) : item as DetectionMethodHelper).FirstOrDefault(rule => rule != null);
         }
 
         private static string PackageNotFound(int packageId)
