@@ -125,6 +125,11 @@ namespace AdminStudio.Tests
 				Assert.Equal("Null", calls.GetAppModelData(file.Item1, package));
 			}
 			Assert.Equal("Package with RowID[999999] not found.", calls.SetAppModelData(999999, "ReturnCode", _catalog.File("ReturnCode.xml", files[3].Item2)));
+
+			// Dependencies naming an application the catalog lacks are refused with none written.
+			Assert.Equal("Application with ID[4242] not found.", calls.SetAppModelData(package, "Dependency", _catalog.File("Dependency.xml", files[2].Item2.Replace("</ArrayOfDependencyHelper>",
+				"<DependencyHelper><GroupName>Runtimes</GroupName><CatalogGroupID>4242</CatalogGroupID></DependencyHelper></ArrayOfDependencyHelper>"))));
+			Assert.Equal("Null", calls.GetAppModelData("Dependency", package));
 		}
 
 		[Fact]

@@ -490,19 +490,21 @@ namespace AdminStudio.Platform.Core
                         }
                         break;
                     case DependencyType:
-                        foreach (DependencyHelper helper in FromXml<List<DependencyHelper>>(xmlPath))
+                        List<DependencyHelper> dependencies = FromXml<List<DependencyHelper>>(xmlPath);
+                        // Checked before anything is written: the flush below is not undone by a rollback.
+                        DependencyHelper missing = dependencies.FirstOrDefault(helper => helper.CatalogGroupID > 0 && DependentDeploymentType(session, helper.CatalogGroupID) == null);
+                        if (missing != null)
+                        {
+                            return string.Format("Application with ID[{0}] not found.", missing.CatalogGroupID);
+                        }
+                        foreach (DependencyHelper helper in dependencies)
                         {
                             ASCMDependencyGroup group = ASCMDependencyGroup.CreateGroup(session, package, deploymentType, helper);
                             session.FlushChanges();
                             ASCMDependency dependency = new XPCollection<ASCMDependency>(session, new BinaryOperator("DependencyGroup", group)).OrderBy(item => item.Oid).Last();
                             if (helper.CatalogGroupID > 0)
                             {
-                                ASCMApplication application = session.FindObject<ASCMApplication>(new BinaryOperator("Group_", helper.CatalogGroupID));
-                                dependency.DependentDT = application == null ? null : application.DeploymentTypes.FirstOrDefault();
-                                if (dependency.DependentDT == null)
-                                {
-                                    return string.Format("Application with ID[{0}] not found.", helper.CatalogGroupID);
-                                }
+                                dependency.DependentDT = DependentDeploymentType(session, helper.CatalogGroupID);
                                 dependency.DependencyPackage = dependency.DependentDT.Package;
                             }
                         }
@@ -887,6 +889,13 @@ namespace AdminStudio.Platform.Core
                 ASCMDeploymentType deploymentType = package == null ? null : package.ASCMDeploymentTypes.FirstOrDefault();
                 return deploymentType == null ? PackageNotFound(packageId) : change(session, package, deploymentType);
             }), result => result == bool.TrueString);
+        }
+
+        /// <summary>The deployment type of the catalog application with that id, or null.</summary>
+        private static ASCMDeploymentType DependentDeploymentType(Session session, int applicationId)
+        {
+            ASCMApplication application = session.FindObject<ASCMApplication>(new BinaryOperator("Group_", applicationId));
+            return application == null ? null : application.DeploymentTypes.FirstOrDefault();
         }
 
         /// <summary>The first rule of a detection method tree, in the order its rules are stored.</summary>
