@@ -293,6 +293,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		#region Sql statements
 
 		const string STR_DeleteApplicationSql = "delete from ASCMApplication where OID = {0}";
+		// The application's group: its memberships (in its parents, and its packages in it), then its row.
+		const string STR_DeleteApplicationGroupPackagesSql = "delete from cstblGroupPackages where ParentGroupCode = @group or MemberGroupCode = @group";
+		const string STR_DeleteApplicationGroupSql = "delete from cstblGroups where RowID = @group";
 
 		/// <summary>
 		/// Create catalog
@@ -636,7 +639,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			if (deleteAllInstances || application.Group_.GroupPackages.Count() == 1)
 			{
 				DeleteResults deleteResults = DeleteResults.RemovePackagesPermissionsError;
-				var packages = application.ChildPackages;
+				// Read once: removing the last package takes the application's memberships with it.
+				var packages = application.ChildPackages.ToList();
 				foreach (var package in packages)
 				{
 					deleteResults = DeletePackage(uow, package.RowID, application.Oid, true);
@@ -676,6 +680,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			// application with it. Otherwise the package would be removed and leave an empty
 			// application behind.
 			ASCMApplication parentApplication = package.ParentApplications.FirstOrDefault();
+			// Read before removing the application takes its group's memberships with it.
+			bool linkedElsewhere = !deleteAllInstances && parentApplication.Group_.GroupPackages.Count() != 1;
 			if (parentApplication != null)
 			{
 				if (parentApplication.ChildPackages.Count() == 1)
@@ -689,7 +695,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 			// When the application is still linked to other groups and deleteAllInstances is
 			// false, the package is kept and Success is returned.
-			if (!deleteAllInstances && parentApplication.Group_.GroupPackages.Count() != 1)
+			if (linkedElsewhere)
 			{
 				return DeleteResults.Success;
 			}
@@ -715,6 +721,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			{
 				return DeleteResults.RemovePackagesPermissionsError;
 			}
+			uow.ExecuteNonQuery(STR_DeleteApplicationGroupPackagesSql, new[] { "@group" }, new object[] { application.Group_.RowID });
+			uow.ExecuteNonQuery(STR_DeleteApplicationGroupSql, new[] { "@group" }, new object[] { application.Group_.RowID });
 
 			return DeleteResults.Success;
 		}

@@ -64,6 +64,7 @@ namespace AdminStudio.Tests
 		{
 			int[] first = AddApplication("Tools");
 			int[] second = AddApplication("Games");
+			int[] third = AddApplication("Docs");
 			Assert.True(first[0] > 4);
 
 			string output = _host.Pwsh(CmdletPrelude
@@ -71,15 +72,22 @@ namespace AdminStudio.Tests
 				+ Remove("ASRemovePackage", first[2])
 				+ Remove("ASRemoveApplication", first[1])
 				+ Remove("ASRemoveGroup", second[0])
+				+ Remove("ASRemovePackage", third[2])
+				+ Remove("ASRemovePackage", third[3])
 				+ Remove("ASRemoveGroup", 4));
 			Assert.Contains("ASRemovePackage " + first[2] + ": The item was removed.", output);
 			Assert.Contains("ASRemovePackage " + first[2] + ": Test Center could not be searched for the item.", output);
 			Assert.Contains("ASRemoveApplication " + first[1] + ": The item was removed.", output);
 			Assert.Contains("ASRemoveGroup " + second[0] + ": The item was removed.", output);
+			Assert.Contains("ASRemovePackage " + third[3] + ": The item was removed.", output);
 			Assert.Contains("ASRemoveGroup 4: The item is protected by Test Center.", output);
 
-			// The application went with its packages; the user group that held it stays.
+			// The applications went with their packages, their groups and the groups' memberships;
+			// the user group that held one stays.
 			Assert.Equal(0, _host.DataLayer.Execute<int>(uow => uow.FindObject<ASCMPackage>(new BinaryOperator("RowID", first[3])) == null ? 0 : 1));
+			Assert.Equal(0, _host.DataLayer.Execute<int>(uow => uow.FindObject<ASCMPackage>(new BinaryOperator("RowID", third[3])) == null ? 0 : 1));
+			Assert.Equal(new[] { 0, 0, 0 }, new[] { first[1], second[1], third[1] }.Select(group => _host.DataLayer.Execute<int>(uow =>
+				uow.Query<ASCMGroupPackages>().Count(x => x.ParentGroupCode == group || x.MemberGroupCode == group) + (uow.FindObject<ASCMGroups>(new BinaryOperator("RowID", group)) == null ? 0 : 1))));
 			Assert.NotNull(_host.DataLayer.GetOneGroup(first[0]));
 			Assert.Null(_host.DataLayer.GetOneGroup(second[0]));
 			Assert.Equal(0, _host.DataLayer.Execute<int>(uow => uow.FindObject<ASCMPackage>(new BinaryOperator("RowID", second[2])) == null ? 0 : 1));
