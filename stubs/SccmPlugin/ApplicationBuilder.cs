@@ -96,7 +96,8 @@ namespace SccmPlugin
 				deploymentType.Supersedes.Add(new DeploymentTypeRule("Supersedence_" + Guid.NewGuid(), NoncomplianceSeverity.None, null,
 					Expression("And", new[] { Reference("Replaced", supersedence.ApplicationScopeID, supersedence.ApplicationID, supersedence.SupersedenceScopeID, supersedence.SupersedenceID, new XElement("Uninstall", supersedence.Uninstall)) })));
 			}
-			foreach (AppVEnvHelper environment in package.AppvEnvironment)
+			// Each environment once a publish, as global conditions are, though every deployment type in it lists it.
+			foreach (AppVEnvHelper environment in package.AppvEnvironment.Where(x => !_result.AppVEnvironmentIDs.ContainsKey(x.CatalogID)))
 			{
 				_result.AppVEnvironmentIDs[environment.CatalogID] = PutVirtualEnvironment(environment);
 			}

@@ -160,11 +160,18 @@ namespace AdminStudio.Tests
 			Assert.Contains(application.DeploymentTypes[0].Requirements, x => x.Expression.Xml.Contains("FreeDiskSpace"));
 			Assert.Contains(application.DeploymentTypes[0].Requirements, x => x.Expression.Xml.Contains(condition));
 
-			// Publishing again makes the next revision of the same application and condition.
+			// Publishing again makes the next revision of the same application and condition, and
+			// puts an App-V environment of both deployment types, set in between, on the site once.
+			string environment = Path.Combine(_fixture.Host.RunFolder, "appv.xml");
+			File.WriteAllText(environment, "<ArrayOfAppVEnvHelper><AppVEnvHelper><GroupName>Finance</GroupName><AppVEnvironment><AppVEnvGroupHelper><GroupName>Office</GroupName><Order>1</Order><AppVDeploymentTypes>" +
+				string.Concat(_fixture.Packages.Select(id => "<AppVEnvGroupObjectHelper><Order>" + id + "</Order><CatalogDeploymentID>" + id + "</CatalogDeploymentID></AppVEnvGroupObjectHelper>")) +
+				"</AppVDeploymentTypes></AppVEnvGroupHelper></AppVEnvironment></AppVEnvHelper></ArrayOfAppVEnvHelper>");
+			Assert.Equal("True", new ApplicationInterface(_fixture.Connection.NoProviderConnectionString).SetAppVServerEnvironment(environment));
 			Assert.Equal(TransactionState.Succeeded, _fixture.Run(RequestType.Deployment, new DeploymentData { ApplicationID = _fixture.ApplicationGroup.ToString(), ConnectionName = "Site1" }).State);
 			Assert.Equal(deployment.appId, Deployment.appId);
 			Assert.Equal(deployment.revision + 1, Deployment.revision);
 			Assert.Equal(condition, _fixture.DataLayer.Execute(uow => uow.FindObject<ASCMCustomRequirementDeployment>(null).LogicalName));
+			Assert.Single(site.Query("SELECT * FROM SMS_VirtualEnvironment"));
 		}
 
 		[Fact]
