@@ -84,7 +84,7 @@ namespace AdminStudio.Tests
 		/// <summary>
 		/// Starts the queued import requests and those their tasks queue in turn (a suite's
 		/// packages), and waits for them; other queued requests (the test after import) are
-		/// cancelled unrun.
+		/// cancelled unrun, and those whose receipt the controller doesn't keep (other tests') dropped.
 		/// </summary>
 		public static void RunQueuedImports()
 		{
@@ -94,7 +94,7 @@ namespace AdminStudio.Tests
 				IClientAFInterface client = RequestQueue.GetRequest();
 				if (client != null && client.RequestedAction == RequestType.Import)
 					started.AddRange(Start(client));
-				else if (client != null)
+				else if (client != null && AFController.Manager.FindReceipt(client.Request.Receipt.ReceiptID) != null)
 					AFController.Manager.UpdateReceipt(client.Request.Receipt, r => r.ChangeState(TransactionState.Cancelled));
 				else
 					Thread.Sleep(100);
