@@ -240,7 +240,7 @@ namespace AdminStudio.ApplicationFramework.Controller
                     {
                         var supportedType = Type.GetType(element);
                         if (supportedType != null)
-                            isSupported = plugin.SupportsInterface(supportedType);
+                            isSupported |= plugin.SupportsInterface(supportedType);
                     });
                     if (isSupported)
                         supported.Add(new SupportedPlugin(plugin.PluginName, plugin.Description, plugin.FileExtensions, plugin.Icon, plugin.PluginVersion, plugin.SupportData, plugin.SupportedAction, plugin.ID, plugin.SupportedInterfaces));
@@ -808,11 +808,11 @@ namespace AdminStudio.ApplicationFramework.Controller
         private void SetPriorities()
         {
             var pluginPriorityFilePath = System.IO.Path.Combine(_pluginDirectory, STR_PluginPriorityFile);
-            // A missing file is only logged. XmlReader.Create below then fails on the missing
-            // path.
+            // A missing file is only logged, and no priorities are set.
             if (!File.Exists(pluginPriorityFilePath))
             {
                 logger.Info("Plugin priority file does not exist. Plugins could not be loaded.");
+                return;
             }
 
             var prio = new Dictionary<Tuple<AFActionType, string>, int>();
@@ -939,9 +939,9 @@ namespace AdminStudio.ApplicationFramework.Controller
             // Version change indicates need to run custom queries
             if (packageType.ChangeType > PluginChangeType.Nothing)
             {
-                // The script fetched here uses isUpgrade false, while the success log below
-                // fetches the script for the actual change type.
-                var commands = CatalogDataLayer.ParseSqlCommandsString(ap.GetScript(false), cdl.IsSubscriberCatalog());
+                // The script fetched here, like the one in the success log below, matches the
+                // actual change type.
+                var commands = CatalogDataLayer.ParseSqlCommandsString(ap.GetScript(packageType.ChangeType == PluginChangeType.Update), cdl.IsSubscriberCatalog());
                 if (commands.Any())
                 {
                     SetSQLSettings(commands);
