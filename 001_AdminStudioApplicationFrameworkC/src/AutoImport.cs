@@ -164,7 +164,8 @@ namespace AdminStudio.ApplicationFramework.Controller
 
                 // A file is queued when no catalog package has its name, or when the matching
                 // package is not the same location and timestamp.
-                ASCMPackage selectedPackage = packages.FirstOrDefault(x => x.OriginalMsiFileName.Equals(fileInfo.Name));
+                ASCMPackage selectedPackage = packages.FirstOrDefault(x => x.OriginalMsiFileName.Equals(fileInfo.Name)
+                                                                        && x.OriginalPackageLocation.Equals(fileInfo.Directory.FullName));
                 if (selectedPackage == null)
                     QueueImport(path, CurrentOption.RowID);
 
@@ -232,11 +233,13 @@ namespace AdminStudio.ApplicationFramework.Controller
         private void OnCreated(object sender, FileSystemEventArgs e)
         {
             var watcher = (FileSystemWatcher)sender;
-            // First throws if no watcher with this filter has a path that prefixes the file's
+            // Nothing is queued if no watcher with this filter has a path that prefixes the file's
             // folder.
             var foundWatcher = _watchers.Where(x => x.FileWatcher.Filter == watcher.Filter)
                                         .Select(w => w)
-                                        .First(x => Path.GetDirectoryName(e.FullPath).StartsWith(x.FileWatcher.Path));     
+                                        .FirstOrDefault(x => Path.GetDirectoryName(e.FullPath).StartsWith(x.FileWatcher.Path.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase));     
+            if (foundWatcher == null)
+                return;
   
             QueueImport(e.FullPath, foundWatcher.SubscriberDirectory);
         }
