@@ -41,8 +41,8 @@ namespace AdminStudio.ApplicationFramework.Controller
 			Description = rp.Description;
 			Dll = rp.Dll;
 			PluginName = rp.PluginName;
-			// The extension list is taken from DeploymentType of the registration data.
-			FileExtensions = rp.DeploymentType;
+			// The extension list is taken from FileExtensions of the registration data.
+			FileExtensions = rp.FileExtensions;
 			ThreadSafe = rp.ThreadSafe;
 			Icon = rp.Icon;
 			PluginVersion = rp.PluginVersion;
