@@ -77,8 +77,13 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 InvokeSubTaskAndWait(new DistributionDoPluginImportEventArgs(new List<IImportData>() { data }, Receipt), 150);
             }
 
-            // Takes the package ID from the first child receipt with a non-zero ID; First throws
-            // if none has one.
+            // Takes the package ID from the first child receipt with a non-zero ID; the import
+            // fails if none has one.
+            if (!Receipt.ChildReceipts.Any(x => x.PackageID != 0))
+            {
+                ReportMessageWithType("Failed to import application", TransactionMessageType.Error);
+                return false;
+            }
             Receipt.PackageID = Receipt.ChildReceipts.First(x => x.PackageID != 0).PackageID;
 
             if (Receipt.PackageID > -1)
