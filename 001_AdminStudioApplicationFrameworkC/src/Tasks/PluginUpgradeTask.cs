@@ -94,10 +94,10 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                             imp.Metadata.Add("IsChildPackage", "true");
                             imp.Metadata.Add("ParentPackageID", importData.PackageId);
                             imp.Metadata.Add("SuitePackageID", suitePackage.Oid);
-                            importItems.Add(imp);
+                            importItems = new List<IImportItem> { imp };
 
-                            // importItems keeps growing across the loop, so each invoke also
-                            // carries the items that were added earlier.
+                            // importItems is renewed for each child, so each invoke carries
+                            // only the current item.
                             InvokeSubTaskAndWait(new ImportEventArgs(Client.Connection, importItems), autoAddChildReceipt: true);
 
                         }
