@@ -345,7 +345,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
             //Always have a Quite build.
             commandStr = package.Flags == PackageType.eptMSI && !saniTised[0].Contains("/q")
-                ? "/q" + commandStr
+                ? ("/q " + commandStr).Trim()
                 : commandStr;
 
             returnCommandLine.Append(string.Format(" \"{0}\"", commandStr));
@@ -397,14 +397,14 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 {
                     // Repeated TRANSFORMS= or PATCH= parts are joined with no separator, so
                     // several switches run into one value.
-                    transform += currentValue.Replace(transformSwitch, string.Empty).Trim(new char[] { '\"' });
+                    transform += currentValue.Substring(transformSwitch.Length).Trim(new char[] { '\"' });
                     continue;
                 }
 
                 //ADD PATCH
                 if (currentValue.StartsWith(patchSwith, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    patch += currentValue.Replace(patchSwith, string.Empty).Trim(new char[] { '\"' });
+                    patch += currentValue.Substring(patchSwith.Length).Trim(new char[] { '\"' });
                     continue;
                 }
 
