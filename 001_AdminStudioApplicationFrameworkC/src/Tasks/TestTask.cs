@@ -164,6 +164,12 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 // the generic message.
                 FailureMessage = failureMessage;
                 ReportMessageWithType(string.Format("Unable to initialize package. {0}", FailureMessage), TransactionMessageType.Failure);
+
+                if (options.IsAutoTest && testablePackage != null)
+                {
+                    ITestEngineDataLayer dataLayer = new TestEngineDataLayer(Client.Connection, true);
+                    dataLayer.RevertCheckout(PackageId);
+                }
             }
 
             return success;
@@ -398,7 +404,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             try
             {
                 ITestEngineDataLayer dataLayer = new TestEngineDataLayer(connection, true);
-                // This checkout is reverted in the finally block of ExecuteTasks.
+                // This checkout is reverted in ExecuteTasks.
                 if (isAutoTest)
                 {
                     dataLayer.CheckoutPackage(PackageId);
