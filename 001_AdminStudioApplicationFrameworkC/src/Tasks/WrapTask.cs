@@ -125,7 +125,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             }
 
             LogCEIP(Category.Convert, Receipt.WrapData.TargetType.ToString(), "1", true);
-            return true;
+            return result;
         }
 
         protected IImportData LoadImportData(CatalogDataLayer cdl, IEnumerable<string> additionalTables)
