@@ -90,6 +90,11 @@ namespace AdminStudio.ApplicationFramework.Controller
         private void WrapPackage(PackageWrapEventArgs packageWrapEventArgsEvent)
         {
             IClientAFInterface client = PassPackageWrapRequestToController(packageWrapEventArgsEvent);
+            if (client.Request.Receipt == null)
+            {
+                Logging.logger.Error("Package wrap request invalid. The source package could not be found or the receipt could not be created.");
+                return;
+            }
 
             client.Request.Initialize();
             TrackClientRequest(packageWrapEventArgsEvent, client);
@@ -122,10 +127,11 @@ namespace AdminStudio.ApplicationFramework.Controller
                 ASCMPackageDisconnected package = catalogDataLayer.GetPackageByID(packageWrapEventArgsEvent.Data.SourcePackageId);
                 client.CreateReceipt(packageWrapEventArgsEvent.Data, packageWrapEventArgsEvent.ConnectionInfo, package.PackagePath);
             }
-            catch
+            catch (Exception e)
             {
+                Logging.logger.ErrorFormat("Error creating package wrap request {0}", e.Message);
                 // On failure the client is flagged only when a receipt exists; otherwise it is
-                // returned as is and the caller still initializes and queues it.
+                // returned without a receipt and the caller skips it.
                 if (client.Request != null && client.Receipt != null)
                 {
                     client.State = TransactionState.Error;
@@ -279,10 +285,11 @@ namespace AdminStudio.ApplicationFramework.Controller
                         _clients.TryUpdate(key, clients, clients);
                     }
 
-                    // The whole key is removed after the single client is taken out, so every
-                    // other client still tracked for the same connection hash is dropped from
-                    // _clients too, and GetRequest for that connection then returns an empty list.
-                    _clients.TryRemove(key, out clients);
+                    // The key is removed only once no client is left for that connection hash.
+                    if (clients == null || clients.Count == 0)
+                    {
+                        _clients.TryRemove(key, out clients);
+                    }
                 }
             }
         }
