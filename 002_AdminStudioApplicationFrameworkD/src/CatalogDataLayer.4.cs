@@ -279,7 +279,7 @@ WHERE ci.[Name] = @connectionName";
 			        // original file extension matches.
 			        var convertedPackages = from subPkg in app.ChildPackages
 			                                where subPkg.PkgType.PluginID == conversionTargetInfo.AssociatedPluginID && // we need to make sure we are looking at the correct plugin type
-			                                      string.Compare(Path.GetExtension(subPkg.OriginalMsiFileName), 1, conversionTargetInfo.Extension, 0, conversionTargetInfo.Extension.Length, true) == 0   // case insensitive, compares extensions only
+			                                      string.Equals(Path.GetExtension(subPkg.OriginalMsiFileName), "." + conversionTargetInfo.Extension.TrimStart('.'), StringComparison.CurrentCultureIgnoreCase)   // case insensitive, compares extensions only
 			                                      select subPkg;
 			        return convertedPackages.Any();
 			    });
