@@ -367,7 +367,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     // Patches can only be placed under the group whose Properties value is 8. With
                     // no such group, the whole import is abandoned.
                     if (parentGroup == null)
+                    {
+                        pkgID = -1;
                         return false;
+                    }
 
                     string importLocation = data.GroupPath;
 
@@ -386,7 +389,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     return true;
                 });
 
-            // A failed transaction that threw or returned false after the patch insert still
+            // A failed transaction that threw after the patch insert still
             // returns the pkgID set inside the delegate.
             return pkgID;
         }
