@@ -688,7 +688,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                             // sits in the same group as the subscribed directory. It is marked as
                             // skipped, tied to that package, and hidden from the caller by the
                             // null returned below.
-                            if ((groupPackage != null) && (groupPackage.RowID == autoImportRequest.SubscribedDirectoryId.GroupRowID_))
+                            if ((groupPackage != null) && (groupPackage.ParentGroupCode == autoImportRequest.SubscribedDirectoryId.GroupRowID_))
                             {
                                 autoImportRequest.ImportStatus = GeneralUtilities.GetEnumDescription(AutoImportStatus.SkipImported);
                                 autoImportRequest.PkgRowId_ = existingPackage.RowID;
