@@ -696,6 +696,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					// saved, so both are written in the same transaction.
 					UpdatePackageDateToModified(targetPackage.RowID);
 					UpdateConnectionUninstallString(targetPackage, filename);
+					targetPackage = GetASCMPackageById(targetPackage.RowID, session);
                     
 					session.Save(targetPackage);
 					return true;
