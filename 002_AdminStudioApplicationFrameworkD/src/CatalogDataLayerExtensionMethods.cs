@@ -11,10 +11,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
     {
         public static T SafeGetValue<T>(this SelectStatementResultRow row, int ordinal)
         {
-            // The cast runs before the null check, so a stored null for a non-nullable T fails
-            // here instead of producing default(T).
-            var val = (T)row.Values[ordinal];
-            return val == null ? default(T) : val;
+            // The null check runs before the cast, so a stored null or DBNull produces
+            // default(T) even for a non-nullable T.
+            var val = row.Values[ordinal];
+            return val == null || val is System.DBNull ? default(T) : (T)val;
         }
 
         public static bool HasDistributionData(this IImportData data)
