@@ -164,11 +164,11 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			// Any row from the sproc means a package-level duplicate, regardless of transforms.
 			bool hasDupes = dups != null && dups.ResultSet != null && dups.ResultSet.Length != 0 && dups.ResultSet[RESULT_SET].Rows.Count() > 0;
 
-			// The transform check is OR-ed in. If the sproc found any rows, hasDupes is already
-			// true, so a transform mismatch never clears it.
-			if (options.CheckTransformList)
+			// For MSI imports with transforms the transform check narrows the package-level match,
+			// so a transform mismatch clears it; an import without transforms keeps the match.
+			if (options.CheckTransformList && String.Equals(Path.GetExtension(data.FileName), ".msi", StringComparison.OrdinalIgnoreCase))
 			{
-				hasDupes |= HasDuplicatePackagesWithTransforms(uow, data, dups);
+				hasDupes &= !data.Transforms.Any() || HasDuplicatePackagesWithTransforms(uow, data, dups);
 			}
 
 			return hasDupes;
@@ -215,10 +215,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				}
 				var stringBase = GeneralUtilities.GetFormattedString(data, options.DuplicateNameSyntax);
 				var count = 1;
-				// Single quotes are doubled before lookup, and the doubled form is also what gets
-				// assigned to the package name. For example, O'Brien becomes O''Brien in both
-				// places.
-				stringBase = stringBase.Replace("'", "''");
+				// The lookup is parameterized, so single quotes are kept as they are in both the
+				// lookup and the package name.
 				StringBuilder newName = new StringBuilder(stringBase);
 				var exists = DisplayedProductNameExistsInCatalog(datalayer, newName.ToString());
 				// Appends an increasing counter until a free name is found. For example, with
@@ -706,7 +704,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				{
 					Application = application,
 					Package = package,
-					Priority = package.Flags.IsSCCMType() && !importData.SuiteData.IsChildPackage ? application.DeploymentTypes
+					Priority = package.Flags.IsSCCMType() && (importData.SuiteData == null || !importData.SuiteData.IsChildPackage) ? application.DeploymentTypes
 																				.Where(x => x.Priority != -1).Count(type => type.Package.Flags.IsSCCMType()) : -1,
 					ScopeID = String.IsNullOrWhiteSpace(importData.CMDeploymentScopeID) ? null : importData.CMDeploymentScopeID,
 					DeploymentID = String.IsNullOrWhiteSpace(importData.CMDeploymentID) ? null : importData.CMDeploymentID
@@ -732,7 +730,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				Source = PackageSource.Auto,
 				DependencyGroup = dependencyGroup,
 				Package = currentDT.Package,
-				DependencyPackage = currentDT.Package,
+				DependencyPackage = dependentDT.Package,
 				DependentDT = dependentDT,
 				DeploymentType = currentDT
 			};
