@@ -196,7 +196,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     fileName = fileName.Trim();
 
                     string originalLocation = row.SafeGetValue<string>(2);
-                    originalLocation = originalLocation.Trim();
+                    originalLocation = originalLocation?.Trim();
                     // Holds a placeholder only; a row whose file is missing at both paths is
                     // skipped before this value is written.
                     System.DateTime transformFileModified = DateTime.Now;
