@@ -151,9 +151,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				foreach (FixResultObject obj in fixes)
 				{
 					XPCollection<ASFixResult> xPCollection = new XPCollection<ASFixResult>(uow, new BinaryOperator("PkgRowID_", packageId));
-					// If GetTestIDs returns null for an unknown internal ID, ToArray throws, so
-					// every fix's TestId must exist in ASTest.
-					xPCollection.Filter = new InOperator("TestID", GetTestIDs(obj.TestId.ToString()).ToArray());
+					// An unknown internal ID gives an empty ID list, so no fix result matches.
+					xPCollection.Filter = new InOperator("TestID", (GetTestIDs(obj.TestId.ToString()) ?? Enumerable.Empty<int>()).ToArray());
 					if (xPCollection.Count > 0)
 					{
 						// Only the first matching fix result is used when several tests share the
@@ -948,9 +947,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			string signature = null;
 			if (Execute(delegate(UnitOfWork session)
 						{
-							// ExecuteScalar returning null, when there are no stats, throws at
-							// ToString, so the null check afterwards can't catch that case.
-							signature = session.ExecuteScalar(strSQL).ToString();
+							// ExecuteScalar returns null when there are no stats, which leaves
+							// the signature null.
+							signature = session.ExecuteScalar(strSQL)?.ToString();
 							return signature != null;
 						}))
 				return signature;
