@@ -160,10 +160,14 @@ namespace AdminStudio.PowerShellExtensions
             #endregion
             string errMessage = String.Empty;
 
-            // The message is written only when AddPackage succeeds; a failure produces no output.
+            // The message is written as output when AddPackage succeeds; a failure is reported as an error.
             if (converter.AddPackage(PackagePath, CleanProjectFile, ref errMessage))
             {
                 WriteObject(errMessage);
+            }
+            else
+            {
+                WriteError(new ErrorRecord(new Exception(String.Format("Could not add the package [{0}]. {1}", PackagePath, errMessage)), "Add_Package_Failed", ErrorCategory.InvalidOperation, PackagePath));
             }
         }
     }
