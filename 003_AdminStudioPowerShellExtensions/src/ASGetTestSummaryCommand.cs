@@ -60,8 +60,8 @@ namespace AdminStudio.PowerShellExtensions
         protected override bool EnsureMinimumParametersPassed()
         {
             // At least one id must be non-zero. Zero counts as not given, because both ints
-            // default to it.
-            if (PackageID == 0 && ApplicationID == 0)
+            // default to it. Ids piped in are bound only per record, so they are not checked here.
+            if (PackageID == 0 && ApplicationID == 0 && !MyInvocation.ExpectingInput)
             {
                 RaiseErrorAndStop("Specify a package or application id to retrieve test details", "No_ID_Provided", ErrorCategory.InvalidArgument);
                 return false;
@@ -82,13 +82,21 @@ namespace AdminStudio.PowerShellExtensions
         protected override void BeginProcessing()
         {
             base.BeginProcessing();
+        }
+
+        /// <summary>
+        /// Processes each record.
+        /// </summary>
+        protected override void ProcessRecord()
+        {
+            base.ProcessRecord();
 
             var app = new ApplicationFrameworkInterface(ManagedConnectionString);
 
             WriteProgress(new ProgressRecord(0, this.GetScriptDisplayName(), "Getting the Test Summary."));
 
-            // The summary runs in BeginProcessing, so it uses only the values bound at the start,
-            // not values that arrive from the pipeline later.
+            // The summary runs in ProcessRecord, so it uses the values bound for each record,
+            // including values that arrive from the pipeline.
             if (PackageID != 0)
             {
                 // get DT test summary and return list
