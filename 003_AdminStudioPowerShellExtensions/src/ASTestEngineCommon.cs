@@ -52,6 +52,8 @@ namespace AdminStudio.PowerShellExtensions
 
         private string _fixTransformPath = string.Empty;
 
+        private Exception _workerError;
+
         #endregion Internal member variables
 
         protected enum TestOperation
@@ -99,8 +101,12 @@ namespace AdminStudio.PowerShellExtensions
             // The finish event goes first: WaitAny returns index 0 for it, which stops the loop,
             // while index 1 means new progress.
             _waitEvents = new WaitHandle[] { _finishEvent, _progressEvent };
+            _finishEvent.Reset();
+            _workerError = null;
+            LastTransactionState = TransactionState.New;
 
             _workerThread.WorkerReportsProgress = true;
+            _workerThread.DoWork -= DoWork;
             _workerThread.DoWork += DoWork;
             _workerThread.RunWorkerAsync(this);
 
@@ -114,6 +120,12 @@ namespace AdminStudio.PowerShellExtensions
                 }
             }
 
+            if (_workerError != null)
+            {
+                WriteError(new ErrorRecord(_workerError, "Test_Engine_Failed", ErrorCategory.OperationStopped, PackageId));
+                return;
+            }
+
             // Prepare Output Records
             if (DetailedResults)
             {
@@ -122,8 +134,8 @@ namespace AdminStudio.PowerShellExtensions
             }
 
             Dictionary<TestType, StatsObject> stats = new Dictionary<TestType, StatsObject>();
-            // _testCenterResults stays null if DoWork failed before fetching results, because its
-            // exceptions are swallowed.
+            // _testCenterResults stays null if DoWork ended before fetching results; failures are
+            // reported above.
             foreach (var result in _testCenterResults)
             {
                 if (!stats.ContainsKey(result.TestType))
@@ -161,7 +173,7 @@ namespace AdminStudio.PowerShellExtensions
                 {
                     Stats = statsList,
                     FixTransformPath = _fixTransformPath,
-                    Status = _currentProgressRecord.StatusDescription
+                    Status = _currentProgressRecord?.StatusDescription
                 }, true);
             }
             else if (Operation == TestOperation.Test)
@@ -169,7 +181,7 @@ namespace AdminStudio.PowerShellExtensions
                 WriteObject(new OverallSummaryObject
                 {
                     Stats = statsList,
-                    Status = _currentProgressRecord.StatusDescription
+                    Status = _currentProgressRecord?.StatusDescription
                 }, true);
             }
         }
@@ -194,7 +206,7 @@ namespace AdminStudio.PowerShellExtensions
                     requests = applicationFrameworkInterface.DoFixes(PackageId, true);
                 }
 
-                // First throws on an empty list, and that exception is swallowed by the catch
+                // First throws on an empty list, and that exception is recorded by the catch
                 // below.
                 ClientRequest request = requests.First();
                 if (request == null)
@@ -250,8 +262,9 @@ namespace AdminStudio.PowerShellExtensions
 
                 _testCenterResults = applicationFrameworkInterface.GetTestResults(PackageId);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _workerError = ex;
             }
             finally
             {
