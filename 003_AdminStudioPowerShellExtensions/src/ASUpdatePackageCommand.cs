@@ -46,7 +46,7 @@ namespace AdminStudio.PowerShellExtensions
                     // An empty or null last message is taken to mean the request did nothing.
                     if (LastMessage?.Length > 0)
                     {
-                        WriteObject($"Command for package \"{LastReceipt.FileName}\" executed successfully. For more information see the logs.");
+                        WriteObject($"Command for package \"{LastReceipt?.FileName}\" executed successfully. For more information see the logs.");
                     }
                     else
                     {
