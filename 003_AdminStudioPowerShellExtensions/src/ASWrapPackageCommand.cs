@@ -144,8 +144,8 @@ namespace AdminStudio.PowerShellExtensions
 
             // depending on the target type we will choose the
             // correct template file.
-            AppendStringPath    = WrapType == TargetType.Ps1.ToString() ? "PSOutputLocation" : "EXEOutputLocation";
-            TemplateStringPath  = WrapType == TargetType.Ps1.ToString() ? "PSTemplateLocation" : "EXETemplateLocation";
+            AppendStringPath    = string.Equals(WrapType, TargetType.Ps1.ToString(), StringComparison.OrdinalIgnoreCase) ? "PSOutputLocation" : "EXEOutputLocation";
+            TemplateStringPath  = string.Equals(WrapType, TargetType.Ps1.ToString(), StringComparison.OrdinalIgnoreCase) ? "PSTemplateLocation" : "EXETemplateLocation";
 
             //only if the targetlocation parameter is not set. get from options.
             if (string.IsNullOrEmpty(OutputLocation)) 
