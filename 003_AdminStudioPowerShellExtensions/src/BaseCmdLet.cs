@@ -237,6 +237,7 @@ namespace AdminStudio.PowerShellExtensions
                 throw new ArgumentNullException(nameof(requests), "Empty request result back from AF Command");
             }
 
+            EventNexus.Subscribe<StatusUpdatedEventArgs>(OnStatusUpdateEvent);
             foreach (var request in requests)
             {
                 if (request == null)
@@ -259,9 +260,6 @@ namespace AdminStudio.PowerShellExtensions
                 DataMessages = new List<string>();
 
                 EventNexus.Raise(this, new RequestStatusUpdatesEventArgs(receipt));
-                // The handler is subscribed once per request, so with several requests each status
-                // event reaches it more than once.
-                EventNexus.Subscribe<StatusUpdatedEventArgs>(OnStatusUpdateEvent);
             }
             Logging.logger.Debug("Exiting status request updates");
         }
@@ -376,12 +374,19 @@ namespace AdminStudio.PowerShellExtensions
             Logging.logger.DebugFormat("status update event called {0}", DateTime.Now.ToShortTimeString());
             if (null != statusEvent.Exception)
             {
+                if (statusEvent.Receipt != null && statusEvent.Receipt.ReceiptID != ReceiptID)
+                {
+                    return;
+                }
                 // A communication failure marks the state as an error, which ends
                 // WaitForRequestToComplete, and adds the message to the receipt's message list.
                 LastTransactionState = TransactionState.Error;
                 string msg = $"An error prevented successful communication with the server: {statusEvent.Exception.Message}";
                 LastMessage = msg;
-                statusEvent.Receipt.Messages.Add(new TransactionMessage(msg, new Guid(), PluginInfo.TransactionMessageType.Error));
+                if (statusEvent.Receipt != null)
+                {
+                    statusEvent.Receipt.Messages.Add(new TransactionMessage(msg, new Guid(), PluginInfo.TransactionMessageType.Error));
+                }
                 return;
             }
 
@@ -445,10 +450,10 @@ namespace AdminStudio.PowerShellExtensions
 
             // The state only moves forward in enum order, so an older or lower update can never
             // roll it back.
+            LastReceipt = statusEvent.Receipt;
             if (statusEvent.Receipt.State > LastTransactionState)
             {
                 LastTransactionState = statusEvent.Receipt.State;
-                LastReceipt = statusEvent.Receipt;
             }
         }
     }
