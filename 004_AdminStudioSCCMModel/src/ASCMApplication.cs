@@ -28,7 +28,7 @@ namespace AdminStudio.SCCM.Model
 			ASCMPropertyValue propData = Properties.FirstOrDefault(prop => prop.Property.Class == propertyClass && prop.Property.Name == propertyName);
 
 			T safetype;
-			return !Enum.TryParse(propData.Value, out safetype) ? default(T) : (T?)safetype;
+			return !Enum.TryParse(propData.Value, out safetype) ? (T?)null : (T?)safetype;
 		}
 
 		/// <summary>
@@ -186,7 +186,8 @@ namespace AdminStudio.SCCM.Model
 						case "DistributionPointGroups":
 							// Distribution point groups come only from the import data and skip
 							// the original-value fallback.
-							propValue.FormattedValue = FindPackageFieldValue(data, prop.Name);
+							if (propValue != null)
+							{ propValue.FormattedValue = FindPackageFieldValue(data, prop.Name); }
 							continue;
 						default:
 							// Other properties are matched against the package by DisplayName,
