@@ -14,8 +14,8 @@ namespace AdminStudio.SCCM.Model
         #region Business Methods
 
         /// <summary>
-        /// Only the first requirement in the collection is examined, because every path through the
-        /// loop body returns; an empty collection gives false.
+        /// Each requirement in the collection is examined until one is found in use; an empty
+        /// collection gives false.
         /// </summary>
         public bool IsInUse
         {
@@ -37,7 +37,8 @@ namespace AdminStudio.SCCM.Model
                     using (XPCollection<ASCMRequirementGroup> requirementGroups = new XPCollection<ASCMRequirementGroup>
                         (Session, new InOperator("Requirement.Oid", requirementOids)))
                     {
-                        return (requirementGroups.Count > 0);
+                        if (requirementGroups.Count > 0)
+                            return true;
                     }
                 }
 
