@@ -386,15 +386,16 @@ namespace AdminStudio.SCCM.Model
             }
             if (groupIds.Count == 0 && deploymentType.DetectionMethodGroups.Count > 0)
             {
-                return (deploymentType.DetectionMethodGroups.Select(x => x.GroupId).Max()) + 1;
+                return Math.Max(deploymentType.DetectionMethodGroups.Select(x => x.GroupId).Max(), detectionMethodGroups.Select(x => x.GroupId).DefaultIfEmpty(0).Max()) + 1;
             }
             if (groupIds.Count > 0 && deploymentType.DetectionMethodGroups.Count > 0)
             {
-                if (deploymentType.DetectionMethodGroups.Select(x => x.GroupId).Max() <= groupIds.Peek())
+                int maxId = Math.Max(deploymentType.DetectionMethodGroups.Select(x => x.GroupId).Max(), detectionMethodGroups.Select(x => x.GroupId).DefaultIfEmpty(0).Max());
+                if (maxId <= groupIds.Peek())
                 {
                     return groupIds.Peek() + 1;
                 }
-                return (deploymentType.DetectionMethodGroups.Select(x => x.GroupId).Max()) + 1;
+                return maxId + 1;
             }
             return groupIds.Peek() + 1;
         }
