@@ -277,6 +277,7 @@ namespace AdminStudio.SCCM.Model
                                 {
                                     // some legacy icons don't convert from "icon" to "bitmap" so we have to stretch the odd-shaped images
                                     // otherwise they end up with the standard MS application icon
+                                    ms.Position = 0;
                                     System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms);
                                     appImage = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(32, 32));
                                 }
