@@ -12,7 +12,12 @@ namespace AdminStudio.SCCM.Model
     public class ASCMPackageData : XPObject
     {
         ASCMPackage fPkgRowID_;
+        /// <summary>
+        /// The composite index covers package, storage name and key, so lookups that filter on the
+        /// package first can use it.
+        /// </summary>
         [Association("ASCMPackageDataReferencesASCMPackage")]
+        [Indexed("StorageName;EntityKey", Name = "N_PkgStorageInfo")]
         public ASCMPackage PkgRowID_
         {
             get { return fPkgRowID_; }
@@ -33,11 +38,7 @@ namespace AdminStudio.SCCM.Model
             set { SetPropertyValue("EntityKey", ref fEntityKey, value); }
         }
         string fEntityValue;
-        /// <summary>
-        /// The composite index covers package, storage name and key, so lookups that filter on the
-        /// package first can use it.
-        /// </summary>
-        [Indexed("PkgRowID_;StorageName;EntityKey", Name = "N_PkgStorageInfo"), Size(SizeAttribute.Unlimited)]
+        [Size(SizeAttribute.Unlimited)]
         public string EntityValue
         {
             get { return fEntityValue; }
