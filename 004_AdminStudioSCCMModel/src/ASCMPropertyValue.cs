@@ -435,7 +435,7 @@ namespace AdminStudio.SCCM.Model
 
                 foreach (string commandlinePart in Regex.Split(userInputInstallCommandLine.Trim(), COMMANDLINEPATTERN))
                 {
-                    if (commandlinePart.Contains(userFileName, StringComparison.OrdinalIgnoreCase) ||
+                    if ((!string.IsNullOrEmpty(userFileName) && commandlinePart.Contains(userFileName, StringComparison.OrdinalIgnoreCase)) ||
                         commandlinePart.Trim('"').EndsWith(fileExtension, StringComparison.OrdinalIgnoreCase))
                     {
                         // Only a part followed by a space is removed. A matching part at the end
