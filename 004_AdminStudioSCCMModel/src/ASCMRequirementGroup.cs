@@ -82,8 +82,12 @@ namespace AdminStudio.SCCM.Model
                     if (reqGroup.Requirement == null && reqGroup.RequirementGroup != -1)
                     {
                         // Recursion builds the tree depth first. A child that comes back empty is
-                        // added as a null entry, and the processing methods later dereference it.
-                        group.requirementList.Add(LoadGroup(reqGroup.RequirementGroup, session, connectionName, group));
+                        // not added.
+                        RequirementGroup childGroup = LoadGroup(reqGroup.RequirementGroup, session, connectionName, group);
+                        if (childGroup != null)
+                        {
+                            group.requirementList.Add(childGroup);
+                        }
                     }
                     else if (reqGroup.Requirement != null && reqGroup.RequirementGroup == -1)
                     {
