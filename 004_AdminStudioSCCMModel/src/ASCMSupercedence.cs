@@ -31,8 +31,8 @@ namespace AdminStudio.SCCM.Model
         }
 
         /// <summary>
-        /// ApplicationScopeID is filled from GetSupersedenceScopeID, so it gets the same value as
-        /// SupersedenceScopeID.
+        /// For catalog records ApplicationScopeID is filled from GetSupersedenceScopeID, so it gets
+        /// the same value as SupersedenceScopeID; otherwise the stored ApplicationScopeID is kept.
         /// </summary>
         public SupersedenceHelper CreateHelper(string connectionName)
         {
@@ -40,7 +40,7 @@ namespace AdminStudio.SCCM.Model
             {
                 Uninstall = Uninstall,                
                 ApplicationID = GetApplicationID(connectionName),
-                ApplicationScopeID = GetSupersedenceScopeID(connectionName),
+                ApplicationScopeID = IsSupersedenceFromCatalog() ? GetSupersedenceScopeID(connectionName) : ApplicationScopeID,
 
                 SupersedenceID = GetSupersedenceID(connectionName),
                 SupersedenceScopeID = GetSupersedenceScopeID(connectionName),
