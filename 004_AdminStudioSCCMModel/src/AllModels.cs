@@ -689,7 +689,7 @@ namespace AdminStudio.SCCM.Model
 						// a directory with no separator is never looked up.
 						if (ASCMMsiInstaller.pathMapping.TryGetValue(subPath, out resolvedSubPath))
 						{
-							fileName.Replace(subPath, resolvedSubPath);
+							directoryName = directoryName.Replace(subPath, resolvedSubPath);
 						}
 					}
 					// Each shortcut executable becomes its own existence check. They are joined
