@@ -96,7 +96,10 @@ namespace AdminStudio.SCCM.Model
         private void Dispose(bool disposing)
         {
             if (!disposing) return;
-            foreach (var sessionPair in _sessionThreadDictionary) sessionPair.Value.Dispose();
+            lock (_sessionThreadDictionary)
+            {
+                foreach (var sessionPair in _sessionThreadDictionary) sessionPair.Value.Dispose();
+            }
         }
 
         ~DatabaseService()
@@ -397,10 +400,17 @@ namespace AdminStudio.SCCM.Model
         {
             get
             {
-                if (_sessionThreadDictionary.ContainsKey(Thread.CurrentThread)) return _sessionThreadDictionary[Thread.CurrentThread];
-                var session = new Session(DataLayer);
-                _sessionThreadDictionary[Thread.CurrentThread] = session;
-                return session;
+                lock (_sessionThreadDictionary)
+                {
+                    if (_sessionThreadDictionary.ContainsKey(Thread.CurrentThread))
+                    {
+                        UpdateLastHit(ConnectionInfo);
+                        return _sessionThreadDictionary[Thread.CurrentThread];
+                    }
+                    var session = new Session(DataLayer);
+                    _sessionThreadDictionary[Thread.CurrentThread] = session;
+                    return session;
+                }
             }
         }
 
