@@ -38,12 +38,12 @@ namespace AdminStudio.SCCM.Model.MobileTestingDataModelCode
         }
 
         /// <summary>
-        /// This uses the case-sensitive hash of FeatureListValue, and it throws when that value is
+        /// This uses a case-insensitive hash of FeatureListValue, and it throws when that value is
         /// null.
         /// </summary>
         public override int GetHashCode()
         {
-            return (FeatureID.GetHashCode() ^ FeatureListValue.GetHashCode());
+            return (FeatureID.GetHashCode() ^ StringComparer.OrdinalIgnoreCase.GetHashCode(FeatureListValue));
         }
 
         #endregion    // Public Methods
