@@ -13,11 +13,12 @@ namespace AdminStudio.SCCM.Model
     public static class SqlHelper
     {
         /// <summary>
-        /// One connection per thread, so threads never share an open SqlConnection, but the cached
-        /// connection string is shared across all threads.
+        /// One connection per thread, so threads never share an open SqlConnection, and each thread
+        /// caches its own connection string.
         /// </summary>
         [ThreadStatic] 
         private static IDbConnection _sqlConnection;
+        [ThreadStatic]
         private static string _connectionString;
 
         private static IDbConnection ConnectDB(string targetConnectionString)
