@@ -97,12 +97,12 @@ namespace AdminStudio.ApplicationFramework.Events
 
                 if (EventMap<T>._eventMapping.TryRemove(typeName, out current))
                 {
-                    // With two or more delegates in the chain, only the given delegate is
-                    // subtracted and the rest is stored again.
-                    if (current.GetInvocationList().Count() > 1)
+                    // Only the given delegate is subtracted; any remaining delegates are stored
+                    // again, ahead of handlers subscribed while the entry was out.
+                    current -= eventDelegate;
+                    if (current != null)
                     {
-                        current -= eventDelegate;
-                        EventMap<T>._eventMapping.TryAdd(typeName, current);
+                        EventMap<T>._eventMapping.AddOrUpdate(typeName, current, (key, existing) => current + existing);
 
                         Logging.logger.DebugFormat("{0} => Unsubscribe event {1}", DateTime.Now, eventDelegate);
                         return;
@@ -140,9 +140,9 @@ namespace AdminStudio.ApplicationFramework.Events
                 // the existing chain.
                 if (!EventMap<T>._eventMapping.TryAdd(typeName, eventDelegate))
                 {
-                    // Reads the stored delegate, combines it and writes it back. This is separate
-                    // from the TryAdd above.
-                    EventMap<T>._eventMapping[typeName] += eventDelegate;
+                    // Combines the new delegate with the stored one atomically; if the entry was
+                    // removed meanwhile, it is added again.
+                    EventMap<T>._eventMapping.AddOrUpdate(typeName, eventDelegate, (key, existing) => existing + eventDelegate);
 
                     Logging.logger.DebugFormat("{0} => Subscribed to event {1} - Count={2}", DateTime.Now, eventDelegate, EventMap<T>._eventMapping.Count);
                     return;
@@ -285,7 +285,7 @@ namespace AdminStudio.ApplicationFramework.Events
 
             // The branch chosen decides which constructor is called: both flags set means
             // (connection, data), only checkData means (data), only checkConnection means
-            // (connection).
+            // (connection), neither means the parameterless constructor.
             if (checkConnection & checkData)
             {
                 // Both arguments must be non-null before construction.
@@ -312,6 +312,10 @@ namespace AdminStudio.ApplicationFramework.Events
             {
                 MethodHelper.ParamNullCheck(connection);
                 eventArgs = Activator.CreateInstance(typeof(T), connection) as T;
+            }
+            else
+            {
+                eventArgs = Activator.CreateInstance(typeof(T)) as T;
             }
 
             // Raised with a null sender, so handlers cannot rely on sender to identify the caller.
