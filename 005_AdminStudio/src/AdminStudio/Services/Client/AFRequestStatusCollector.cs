@@ -13,6 +13,7 @@ namespace AdminStudio.Services.Client
 		private static readonly ConcurrentQueue<Receipt> _receiptQueue;
 		private static readonly ConcurrentQueue<Receipt> _processedQueue;
 		private static Task _task;
+		private static readonly object _sync = new object();
 
 		static AFRequestStatusCollector()
 		{
@@ -36,10 +37,13 @@ namespace AdminStudio.Services.Client
 
 		internal static void RequestStartTask()
 		{
-			if (IsTaskRunning())
-				return;
+			lock (_sync)
+			{
+				if (IsTaskRunning())
+					return;
 
-			StartTask();
+				StartTask();
+			}
 		}
 
 		private static void StartTask()
@@ -47,12 +51,21 @@ namespace AdminStudio.Services.Client
 			if (_receiptQueue.IsEmpty || IsTaskRunning())
 				return;
 
-			// The loop ends once the queue is empty. A receipt added after that check but before
-			// the task reaches a final state is not polled until another request starts a task.
+			// The loop ends once the queue is empty. That check and the clearing of the task are
+			// made under the same lock as a start request, so a later receipt starts a new task.
 			_task = new Task(() =>
 			{
-				while (!_receiptQueue.IsEmpty)
+				while (true)
 				{
+					lock (_sync)
+					{
+						if (_receiptQueue.IsEmpty)
+						{
+							_task = null;
+							return;
+						}
+					}
+
 					Poll();
 					// Waits 1500 ms between passes over all pending receipts.
 					Thread.Sleep(INT_JOIN_WAIT);
