@@ -63,6 +63,11 @@ namespace AdminStudio.Services.Client
                     return;
                 }
 
+                if (_channel != null && ((ICommunicationObject)_channel).State == CommunicationState.Faulted)
+                {
+                    ((ICommunicationObject)_channel).Abort();
+                }
+
                 ChannelFactory<T> factory = ASClientServicesFactory.GetChannelFactory<T>();
                 _channel = factory.CreateChannel();
             }
@@ -76,8 +81,8 @@ namespace AdminStudio.Services.Client
             if (_channel != null)
             {
                 var communicationObject = ((ICommunicationObject)_channel);
-                // Only an opened channel is closed; a faulted or never-opened channel is just
-                // dropped without Abort.
+                // Only an opened channel is closed; a faulted channel is aborted and a
+                // never-opened channel is just dropped.
                 if (communicationObject.State != CommunicationState.Faulted && communicationObject.State == CommunicationState.Opened)
                 {
                     try
@@ -101,6 +106,10 @@ namespace AdminStudio.Services.Client
                         if (communicationObject != null)
                             communicationObject.Abort();
                     }
+                }
+                else if (communicationObject.State == CommunicationState.Faulted)
+                {
+                    communicationObject.Abort();
                 }
             }
         }
