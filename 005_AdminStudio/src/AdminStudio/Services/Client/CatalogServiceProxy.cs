@@ -106,9 +106,9 @@ namespace AdminStudio.Services.Client
         /// <param name="id">ID of the package to retrieve.</param>
         public AdminStudioServices.DataLayer.ReturnPacket<ASCMPackageDisconnected> GetPackage(FNConnectionInfo connection, int id)
         {
-            // The wrapper is instantiated with dynamic here, where the other calls use the
-            // declared packet type.
-            return ExecuteInExceptionWrapper<dynamic>(
+            // The wrapper is instantiated with the declared packet type, as in the other
+            // calls.
+            return ExecuteInExceptionWrapper<ASCMPackageDisconnected>(
             delegate()
             {
                 return this.Channel.GetPackage(connection, id);
