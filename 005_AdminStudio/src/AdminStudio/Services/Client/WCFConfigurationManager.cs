@@ -42,10 +42,10 @@ namespace AdminStudio.Services.Client
         {
             // Unsynchronized lazy init: concurrent first calls may each build a binding, and the
             // last assignment wins.
-            if (_defaultBinding == null)
+            if (_defaultBinding == null || (_defaultBinding.Security.Mode == SecurityMode.None) == secured)
             {
-                // The flag only matters on the first call; later calls get the existing binding
-                // whatever they pass.
+                // The binding is rebuilt when the requested security differs from the existing
+                // binding.
                 InitDefaultNetTcpBinding(secured);
             }
             return _defaultBinding;
