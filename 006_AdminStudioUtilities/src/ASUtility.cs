@@ -336,10 +336,14 @@ namespace AdminStudio.Utilities
         private ConcurrentQueue<string> _tempFolders;
         /// <summary>
         /// This is static but is reassigned by every constructor, so creating a second FolderQueue
-        /// drops the record of folders created through the first. It is a plain List, so concurrent
-        /// DequeueFolder calls race on Add.
+        /// drops the record of folders created through the first. Access is guarded by _pathsLock.
         /// </summary>
         private static List<string> _paths;
+        private static readonly object _pathsLock = new object();
+        /// <summary>
+        /// Folders returned through EnqueueFolder that were not put back in the queue.
+        /// </summary>
+        private static readonly HashSet<string> _released = new HashSet<string>();
 
         #endregion      
         #region Public
@@ -428,7 +432,10 @@ namespace AdminStudio.Utilities
                     filepermission.Demand();
                     // Recorded so that CleanTemp can later find and recycle every folder this
                     // process created.
-                    _paths.Add(folder);
+                    lock (_pathsLock)
+                    {
+                        _paths.Add(folder);
+                    }
                 }
             }
             catch (Exception e)
@@ -460,6 +467,10 @@ namespace AdminStudio.Utilities
                 }
                 else
                 {
+                    lock (_pathsLock)
+                    {
+                        _released.Add(path);
+                    }
                     Logging.logger.ErrorFormat("Could not clean temp folder '{0}'", path);
                 }
             }
@@ -581,18 +592,21 @@ namespace AdminStudio.Utilities
         {
             // Put folders created by this process back into the pool if they are not already
             // queued. Cleaning failures are ignored here, unlike in EnqueueFolder.
-            foreach (var path in _paths)
+            lock (_pathsLock)
             {
-                // Contains is a linear scan of the queue for each path, so this loop is O(n²) in
-                // the number of folders.
-                if (!this._tempFolders.Contains(path))
+                foreach (var path in _paths)
                 {
-                    if (System.IO.Directory.Exists(path))
+                    // Contains is a linear scan of the queue for each path, so this loop is O(n²) in
+                    // the number of folders.
+                    if (!this._tempFolders.Contains(path))
                     {
-                        CleanFolder(path);
-                        // Folders still in use by a live ASTempDirectory are not queued, so this
-                        // can hand the same folder to two users at once.
-                        this._tempFolders.Enqueue(path);
+                        if (_released.Remove(path) && System.IO.Directory.Exists(path))
+                        {
+                            CleanFolder(path);
+                            // Only folders already returned by their ASTempDirectory are queued, so
+                            // a folder still in use is not handed out again.
+                            this._tempFolders.Enqueue(path);
+                        }
                     }
                 }
             }
