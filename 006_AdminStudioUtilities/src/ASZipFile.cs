@@ -248,9 +248,9 @@ namespace AdminStudio.Utilities
 					return item;
 				}
 
-				// Descends only into folders whose internal path is a prefix of the requested
-				// path; the search ends with the first such folder, even if the file is not in it.
-				if ( item.IsFolder && srcFilePath.StartsWith( itemPath ) )
+				// Descends only into folders whose internal path, followed by a separator, is a prefix
+				// of the requested path; the search ends with the first such folder, even if the file is not in it.
+				if ( item.IsFolder && srcFilePath.StartsWith( itemPath + "\\" ) )
 				{
 					string zoppedPath = srcFilePath;
 					Shell32.Folder itemFolder = ( Shell32.Folder ) item.GetFolder;
