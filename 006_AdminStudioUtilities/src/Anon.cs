@@ -202,10 +202,9 @@ namespace AdminStudio.Utilities
         public const string SMS_QUERY_CUSTOM_REQUIREMENT = "SELECT * FROM SMS_ConfigurationItemSettings WHERE Setting_UniqueID=\"{0}\"";
         public const string SMS_QUERY_CONTAINER_ITEM = "SELECT ContainerNodeID FROM SMS_ObjectContainerItem WHERE InstanceKey='{0}/{1}'";
         /// <summary>
-        /// The spaces inside the quotes are part of the compared text, so the model name is matched
-        /// with a leading and a trailing space.
+        /// The quotes enclose only the model name, so it is matched exactly as given.
         /// </summary>
-        public const string SMS_QUERY_DEPLOYMENT_TYPE_ENABLED = "SELECT * FROM SMS_Application WHERE ModelName=' {0} ' AND IsLatest='True' AND IsEnabled='true'";
+        public const string SMS_QUERY_DEPLOYMENT_TYPE_ENABLED = "SELECT * FROM SMS_Application WHERE ModelName='{0}' AND IsLatest='True' AND IsEnabled='true'";
 
         public const string NEW_RULE_PREFIX = "Rule_";
 
