@@ -174,7 +174,7 @@ namespace AdminStudio.Utilities
         {
             string UNC = string.Empty;
             //Check if the folder is shared
-            var searcher = new ManagementObjectSearcher("SELECT Name FROM Win32_share WHERE path like '%" + localFolderName.Replace("\\", "\\\\").Replace("'", "\\'") + "%'");
+            var searcher = new ManagementObjectSearcher("SELECT Name, Path FROM Win32_share WHERE path like '%" + localFolderName.Replace("\\", "\\\\").Replace("'", "\\'") + "%'");
             ManagementObjectCollection suspectShares = searcher.Get();
             if (suspectShares.Count != 0)
             {
@@ -186,6 +186,9 @@ namespace AdminStudio.Utilities
                     // get the share name
                     UNC = envVar["Name"] as string;
                     UNC = @"\\" + IpAddress + @"\" + UNC;       //Build the UNC path using the Machine IP
+                    // a share whose path is exactly the requested folder wins over partial matches
+                    if (string.Equals((envVar["Path"] as string ?? string.Empty).TrimEnd('\\'), localFolderName.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                        break;
                 }
             }
 
