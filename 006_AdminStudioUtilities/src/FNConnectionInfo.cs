@@ -94,15 +94,17 @@ namespace AdminStudio.Utilities
                         UserId = value;
                         break;
                     // The last credential key read sets the type: a password makes SQL
-                    // authentication, and any Integrated Security value, even "false", makes
-                    // Windows authentication.
+                    // authentication, and an Integrated Security value other than "false" or "no"
+                    // makes Windows authentication.
                     case STR_PWD:
                     case STR_PASSWORD:
                         ConnectionType = ConnectionType.SQLServerAuthentication;
                         Password = value;
                         break;
                     case STR_INTEGRATEDSECURITY:
-                        ConnectionType = ConnectionType.WindowsAuthentication;
+                        if (!value.Equals("false", StringComparison.OrdinalIgnoreCase) &&
+                            !value.Equals("no", StringComparison.OrdinalIgnoreCase))
+                            ConnectionType = ConnectionType.WindowsAuthentication;
                         break;
                     default:
                         Logger.Logging.logger.WarnFormat(STR_UNKNOWNCONNECTIONPARAM, key);
