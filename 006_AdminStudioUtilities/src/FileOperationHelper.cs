@@ -136,7 +136,7 @@ namespace AdminStudio.Utilities
                     {
                         // Keeps the relative folder of the entry, so "sub\a.dll" goes into
                         // target\sub.
-                        string newDir = Path.GetDirectoryName(file);
+                        string newDir = Path.GetDirectoryName(file.TrimStart("\\".ToCharArray()));
                         if (!string.IsNullOrEmpty(newDir))
                         {
                             Logging.logger.InfoFormat("Create destination sub-folder => '{0}'", newDir);
@@ -145,7 +145,7 @@ namespace AdminStudio.Utilities
                     }
 
                     // Check if the destination file exists to avoid unnecessary file overwrites
-                    var newFilePath = Path.Combine(target, relative ? file : Path.GetFileName(file));
+                    var newFilePath = Path.Combine(target, relative ? file.TrimStart("\\".ToCharArray()) : Path.GetFileName(file));
                     if (File.Exists(newFilePath))
                     {
                         var sourceFileInfo = new FileInfo(filePath);
