@@ -13,7 +13,11 @@ namespace AdminStudio.Utilities.Helpers
         public static DateTime GetNextWeekDate(DateTime startTime, DateTime nextDate, List<DayOfWeek> weeksList)
         {
             // Steps forward one day at a time until the day is in the list and not in the past. An
-            // empty list never matches and recurses without end.
+            // empty list never matches, so it is rejected.
+            if (weeksList.Count == 0)
+            {
+                throw new ArgumentException("At least one weekday is required.", "weeksList");
+            }
             if (!(weeksList.Contains(nextDate.DayOfWeek) && ((nextDate - DateTime.Now).TotalMilliseconds >= 0)))
             {
                 return GetNextWeekDate(startTime, nextDate.AddDays(1), weeksList);
@@ -44,12 +48,12 @@ namespace AdminStudio.Utilities.Helpers
         public static double GetNextDailyInterval(DateTime startDate, int recur)
         {
             var currentDate = DateTime.Now;
-            // Whole days are used, rounded toward zero, so a start date in the future gives a
-            // negative count and can give a delay longer than recur days.
-            var totalDays = (int)(currentDate - startDate).TotalDays;
-            var interDays = totalDays % recur;
+            // Moves the start forward by whole multiples of recur days until it is not in the past,
+            // keeping the start's time of day; a start date in the future is used as it is.
+            var totalDays = (currentDate - startDate).TotalDays;
+            var interDays = totalDays > 0 ? Math.Ceiling(totalDays / recur) * recur : 0;
 
-            return (currentDate.AddDays(recur - interDays) - currentDate).TotalMilliseconds;
+            return (startDate.AddDays(interDays) - currentDate).TotalMilliseconds;
         }
 
         /// <summary>
