@@ -50,12 +50,12 @@ namespace AdminStudio.Utilities.Model
 
                 if (Directory.Exists(Folder))
                 {
-                    // Subdirectories are always watched, whatever IncludeSubDirectories is set to.
+                    // Subdirectories are watched only when IncludeSubDirectories is set.
                     // A null filter leaves the watcher's default filter in place.
                     return new FileSystemWatcher(Folder)
                     {
                         EnableRaisingEvents = true,
-                        IncludeSubdirectories = true,
+                        IncludeSubdirectories = IncludeSubDirectories,
                         Filter = filter
                     };
                 }
