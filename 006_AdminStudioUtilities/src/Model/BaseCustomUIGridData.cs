@@ -106,17 +106,17 @@ namespace AdminStudio.Utilities.Model
 
         public object GetEditor(Type editorBaseType)
         {
-            return TypeDescriptor.GetEditor(this, editorBaseType);
+            return TypeDescriptor.GetEditor(this, editorBaseType, true);
         }
 
         public EventDescriptorCollection GetEvents(Attribute[] attributes)
         {
-            return TypeDescriptor.GetEvents(this, attributes);
+            return TypeDescriptor.GetEvents(this, attributes, true);
         }
 
         public EventDescriptorCollection GetEvents()
         {
-            return TypeDescriptor.GetEvents(this);
+            return TypeDescriptor.GetEvents(this, true);
         }
 
         /// <summary>
