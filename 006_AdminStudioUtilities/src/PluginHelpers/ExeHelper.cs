@@ -224,9 +224,9 @@ namespace AdminStudio.Utilities.PluginHelpers
 							return true;
 						break;
 					case ExeType.WiseScript:
-						string arguments = string.Format("/s /x {0}", targetDirectory);
-						// The target directory is not quoted, so a path with spaces reaches the
-						// installer as several arguments.
+						string arguments = string.Format("/s /x \"{0}\"", targetDirectory);
+						// The target directory is quoted, so a path with spaces reaches the
+						// installer as one argument.
 						return RunExe(file, 1000000, "", arguments) == 0 ? true : false;
 					case ExeType.InstallAnywhere:
 						if (ExtractInstallAnywhereExe(file, targetDirectory))
@@ -239,8 +239,7 @@ namespace AdminStudio.Utilities.PluginHelpers
 				}
 
 				// Send control to extract the files using 7z api.
-				ExtractFiles(file, targetDirectory, 0);
-				return true; 
+				return ExtractFiles(file, targetDirectory, 0);
 
 			}
 			catch (Exception ex)
@@ -345,11 +344,11 @@ namespace AdminStudio.Utilities.PluginHelpers
 
 				using (archiveFile)
 				{
-					if (archiveFile.IsValid)
-						archiveFile.ExtractAll(targetDirectory);
+					if (!archiveFile.IsValid)
+						return false;
+					archiveFile.ExtractAll(targetDirectory);
 				}
-				// An archive that ArchiveFile rejects as invalid is skipped without error and
-				// still reports success.
+				// An archive that ArchiveFile rejects as invalid reports failure.
 				return true;
 			}
 			catch (Exception ex)
