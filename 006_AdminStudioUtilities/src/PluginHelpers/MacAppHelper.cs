@@ -87,7 +87,7 @@ namespace AdminStudio.Utilities.PluginHelpers
             XElement choiceEle = doc.Root.Elements("choice").Where(x => x.Attribute("id").Value == element.Attribute("choice").Value).FirstOrDefault();
             string rootApp = string.Empty;
 
-            if (choiceEle != null)
+            if (choiceEle != null && choiceEle.Element("pkg-ref") != null)
             {
                 string id = choiceEle.Element("pkg-ref").Attribute("id").Value;
                     
