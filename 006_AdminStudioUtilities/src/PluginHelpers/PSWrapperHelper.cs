@@ -34,6 +34,7 @@ namespace AdminStudio.Utilities.PluginHelpers
                 foreach (var sourceLine in matchingLines)
                 {
                     updatedLine = sourceLine;
+                    allTransforms.Clear();
 
                     if (!sourceLine.Contains(chunkToSearch))
                     {
@@ -64,10 +65,10 @@ namespace AdminStudio.Utilities.PluginHelpers
                         }
                         // The new transform is rewritten relative to $dirFiles and added only if
                         // not already present, ignoring case.
-                        transformToAdd = "\"" + transformToAdd.Replace(Path.GetDirectoryName(transformToAdd), "$dirFiles") + "\"";
-                        if (allTransforms.Where(x => x.EqualsIgnoreCase(transformToAdd)).Count() <= 0)
+                        string relativeTransform = "\"" + transformToAdd.Replace(Path.GetDirectoryName(transformToAdd), "$dirFiles") + "\"";
+                        if (allTransforms.Where(x => x.EqualsIgnoreCase(relativeTransform)).Count() <= 0)
                         {
-                            allTransforms.Add(transformToAdd); ;
+                            allTransforms.Add(relativeTransform); ;
                         }
                         // Whatever follows the last .mst is kept after the joined list if it is
                         // longer than five characters.
