@@ -144,7 +144,7 @@ namespace AdminStudio.Utilities
 
             WSManConnectionInfo connectionInfo = new WSManConnectionInfo(uri, "http://schemas.microsoft.com/powershell/Microsoft.PowerShell", credential)
             {
-                AuthenticationMechanism = AuthenticationMechanism.NegotiateWithImplicitCredential
+                AuthenticationMechanism = string.IsNullOrEmpty(userName) ? AuthenticationMechanism.NegotiateWithImplicitCredential : AuthenticationMechanism.Negotiate
             };
 
             try
@@ -215,7 +215,14 @@ namespace AdminStudio.Utilities
                     powerShell.Commands.Clear();
                     powerShell.Commands.AddScript(script);
                     powerShell.Invoke();
-                    return true;
+
+                    powerShell.Commands.Clear();
+                    powerShell.Commands.AddScript("Get-item wsman:\\localhost\\Client\\TrustedHosts");
+                    var updated = powerShell.Invoke();
+                    return updated.First().Members
+                        .First(x => x.Name.Equals("Value"))
+                        .Value.ToString()
+                        .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Contains(server);
                 }
                 else
                     return false;
