@@ -16,12 +16,13 @@ namespace AdminStudio.Utilities
                 if (remoteProcess == null)
                     throw new Exception("Error while initializing sign process.");
 
-                // Waiting before reading both redirected streams can stall if the child fills a
-                // pipe buffer and blocks.
-                remoteProcess.WaitForExit();
-
-                var errorMessage = remoteProcess.StandardError.ReadToEnd();
+                // Both redirected streams are read before waiting so the child cannot block on a
+                // full pipe buffer.
+                var errorTask = remoteProcess.StandardError.ReadToEndAsync();
                 var outputMessage = remoteProcess.StandardOutput.ReadToEnd();
+                var errorMessage = errorTask.Result;
+
+                remoteProcess.WaitForExit();
 
                 var message = string.IsNullOrEmpty(errorMessage) ? outputMessage : errorMessage;
 
