@@ -710,7 +710,8 @@ namespace AdminStudio.Utilities.Provider.Catalog
                 }
                 // Removes the comma that follows the last value tuple.
                 string sql = sb.ToString().TrimEnd(new char[] { ',' });
-                AdoHelper.ExecuteSQLAndReturnDataSet(ConnectionString, sql);
+                if (test.Value.Count > 0)
+                    AdoHelper.ExecuteSQLAndReturnDataSet(ConnectionString, sql);
 
                 //write new ACE to database, the category is looked up by a sub query
                 string categoryQuery = string.Format("Select [OID] from [dbo].[ASTestCategory] where [Name]=N'{0}'", EscapeSqlValue(test.Key.TestCategory));
