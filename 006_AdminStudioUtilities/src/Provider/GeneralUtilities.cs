@@ -38,7 +38,7 @@ namespace AdminStudio.Utilities.Provider
 
         private readonly CatalogHelper _catalogHelper;
         private readonly EncryptionUtilClass _encrypt;
-        private static string _connectionString;
+        private string _connectionString;
         /// <summary>
         /// Captured once per process; GetProductVersion reports the major and minor parts of the
         /// host executable, e.g. "21.0".
@@ -56,14 +56,15 @@ namespace AdminStudio.Utilities.Provider
         {
             _catalogHelper = new CatalogHelper(appCatalogConnectionString);
             _encrypt = new EncryptionUtilClass();
-            // The connection string is static, so the most recent instance created sets it for all
-            // instances, and SetAppCatalogConnectionString does not update it.
+            // The connection string is kept per instance and is updated by
+            // SetAppCatalogConnectionString.
             _connectionString = appCatalogConnectionString;
         }
 
         public void SetAppCatalogConnectionString(string appCatalogConnectionString)
         {
             _catalogHelper.ConnectionString = appCatalogConnectionString;
+            _connectionString = appCatalogConnectionString;
         }
 
         /// <summary>
@@ -81,9 +82,9 @@ namespace AdminStudio.Utilities.Provider
                 productLocation = GetProductLocation();
 
                 //Computing Product Location--AM Professional is runnig remotely
-                if (productLocation.EndsWith("AdminStudio.exe") || productLocation.EndsWith("ProcessTemplateEditor.exe"))
+                if (MainModule.FileName.EndsWith("AdminStudio.exe") || MainModule.FileName.EndsWith("ProcessTemplateEditor.exe"))
                 {
-                    productLocation = Path.GetDirectoryName(productLocation);
+                    productLocation = Path.GetDirectoryName(MainModule.FileName);
                 }
                 else //If AMPro is running in standalone mode
                 {
@@ -110,9 +111,9 @@ namespace AdminStudio.Utilities.Provider
                 appMgrProductLocation = GetProductLocation();
 
                 //Computing Product Location--AM Professional is runnig remotely
-                if (appMgrProductLocation.EndsWith("ISCMIDE.exe"))
+                if (MainModule.FileName.EndsWith("ISCMIDE.exe"))
                 {
-                    appMgrProductLocation = Path.GetDirectoryName(appMgrProductLocation);
+                    appMgrProductLocation = Path.GetDirectoryName(MainModule.FileName);
                 }
                 else //If AMPro is running in standalone mode
                 {
@@ -1295,7 +1296,7 @@ namespace AdminStudio.Utilities.Provider
                 // The buffer begins with a UNIVERSAL_NAME_INFO struct whose first field is a
                 // pointer, so the string data starts one pointer size in; the text is then cut at
                 // the first null terminator.
-                path = Marshal.PtrToStringAuto(new System.IntPtr(lpBuffer.ToInt64() + IntPtr.Size), lpBufferSize);
+                path = Marshal.PtrToStringAuto(new System.IntPtr(lpBuffer.ToInt64() + IntPtr.Size), (lpBufferSize - IntPtr.Size) / sizeof(char));
                 path = path.Substring(0, path.IndexOf('\0'));
                 Marshal.FreeCoTaskMem(lpBuffer);
             }
@@ -1371,7 +1372,7 @@ namespace AdminStudio.Utilities.Provider
         #region Query string
         public static string GetEncodedUrlQuery(NameValueCollection collection)
             {
-            string.Join("&",
+            string query = string.Join("&",
                 collection.AllKeys
                     .Where(key => !string.IsNullOrWhiteSpace(collection[key]))
                     .Select(
@@ -1380,8 +1381,8 @@ namespace AdminStudio.Utilities.Provider
                                 collection.GetValues(key)
                                     .Select(val => string.Format("{0}={1}", HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(val))))));
 
-            // The joined query above is discarded; the collection's own ToString is returned.
-            return collection.ToString();
+            // The joined query above is returned.
+            return query;
         }
 
         public static NameValueCollection GetParsedQueryString(string baseUri)
