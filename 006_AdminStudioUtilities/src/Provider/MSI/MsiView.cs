@@ -47,6 +47,11 @@ namespace AdminStudio.Utilities.Provider.MSI
             catch (Exception ex)
             {
                 AdminStudio.Logger.Logging.logger.Error(ex.Message + "\n" + ex.StackTrace);
+                if (_view != null)
+                {
+                    ReleaseComObject(_view);
+                    _view = null;
+                }
             }
         }
         #endregion
