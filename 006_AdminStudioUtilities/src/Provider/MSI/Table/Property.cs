@@ -59,8 +59,8 @@ namespace AdminStudio.Utilities.Provider.MSI.Table
                 string strQuery;
                 Record parameters;
 
-                // bValid is not set to true after an INSERT, so setting Value twice on a new
-                // property tries a second INSERT of the same key.
+                // bValid is set to true after an INSERT, so a later set on the same object
+                // updates the row that was inserted.
                 if (bValid)
                 {
                     strQuery = "UPDATE `Property` SET `Value` = ? WHERE `Property` = ?";
@@ -77,9 +77,11 @@ namespace AdminStudio.Utilities.Provider.MSI.Table
                 WindowsInstaller.View view = db.OpenView(strQuery);
                 if (view != null)
                 {
-                    // The cached _value is not updated, so the Value getter keeps returning the
-                    // value that was read in the constructor.
+                    // The cached _value is updated so the Value getter returns the value just
+                    // written.
                     view.Execute(parameters);
+                    _value = value;
+                    bValid = true;
                 }
                 else
                 {
