@@ -470,7 +470,7 @@ namespace AdminStudio.Utilities.Provider
                                          DefaultApplicationCatalog = defaultCatalog,
                                          AdminStudioEnterpriseServerURL = enterpriseServicesUri,
                                          CompatibilitySolverDatabase = compDbString,
-                                         AllowAutomaticAuthentication = Convert.ToBoolean(RegHelper.regMachineSftISASASES.GetValue("EnableAutomaticAuthentication", "0"))
+                                         AllowAutomaticAuthentication = Convert.ToBoolean(Convert.ToInt32(RegHelper.regMachineSftISASASES.GetValue("EnableAutomaticAuthentication", 0)))
                                      };
 
             return applicationCatalogOptions;
