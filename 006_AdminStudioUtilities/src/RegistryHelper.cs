@@ -135,8 +135,8 @@ namespace AdminStudio.Utilities
             if (regKey == null)
                 return;
 
-            // DeleteValue throws if the value does not exist.
-            regKey.DeleteValue(keyName);
+            // A missing value is ignored rather than thrown on.
+            regKey.DeleteValue(keyName, false);
         }
     }
 }

@@ -62,10 +62,19 @@ namespace RegistryStandIn
 		/// <summary>Throws when the key has no such value, as the registry does.</summary>
 		public void DeleteValue(string name)
 		{
+			DeleteValue(name, true);
+		}
+
+		public void DeleteValue(string name, bool throwOnMissingValue)
+		{
 			XElement values = Load();
 			XElement value = Find(values, name);
 			if (value == null)
+			{
+				if (!throwOnMissingValue)
+					return;
 				throw new ArgumentException("No value exists with that name.", nameof(name));
+			}
 			value.Remove();
 			Save(values);
 		}
