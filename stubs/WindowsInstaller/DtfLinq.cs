@@ -23,6 +23,10 @@ namespace Microsoft.Deployment.WindowsInstaller.Linq
 		{
 		}
 
+		public QDatabase(string filePath, DatabaseOpenMode mode) : base(filePath, mode)
+		{
+		}
+
 		public QTable<Media_> Medias { get { return new QTable<Media_>(this, "Media"); } }
 	}
 

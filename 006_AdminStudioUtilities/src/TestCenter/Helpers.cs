@@ -30,15 +30,12 @@ namespace AdminStudio.Utilities.TestCenter
         }
 
         /// <summary>
-        /// The package is disposed when the using block exits, so the returned queryable wraps a
-        /// database handle that is already closed by the time the caller gets it.
+        /// The returned queryable owns an open database handle, which the caller closes by
+        /// disposing it when done.
         /// </summary>
         public static Microsoft.Deployment.WindowsInstaller.Linq.QDatabase GetMsiDatabase(string packagePath)
         {
-            using (Microsoft.Deployment.WindowsInstaller.Package.InstallPackage pInstaller = new Microsoft.Deployment.WindowsInstaller.Package.InstallPackage(packagePath, DatabaseOpenMode.Direct))
-            {
-                return pInstaller.AsQueryable();
-            }
+            return new Microsoft.Deployment.WindowsInstaller.Linq.QDatabase(packagePath, DatabaseOpenMode.Direct);
         }
 
         public static TransformErrors GetSupressKeysFromTransform(string transformFile)
@@ -306,8 +303,8 @@ namespace AdminStudio.Utilities.TestCenter
             }
 
             var xDoc = XDocument.Parse(xml);
-            // Only Fixes uses the root's default namespace. The children read below (FixMode,
-            // FixDescription) are looked up with no namespace, so they must not be namespaced.
+            // Fixes and the children read below (FixMode, FixDescription) are looked up in the
+            // root's default namespace.
             var fixElement = xDoc.Root.Element(xDoc.Root.GetDefaultNamespace() + "Fixes");
             if (fixElement != null && fixElement.HasElements)
             {
@@ -315,14 +312,14 @@ namespace AdminStudio.Utilities.TestCenter
                 {
                     // Mode "P" marks the advanced fix and any other mode the basic one. When
                     // several fixes share a mode, the last one wins.
-                    if (item.Element("FixMode").Value == "P")
+                    if (item.Element(xDoc.Root.GetDefaultNamespace() + "FixMode").Value == "P")
                     {
-                        testSummaryItem.AdvancedFixDescription = item.Element("FixDescription").Value;
+                        testSummaryItem.AdvancedFixDescription = item.Element(xDoc.Root.GetDefaultNamespace() + "FixDescription").Value;
                         testSummaryItem.HasAdvancedFix = true;
                     }
                     else
                     {
-                        testSummaryItem.BasicFixDescription = item.Element("FixDescription").Value;
+                        testSummaryItem.BasicFixDescription = item.Element(xDoc.Root.GetDefaultNamespace() + "FixDescription").Value;
                         testSummaryItem.HasBasicFix = true;
                     }
 
