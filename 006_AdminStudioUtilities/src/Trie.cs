@@ -92,10 +92,10 @@ namespace AdminStudio.Utilities
 					}
 					else
 					{
+						// After a mismatch the walk restarts from the root at the character after
+						// the one where the failed partial match began.
+						i -= node.Depth;
 						node = _root;
-						// After a mismatch the walk restarts from the root and the same character
-						// is tried again as the start of a phrase.
-						i--;
 					}
 				}
 			}
@@ -113,8 +113,9 @@ namespace AdminStudio.Utilities
 				parent.Children.Add( node );
 				parent = node;
 			}
-			// Every insert appends a '$' end marker, even when the phrase was already stored.
-			parent.Children.Add( new Node( '$', parent.Depth + 1, parent, phraseId ) );
+			// A '$' end marker is appended only when the phrase was not already stored.
+			if ( parent.FindChildNode( '$' ) == null )
+				parent.Children.Add( new Node( '$', parent.Depth + 1, parent, phraseId ) );
 		}
 	}
 }
