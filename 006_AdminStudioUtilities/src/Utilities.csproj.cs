@@ -12,6 +12,7 @@ using System.ComponentModel;
 using System.Management;
 using Microsoft.Win32;
 using System.Net;
+using System.Runtime.InteropServices;
 
 using AdminStudio.Logger;
 using Newtonsoft.Json;
@@ -196,7 +197,7 @@ namespace AdminStudio.Utilities
     		if (DeploymentType == null) {
     			message += Environment.NewLine + STR_DeploymentType;
     		}			
-    		if (String.IsNullOrEmpty(DeploymentType.PluginName)) {
+    		else if (String.IsNullOrEmpty(DeploymentType.PluginName)) {
     			message += Environment.NewLine + STR_DeploymentType;
     		}
     		// A null authentication type lists both username and password as missing, even though
@@ -346,6 +347,9 @@ namespace AdminStudio.Utilities
 
     public static class IconExtractor
     {
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr handle);
+
         public static byte[] ExtractFromFile(string fileName)
 	{
 		// Only these four image extensions take this branch; if loading fails here, null is
@@ -375,9 +379,15 @@ namespace AdminStudio.Utilities
 				using (MemoryStream stream = new MemoryStream()) {
 					// The bitmap is converted to an icon handle so the saved bytes are always in
 					// icon format, whatever the source image format was.
-					Icon newIcon = System.Drawing.Icon.FromHandle(icon.GetHicon());
-					newIcon.Save(stream);
-					return stream.GetBuffer();
+					IntPtr hIcon = icon.GetHicon();
+					try {
+						Icon newIcon = System.Drawing.Icon.FromHandle(hIcon);
+						newIcon.Save(stream);
+						return stream.GetBuffer();
+					}
+					finally {
+						DestroyIcon(hIcon);
+					}
 				}
 			}
 			catch (Exception) {
@@ -464,13 +474,24 @@ namespace AdminStudio.Utilities
 
     public class ImageHelper
     {
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr handle);
+
         public static byte[] ImageToByte(System.Drawing.Image iconImage)
         {
-            System.Drawing.Icon icon = System.Drawing.Icon.FromHandle((iconImage as Bitmap).GetHicon());
-            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            IntPtr hIcon = (iconImage as Bitmap).GetHicon();
+            try
+            {
+                System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(hIcon);
+                System.IO.MemoryStream stream = new System.IO.MemoryStream();
 
-            icon.Save(stream);
-            return stream.GetBuffer();
+                icon.Save(stream);
+                return stream.GetBuffer();
+            }
+            finally
+            {
+                DestroyIcon(hIcon);
+            }
         }
 
         /// <summary>
