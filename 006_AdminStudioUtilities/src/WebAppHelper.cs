@@ -120,13 +120,21 @@ namespace AdminStudio.Utilities
                 // Check if the URL exists and then attempt to get a "favicon.ico" from the site root
                 HttpWebRequest httpWebRequest180 = (HttpWebRequest)WebRequest.Create(
                     URL + "/favicon.ico");
-                webResponse180 = (HttpWebResponse)httpWebRequest180.GetResponse();
+                try
+                {
+                    webResponse180 = (HttpWebResponse)httpWebRequest180.GetResponse();
+                }
+                catch (WebException)
+                {
+                    // No favicon at the root; the page's icon links are tried below.
+                }
 
                 // If valid, get the image stream
-                if (webResponse180.ContentLength > 0)
+                if (webResponse180 == null || webResponse180.ContentLength != 0)
                 {
-                    imageStream = webResponse180.GetResponseStream();
-                    if (!GetImage(imageStream, ref img))
+                    if (webResponse180 != null)
+                        imageStream = webResponse180.GetResponseStream();
+                    if (imageStream == null || !GetImage(imageStream, ref img))
                     {
                         // Load the web page
                         HtmlWeb html = new HtmlWeb();
