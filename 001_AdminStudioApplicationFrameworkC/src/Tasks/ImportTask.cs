@@ -460,9 +460,9 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     suiteImportItem.Metadata.Add("ParentPackageID", parentPackageID);
                     suiteImportItem.Metadata.Add("SuitePackageID", suitePackage.Oid);
 
-                    // importItems keeps growing and the whole list is passed on each pass. With
-                    // children A and B, the second call sends [A, B], so A is sent twice.
-                    importItems.Add(suiteImportItem);
+                    // importItems is renewed for each child, so each pass sends only the
+                    // current child.
+                    importItems = new List<PluginInfo.IImportItem> { suiteImportItem };
 
                     InvokeSubTaskAndWait(new ImportEventArgs(Client.Connection, importItems), 150, true);
                 }
