@@ -394,6 +394,27 @@ namespace AdminStudio.Tests
 			AssertWrapped(id, setup);
 		}
 
+		[Fact]
+		public void UninstallCommandLineOfAPackageAwaitingUpgradeIsStored()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "uninstall")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "ondemand.msi", "On Demand App", "1.0.0", "{5B2D7E94-1C3A-4F6B-8D0E-7A9C2B4D6E81}");
+			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
+			var cdl = new CatalogDataLayer(_fixture.Connection);
+			Assert.True(cdl.ExecuteInTransaction(uow =>
+			{
+				new ASPluginUpgradeRequest(uow) { PkgRowId_ = uow.GetObjectByKey<ASCMPackage>(id), PluginVersion = "4.0", UpgradeStatus = "Created", DateUpgraded = DateTime.Now };
+				return true;
+			}));
+			Scalar("update cstblPackage set FileModifiedDate = '2001-01-01' where RowID = " + id);
+
+			// What WrapTask calls for a wrapped package's uninstall program.
+			var messages = new List<string>();
+			cdl.UpdateUninstallCommandLineToPackage(id, "ondemandUninstall.exe", messages.Add);
+			Assert.Equal(new[] { "Updated uninstall commandLine for the package." }, messages);
+			Assert.True(Convert.ToDateTime(Scalar("select FileModifiedDate from cstblPackage where RowID = " + id)).Year > 2001);
+		}
+
 		/// <summary>
 		/// Set-ASOptionProperty's calls for the wrap kind's output and template folders, then
 		/// Invoke-ASWrapPackage's: its check of the package, its options, its worker and its status
