@@ -27,6 +27,16 @@ namespace AdminStudio.Tests
 		}
 
 		[Fact]
+		public void IntegratedSecurityFalseKeepsTheSqlLogin()
+		{
+			var sql = new FNConnectionInfo("Data Source=127.0.0.1,14330;Initial Catalog=Demo;User ID=sa;Password=x;Integrated Security=False");
+			Assert.Equal(ConnectionType.SQLServerAuthentication, sql.ConnectionType);
+			var ado = new System.Data.SqlClient.SqlConnectionStringBuilder(sql.NoProviderConnectionString.Trim(';'));
+			Assert.False(ado.IntegratedSecurity);
+			Assert.Equal("sa", ado.UserID);
+		}
+
+		[Fact]
 		public void IniValuesAreReadBackFromTheFileTheyWereWrittenTo()
 		{
 			string file = Path.GetTempFileName();
