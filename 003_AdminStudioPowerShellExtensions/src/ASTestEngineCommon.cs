@@ -81,7 +81,8 @@ namespace AdminStudio.PowerShellExtensions
 
         protected override bool EnsureMinimumParametersPassed()
         {
-            if (PackageId <= 0)
+            // Ids piped in are bound only per record, so they are not checked here.
+            if (PackageId <= 0 && !MyInvocation.ExpectingInput)
             {
                 RaiseErrorAndStop("Source PackageId is needed to run Tests.", "Source_PackageId_Missing", ErrorCategory.InvalidArgument);
             }
