@@ -90,7 +90,8 @@ namespace AdminStudio.PowerShellExtensions
             }
             catch (Exception ex)
             {
-                this.WriteError(new ErrorRecord(ex, "-1", ErrorCategory.InvalidOperation, null));
+                // Queued so the pumping thread writes the error; the worker may not write it.
+                this._progressItems.Enqueue(new ProgressItem("Error getting the test details", ex));
                 throw;
             }
         }
