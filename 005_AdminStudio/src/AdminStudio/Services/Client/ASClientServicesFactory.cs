@@ -43,8 +43,7 @@ namespace AdminStudio.Services.Client
             }
             
             // Asks for the binding without security (SecurityMode.None), the only mode the host
-            // serves here; the binding is built once, so the first caller's flag wins for the
-            // whole process.
+            // serves here.
             return ASClientServicesFactory.GetChannelFactory<T>(WCFConfigurationManager.GetNetTcpBinding(false), endPointAddress);
         }
 
