@@ -415,6 +415,28 @@ namespace AdminStudio.Tests
 			Assert.True(Convert.ToDateTime(Scalar("select FileModifiedDate from cstblPackage where RowID = " + id)).Year > 2001);
 		}
 
+		[Fact]
+		public void WrapTypeInLowerCaseTakesThePowerShellFolders()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(_fixture.Folder, "lower-wrap")).FullName;
+			string msi = PluginTests.BuildMsi(folder, "lower.msi", "Lower App", "1.0.0", "{5B2E8C47-3A1D-4E9F-8C6B-7D0A1F2E3B4C}");
+			int id = BehindLicence.Import(_fixture.Connection, msi, "Apps").PackageID;
+
+			// Invoke-ASWrapPackage -WrapType ps1 (its ValidateSet takes any case): its check of the
+			// options, behind its licence check.
+			string output = _fixture.Host.Pwsh("Set-ASConfigPlatform -ConnectionString ('PROVIDER=SQLNCLI11;' + $cs.Replace('Demo', 'Imports')) -Group 'Imports\\Apps'\n" + CatalogJobTests.CmdletPrelude + string.Join("\n",
+				"$ai = [AdminStudio.Platform.Core.ApplicationInterface]::new($cs.Replace('Demo', 'Imports'))",
+				"'PSOutputLocation', 'PSTemplateLocation', 'EXEOutputLocation', 'EXETemplateLocation' | ForEach-Object { [void]$ai.SetASOptionsProperty('PowerShellWrapOptions', $_, '" + folder + "/' + $_) }",
+				"$cmd = [AdminStudio.PowerShellExtensions.ASWrapPackageCommand]::new(); $cmd.PackageID = " + id + "; $cmd.WrapType = 'ps1'",
+				"$base.GetProperty('Settings', $flags).SetValue($cmd, $settings)",
+				"'valid: ' + $cmd.GetType().GetMethod('ValidateAndSetAPIParameters', $flags).Invoke($cmd, $null)",
+				"'output: ' + $cmd.OutputLocation",
+				"'template: ' + $cmd.GetType().GetField('TemplateLocation', $flags).GetValue($cmd)"));
+			Assert.Contains("valid: True", output);
+			Assert.Contains("output: " + folder + "/PSOutputLocation", output);
+			Assert.Contains("template: " + folder + "/PSTemplateLocation", output);
+		}
+
 		/// <summary>
 		/// Set-ASOptionProperty's calls for the wrap kind's output and template folders, then
 		/// Invoke-ASWrapPackage's: its check of the package, its options, its worker and its status
