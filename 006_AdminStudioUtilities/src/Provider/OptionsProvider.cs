@@ -48,6 +48,7 @@ namespace AdminStudio.Utilities.Provider
         public void SetAppCatalogConnectionString(string appCatalogConnectionString)
         {
             _catalogHelper.ConnectionString = appCatalogConnectionString;
+            _generalUtils.SetAppCatalogConnectionString(appCatalogConnectionString);
         }
 
         public string GetAppCatalogConnectionString()
