@@ -66,6 +66,19 @@ namespace AdminStudio.Tests
 			Assert.Equal("Nullsoft Installer", ExeType.NSIS_Exe.GetEnumDescription());
 		}
 
+		[Fact]
+		public void ExePluginFindsAKeywordThatBeginsInsideAnotherKeywordsPartialMatch()
+		{
+			// "advanced install" is a partial match of "advanced installer" that fails at the
+			// next character; "installscript" begins inside it.
+			string exe = Path.Combine(_folder, "setup.exe");
+			File.WriteAllBytes(exe, PortableExecutable(".rdata", "Advanced InstallScript setup"));
+
+			var plugin = new global::ExePlugin.ExePlugin();
+			MethodInfo detect = typeof(global::ExePlugin.ExePlugin).GetMethod("GetExePackageType", BindingFlags.Instance | BindingFlags.NonPublic);
+			Assert.Equal(ExeType.InstallScript, (ExeType)detect.Invoke(plugin, new object[] { exe }));
+		}
+
 		/// <summary>
 		/// A package built by msibuild in the folder: its Property table (name, code, version,
 		/// Manufacturer "Demo Corp", language 1033) and one file app.exe installed to
