@@ -48,6 +48,7 @@ namespace AdminStudio.Utilities.Provider
         public void SetAppCatalogConnectionString(string appCatalogConnectionString)
         {
             _catalogHelper.ConnectionString = appCatalogConnectionString;
+            _generalUtils.SetAppCatalogConnectionString(appCatalogConnectionString);
         }
 
         public string GetAppCatalogConnectionString()
@@ -470,7 +471,7 @@ namespace AdminStudio.Utilities.Provider
                                          DefaultApplicationCatalog = defaultCatalog,
                                          AdminStudioEnterpriseServerURL = enterpriseServicesUri,
                                          CompatibilitySolverDatabase = compDbString,
-                                         AllowAutomaticAuthentication = Convert.ToBoolean(RegHelper.regMachineSftISASASES.GetValue("EnableAutomaticAuthentication", "0"))
+                                         AllowAutomaticAuthentication = Convert.ToBoolean(Convert.ToInt32(RegHelper.regMachineSftISASASES.GetValue("EnableAutomaticAuthentication", 0)))
                                      };
 
             return applicationCatalogOptions;
