@@ -94,7 +94,8 @@ namespace AdminStudio.Tests
 				IClientAFInterface client = RequestQueue.GetRequest();
 				if (client != null && client.RequestedAction == RequestType.Import)
 					started.AddRange(Start(client));
-				else if (client != null && AFController.Manager.FindReceipt(client.Request.Receipt.ReceiptID) != null)
+				else if (client != null && ((System.Collections.Concurrent.ConcurrentDictionary<Guid, Receipt>)typeof(TransactionManager)
+					.GetField("_receipts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AFController.Manager)).ContainsKey(client.Request.Receipt.ReceiptID))
 					AFController.Manager.UpdateReceipt(client.Request.Receipt, r => r.ChangeState(TransactionState.Cancelled));
 				else
 					Thread.Sleep(100);
