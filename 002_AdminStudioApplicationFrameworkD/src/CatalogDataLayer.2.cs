@@ -140,7 +140,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 {
                     // A group with Properties 16 is returned as soon as it is reached, without
                     // checking the package code under it.
-                    if (current.Properties == 16)
+                    if (current.Properties == ASCMGroups.PROPERTY_APPLICATION_VALUE)
                     {
                         return current;
                     }
@@ -541,7 +541,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
             ASCMGroups group = new ASCMGroups(session);
             group.GroupName = folder.Name;
-            group.Properties = 0;
+            group.Properties = ASCMGroups.PROPERTY_GROUP_VALUE;
             group.Description = folder.Description;
             group.Comments = folder.Comments;
             group.CreatedDate = DateTime.Now;

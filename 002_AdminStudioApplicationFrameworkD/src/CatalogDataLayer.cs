@@ -539,7 +539,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			ASCMGroups group = uow.FindObject<ASCMGroups>(new BinaryOperator("RowID", id));
 			// Only plain groups (Properties == 0) can be deleted. Root groups, such as the
 			// application root with Properties == 1, are reported as not found.
-			if ((group == null) || (group.Properties != 0))
+			if ((group == null) || (group.Properties != ASCMGroups.PROPERTY_GROUP_VALUE))
 			{
 				return DeleteResults.TestCenterSearchFailure;
 			}

@@ -25,7 +25,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		/// </summary>
 		internal static ASCMApplication GetApplicationOrDefault(UnitOfWork uow, ASCMGroups parentGroup, ASCMPackage package, PluginInfo.IImportData data, System.Guid receiptID)
 		{
-			ASCMApplication application = parentGroup.Properties == 16
+			ASCMApplication application = parentGroup.Properties == ASCMGroups.PROPERTY_APPLICATION_VALUE
 				? uow.FindObject<ASCMApplication>(new BinaryOperator("Group_", parentGroup.RowID))
 				: null;
 

@@ -24,12 +24,12 @@ namespace AdminStudio.SCCM.Model
 	{
 		public void SetGroupAsApplication()
 		{
-			this.Properties = 16;
+			this.Properties = PROPERTY_APPLICATION_VALUE;
 		}
 
 		public void SetGroupAsGroup()
 		{
-			this.Properties = 0;
+			this.Properties = PROPERTY_GROUP_VALUE;
 		}
 
 		/// <summary>
