@@ -635,7 +635,6 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				return result;
 			}
 
-			//Fix #27937
 			if (deleteAllInstances || application.Group_.GroupPackages.Count() == 1)
 			{
 				DeleteResults deleteResults = DeleteResults.RemovePackagesPermissionsError;
