@@ -447,24 +447,24 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		/// </summary>
 		void UpdateResultCount(UnitOfWork uow, int packageId)
 		{
-			var XPCollection = new XPCollection<ASTestRunStats>(uow,
+			var runStats = new XPCollection<ASTestRunStats>(uow,
 				new BinaryOperator("PkgRowID_", packageId) & new InOperator("TestType", new[] { 11, 21, 14, 12, 38, 13 }));
 
-			if (XPCollection != null)
+			if (runStats != null)
 			{
 				//Remove existing record and update ASTestRunStats
-				IEnumerable<IGrouping<TestType, ASTestRunStats>> duplicates = XPCollection.GroupBy(x => x.TestType).Where(x => x.Count() > 1);
+				IEnumerable<IGrouping<TestType, ASTestRunStats>> duplicates = runStats.GroupBy(x => x.TestType).Where(x => x.Count() > 1);
 				
-				foreach (IGrouping<TestType, ASTestRunStats> y in duplicates)
+				foreach (IGrouping<TestType, ASTestRunStats> duplicateGroup in duplicates)
 				{
-					ASTestRunStats z = y.OrderBy(x => x.LastRunUTC).Last();
+					ASTestRunStats latest = duplicateGroup.OrderBy(x => x.LastRunUTC).Last();
 
-					foreach (ASTestRunStats result in y)
+					foreach (ASTestRunStats result in duplicateGroup)
 					{
-						if (z.Oid != result.Oid)
+						if (latest.Oid != result.Oid)
 						{
-							z.TotalErrors += result.TotalErrors;
-							z.TotalWarnings += result.TotalWarnings;
+							latest.TotalErrors += result.TotalErrors;
+							latest.TotalWarnings += result.TotalWarnings;
 							uow.Delete(result);
 						}
 					}
@@ -1092,12 +1092,12 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 		}
 
 
-		public void RemoveFixTransform(int p1, string p2)
+		public void RemoveFixTransform(int packageRowId, string fixTransformName)
 		{
-			string TransfromFileDeleteQuery = string.Format("DELETE FROM cstblTransformFile  WHERE PkgRowID_ = {0} AND TransformFile = @transformFile", p1);
+			string TransfromFileDeleteQuery = string.Format("DELETE FROM cstblTransformFile  WHERE PkgRowID_ = {0} AND TransformFile = @transformFile", packageRowId);
 			Execute(uow =>
 			{
-				uow.ExecuteQuery(TransfromFileDeleteQuery, new[] { "@transformFile" }, new object[] { p2 ?? string.Empty });
+				uow.ExecuteQuery(TransfromFileDeleteQuery, new[] { "@transformFile" }, new object[] { fixTransformName ?? string.Empty });
 				uow.CommitChanges();
 				return true;
 			});
