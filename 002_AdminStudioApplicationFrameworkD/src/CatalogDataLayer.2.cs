@@ -110,8 +110,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 // each matched case-insensitively under the previous group.
                 if (!StringExtensions.EqualsIgnoreCase(root.GroupName, groupPath))
                 {
-                    var h = groupPath.TrimStart('\\');
-                    string[] groups = h.Split('\\');
+                    var trimmedPath = groupPath.TrimStart('\\');
+                    string[] groups = trimmedPath.Split('\\');
                     string groupName;
                     ASCMGroups group;
                     for (int i = 0; i < groups.Length; i++)
@@ -353,7 +353,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             suitePackage = suite;
             return suitePackage != null;
         }
-        static string SetRelativepath(int packageID, UnitOfWork uow6, ASCMSuitePackages suitePackage)
+        static string SetRelativepath(int packageID, UnitOfWork uow, ASCMSuitePackages suitePackage)
         {
             string temp = RegistryHelper.GetTempLocation(false);
             string fileName = suitePackage.FileName.Replace(temp, "");
@@ -361,7 +361,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             // e.g. "Job1\Sub\a.msi" becomes "\Sub\a.msi". IndexOf returns -1 when there is no
             // backslash, and Remove then throws.
             string relativePath = fileName.Remove(0, fileName.IndexOf("\\"));
-            XPCollection<ASCMTransformFile> tranforms = new XPCollection<ASCMTransformFile>(uow6, new BinaryOperator("PkgRowID_", packageID));
+            XPCollection<ASCMTransformFile> tranforms = new XPCollection<ASCMTransformFile>(uow, new BinaryOperator("PkgRowID_", packageID));
             string tempPath = String.Empty;
             foreach (var item in tranforms)
             {
@@ -506,8 +506,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             }
 
             ASCMGroups current = root;
-            var temp = groupPath.TrimStart('\\');
-            string[] groups = temp.Split('\\');
+            var trimmedPath = groupPath.TrimStart('\\');
+            string[] groups = trimmedPath.Split('\\');
             string groupName;
             ASCMGroups group;
             for (int i = 0; i < groups.Length; i++)
