@@ -330,12 +330,12 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     info.SharePassword = shareSystem.Password;
                 }
                 GeneralUtilities utils = new GeneralUtilities(connection.NoProviderConnectionString);
-                ASCMSupportedPackageTypes o = session.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("Oid", pluginID));
-                if (o == null)
+                ASCMSupportedPackageTypes supportedPackageType = session.FindObject<ASCMSupportedPackageTypes>(new BinaryOperator("Oid", pluginID));
+                if (supportedPackageType == null)
                 {
                     return false;
                 }
-                return utils.SetServerConnectionInfo(info) && utils.SetConnectionPlugin(info, o.PluginID);
+                return utils.SetServerConnectionInfo(info) && utils.SetConnectionPlugin(info, supportedPackageType.PluginID);
             });
         }
 
@@ -464,22 +464,22 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 foreach (KeyValuePair<int, string> id in result.AppVEnvironmentIDs)
                 {
                     ASCMAppVEnv env = session.GetObjectByKey<ASCMAppVEnv>(id.Key);
-                    ASCMAppVEnvDeployment deployment2 = session.FindObject<ASCMAppVEnvDeployment>
+                    ASCMAppVEnvDeployment appVEnvDeployment = session.FindObject<ASCMAppVEnvDeployment>
                             (new BinaryOperator("AppVEnv", env.Oid) & new BinaryOperator("ConnectionPluginID", connectionPlugin));
-                    if (deployment2 == null)
+                    if (appVEnvDeployment == null)
                     {
-                        deployment2 = new ASCMAppVEnvDeployment(session);
-                        deployment2.AppVEnvID = id.Value;
-                        deployment2.ConnectionPluginID = connectionPlugin;
-                        deployment2.AppVEnv = env;
-                        deployment2.PublishDate = now;
-                        deployment2.ScopeID = result.ApplicationScopeID;
+                        appVEnvDeployment = new ASCMAppVEnvDeployment(session);
+                        appVEnvDeployment.AppVEnvID = id.Value;
+                        appVEnvDeployment.ConnectionPluginID = connectionPlugin;
+                        appVEnvDeployment.AppVEnv = env;
+                        appVEnvDeployment.PublishDate = now;
+                        appVEnvDeployment.ScopeID = result.ApplicationScopeID;
                     }
                     else
                     {
-                        deployment2.AppVEnvID = id.Value;
-                        deployment2.PublishDate = now;
-                        deployment2.ScopeID = result.ApplicationScopeID;
+                        appVEnvDeployment.AppVEnvID = id.Value;
+                        appVEnvDeployment.PublishDate = now;
+                        appVEnvDeployment.ScopeID = result.ApplicationScopeID;
                     }
                 }
 
