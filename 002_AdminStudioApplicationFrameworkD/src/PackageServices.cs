@@ -1417,9 +1417,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			}
 			// Links from other packages that depend on the source are also redirected to the
 			// target.
-			using (var dep1Collection = new XPCollection<ASCMDependency>(source.Session, new BinaryOperator("DependencyPackage", source)))
+			using (var dependentsCollection = new XPCollection<ASCMDependency>(source.Session, new BinaryOperator("DependencyPackage", source)))
 			{
-				foreach (var item in dep1Collection)
+				foreach (var item in dependentsCollection)
 				{
 					item.DependencyPackage = target;
 					item.DependentDT = target.ASCMDeploymentTypes[0];
