@@ -1066,7 +1066,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					{
 						// Mobile feature rows are resolved to definition IDs in place before
 						// insertion. Unknown features are dropped.
-						CompleteMobileFeatureData(session, (List<Dictionary<string, object>>)tableData.Rows);
+						CompleteMobileFeatureData(session, tableData.Rows);
 					}
 
 					performMstFixup = PackageServices.FixMST(parentPackage, performMstFixup, tableData, tableName);
@@ -1112,7 +1112,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					{
 						// Rows for a storage name with no real table are flattened into one
 						// key/value row per column. Null values are stored as empty strings.
-						foreach (Dictionary<string, object> row in (List<Dictionary<string, object>>)tableData.Rows)
+						foreach (Dictionary<string, object> row in tableData.Rows)
 						{
 							foreach (KeyValuePair<string, object> kvp in row)
 							{
@@ -1185,7 +1185,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				performMspFixup = false;
 				var rootDirectory = Path.GetDirectoryName(parentPackage.GetPackagePath());
 				var packageFileOriginalPath = parentPackage.GetOriginalPackagePath();
-				foreach (Dictionary<string, object> row in (List<Dictionary<string, object>>)customTable.Rows)
+				foreach (Dictionary<string, object> row in customTable.Rows)
 				{
 					FixupTableRow(row, "PatchFile", "OriginalPatchLocation", rootDirectory, packageFileOriginalPath);
 				}
@@ -1202,7 +1202,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 				performMstFixup = false;
 				var rootDirectory = Path.GetDirectoryName(parentPackage.GetPackagePath());
 				var packageFileOriginalPath = parentPackage.GetOriginalPackagePath();
-				foreach (Dictionary<string, object> row in (List<Dictionary<string, object>>)customTable.Rows)
+				foreach (Dictionary<string, object> row in customTable.Rows)
 				{
 					FixupTableRow(row, "TransformFile", "OriginalTransformLocation", rootDirectory, packageFileOriginalPath);
 				}
