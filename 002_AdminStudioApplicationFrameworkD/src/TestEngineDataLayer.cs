@@ -41,7 +41,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			return Execute(delegate(UnitOfWork session)
 			{
 				return (from tests in new XPQuery<ASTest>(session)
-						where (TestType)tests.TestType == TestType.ttICE &&
+						where tests.TestType == TestType.ttICE &&
 						tests.TestStatus == 1
 						select tests.TestName).ToList();
 			});
@@ -52,7 +52,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 			return Execute(delegate(UnitOfWork session)
 			{
 				return (from tests in new XPQuery<ASTest>(session)
-						where (TestType)tests.TestType == testType &&
+						where tests.TestType == testType &&
 						(selectedTestsOnly ? tests.TestStatus == 1 : true)  // If selectedTestsOnly, then only return the test if it's enabled.
 						select tests).ToList<IASTest>();
 			});
