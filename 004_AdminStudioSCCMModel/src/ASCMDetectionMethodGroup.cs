@@ -343,11 +343,11 @@ namespace AdminStudio.SCCM.Model
             {
                 // If ignore group id's exist
                 query =
-                    string.Format("SELECT GroupId FROM (SELECT GroupId, MIN(DetectionMethod) AS mindt, MAX(DetectionMethod) AS maxdt FROM ASCMDetectionMethodGroup GROUP BY GroupId)innerquery WHERE mindt={0} and maxdt={1} and GroupId NOT IN ({2})", (int) startDM.Oid, (int) endDM.Oid, igIds);
+                    string.Format("SELECT GroupId FROM (SELECT GroupId, MIN(DetectionMethod) AS mindt, MAX(DetectionMethod) AS maxdt FROM ASCMDetectionMethodGroup GROUP BY GroupId)innerquery WHERE mindt={0} and maxdt={1} and GroupId NOT IN ({2})", startDM.Oid, endDM.Oid, igIds);
             }
             else
             {
-                query = string.Format("SELECT GroupId FROM (SELECT GroupId, MIN(DetectionMethod) AS mindt, MAX(DetectionMethod) AS maxdt FROM ASCMDetectionMethodGroup GROUP BY GroupId)innerquery WHERE mindt={0} and maxdt={1}", (int) startDM.Oid, (int) endDM.Oid);
+                query = string.Format("SELECT GroupId FROM (SELECT GroupId, MIN(DetectionMethod) AS mindt, MAX(DetectionMethod) AS maxdt FROM ASCMDetectionMethodGroup GROUP BY GroupId)innerquery WHERE mindt={0} and maxdt={1}", startDM.Oid, endDM.Oid);
             }
             SelectedData data = session.ExecuteQuery(query);
             if (data != null && data.ResultSet != null && data.ResultSet.Length > 0)
