@@ -666,8 +666,8 @@ namespace AdminStudio.SCCM.Model
 			SelectStatementResultRow[] rows = base.Session.ExecuteQuery(builder.ToString()).ResultSet[0].Rows;
 			foreach (SelectStatementResultRow row in rows)
 			{
-				string fileName = ((object[])row.Values)[0]?.ToString();
-				string directoryName = ((object[])row.Values)[1]?.ToString();
+				string fileName = row.Values[0]?.ToString();
+				string directoryName = row.Values[1]?.ToString();
 				// Rows with an empty file name or directory are skipped, so each detection method
 				// created here has both a path and a name.
 				if (!string.IsNullOrEmpty(directoryName) && !string.IsNullOrEmpty(fileName))
