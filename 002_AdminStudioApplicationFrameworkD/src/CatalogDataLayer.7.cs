@@ -653,7 +653,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 					CopyAppModalDataToPackage(sourcePackage, targetPackage);
 					SyncPackageDataToTargetPackage(sourcePackage, targetPackage);
 
-					((XPBaseObject)session.FindObject<ASCMGroupPackages>(new BinaryOperator("PkgRowID_", sourcePackageId))).Delete();
+					session.FindObject<ASCMGroupPackages>(new BinaryOperator("PkgRowID_", sourcePackageId)).Delete();
 					session.FlushChanges();
 					return true;
 				});

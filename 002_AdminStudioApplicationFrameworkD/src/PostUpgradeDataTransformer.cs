@@ -80,7 +80,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                          $"from cstblPackage p " +
                          $"where p.RowID = {pkgRowID} and p.SoftwareRepositoryFlag = 0";
 
-            SelectStatementResult result = ((Session)_uow).ExecuteQuery(sql).ResultSet.FirstOrDefault();
+            SelectStatementResult result = _uow.ExecuteQuery(sql).ResultSet.FirstOrDefault();
 
             if (result != null && result.Rows.Any())
             {
@@ -98,7 +98,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     if (!string.IsNullOrEmpty(filePath))
                     {
                         sql = $"Update cstblPackage set FileName={GeneralUtilities.SanitizeParameter(filePath)} where RowID = {pkgRowID}";
-                        ((Session)_uow).ExecuteNonQuery(sql);
+                        _uow.ExecuteNonQuery(sql);
                     }
                 }
                 else if (StringExtensions.IsUrl(originalPkgLocation) &&
@@ -108,7 +108,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     startIndex = startIndex == -1 ? originalMsiFileName.IndexOf(@"\https://") : startIndex;
                     string fileName = originalMsiFileName.Substring(0, startIndex);
                     sql = $"Update cstblPackage set FileName={GeneralUtilities.SanitizeParameter(fileName)} where RowID={pkgRowID}";
-                    ((Session)_uow).ExecuteNonQuery(sql);
+                    _uow.ExecuteNonQuery(sql);
                 }
             }
         }
@@ -123,7 +123,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                    + $"from cstblPackage p "
                    + $"where p.RowID = {pkgRowID} and p.Flags = 24 and p.SoftwareRepositoryFlag = 0";
 
-            SelectStatementResult result = ((Session)_uow).ExecuteQuery(sql).ResultSet.FirstOrDefault();
+            SelectStatementResult result = _uow.ExecuteQuery(sql).ResultSet.FirstOrDefault();
 
             if (result != null && result.Rows.Any())
             {
@@ -136,7 +136,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                     if (!string.IsNullOrEmpty(msiFileName))
                     {
                         sql = $"Update cstblPackage set OriginalMsiFileName={GeneralUtilities.SanitizeParameter(msiFileName)} where RowID = {pkgRowID} and Flags = 24";
-                        ((Session)_uow).ExecuteNonQuery(sql);
+                        _uow.ExecuteNonQuery(sql);
                     }
                 }
             }
@@ -155,7 +155,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
             string sql = $"SELECT p.FileName FROM cstblPackage p WHERE p.RowID = {pkgRowID} and p.Flags = 0 and p.SoftwareRepositoryFlag = 0";
 
-            SelectStatementResult result = ((Session)_uow).ExecuteQuery(sql).ResultSet.FirstOrDefault();
+            SelectStatementResult result = _uow.ExecuteQuery(sql).ResultSet.FirstOrDefault();
 
             if (result == null || !result.Rows.Any())
                 return;
@@ -185,7 +185,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
             string sql = $"SELECT RowID, TransformFile, OriginalTransformLocation FROM cstblTransformFile WHERE PkgRowID_ = {pkgRowID}";
 
-            SelectStatementResult result = ((Session)_uow).ExecuteQuery(sql).ResultSet.FirstOrDefault();
+            SelectStatementResult result = _uow.ExecuteQuery(sql).ResultSet.FirstOrDefault();
 
             if (result != null && result.Rows.Any())
             {
@@ -220,7 +220,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         continue;
 
                     sql = $"Update cstblTransformFile set FileModifiedDate={GeneralUtilities.SanitizeParameter(transformFileModified)},OriginalTransformLocation={GeneralUtilities.SanitizeParameter(originalLocation)} where RowID = {rowID}";
-                    ((Session)_uow).ExecuteNonQuery(sql);
+                    _uow.ExecuteNonQuery(sql);
                 }
             }
         }
@@ -233,7 +233,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
             string sql = $"SELECT p.VirtualizationBlockers FROM cstblPackageProperties p WHERE p.PkgRowID_ = {pkgRowID}";
 
-            SelectStatementResult result = ((Session)_uow).ExecuteQuery(sql).ResultSet.FirstOrDefault();
+            SelectStatementResult result = _uow.ExecuteQuery(sql).ResultSet.FirstOrDefault();
 
             if (result == null || !result.Rows.Any())
                 return;
@@ -244,7 +244,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             if (-1 != virtualizationBlockers)
             {
                 string uniqueID = Guid.NewGuid().ToString("D");
-                ((Session)_uow).ExecuteSproc("ASVRT_WriteTestRunStats", new OperandValue(pkgRowID), new OperandValue(uniqueID));
+                _uow.ExecuteSproc("ASVRT_WriteTestRunStats", new OperandValue(pkgRowID), new OperandValue(uniqueID));
             }
         }
 
@@ -254,7 +254,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             if (_eventData.OriginalUniqueID >= APP_1300_IDENTIFIER)
                 return;
 
-            ((Session)_uow).ExecuteSproc("sp_UpdatePackageTestState", new OperandValue(pkgRowID));
+            _uow.ExecuteSproc("sp_UpdatePackageTestState", new OperandValue(pkgRowID));
         }
 
         //
@@ -263,7 +263,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         internal bool ExecutePostUpgradeDataTransformation()
         {
             string sql = "SELECT [RowID],[ParentGroupCode] FROM [dbo].[ASApplicationTree] WHERE [PackageType]<>-1 ORDER BY [RowID]";
-            SelectStatementResult result = ((Session)_uow).ExecuteQuery(sql).ResultSet.FirstOrDefault();
+            SelectStatementResult result = _uow.ExecuteQuery(sql).ResultSet.FirstOrDefault();
 
             if (result == null || !result.Rows.Any())
                 return false;
@@ -331,7 +331,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 try
                 {
                     // App 14.0 data already available don't have to any thing for this package
-                    if ((int)((Session)_uow).ExecuteScalar($"SELECT COUNT(*) FROM [dbo].[ASCMApplication] WHERE [Group_]={groupID}") > 0)
+                    if ((int)_uow.ExecuteScalar($"SELECT COUNT(*) FROM [dbo].[ASCMApplication] WHERE [Group_]={groupID}") > 0)
                     {
                         return;
                     }
@@ -347,7 +347,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             int result = sccm.ImportAppModelFromPackage(groupID, pkgRowID, _connectionString, true, string.Empty);
             if (result == -1)
             {
-                int delResult = ((Session)_uow).ExecuteNonQuery($"delete [dbo].[cstblPackage] where [RowID]={pkgRowID}");
+                int delResult = _uow.ExecuteNonQuery($"delete [dbo].[cstblPackage] where [RowID]={pkgRowID}");
                 logger.ErrorFormat("Invalid Application ({0}) for Package ({1}) Delete={2}", groupID, pkgRowID, delResult);
             }
             else if (result == -2)

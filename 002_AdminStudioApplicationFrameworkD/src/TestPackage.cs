@@ -155,7 +155,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 // caller's list.
                 foreach (var customTable in packageDataTables.Concat(customTables).Distinct(StringComparer.OrdinalIgnoreCase).Where(t => (int)session.ExecuteScalar(String.Format("IF OBJECT_ID('{0}', 'U') IS NOT NULL SELECT 1 AS result ELSE SELECT 0 AS result;", EscapeSqlLiteral(t))) == 1))
                 {
-                    var loadCustomTable = new LoadDatabaseTable(session as Session, customTable, _package, null, null, false);
+                    var loadCustomTable = new LoadDatabaseTable(session, customTable, _package, null, null, false);
                     // Tables with no rows for this package are skipped, unlike LoadMSICustomData,
                     // which adds every existing table.
                     if (loadCustomTable.HasData)
@@ -200,7 +200,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             {
                 foreach (var customTable in customTables.Distinct(StringComparer.OrdinalIgnoreCase).Where(t => (int)session.ExecuteScalar(String.Format("IF OBJECT_ID('{0}', 'U') IS NOT NULL SELECT 1 AS result ELSE SELECT 0 AS result;", EscapeSqlLiteral(t))) == 1))
                 {
-                    var loadCustomTable = new LoadDatabaseTable(session as Session, customTable, _package, null, null, true);
+                    var loadCustomTable = new LoadDatabaseTable(session, customTable, _package, null, null, true);
                     // Added even when the table holds no data for the package; the final flag
                     // passed to LoadDatabaseTable also differs from LoadCustomData.
                     ImportDataExtension.AddToCatalog(CustomData, loadCustomTable.Storage);
