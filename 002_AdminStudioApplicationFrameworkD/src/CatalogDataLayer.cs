@@ -606,13 +606,11 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
 		public ASCMApplicationDisconnected GetApplicationByID(int id, bool useOID = false)
 		{
-			dynamic obj = Execute<dynamic>(uow =>
+			return Execute<dynamic>(uow =>
 			{
 				ASCMApplication pkg = GetApplication(uow, id, useOID);
 				return DynamicConverter.Reconstitute<ASCMApplicationDisconnected>((object)DynamicConverter.Convert(pkg, false));
 			});
-
-			return obj;
 		}
 
 		private static ASCMApplication GetApplication(UnitOfWork uow, int id, bool useOID)
