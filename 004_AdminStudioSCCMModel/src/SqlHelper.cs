@@ -165,8 +165,8 @@ namespace AdminStudio.SCCM.Model
         /// </summary>
         public static int HandleInt(object oValue)
         {
-            int.TryParse(oValue.ToString(), out var dtv);
-            return dtv;
+            int.TryParse(oValue.ToString(), out var intValue);
+            return intValue;
         }
 
         /// <summary>
