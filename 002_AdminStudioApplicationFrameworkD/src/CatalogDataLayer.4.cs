@@ -119,10 +119,10 @@ WHERE c.[Name] = '{0}'";
 		{
 			ExecuteInTransaction(uow =>
 			{
-				PostUpgradeDataTransformer ugt = new PostUpgradeDataTransformer(uow, eventData);
+				PostUpgradeDataTransformer transformer = new PostUpgradeDataTransformer(uow, eventData);
 				// The result of the transformation is handed back to ExecuteInTransaction as the
 				// result of the unit of work.
-				return ugt.ExecutePostUpgradeDataTransformation();
+				return transformer.ExecutePostUpgradeDataTransformation();
 			});
 		}
 
