@@ -38,7 +38,7 @@ namespace AdminStudio.Utilities.Signing.SignPackageService
                 return $@"{SignToolBaseLocation}\{GetOperatingSystemBit()}\signtool.exe";
             }
 
-            // AS-144064: To make sure SignTool supports all the available Operating System, Selecting the latest version of SignTool
+            // To make sure SignTool supports all the available Operating System, Selecting the latest version of SignTool
             var max = dirList.OrderByDescending(x => x).First();
 
             return $@"{SignToolBaseLocation}\{max}\{GetOperatingSystemBit()}\signtool.exe";
