@@ -69,8 +69,8 @@ namespace AdminStudio.Utilities.Enumeration
 
             foreach (var info in fields)
             {
-                Object _tempobj = Activator.CreateInstance(type);
-                yield return (T)info.GetValue(_tempobj);
+                Object instance = Activator.CreateInstance(type);
+                yield return (T)info.GetValue(instance);
             }
         }
 
