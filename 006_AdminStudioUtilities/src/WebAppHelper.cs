@@ -114,15 +114,15 @@ namespace AdminStudio.Utilities
                 return false;
             }
 
-            HttpWebResponse webResponse180 = null, webResponse181 = null;
+            HttpWebResponse faviconResponse = null, iconLinkResponse = null;
             try
             {
                 // Check if the URL exists and then attempt to get a "favicon.ico" from the site root
-                HttpWebRequest httpWebRequest180 = (HttpWebRequest)WebRequest.Create(
+                HttpWebRequest faviconRequest = (HttpWebRequest)WebRequest.Create(
                     URL + "/favicon.ico");
                 try
                 {
-                    webResponse180 = (HttpWebResponse)httpWebRequest180.GetResponse();
+                    faviconResponse = (HttpWebResponse)faviconRequest.GetResponse();
                 }
                 catch (WebException)
                 {
@@ -130,20 +130,20 @@ namespace AdminStudio.Utilities
                 }
 
                 // If valid, get the image stream
-                if (webResponse180 == null || webResponse180.ContentLength != 0)
+                if (faviconResponse == null || faviconResponse.ContentLength != 0)
                 {
-                    if (webResponse180 != null)
-                        imageStream = webResponse180.GetResponseStream();
+                    if (faviconResponse != null)
+                        imageStream = faviconResponse.GetResponseStream();
                     if (imageStream == null || !GetImage(imageStream, ref img))
                     {
                         // Load the web page
                         HtmlWeb html = new HtmlWeb();
                         var htmlDoc = html.Load(URL);
-                        var node = htmlDoc.DocumentNode.SelectNodes("//link[@rel=\"shortcut icon\" or @rel=\"icon\"]");
+                        var iconLinks = htmlDoc.DocumentNode.SelectNodes("//link[@rel=\"shortcut icon\" or @rel=\"icon\"]");
 
-                        if (node != null)
+                        if (iconLinks != null)
                         {
-                            foreach (var link in node)
+                            foreach (var link in iconLinks)
                             {
                                 // A link without href yields "default", which is then requested
                                 // relative to the site.
@@ -158,10 +158,10 @@ namespace AdminStudio.Utilities
                                     httpWebRequest = (HttpWebRequest)WebRequest.Create(
                                         URL.TrimEnd('/') + "/" + href.TrimStart('/'));
                                 }
-                                // Each attempt overwrites webResponse181 and imageStream, so only
+                                // Each attempt overwrites iconLinkResponse and imageStream, so only
                                 // the last response and stream are closed in finally.
-                                webResponse181 = (HttpWebResponse)httpWebRequest.GetResponse();
-                                imageStream = webResponse181.GetResponseStream();
+                                iconLinkResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                                imageStream = iconLinkResponse.GetResponseStream();
                                 if (GetImage(imageStream, ref img))
                                     break;
                             }
@@ -207,13 +207,13 @@ namespace AdminStudio.Utilities
                 {
                     bmp.Dispose();
                 }
-                if (webResponse180 != null)
+                if (faviconResponse != null)
                 {
-                    webResponse180.Close();
+                    faviconResponse.Close();
                 }
-                if (webResponse181 != null)
+                if (iconLinkResponse != null)
                 {
-                    webResponse181.Close();
+                    iconLinkResponse.Close();
                 }
             }
 
