@@ -317,24 +317,24 @@ namespace AdminStudio.Utilities
         public static List<TestType> MsiTestTypes()
         {
             // Get the AppCompat desktop and server tests
-            HashSet<TestType> test1 = new HashSet<TestType>(appCompatTests);
+            HashSet<TestType> compatTests = new HashSet<TestType>(appCompatTests);
             // Keeps AppCompat tests that are desktop or server.
-            test1.RemoveWhere(p => !desktopTests.Contains(p) && !serverTests.Contains(p));
+            compatTests.RemoveWhere(p => !desktopTests.Contains(p) && !serverTests.Contains(p));
             // Get the best practice, conflict and remoteapp tests
-            HashSet<TestType> test2 = new HashSet<TestType>(conflictTests);
-            test2.UnionWith(bestPracticeTests);
-            test2.UnionWith(remoteAppTests);
+            HashSet<TestType> desktopOnlyTests = new HashSet<TestType>(conflictTests);
+            desktopOnlyTests.UnionWith(bestPracticeTests);
+            desktopOnlyTests.UnionWith(remoteAppTests);
             // Best practice, conflict and remote app tests are kept only for desktop, unlike
             // AppCompat which also allows server.
-            test2.RemoveWhere(p => !desktopTests.Contains(p));
+            desktopOnlyTests.RemoveWhere(p => !desktopTests.Contains(p));
 
-            HashSet<TestType> test3 = new HashSet<TestType>();
-            test3.UnionWith(test1);
-            test3.UnionWith(test2);
+            HashSet<TestType> msiTests = new HashSet<TestType>();
+            msiTests.UnionWith(compatTests);
+            msiTests.UnionWith(desktopOnlyTests);
             // Both halves are then narrowed to Windows tests.
-            test3.RemoveWhere(p => !windowsTests.Contains(p));
+            msiTests.RemoveWhere(p => !windowsTests.Contains(p));
 
-            return new List<TestType>(test3);
+            return new List<TestType>(msiTests);
         }
 
         public static List<TestType> MsiOSCompatTestTypes()
