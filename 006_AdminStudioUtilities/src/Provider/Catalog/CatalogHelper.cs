@@ -98,12 +98,12 @@ namespace AdminStudio.Utilities.Provider.Catalog
             // exceptions. If the file cannot be read, the exception reaches the caller and the
             // catalog is left unchanged.
             byte[] extendedAttributesData = System.IO.File.ReadAllBytes(extendedAttributesDataFile);
-            SqlParameter param1 = new SqlParameter("@ExtendedAttributesFile", extendedAttributesDataFile);
-            SqlParameter param2 = new SqlParameter("@ExtendedAttributesData", extendedAttributesData);
+            SqlParameter fileParameter = new SqlParameter("@ExtendedAttributesFile", extendedAttributesDataFile);
+            SqlParameter dataParameter = new SqlParameter("@ExtendedAttributesData", extendedAttributesData);
 
             // A non-null result from ExecuteNonQuery is taken as success. The row count itself is
             // not checked.
-            bool cssysSchemaInfoUpdated = (AdoHelper.ExecuteNonQuery(ConnectionString, "UPDATE cssysSchemaInfo SET ExtendedAttributesFile = @ExtendedAttributesFile, ExtendedAttributesData = @ExtendedAttributesData WHERE [UniqueID]=(SELECT MAX([UniqueID]) FROM [dbo].[cssysSchemaInfo])", new List<IDataParameter> { param1, param2 }) != null);
+            bool cssysSchemaInfoUpdated = (AdoHelper.ExecuteNonQuery(ConnectionString, "UPDATE cssysSchemaInfo SET ExtendedAttributesFile = @ExtendedAttributesFile, ExtendedAttributesData = @ExtendedAttributesData WHERE [UniqueID]=(SELECT MAX([UniqueID]) FROM [dbo].[cssysSchemaInfo])", new List<IDataParameter> { fileParameter, dataParameter }) != null);
             // The extended attribute schema table is emptied every time the file is replaced, even
             // when the update above reports failure.
             bool cssysExtendedAttributeSchemaEmptied = AdoHelper.ExecuteNonQuery(ConnectionString, "DELETE FROM cssysExtendedAttributeSchema", new List<IDataParameter>() { }) != null;
@@ -643,9 +643,9 @@ namespace AdminStudio.Utilities.Provider.Catalog
                 test.TestCategory = (string)rows[0].ItemArray[6];
 
                 sql = string.Format("Select * from [dbo].[ASCustomTests] where [TestGroupID]=N'{0}'", EscapeSqlValue(groupID));
-                DataRow[] rows2 = AdoHelper.ExecuteSQLAndReturnDataSet(ConnectionString, sql).Tables[0].Rows.Cast<DataRow>().ToArray();
+                DataRow[] customTestRows = AdoHelper.ExecuteSQLAndReturnDataSet(ConnectionString, sql).Tables[0].Rows.Cast<DataRow>().ToArray();
                 List<ASCustomTests> queriesList = new List<ASCustomTests>();
-                foreach (DataRow row in rows2)
+                foreach (DataRow row in customTestRows)
                 {
                     queriesList.Add(new ASCustomTests()
                     {
