@@ -515,14 +515,14 @@ namespace AdminStudio.Utilities.Provider
         {
             // The first list is extended in place, so the result is that list object with conflict
             // and WTS rules appended after the best-practice rules.
-            List<AceInfo> aceList1 = _catalogHelper.GetBestPracticeACEList();
-            List<AceInfo> aceList2 = _catalogHelper.GetConflictACEList();
-            List<AceInfo> aceList3 = _catalogHelper.GetWTSACEList();
+            List<AceInfo> aceList = _catalogHelper.GetBestPracticeACEList();
+            List<AceInfo> conflictAces = _catalogHelper.GetConflictACEList();
+            List<AceInfo> wtsAces = _catalogHelper.GetWTSACEList();
 
-            aceList1.AddRange(aceList2);
-            aceList1.AddRange(aceList3);
+            aceList.AddRange(conflictAces);
+            aceList.AddRange(wtsAces);
 
-            return aceList1;
+            return aceList;
         }
 
         public List<AceInfo> GetCustomRules()
