@@ -179,15 +179,15 @@ namespace AdminStudio.Utilities
             if (suspectShares.Count != 0)
             {
                 // Shared folder - return the file name with IP based UNC path
-                foreach (ManagementObject envVar in suspectShares)
+                foreach (ManagementObject share in suspectShares)
                 {
                     //get the ip address
                     string IpAddress = ReturnMachineIP().ToString();
                     // get the share name
-                    UNC = envVar["Name"] as string;
+                    UNC = share["Name"] as string;
                     UNC = @"\\" + IpAddress + @"\" + UNC;       //Build the UNC path using the Machine IP
                     // a share whose path is exactly the requested folder wins over partial matches
-                    if (string.Equals((envVar["Path"] as string ?? string.Empty).TrimEnd('\\'), localFolderName.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals((share["Path"] as string ?? string.Empty).TrimEnd('\\'), localFolderName.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
                         break;
                 }
             }
