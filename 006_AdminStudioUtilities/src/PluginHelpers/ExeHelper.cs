@@ -487,11 +487,11 @@ namespace AdminStudio.Utilities.PluginHelpers
 				int nSleep = 20000;
 
 				// flag for check is wait terminate
-				bool isFlag = false;
+				bool isTimedOut = false;
 
 				// The process is polled every 20 seconds, so even a process that exits at once
 				// costs at least 20 seconds, and the timeout is only checked in 20-second steps.
-				while (isFlag == false)
+				while (isTimedOut == false)
 				{
 					// sleep current thread
 					Thread.Sleep(nSleep);
@@ -504,7 +504,7 @@ namespace AdminStudio.Utilities.PluginHelpers
 						return Process.ExitCode;
 
 					// check waiting time
-					if (nTimeCounter > nWait) isFlag = true;
+					if (nTimeCounter > nWait) isTimedOut = true;
 				}
 
 				// kill process
