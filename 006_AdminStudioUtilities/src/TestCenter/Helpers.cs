@@ -212,9 +212,9 @@ namespace AdminStudio.Utilities.TestCenter
             // Empties the temp folder of files, which includes the source files just copied, but
             // leaves its subfolders. This method only ever returns true, and failures surface as
             // exceptions.
-            foreach (var files in Directory.GetFiles(tempFixFolder))
+            foreach (var file in Directory.GetFiles(tempFixFolder))
             {
-                File.Delete(files);
+                File.Delete(file);
             }
             return true;
         }
@@ -334,7 +334,7 @@ namespace AdminStudio.Utilities.TestCenter
 
             // A missing or non-numeric subcheck count becomes 0, but a missing element throws
             // earlier, inside GetValueFromNode.
-            testSummaryItem.TestSubchecks = int.TryParse(GetValueFromNode(xDoc, "RuleSubchecks"), out int temp) ? temp : 0;
+            testSummaryItem.TestSubchecks = int.TryParse(GetValueFromNode(xDoc, "RuleSubchecks"), out int subchecks) ? subchecks : 0;
 
             return testSummaryItem;
         }
