@@ -23,9 +23,9 @@ namespace AdminStudio.Utilities.Provider.MSI.Table
             // The lookup below uses this name, and the Value setter later decides between an
             // UPDATE and an INSERT based on whether this lookup found a row.
             _property = id;             
-            string strValue = "SELECT `Value` FROM `Property` WHERE `Property` = ?";
+            string strQuery = "SELECT `Value` FROM `Property` WHERE `Property` = ?";
 
-            WindowsInstaller.View view = db.OpenView(strValue);
+            WindowsInstaller.View view = db.OpenView(strQuery);
             view.Execute(CreateRecord(_property));
             Record record = view.Fetch();
             if (record != null)
