@@ -243,11 +243,11 @@ namespace AdminStudio.Utilities
         /// <summary>
         /// The result is read-only; a null input throws.
         /// </summary>
-        public static SecureString ConvertToSecureString(string tempString)
+        public static SecureString ConvertToSecureString(string plainText)
         {
             SecureString result = new SecureString();
 
-            foreach (char c in tempString) result.AppendChar(c);
+            foreach (char c in plainText) result.AppendChar(c);
 
             result.MakeReadOnly();
             return result;
