@@ -520,9 +520,9 @@ namespace AdminStudio.Utilities
             return JsonConvert.DeserializeObject<T>(jsonString);
         }
 
-        public static string Serialize(object jsonString)
+        public static string Serialize(object value)
         {
-            return JsonConvert.SerializeObject(jsonString);
+            return JsonConvert.SerializeObject(value);
         }
         /// <summary>
         /// Parses the whole JSON text, strips every property whose name is in fields at any nesting
