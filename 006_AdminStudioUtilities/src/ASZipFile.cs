@@ -283,8 +283,8 @@ namespace AdminStudio.Utilities
 
 				// The pattern is compiled without case sensitivity and tested against each item's
 				// internal path.
-				Regex srcFilePathRegex1 = new Regex( srcFilePathRegex, RegexOptions.IgnoreCase );
-				if ( srcFilePathRegex1.IsMatch( itemPath ) )
+				Regex pathRegex = new Regex( srcFilePathRegex, RegexOptions.IgnoreCase );
+				if ( pathRegex.IsMatch( itemPath ) )
 				{
 					// A matching folder is taken whole and its contents are not searched further.
 					itemList.Add( item );
@@ -318,8 +318,8 @@ namespace AdminStudio.Utilities
 			{
 				string itemPath = item.Path.Replace( tmpZipFile + "\\", "" );
 
-				Regex srcFilePathRegex1 = new Regex( srcFilePathRegex, RegexOptions.IgnoreCase );
-				if ( srcFilePathRegex1.IsMatch( itemPath ) )
+				Regex pathRegex = new Regex( srcFilePathRegex, RegexOptions.IgnoreCase );
+				if ( pathRegex.IsMatch( itemPath ) )
 				{
 					// The first match in depth-first order wins, and a folder can match as well as
 					// a file.
