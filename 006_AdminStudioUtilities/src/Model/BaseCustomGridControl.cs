@@ -225,12 +225,12 @@ namespace AdminStudio.Utilities.Model
                     return button;
 
                 case "filebrowser":
-                    RepositoryItemButtonEdit button2 = new RepositoryItemButtonEdit();
+                    RepositoryItemButtonEdit fileBrowserButton = new RepositoryItemButtonEdit();
                     // The first extra is stored as the file dialog filter text, for example
                     // "Text|*.txt".
-                    button2.Tag = (extras != null && extras.Any()) ? extras[0] : string.Empty;
-                    button2.ButtonClick += FileBrowserClick;
-                    return button2;
+                    fileBrowserButton.Tag = (extras != null && extras.Any()) ? extras[0] : string.Empty;
+                    fileBrowserButton.ButtonClick += FileBrowserClick;
+                    return fileBrowserButton;
             }
 
             return null;
