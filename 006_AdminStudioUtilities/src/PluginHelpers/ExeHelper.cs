@@ -535,7 +535,7 @@ namespace AdminStudio.Utilities.PluginHelpers
 					fstream.Seek(0, SeekOrigin.Begin);					
 					int read = fstream.Read(buffer, 0, mb);
 					// An empty file, where nothing is read, counts as a legacy installer.
-					return (ExeType)(read > 0 ? ProcessChunk(buffer, read) : ExeType.LegacyInstaller);
+					return read > 0 ? ProcessChunk(buffer, read) : ExeType.LegacyInstaller;
 				}
 			}
 			catch (Exception ex)
@@ -571,7 +571,7 @@ namespace AdminStudio.Utilities.PluginHelpers
 				trieKeywords = new Trie();
 				// The keys are lowercase; the descriptions must match the Description attributes
 				// on ExeType exactly, or the lookup falls back to LegacyInstaller.
-				trieKeywords.Insert("installshield", "InstallShield Installer".ToString());
+				trieKeywords.Insert("installshield", "InstallShield Installer");
 				trieKeywords.Insert("installscript", "InstallScript Installer");
 				trieKeywords.Insert("nullsoft install system", "Nullsoft Installer");
 				trieKeywords.Insert("wise0132.dll", "WiseScript Installer");
