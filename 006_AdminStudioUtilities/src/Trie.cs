@@ -50,11 +50,10 @@ namespace AdminStudio.Utilities
 		{
 			var current = _root;
 			var last = _root;
-			var enumerable = s;
 			
-			for ( var i = 0; i < enumerable.Length; i++ )
+			for ( var i = 0; i < s.Length; i++ )
 			{
-				var c = enumerable[i];
+				var c = s[i];
 				current = current.FindChildNode( c);
 				if ( current == null )
 					break;
