@@ -252,9 +252,8 @@ namespace AdminStudio.Utilities
 				// of the requested path; the search ends with the first such folder, even if the file is not in it.
 				if ( item.IsFolder && srcFilePath.StartsWith( itemPath + "\\" ) )
 				{
-					string zoppedPath = srcFilePath;
 					Shell32.Folder itemFolder = ( Shell32.Folder ) item.GetFolder;
-					return GetSingleItem( zoppedPath, itemFolder );
+					return GetSingleItem( srcFilePath, itemFolder );
 				}
 			}
 
