@@ -203,14 +203,10 @@ namespace AdminStudio.Utilities
 
                     var finalTrustedHosts = string.IsNullOrEmpty(trustedHosts) ? server : string.Format("{0},{1}", trustedHosts, server);
 
-                    var trustedServerList = finalTrustedHosts;
-
-                    trustedServerList = finalTrustedHosts;
-
 
                     // The list is wrapped in double quotes inside a single-quoted hashtable;
                     // single quotes are doubled for the PowerShell string.
-                    script = string.Format("winrm s winrm/config/client '@{{TrustedHosts={0}}}'", string.Format("\"{0}\"", trustedServerList.Replace("'", "''")));
+                    script = string.Format("winrm s winrm/config/client '@{{TrustedHosts={0}}}'", string.Format("\"{0}\"", finalTrustedHosts.Replace("'", "''")));
 
                     powerShell.Commands.Clear();
                     powerShell.Commands.AddScript(script);
