@@ -1237,7 +1237,7 @@ namespace AdminStudio.Utilities.Provider
                     result = WNetUseConnection(IntPtr.Zero, netResourse, password, domainUser, 0, null, null, null);
                     // 1219 is treated as success so a share already mapped under other credentials
                     // can still be used with the existing session.
-                    if (result == 1219) // already connected with other credentials
+                    if (result == ErrorCodes.ERROR_SESSION_CREDENTIAL_CONFLICT) // already connected with other credentials
                         result = 0;
                 }
                 else
@@ -1255,7 +1255,7 @@ namespace AdminStudio.Utilities.Provider
             {
                 // Any exception, including an invalid path in the Uri constructor, is reported as
                 // 1627 rather than thrown, so callers only ever see an integer result.
-                result = 1627;
+                result = ErrorCodes.ERROR_FUNCTION_FAILED;
             }
 
             return result;
@@ -1281,7 +1281,7 @@ namespace AdminStudio.Utilities.Provider
                                                    1, 
                                                    (IntPtr)IntPtr.Size,
                                                    ref lpBufferSize);
-                if (nRetVal != 234) // more data
+                if (nRetVal != ErrorCodes.ERROR_MORE_DATA) // more data
                     return nRetVal;
 
                 // The buffer is freed only after a successful second call; every early return
@@ -1363,7 +1363,7 @@ namespace AdminStudio.Utilities.Provider
             }
             catch
             {
-                return 5; // access denied
+                return ErrorCodes.ERROR_ACCESS_DENIED; // access denied
             }
             return 0;
         }

@@ -106,7 +106,7 @@ namespace AdminStudio.Utilities.Provider
                 if (!ImpersonateLoggedInUser())
                 {
                     // 1627 is returned as the generic failure code for every impersonation mode.
-                    returnValue = 1627;
+                    returnValue = ErrorCodes.ERROR_FUNCTION_FAILED;
                 }
                 else
                 {
@@ -159,7 +159,7 @@ namespace AdminStudio.Utilities.Provider
                 {
                     CloseHandle(tokenDuplicate);
                 }
-                returnValue = 1627;
+                returnValue = ErrorCodes.ERROR_FUNCTION_FAILED;
             }
 
             return returnValue;
