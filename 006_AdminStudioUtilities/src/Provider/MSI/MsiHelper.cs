@@ -173,7 +173,7 @@ namespace AdminStudio.Utilities.Provider.MSI
                             int nSourceTargetBits = record.IntegerData[1] & ACERULE_SOURCE_TARGET;
                             // Bit 32 of the package type field routes the rule to the App-V
                             // categories and test types.
-                            bool bRunOnClientApps = (nPackageTypeBitField & 32) == 32;
+                            bool bRunOnClientApps = (nPackageTypeBitField & Constants.ACE_APPV_PACKAGE) == Constants.ACE_APPV_PACKAGE;
 
                             bool bConflictRule = (nSourceTargetBits == ACERULE_SOURCE_TARGET);
                             string strCategory = bRunOnClientApps ? (bConflictRule ? CONFLICT_CATEGORY_APPV : BEST_PRACTICE_CATEGORY_APPV) :
