@@ -1042,7 +1042,7 @@ namespace AdminStudio.ApplicationFramework.Controller
                     foreach (var obj in (IList) objList)
                     {
                         var trimData = new Dictionary<string, object>();
-                        foreach (var property in (Dictionary<string, object>) obj.ToPropertyAsKeyDictionary())
+                        foreach (var property in obj.ToPropertyAsKeyDictionary())
                         {
                             // String values and all keys are trimmed, e.g. "Name " : "abc  "
                             // becomes "Name" : "abc".

@@ -172,7 +172,7 @@ namespace AdminStudio.ApplicationFramework.Controller
                     Logging.logger.Info($"Triggered Package Feed Sync event at {DateTime.Now}");
 
                     //Save the receipt so that we can use this to stop/start/check the TrueSync status.
-                    _activeReceipt = ((BaseEventArgs)eventArgs).ClientRequest[0].Receipt;
+                    _activeReceipt = eventArgs.ClientRequest[0].Receipt;
                 }// guard ends here
             }
             else return false;

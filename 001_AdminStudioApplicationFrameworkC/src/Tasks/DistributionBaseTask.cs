@@ -40,13 +40,13 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     string shareUsername = null;
                     // When the value is 1, the stored share credentials are used. Otherwise both
                     // stay null and the connection uses the current Windows identity.
-                    if ((int)(credentials.ShareServerAuthentication) == 1)
+                    if (credentials.ShareServerAuthentication == 1)
                     {
                         shareUsername = credentials.ShareUsername;
                         sharePassword = credentials.DecryptedSharePassword;
                     }
 
-                    var serverAuth = (int) credentials.ShareServerAuthentication == 1;
+                    var serverAuth = credentials.ShareServerAuthentication == 1;
                     // Used only for the log messages, which name the account that will attach the
                     // share.
                     var user = serverAuth ? shareUsername : WindowsIdentity.GetCurrent().Name;

@@ -833,7 +833,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
             public void Dispose()
             {
-                ((IDisposable)ImportData).Dispose();
+                ImportData.Dispose();
             }
 
             #endregion

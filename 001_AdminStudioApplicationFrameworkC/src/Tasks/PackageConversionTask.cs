@@ -170,7 +170,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             #endregion Error Handling
 
             // Package was converted... Now import back into Welrotec Package Manager ...
-            ret.PackageImported = this.ImportConvertedPackage(ret, ((Receipt)pkgConversionReceipt).Connection) != null ? true : false;
+            ret.PackageImported = this.ImportConvertedPackage(ret, pkgConversionReceipt.Connection) != null ? true : false;
 
             // Failed to import the converted package
             if (ret == null || !ret.PackageImported)

@@ -276,7 +276,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
                     foreach (var pData in packageData.Where(pData => pData.StorageName == storageSpec.StorageName))
                     {
-                        ((List<Dictionary<string, object>>)storageSpec.Rows).Add(new Dictionary<string, object> { { pData.EntityKey, pData.EntityValue } });
+                        storageSpec.Rows.Add(new Dictionary<string, object> { { pData.EntityKey, pData.EntityValue } });
                     }
 
                     pluginImport.Storage.Add(storageSpec.StorageName, storageSpec);
@@ -285,7 +285,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
                 //#2 - Loading and assigning ASCMApplicationFeature storage data to the plugin import.
                 var appFeatureStorageSpec = new StorageSpecification("ASCMApplicationFeature",
-                    (List<Dictionary<string, object>>)cdl.LoadApplicationFeatureData(pluginImport.PackageId), true);
+                    cdl.LoadApplicationFeatureData(pluginImport.PackageId), true);
 
                 pluginImport.Storage.Add(appFeatureStorageSpec.StorageName, appFeatureStorageSpec);
 
