@@ -54,8 +54,8 @@ namespace AdminStudio.ApplicationFramework.Controller
             _CurrentState = _CurrentState == StateMachineState.Waiting && IsReceiptCompleted() ? StateMachineState.Idle :
                _CurrentState != StateMachineState.Waiting && AI.CheckAndKickOffImport() ? StateMachineState.Waiting : _CurrentState;
 
-             // State value 0 polls every 5 minutes, any other state every 5 seconds.
-             _StateMachineTimer.Interval = (int)_CurrentState == 0 ? 5*60 * 1000 : 5000; 
+             // Idle polls every 5 minutes, any other state every 5 seconds.
+             _StateMachineTimer.Interval = _CurrentState == StateMachineState.Idle ? 5*60 * 1000 : 5000; 
         }
 
         /// <summary>

@@ -72,9 +72,9 @@ namespace AdminStudio.ApplicationFramework.Controller
             _CurrentState = _CurrentState == StateMachineState.Waiting && IsReceiptCompleted() ? StateMachineState.Idle :
                _CurrentState != StateMachineState.Waiting && CheckAndKickOffImport() ? StateMachineState.Waiting : _CurrentState;
 
-            // State value 0 polls every 30 minutes, any other state every 5 seconds, so an
+            // Idle polls every 30 minutes, any other state every 5 seconds, so an
             // in-flight import is tracked closely while an idle queue is checked rarely.
-            _StateMachineTimer.Interval = (int)_CurrentState == 0 ? 1800000 : 5000;
+            _StateMachineTimer.Interval = _CurrentState == StateMachineState.Idle ? 1800000 : 5000;
         }
 
         private void InstantiateStateMachine()

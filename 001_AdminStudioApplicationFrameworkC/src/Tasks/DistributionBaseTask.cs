@@ -38,15 +38,15 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 {
                     string sharePassword = null;
                     string shareUsername = null;
-                    // When the value is 1, the stored share credentials are used. Otherwise both
+                    // With server authentication, the stored share credentials are used. Otherwise both
                     // stay null and the connection uses the current Windows identity.
-                    if (credentials.ShareServerAuthentication == 1)
+                    if (credentials.ShareServerAuthentication == ServerConnectionInfo.INT_ServerAuthentication)
                     {
                         shareUsername = credentials.ShareUsername;
                         sharePassword = credentials.DecryptedSharePassword;
                     }
 
-                    var serverAuth = credentials.ShareServerAuthentication == 1;
+                    var serverAuth = credentials.ShareServerAuthentication == ServerConnectionInfo.INT_ServerAuthentication;
                     // Used only for the log messages, which name the account that will attach the
                     // share.
                     var user = serverAuth ? shareUsername : WindowsIdentity.GetCurrent().Name;

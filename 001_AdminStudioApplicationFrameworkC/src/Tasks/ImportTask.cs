@@ -673,8 +673,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         /// <param name="message"></param>
         public override void RecordHistory(string message)
         {
-            // 6 is the history event code passed to PackageHistoryEventArgs.
-            Events.EventNexus.Raise(this, new PackageHistoryEventArgs(Client.Connection, 6, message, Receipt.PackageID));
+            Events.EventNexus.Raise(this, new PackageHistoryEventArgs(Client.Connection, PackageLogAction.Imported, message, Receipt.PackageID));
         }
 
         private string BuildHistoryMessage(ImportResult finalResult)

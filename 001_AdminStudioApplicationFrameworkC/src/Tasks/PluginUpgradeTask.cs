@@ -74,9 +74,9 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         /// </summary>
         private IImportData ImportChildPackagesAndUpdateRequest(CatalogDataLayer cdl, IImportData importData)
         {
-            // PkgType 2 with suite packages triggers child handling. Other packages go straight to
+            // An EXE package with suite packages triggers child handling. Other packages go straight to
             // marking the request as succeeded.
-            if (importData.PkgType == 2 && importData.SuitePackages != null && importData.SuitePackages.Count > 0)
+            if (importData.PkgType == (int)PackageType.eptEXE && importData.SuitePackages != null && importData.SuitePackages.Count > 0)
             {
                 var childPackages = cdl.GetChildPackages(importData.PackageId);
                 if (childPackages.Count > 0)

@@ -47,7 +47,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
 
         public override void RecordHistory(string message)
         {
-            EventNexus.Raise(this, new PackageHistoryEventArgs(Client.Connection, 1, message, Receipt.PackageID));
+            EventNexus.Raise(this, new PackageHistoryEventArgs(Client.Connection, Shared.Enumerations.PackageHistoryAction.Testing, message, Receipt.PackageID));
         }
 
         public override AFActionType GetTaskType()
