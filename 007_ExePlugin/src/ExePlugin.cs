@@ -117,8 +117,8 @@ namespace ExePlugin
             colValues.Add("Architecture", architecture);
             importData.AddToCatalog("csPackageInfo", colValues, true);
 
-            // Package type 2 is also set on upgrade; both paths must agree.
-            importData.PkgType = 2;
+            // The EXE package type is also set on upgrade; both paths must agree.
+            importData.PkgType = (int)PackageType.eptEXE;
 
             //Fetch icon
             ReportMessage("\tExtracting Application Icon...");
@@ -1067,7 +1067,7 @@ namespace ExePlugin
         public IImportData UpgradePackage(IActionData actionData, IImportData importData, string updateType)
         {
             InitAction(actionData);
-            importData.PkgType = 2;
+            importData.PkgType = (int)PackageType.eptEXE;
 
             // A refresh only recomputes the command lines from the stored package type; it does no
             // re-extraction.

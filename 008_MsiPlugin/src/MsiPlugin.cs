@@ -211,7 +211,7 @@ namespace MsiPlugin
             InitAction(actionData);
             InitProgressReporting();
             ReportMessage(string.Format("Importing {0}", FileName));
-            ((PluginImport)importData).PkgType = 0;
+            ((PluginImport)importData).PkgType = (int)PackageType.eptMSI;
 
             //  A zero-length file is not a valid MSI installer so raise an exception
             if (new FileInfo(importData.FileName).Length == 0)
@@ -772,7 +772,7 @@ namespace MsiPlugin
         public IImportData UpgradePackage(IActionData actionData, IImportData importData, string updateType)
         {
             InitAction(actionData);
-            ((PluginImport)importData).PkgType = 0;
+            ((PluginImport)importData).PkgType = (int)PackageType.eptMSI;
             try
             {
                 // Reads a temp copy of the package, which is removed when the block ends.
