@@ -15,10 +15,10 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         protected override bool ExecuteTasks(bool threadSafe, BasePlugin pluginInstance)
         {
             Func<string, string> getConfigTask = x => ((ISupportDeploymentCustomData) pluginInstance).GetDeploymentCustomData(CreateCredentialsFromDeploymentData(Receipt.DeploymentData), new BaseActionData(Receipt.ReceiptID, Receipt.CancelTokenSource.Token, Receipt.Progress), Receipt.DeploymentData.CustomData);
-            string successful = ExecuteSequence(getConfigTask);
-            if (!string.IsNullOrEmpty(successful))
-                ReportMessageWithType(successful, TransactionMessageType.Data);
-            return (!string.IsNullOrEmpty(successful));
+            string customData = ExecuteSequence(getConfigTask);
+            if (!string.IsNullOrEmpty(customData))
+                ReportMessageWithType(customData, TransactionMessageType.Data);
+            return (!string.IsNullOrEmpty(customData));
         }
 
         public override AFActionType GetTaskType()
