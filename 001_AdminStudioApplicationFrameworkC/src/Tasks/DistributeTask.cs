@@ -192,13 +192,13 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         {
             var cData = new CatalogDataLayer(connection);
 
-            var status = cData.GetWelrotecServiceGatewayCredentials();
+            var credentials = cData.GetWelrotecServiceGatewayCredentials();
             // No stored gateway credentials means the portal notification step is skipped.
-            if (status == null)
+            if (credentials == null)
             {
                 return null;
             }
-            return CreateCredentialsFromConnection(status.Name, status.Server, status.Username, status.DecryptedPassword);
+            return CreateCredentialsFromConnection(credentials.Name, credentials.Server, credentials.Username, credentials.DecryptedPassword);
         }
 
         protected IActionData ProcessAppVEnvironment(IFNConnectionInfo connection, IDeploymentData deploymentData, IActionData actionData)
