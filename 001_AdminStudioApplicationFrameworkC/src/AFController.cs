@@ -1135,12 +1135,12 @@ namespace AdminStudio.ApplicationFramework.Controller
         private List<IImportData> LoadPackages(CatalogDataLayer cdl, Guid pluginGuid)
         {
             List<IImportData> packages = new List<IImportData>();
-            var plugins = cdl.GetPluginSupportedPackages(pluginGuid);
-            foreach (dynamic plugin in plugins)
+            var supportedPackages = cdl.GetPluginSupportedPackages(pluginGuid);
+            foreach (dynamic supportedPackage in supportedPackages)
             {
-                var p = new PluginImport(plugin.FileName)
+                var p = new PluginImport(supportedPackage.FileName)
                 {
-                    PackageId = plugin.RowID
+                    PackageId = supportedPackage.RowID
                 };
                 packages.Add(p);
             }

@@ -259,10 +259,10 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             dynamic items = cdl.GetPluginSupportedPackages(pluginGuid);
             var imports = new List<IImportData>();
 
-            foreach (var rowId in items)
+            foreach (var package in items)
             {
-                this.RecordHistory(string.Format("Invoking Package Feature update for the package ID {0}", rowId.RowID));
-                var pluginImport = new PluginImport(rowId.FileName) { PackageId = rowId.RowID };
+                this.RecordHistory(string.Format("Invoking Package Feature update for the package ID {0}", package.RowID));
+                var pluginImport = new PluginImport(package.FileName) { PackageId = package.RowID };
 
                 //#1 - Loading the External storage details and assigning to the AIP i.e. plugin import. This can be used to update the External database (if required) or copy files in the storage even before the processing is done if required
                 //Then this assigned to storage destination in the catalog to the final place this data can be readily used without going through the external resources again.
@@ -304,10 +304,10 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             dynamic items = cdl.GetPluginSupportedPackages(pluginGuid);
             var imports = new List<IImportData>();
 
-            foreach (var rowId in items)
+            foreach (var package in items)
             {
-                this.RecordHistory(string.Format("Invoking Package Feature update for the package ID {0}", rowId.RowID));
-                var pluginImport = new PluginImport(rowId.FileName) { PackageId = rowId.RowID };
+                this.RecordHistory(string.Format("Invoking Package Feature update for the package ID {0}", package.RowID));
+                var pluginImport = new PluginImport(package.FileName) { PackageId = package.RowID };
                
                 imports.Add(pluginImport);
             }
