@@ -260,14 +260,14 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             var sourcePath = System.IO.Path.GetDirectoryName(package.FileName);
 
             //Intalling
-            string aexeCmd = package.Flags == PackageType.eptEXE
+            string installCall = package.Flags == PackageType.eptEXE
                 ? string.Format("Execute-Process -path \"$dirFiles\\{0}\"", fileName)
                 : string.Format("Execute-MSI -Action Install  -path \"$dirFiles\\{0}\"", fileName);
 
             // For an .msi, "Install" is left here and later Replace calls take the msiexec /i
             // prefix out of the stored command line. For an .exe, the quoted file name is taken
             // out.
-            installCmd.Append(aexeCmd);
+            installCmd.Append(installCall);
 
             RepairAndSetCommandLine(package, installCmd, patchCmd, logCmd, cdl.GetCommandLineValue(Receipt.WrapData.SourcePackageId, "InstallCommandLine"), sourcePath, targetPath);
 
@@ -304,19 +304,19 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
         //Process the supporting file array.
         private void RepairAndSetCommandLine(ASCMPackageDisconnected package, StringBuilder returnCommandLine, StringBuilder patchCommandLine, StringBuilder logCommandLine, string commandLine, string sourcePath, string targetPath, bool isInstall = true)
         {
-            var saniTised = SanitizeCommandLineAndReturn(commandLine);
+            var sanitizedParts = SanitizeCommandLineAndReturn(commandLine);
 
             // The prefix only matches when the stored command line quotes the original file name
             // exactly, for example msiexec /i "setup.msi". A different form stays in the
             // parameters.
             var commandStr = package.Flags == PackageType.eptMSI
-                             ? saniTised[0].Replace(string.Format("msiexec /i \"{0}\"", package.OriginalMsiFileName), "").Trim()
-                             : isInstall ? saniTised[0].Replace(string.Format("\"{0}\"", package.OriginalMsiFileName), "").Trim() : commandLine;
+                             ? sanitizedParts[0].Replace(string.Format("msiexec /i \"{0}\"", package.OriginalMsiFileName), "").Trim()
+                             : isInstall ? sanitizedParts[0].Replace(string.Format("\"{0}\"", package.OriginalMsiFileName), "").Trim() : commandLine;
 
             if (!isInstall)
             {
                 commandStr = package.Flags == PackageType.eptMSI
-                            ? saniTised[0].Replace(string.Format("msiexec /x {0}", package.ProductCode), "").Trim()
+                            ? sanitizedParts[0].Replace(string.Format("msiexec /x {0}", package.ProductCode), "").Trim()
                             : commandStr;
 
                 if (package.Flags == PackageType.eptEXE)
@@ -344,7 +344,7 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             returnCommandLine.Append(" -Parameters");
 
             //Always have a Quite build.
-            commandStr = package.Flags == PackageType.eptMSI && !saniTised[0].Contains("/q")
+            commandStr = package.Flags == PackageType.eptMSI && !sanitizedParts[0].Contains("/q")
                 ? ("/q " + commandStr).Trim()
                 : commandStr;
 
@@ -355,23 +355,23 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                 return;
 
             //Transform
-            if (saniTised[1].Length > 0)
+            if (sanitizedParts[1].Length > 0)
             {
-                var resolveSuppFiles = ResolveSupportingFiles(package, saniTised[1], sourcePath, targetPath);
+                var resolveSuppFiles = ResolveSupportingFiles(package, sanitizedParts[1], sourcePath, targetPath);
                 returnCommandLine.Append(string.Format(" -Transform {0}", string.Join(";", resolveSuppFiles.Select(x => "\"$dirFiles\\" + x.Replace(package.FileName.path_dir(false, false), "") + "\""))));
             }
 
             //Patch
-            if (saniTised[2].Length > 0)
+            if (sanitizedParts[2].Length > 0)
             {
                 patchCommandLine.Append("Execute-MSI -Action Patch -Path");
-                var resolveSuppFiles = ResolveSupportingFiles(package, saniTised[2], sourcePath, targetPath);
+                var resolveSuppFiles = ResolveSupportingFiles(package, sanitizedParts[2], sourcePath, targetPath);
                 patchCommandLine.Append(string.Format(" {0}", string.Join(";", resolveSuppFiles.Select(x => "\"$dirFiles\\" + x.Replace(package.FileName.path_dir(false, false), "") + "\""))));
             }
 
             //Log
-            if (saniTised[3].Length > 0)
-                logCommandLine.Append(saniTised[3]);
+            if (sanitizedParts[3].Length > 0)
+                logCommandLine.Append(sanitizedParts[3]);
         }
 
         //Parse through the command line and identify supporting files
@@ -473,10 +473,10 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
             //Find the element we care about and update that alone.
             foreach (var element in doc.Descendants("MSI_Options"))
             {
-                var firstOrDefault = element.Elements().Where(x => x.Name.LocalName.Equals("MSI_LogPath")).FirstOrDefault();
-                if (firstOrDefault != null)
+                var logPathElement = element.Elements().Where(x => x.Name.LocalName.Equals("MSI_LogPath")).FirstOrDefault();
+                if (logPathElement != null)
                 {
-                    firstOrDefault.Value = logPath;
+                    logPathElement.Value = logPath;
                     doc.Save(fileToWrite);
                     return;
                 }
