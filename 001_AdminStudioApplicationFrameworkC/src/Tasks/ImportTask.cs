@@ -444,12 +444,12 @@ namespace AdminStudio.ApplicationFramework.Controller.Tasks
                     {
                         // Transforms and patches are copied to a child only for BizTalk suites,
                         // matched by file name without regard to case.
-                        PluginInfo.SuitePackage fselect = importData.SuitePackages.Where(x => x.FileName.EqualsIgnoreCase(suitePackage.FileName)).FirstOrDefault();
-                        if (fselect != null && fselect.Transforms != null && fselect.Transforms.Any())
-                            suiteImportItem.Metadata["Transforms"] = string.Join(";", fselect.Transforms);
+                        PluginInfo.SuitePackage matchingSuitePackage = importData.SuitePackages.Where(x => x.FileName.EqualsIgnoreCase(suitePackage.FileName)).FirstOrDefault();
+                        if (matchingSuitePackage != null && matchingSuitePackage.Transforms != null && matchingSuitePackage.Transforms.Any())
+                            suiteImportItem.Metadata["Transforms"] = string.Join(";", matchingSuitePackage.Transforms);
 
-                        if (fselect != null && fselect.Patches != null && fselect.Patches.Any())
-                            suiteImportItem.Metadata["Patches"] = string.Join(";", fselect.Patches);
+                        if (matchingSuitePackage != null && matchingSuitePackage.Patches != null && matchingSuitePackage.Patches.Any())
+                            suiteImportItem.Metadata["Patches"] = string.Join(";", matchingSuitePackage.Patches);
                     }
 
                     // BizTalk children are marked as wrapped children, so IsValidatePackage stops
