@@ -265,16 +265,16 @@ namespace AdminStudio.ApplicationFramework.Controller
         /// Returns the folder part of targetStructure: "\a\b\x.msi" gives "\a\b" and "\x.msi" gives
         /// "x.msi"; with no backslash the group name passed in is returned.
         /// </summary>
-        private static string BuildFolderPath(string Path, string targetStructure)
+        private static string BuildFolderPath(string folderPath, string targetStructure)
         {
             if (targetStructure.Contains(@"\"))
             {
                 if (targetStructure.LastIndexOf(@"\") == 0)
-                    Path = targetStructure.Remove(0, 1);
+                    folderPath = targetStructure.Remove(0, 1);
                 else
-                    Path = targetStructure.Remove(targetStructure.LastIndexOf(@"\"), targetStructure.Length - targetStructure.LastIndexOf(@"\"));
+                    folderPath = targetStructure.Remove(targetStructure.LastIndexOf(@"\"), targetStructure.Length - targetStructure.LastIndexOf(@"\"));
             }
-            return Path;
+            return folderPath;
         }   
         #endregion
     }
