@@ -639,16 +639,16 @@ namespace AdminStudio.ApplicationFramework.Controller
             int key = baseEvent.ConnectionInfo.GetHashCode();
             List<IClientAFInterface> clients = new List<IClientAFInterface>();
             clients.Add(client);
-            List<IClientAFInterface> temp;
+            List<IClientAFInterface> storedClients;
             // TryAdd creates the list for a new key; when the key exists, the client is appended
             // to the list already stored. That list is mutated in place, so the TryUpdate below
             // compares the list with itself and gives no protection against two threads adding at
             // once.
-            if (!_clients.TryAdd(key, clients) && _clients.TryGetValue(key, out temp))
+            if (!_clients.TryAdd(key, clients) && _clients.TryGetValue(key, out storedClients))
             {
-                clients = temp;
+                clients = storedClients;
                 clients.Add(client);
-                _clients.TryUpdate(key, clients, temp);
+                _clients.TryUpdate(key, clients, storedClients);
             }
             // Receipts are registered only after the client is stored; if a receipt ID is already
             // tracked, TrackChildReceipts throws, and the client stays in _clients with the event
@@ -1304,9 +1304,9 @@ namespace AdminStudio.ApplicationFramework.Controller
 
             // Watchers whose row ID no longer appears in the options are removed; the ID list is
             // copied first because the loop changes _autoImports.
-            foreach (int delete in _autoImports.Select(x => x.CurrentOption.RowID).ToList().Except(options.Select(x => x.Key)))
+            foreach (int removedRowId in _autoImports.Select(x => x.CurrentOption.RowID).ToList().Except(options.Select(x => x.Key)))
             {
-                AutoImport ai = _autoImports.Where(x => x.CurrentOption.RowID == delete).First();
+                AutoImport ai = _autoImports.Where(x => x.CurrentOption.RowID == removedRowId).First();
                 if (ai != null)
                 {
                     _autoImports.Remove(ai);
