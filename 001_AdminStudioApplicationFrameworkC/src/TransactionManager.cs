@@ -64,7 +64,7 @@ namespace AdminStudio.ApplicationFramework.Controller
             EventNexus.Subscribe<CatalogHistoryEventArgs>((sender, historyEvent) => RecordCatalogHistory(historyEvent));
             EventNexus.Subscribe<ConnectionEvent>((sender, connectionEvent) => ConnectionStartupActions(connectionEvent));
             EventNexus.Subscribe<ApplicationTreeEventArgs>((sender, connectionEvent) => GetApplicationTree(connectionEvent));
-            EventNexus.Subscribe<ApplicationInformationEventArgs>((sender, importEvent) => GetApplicationInformation(importEvent));
+            EventNexus.Subscribe<ApplicationInformationEventArgs>((sender, applicationInformationEvent) => GetApplicationInformation(applicationInformationEvent));
             EventNexus.Subscribe<ImportFromDistributionEventArgs>((sender, importEvent) => DoImportFromDistribution(importEvent));
             EventNexus.Subscribe<DistributionDoPluginImportEventArgs>((sender, pluginImportEvent) => DoDistributePluginImport(pluginImportEvent));
             EventNexus.Subscribe<DeploymentTestConnectionArgs>((sender, deploymentTestConnectionEvent) => DeploymentTestConnection(deploymentTestConnectionEvent));
@@ -84,7 +84,7 @@ namespace AdminStudio.ApplicationFramework.Controller
             // queues the request in one step instead of through a dedicated Pass method.
             EventNexus.Subscribe<DeploymentTypeConversionEvent>((sender, automatedApplicationConverter) => ControllerHandOff<DeploymentTypeConversionEvent, DeploymentTypeConversionRequest>(automatedApplicationConverter, RequestType.AutomatedApplicationConverter, true));
             EventNexus.Subscribe<TestPluginInfoEventArgs>((sender, pluginInfoEvent) => GetTestPluginInformation(pluginInfoEvent));
-            EventNexus.Subscribe<GetDeploymentCustomDataEventArgs>((sender, importEvent) => GetDeploymentCustomData(importEvent));
+            EventNexus.Subscribe<GetDeploymentCustomDataEventArgs>((sender, deploymentCustomDataEvent) => GetDeploymentCustomData(deploymentCustomDataEvent));
         }
 
         private void WrapPackage(PackageWrapEventArgs packageWrapEventArgsEvent)
@@ -522,11 +522,11 @@ namespace AdminStudio.ApplicationFramework.Controller
             TrackClientRequest(testEvent, client);
         }
 
-        public void ExtractFID(FNMPSyncEventArgs testEvent)
+        public void ExtractFID(FNMPSyncEventArgs fnmpSyncEvent)
         {
-            IClientAFInterface client = PassExtractFIDRequestToController(testEvent);
+            IClientAFInterface client = PassExtractFIDRequestToController(fnmpSyncEvent);
 
-            TrackClientRequest(testEvent, client);
+            TrackClientRequest(fnmpSyncEvent, client);
         }
 
         public void RunFixes(FixEventArgs fixEvent)
