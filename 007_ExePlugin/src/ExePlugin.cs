@@ -1078,10 +1078,10 @@ namespace ExePlugin
                 {
                     // The package type is read back from the description text that Import stored
                     // under csExePackageType.
-                    var packageType = customData.FirstOrDefault().Rows.FirstOrDefault(x => x["StorageName"].Equals("csExePackageType"));
-                    if (packageType != null)
+                    var packageTypeRow = customData.FirstOrDefault().Rows.FirstOrDefault(x => x["StorageName"].Equals("csExePackageType"));
+                    if (packageTypeRow != null)
                     {
-                        ExeType exeType = packageType["EntityValue"].ToString().GetEnumFromDescription<ExeType>(ExeType.Unknown);
+                        ExeType exeType = packageTypeRow["EntityValue"].ToString().GetEnumFromDescription<ExeType>(ExeType.Unknown);
                         SetCommandlineSwitches(exeType, importData);
                     }
                 }
@@ -1092,17 +1092,17 @@ namespace ExePlugin
 
             ASTempDirectory tempFolder = new ASTempDirectory();
 
-            ExeType packageType1 = ExeType.Unknown;
+            ExeType packageType = ExeType.Unknown;
             // This path repeats detection and extraction but not icon, PE header or setup file
             // registration.
-            ExtractCustomExeDetails(importData, ref packageType1, tempFolder);
+            ExtractCustomExeDetails(importData, ref packageType, tempFolder);
 
             #region Import Custom Data
 
-            Dictionary<string, object> ImportData = new Dictionary<string, object>();
-            ImportData.Add("ExePackageType", packageType1.GetEnumDescription());
+            Dictionary<string, object> exePackageTypeValues = new Dictionary<string, object>();
+            exePackageTypeValues.Add("ExePackageType", packageType.GetEnumDescription());
 
-            importData.AddToCatalog("csExePackageType", ImportData, true);
+            importData.AddToCatalog("csExePackageType", exePackageTypeValues, true);
 
             #endregion
 
@@ -1114,9 +1114,9 @@ namespace ExePlugin
 
             importData.SuiteData.TempPath = new ASTempDirectory();
             ReportMessage("\tExtracting files from the package");
-            AddSuitePackages(packageType1, importData);
+            AddSuitePackages(packageType, importData);
 
-            ExtractAdditionalPackageInfo(importData, packageType1);
+            ExtractAdditionalPackageInfo(importData, packageType);
 
             ExtractFileSummaryInformation(importData);
             ExtractJavaSummaryInformation(importData, importData.SuiteData.TempPath);
