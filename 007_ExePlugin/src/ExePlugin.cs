@@ -480,18 +480,18 @@ namespace ExePlugin
                     }
                     else if(StringExtensions.EndsWithIgnoreCase("Publisher", node.Name))
                     {
-                        var temp = doc.SelectSingleNode("//ishield:" + node.InnerText, context);
-                        if (temp != null)
+                        var valueNode = doc.SelectSingleNode("//ishield:" + node.InnerText, context);
+                        if (valueNode != null)
                         {
-                            importData.Manufacturer = temp.InnerText;
+                            importData.Manufacturer = valueNode.InnerText;
                         }
                     }
                     else if(StringExtensions.EndsWithIgnoreCase("Comments", node.Name))
                     {
-                        var temp = doc.SelectSingleNode("//ishield:" + node.InnerText, context);
-                        if (temp != null)
+                        var valueNode = doc.SelectSingleNode("//ishield:" + node.InnerText, context);
+                        if (valueNode != null)
                         {
-                            importData.Comments = temp.InnerText;
+                            importData.Comments = valueNode.InnerText;
                         }
                     }
                 }
@@ -551,14 +551,14 @@ namespace ExePlugin
                             {
                                 begin = begin + "Title=".Length;
                                 end = block.IndexOf('\n', begin);
-                                string sTemp = block.Substring(begin, end - begin).Trim();
+                                string title = block.Substring(begin, end - begin).Trim();
                                 // A title such as "Foo Installation" is cut to "Foo".
-                                begin = sTemp.IndexOf(" Installation");
+                                begin = title.IndexOf(" Installation");
                                 if (begin != -1)
                                 {
-                                    sTemp = sTemp.Substring(0, begin);
+                                    title = title.Substring(0, begin);
                                 }
-                                importData.ProductName = importData.DisplayedProductName = sTemp;
+                                importData.ProductName = importData.DisplayedProductName = title;
                             }
                             begin = block.IndexOf("Version Company=");
                             if (begin != -1)
