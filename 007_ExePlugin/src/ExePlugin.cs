@@ -436,8 +436,7 @@ namespace ExePlugin
             // The single Read call fills as many bytes as the stream returns. Bytes past the end
             // of the file stay zero in the buffer.
             stream.Read(buffer, 0, sizeOfRawData);
-            var data = Encoding.UTF8.GetString(buffer);
-            return data;
+            return Encoding.UTF8.GetString(buffer);
         }
 
         /// <summary>
