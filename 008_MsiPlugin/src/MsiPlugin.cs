@@ -193,12 +193,12 @@ namespace MsiPlugin
         /// </summary>
         private static string ExtractMsiCommandLineValue(string sourceString, string token)
         {
-            MatchCollection resultString = Regex.Matches(sourceString, token, RegexOptions.IgnoreCase);
+            MatchCollection matches = Regex.Matches(sourceString, token, RegexOptions.IgnoreCase);
 
-            if (resultString.Count > 0)
+            if (matches.Count > 0)
             {
-                string temp = resultString[0].Value;
-                return temp.Remove(0, temp.IndexOf('"')).Trim(new char[] { '"' });
+                string matchedText = matches[0].Value;
+                return matchedText.Remove(0, matchedText.IndexOf('"')).Trim(new char[] { '"' });
             }
 
             return string.Empty;
@@ -363,10 +363,10 @@ namespace MsiPlugin
             // afterwards.
             using (new MsiUIHelper())
             {
-                var dirs = patchList.Split(new char[] { ';' });
-                for (var i = 0; i < dirs.Length; i++)
+                var patches = patchList.Split(new char[] { ';' });
+                for (var i = 0; i < patches.Length; i++)
                 {
-                    var patch = dirs[i];
+                    var patch = patches[i];
                     try
                     {
                         // Each patch is applied from its copy in the temp directory, looked up by
@@ -468,20 +468,20 @@ namespace MsiPlugin
 
         private void ApplyTransforms(IImportData importData, InstallPackage package, string transformList, ASTempDirectory MsiTemporaryDirectory)
         {
-            foreach (string msiFilePath in transformList.Split(new char[] { ';' }))
+            foreach (string transformPath in transformList.Split(new char[] { ';' }))
             {
                 // A missing transform is skipped with a message, but a failure to apply one stops
                 // the import.
-                if (!File.Exists(msiFilePath))
+                if (!File.Exists(transformPath))
                 {
                     ReportMessage(@"	Could not locate transform file as specified." +
-                            @"Failed to apply [{0}] ", Path.GetFileNameWithoutExtension(msiFilePath));
+                            @"Failed to apply [{0}] ", Path.GetFileNameWithoutExtension(transformPath));
                     continue;
                 }
                 try
                 {
-                    var supressErrors = GetSupressKeysFromTransform(msiFilePath);
-                    string originalTransformPath = msiFilePath;
+                    var supressErrors = GetSupressKeysFromTransform(transformPath);
+                    string originalTransformPath = transformPath;
                     ReportMessage(@"	Applying transform file {0}",
                                     Path.GetFileNameWithoutExtension(originalTransformPath));
                     if (!File.Exists(originalTransformPath))
@@ -491,27 +491,27 @@ namespace MsiPlugin
                     }
 
                     // The temp copy is applied, but the catalog rows record the path as listed.
-                    string filePath = !string.IsNullOrEmpty(msiFilePath) ? Path.Combine(MsiTemporaryDirectory, Path.GetFileName(msiFilePath)) : msiFilePath;
+                    string filePath = !string.IsNullOrEmpty(transformPath) ? Path.Combine(MsiTemporaryDirectory, Path.GetFileName(transformPath)) : transformPath;
                     if (!string.IsNullOrEmpty(filePath))
                     {
                         package.ApplyTransform(filePath, supressErrors);
                         var rowdata = new Dictionary<string, object>
                         {
                             {"PkgRowID_", null},    //  We don't need to provide a row key since this is null and the table will always be the primary key
-                            {"OriginalTransformLocation", msiFilePath},
-                            {"TransformFile", msiFilePath},
+                            {"OriginalTransformLocation", transformPath},
+                            {"TransformFile", transformPath},
                             {"ProductLanguage", package.GetProductLanguage()},
-                            {"FileModifiedDate",  File.GetLastWriteTimeUtc(msiFilePath)}
+                            {"FileModifiedDate",  File.GetLastWriteTimeUtc(transformPath)}
                         };
                         importData.AddToCatalog("cstblTransformFile", rowdata, true);
-                        importData.AddTransform(msiFilePath);
+                        importData.AddTransform(transformPath);
 
-                        ReportMessage(@"	Successfully applied transform [{0}]", Path.GetFileNameWithoutExtension(msiFilePath));
+                        ReportMessage(@"	Successfully applied transform [{0}]", Path.GetFileNameWithoutExtension(transformPath));
                     }
                 }
                 catch (Exception)
                 {
-                    string msg = string.Format(@"	Failed to apply the transform [{0}]", Path.GetFileNameWithoutExtension(msiFilePath));
+                    string msg = string.Format(@"	Failed to apply the transform [{0}]", Path.GetFileNameWithoutExtension(transformPath));
                     ReportMessage(msg);
                     throw new Exception(msg);
                 }
