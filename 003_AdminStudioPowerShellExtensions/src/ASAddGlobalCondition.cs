@@ -73,9 +73,8 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string providerName = STR_PROVIDER;
             // The STR_PROVIDER prefix is removed from the settings connection string.
-            string connectionString = this.Settings.ConnectionString.Substring(providerName.Length);
+            string connectionString = this.Settings.ConnectionString.Substring(STR_PROVIDER.Length);
 
             string receipt = new ApplicationInterface(connectionString).SetGlobalCondition(this.XmlPath);
             // A "Null" receipt in any casing is written as an empty string.

@@ -90,8 +90,7 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string providerName = STR_PROVIDER;
-            string connectionString = this.Settings.ConnectionString.Substring(providerName.Length);
+            string connectionString = this.Settings.ConnectionString.Substring(STR_PROVIDER.Length);
 
             string receipt = new ApplicationInterface(connectionString).GetProperty(this.PackageId, this.PropertyName);
             WriteObject(receipt.Equals("Null", StringComparison.OrdinalIgnoreCase) ? string.Empty : receipt);

@@ -72,11 +72,9 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string prefix = STR_PROVIDER;
-
             // The provider prefix is stripped from the connection string before it is passed to
             // ApplicationInterface.
-            ApplicationInterface framework = new ApplicationInterface(Settings.ConnectionString.Substring(prefix.Length));
+            ApplicationInterface framework = new ApplicationInterface(Settings.ConnectionString.Substring(STR_PROVIDER.Length));
             var result = framework.RemoveAppModelData(Type, PackageId, Id);
             // A result of "Null", in any case, is written as an empty string; any other text is
             // written unchanged.

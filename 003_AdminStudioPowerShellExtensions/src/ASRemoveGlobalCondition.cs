@@ -53,11 +53,9 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string prefix = STR_PROVIDER;
-
             // The connection string has its provider prefix removed first, as in the other removal
             // cmdlet.
-            ApplicationInterface framework = new ApplicationInterface(Settings.ConnectionString.Substring(prefix.Length));
+            ApplicationInterface framework = new ApplicationInterface(Settings.ConnectionString.Substring(STR_PROVIDER.Length));
             var result = framework.RemoveGlobalCondition(GlobalConditionId);
             // The literal "Null" result, in any case, becomes an empty string in the output.
             WriteObject(result.Equals("Null", System.StringComparison.OrdinalIgnoreCase) ? string.Empty : result);

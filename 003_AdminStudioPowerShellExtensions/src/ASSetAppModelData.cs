@@ -114,11 +114,10 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string providerName = STR_PROVIDER;
             // The settings connection string starts with the STR_PROVIDER prefix; stripping its
             // length leaves the bare string. For example, a 10-character prefix on a 60-character
             // value leaves 50 characters.
-            string connectionString = this.Settings.ConnectionString.Substring(providerName.Length);
+            string connectionString = this.Settings.ConnectionString.Substring(STR_PROVIDER.Length);
 
             string receipt = new ApplicationInterface(connectionString).SetAppModelData(this.PackageId, this.Type, this.XmlPath);
             // A receipt of "Null" in any casing is written as an empty string, so callers test for

@@ -77,10 +77,9 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string providerName = STR_PROVIDER;
             // The STR_PROVIDER prefix is removed from the settings connection string before it is
             // handed to ApplicationInterface.
-            string connectionString = this.Settings.ConnectionString.Substring(providerName.Length);
+            string connectionString = this.Settings.ConnectionString.Substring(STR_PROVIDER.Length);
 
             string receipt = new ApplicationInterface(connectionString).SetAppVServerEnvironment(this.XmlPath);
             // A "Null" receipt in any casing is written as an empty string.

@@ -125,10 +125,9 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string providerName = STR_PROVIDER;
             // This takes the raw settings connection string minus its provider prefix, unlike the
             // commands that use ManagedConnectionString.
-            string connectionString = this.Settings.ConnectionString.Substring(providerName.Length);
+            string connectionString = this.Settings.ConnectionString.Substring(STR_PROVIDER.Length);
 
             WriteProgress(new ProgressRecord(0, GetScriptDisplayName(), "Setting the property details"));
 

@@ -105,10 +105,9 @@ namespace AdminStudio.PowerShellExtensions
             base.ProcessRecord();
 
             bool result = false;
-            string providerName = STR_PROVIDER;
             // The STR_PROVIDER prefix is removed from the settings connection string before it is
             // used.
-            string connectionString = this.Settings.ConnectionString.Substring(providerName.Length);;
+            string connectionString = this.Settings.ConnectionString.Substring(STR_PROVIDER.Length);;
             // The boolean from SetExtendedAttribute goes to the pipeline unchanged.
             result = new ApplicationInterface(connectionString).SetExtendedAttribute(this.PackageId, this.AttributeName, this.AttributeValue);
             WriteObject(result);

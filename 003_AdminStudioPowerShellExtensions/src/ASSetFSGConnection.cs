@@ -106,9 +106,8 @@ namespace AdminStudio.PowerShellExtensions
         {
             base.ProcessRecord();
 
-            string providerName = STR_PROVIDER;
             // The STR_PROVIDER prefix is removed from the settings connection string.
-            string connectionString = this.Settings.ConnectionString.Substring(providerName.Length);
+            string connectionString = this.Settings.ConnectionString.Substring(STR_PROVIDER.Length);
 
             // AccessToken is passed without any check because its parameter is not mandatory.
             string receipt = new ApplicationInterface(connectionString).SetFSGConnection(this.GatewayHostName, this.AccessToken, this.FNMS_URL);

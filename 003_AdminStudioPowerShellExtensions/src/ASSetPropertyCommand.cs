@@ -94,9 +94,7 @@ namespace AdminStudio.PowerShellExtensions
             // Only the length of STR_PROVIDER matters here: that many leading characters are cut
             // from the stored connection string. The rest is assumed to be the provider-free form
             // ApplicationInterface takes.
-            string connectionString = STR_PROVIDER;
-
-            ApplicationInterface apfxInterface = new ApplicationInterface(this.Settings.ConnectionString.Substring(connectionString.Length));
+            ApplicationInterface apfxInterface = new ApplicationInterface(this.Settings.ConnectionString.Substring(STR_PROVIDER.Length));
             isPropertyUpdated = apfxInterface.SetProperty(this.PackageId, this.PropertyName, this.PropertyValue);
 
             WriteObject(isPropertyUpdated);

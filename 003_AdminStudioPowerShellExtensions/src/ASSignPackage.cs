@@ -180,10 +180,9 @@ namespace AdminStudio.PowerShellExtensions
 
         private ASCMPackage GetPackage(long packageId)
         {
-            string prefix = STR_PROVIDER;
             // The connection string carries the provider prefix, which is stripped before the XPO
             // data layer is initialised.
-            DatabaseAccess.InitializeDatabase(ConnectionString.Substring(prefix.Length));
+            DatabaseAccess.InitializeDatabase(ConnectionString.Substring(STR_PROVIDER.Length));
             var session = new Session(DatabaseAccess.DataLayer);
             // The lookup uses the PackageId property, not the packageId argument. A new session is
             // opened on each call.
