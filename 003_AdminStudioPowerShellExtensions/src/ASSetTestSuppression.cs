@@ -103,17 +103,17 @@ namespace AdminStudio.PowerShellExtensions
 
             // The provider prefix, as long as STR_PROVIDER, is cut off the settings connection
             // string before use. The connection string must start with that prefix.
-            string business = new AdminStudio.Platform.Core.ApplicationInterface(Settings.ConnectionString.Substring(STR_PROVIDER.Length)).SetASTestSuppression(PackageId, Level, Rules, CategoryName);
+            string result = new AdminStudio.Platform.Core.ApplicationInterface(Settings.ConnectionString.Substring(STR_PROVIDER.Length)).SetASTestSuppression(PackageId, Level, Rules, CategoryName);
 
             // The service returns the text "Null" (in any case) when it has no result, and that is
             // written out as an empty string.
-            if (business.Equals("Null", StringComparison.OrdinalIgnoreCase))
+            if (result.Equals("Null", StringComparison.OrdinalIgnoreCase))
             {
                 WriteObject(string.Empty);
             }
             else
             {
-                WriteObject(business);
+                WriteObject(result);
             }
         }
 
