@@ -131,15 +131,15 @@ namespace AdminStudio.PowerShellExtensions
             if (null != CommandLine)
                 converter.SetCommandLine(CommandLine);
             
-            int temp;
+            int softTimeoutMinutes;
             // For example "30" sets a 30 minute soft timeout, while "30m" or null leaves the
             // converter default.
-            if(SoftTimeout != null && Int32.TryParse(SoftTimeout,out temp))
-                converter.SetSoftTimeout(temp);
+            if(SoftTimeout != null && Int32.TryParse(SoftTimeout,out softTimeoutMinutes))
+                converter.SetSoftTimeout(softTimeoutMinutes);
 
-            int temp2;
-            if (HardTimeOut != null && Int32.TryParse(HardTimeOut, out temp2))
-                converter.SetHardTimeout(temp2);
+            int hardTimeoutMinutes;
+            if (HardTimeOut != null && Int32.TryParse(HardTimeOut, out hardTimeoutMinutes))
+                converter.SetHardTimeout(hardTimeoutMinutes);
 
             // Only SingleStepDirect is ever set here; without the switch the converter keeps its
             // own strategy.
