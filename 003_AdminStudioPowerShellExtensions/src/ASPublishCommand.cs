@@ -65,9 +65,9 @@ namespace AdminStudio.PowerShellExtensions
 
             // A TargetGroup containing any of these characters is rejected before publishing. The
             // last entry is a literal double backslash, so a single backslash is allowed.
-            string[] seachString = { "*", "|", ":", "/", "?", ">", "<", "\\\\" };
+            string[] invalidCharacters = { "*", "|", ":", "/", "?", ">", "<", "\\\\" };
 
-            if (TargetGroup == null || !seachString.Any(TargetGroup.Contains))
+            if (TargetGroup == null || !invalidCharacters.Any(TargetGroup.Contains))
             {
                 try
                 {
