@@ -50,10 +50,10 @@ namespace AdminStudio.PowerShellExtensions
             // The literal is used only for its length. The stored connection string must begin
             // with a prefix of exactly this length, or Substring cuts the wrong characters or
             // throws.
-            string connectionString = "PROVIDER=SQLNCLI11;";
+            string providerPrefix = "PROVIDER=SQLNCLI11;";
 
             // Get the Application Id from the Catalog
-            int applicationId = new CatalogHelper(settings.ConnectionString.Substring(connectionString.Length)).GetApplicationIDForPackage(this.PackageId);
+            int applicationId = new CatalogHelper(settings.ConnectionString.Substring(providerPrefix.Length)).GetApplicationIDForPackage(this.PackageId);
                         
             WriteObject(applicationId);
         }
