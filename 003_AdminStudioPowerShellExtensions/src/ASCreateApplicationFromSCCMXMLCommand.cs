@@ -159,8 +159,8 @@ namespace AdminStudio.PowerShellExtensions
 
         private void WriteToFile(string xml)
         {
-            using (StreamWriter bw = new StreamWriter(XMLPath, false))
-                bw.Write(xml);
+            using (StreamWriter writer = new StreamWriter(XMLPath, false))
+                writer.Write(xml);
         }
     }
 }
