@@ -38,7 +38,7 @@ namespace AdminStudio.PowerShellExtensions
                 LaunchWorkerThread(PerformPackageFeedSync);
                 PumpMessagesAndWait(150);
 
-                if (LastReceipt != null && LastReceipt.State == TransactionState.Failed) //VS10x bug 937937 Failed receipt should return an error.
+                if (LastReceipt != null && LastReceipt.State == TransactionState.Failed) //Failed receipt should return an error.
                 {
                     WriteError(new ErrorRecord(new Exception(LastMessage), "-1", ErrorCategory.InvalidResult, null));
                 }
