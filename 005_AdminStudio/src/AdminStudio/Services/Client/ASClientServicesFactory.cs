@@ -57,7 +57,7 @@ namespace AdminStudio.Services.Client
                 ChannelFactory<T> channelFactory = new ChannelFactory<T>(binding, endpointAddress);
                 foreach (OperationDescription op in channelFactory.Endpoint.Contract.Operations)
                 {
-                    DataContractSerializerOperationBehavior dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
+                    DataContractSerializerOperationBehavior dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>();
                     if (dataContractBehavior != null)
                     {
                         // Lifts the serializer's object count limit so large result graphs are not

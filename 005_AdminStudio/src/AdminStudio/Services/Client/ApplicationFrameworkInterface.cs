@@ -1355,7 +1355,7 @@ namespace AdminStudio.Services.Client
 
                 options.PackageID = packageId;
                 // First throws on an empty reply, and the cast needs the element to be a bool.
-                return (bool)Data(proxy.GetShouldRunAceBestPractices(Connection, options)).First();
+                return Data(proxy.GetShouldRunAceBestPractices(Connection, options)).First();
             }
         }
 
