@@ -143,7 +143,7 @@ namespace AdminStudio.PowerShellExtensions
                     xml = xml.Replace(applicationName, applicationNewName).Replace(deploymentTypeName, newDeploymentTypeName);
                     WriteToFile(xml);
 
-                    if (sccmExtension.PublishApplication(xml.ToString(), targetGroupId, string.Format("{0}/{1}", scopeID, applicationNewName)))  
+                    if (sccmExtension.PublishApplication(xml, targetGroupId, string.Format("{0}/{1}", scopeID, applicationNewName)))  
                         WriteObject(String.Concat(applicationNewName, ';', newDeploymentTypeName));
                     else
                         WriteError(new ErrorRecord(new Exception("Error while publishing. Please check logs."), "Error", ErrorCategory.WriteError, null));
