@@ -1354,7 +1354,7 @@ namespace AdminStudio.Services.Client
                 var options = Options;
 
                 options.PackageID = packageId;
-                // First throws on an empty reply, and the cast needs the element to be a bool.
+                // First throws on an empty reply.
                 return Data(proxy.GetShouldRunAceBestPractices(Connection, options)).First();
             }
         }
