@@ -14,7 +14,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
-using Invocad = AdminStudio.ApplicationFramework.Shared.Classes;
+using SharedClasses = AdminStudio.ApplicationFramework.Shared.Classes;
 
 namespace AdminStudio.Services.Client
 {
@@ -1536,7 +1536,7 @@ namespace AdminStudio.Services.Client
             }
         }
 
-        public List<IClientRequest> DoConvertPackage(Invocad.DeploymentTypeConversionRequest options)
+        public List<IClientRequest> DoConvertPackage(SharedClasses.DeploymentTypeConversionRequest options)
         {
             using (var proxy = GetCatalogServiceProxy())
             {
