@@ -41,8 +41,7 @@ namespace AdminStudioServices.DataLayer
 
         internal static IFNConnectionInfo GetConnectionInfo()
         {
-            IFNConnectionInfo cInfo = FNConnectionInfoHelper.GetConnectionInfo(GetConnectionString());
-            return cInfo;
+            return FNConnectionInfoHelper.GetConnectionInfo(GetConnectionString());
         }
 
         #endregion

@@ -33,8 +33,7 @@ namespace AdminStudioServices.DataLayer
             Logging.logger.InfoFormat(String.Format("{0} => ReturnPacket::Creating Empty ReturnPacket.", DateTime.Now));
             ReturnPacket<T> cReturnPacket = new ReturnPacket<T>();
 
-            ResponseSection<T> cResponsePacket = new ResponseSection<T>();
-            cReturnPacket.response = cResponsePacket;            
+            cReturnPacket.response = new ResponseSection<T>();            
 
             return cReturnPacket;
         }
