@@ -1,6 +1,6 @@
 // Stand-in for the vendor's service gateway (the catalog's "WelrotecBUS" connection), a web
 // service of another product that can't be had here. It answers the identifier request of the
-// gateway client (002 Services/ESBIntegration.cs) over plain HTTP on 127.0.0.1:
+// gateway client (AdminStudio.ApplicationFramework.DataAccessLayer/src/Services/ESBIntegration.cs) over plain HTTP on 127.0.0.1:
 //   GET /fid?publisher=<p>&name=<n>&version=<v>   the application's identifier, a web query url
 //                                                 <this server>/applications/<id>
 // The id is computed from the application the catalog sends: the first 16 hex digits of the

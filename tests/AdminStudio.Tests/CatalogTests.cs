@@ -97,7 +97,7 @@ namespace AdminStudio.Tests
 		/// <summary>Runs a script in pwsh with the cmdlet module imported, and returns what it printed.</summary>
 		string RunCmdlets(string script)
 		{
-			string module = System.IO.Path.Combine(_catalog.Server.Root, "003_AdminStudioPowerShellExtensions", "bin", "Debug", "AdminStudio.PowerShellExtensions.dll");
+			string module = System.IO.Path.Combine(_catalog.Server.Root, "AdminStudio.PowerShellExtensions", "bin", "Debug", "AdminStudio.PowerShellExtensions.dll");
 			string command = string.Format("Import-Module '{0}'; {1}", module, script);
 			var info = new System.Diagnostics.ProcessStartInfo("/opt/pwsh/pwsh", "-NoProfile -NonInteractive -EncodedCommand " + System.Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(command)))
 			{

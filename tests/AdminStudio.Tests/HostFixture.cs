@@ -49,7 +49,7 @@ namespace AdminStudio.Tests
 		public string Pwsh(string script)
 		{
 			string prelude = string.Join("\n",
-				"Import-Module ./003_AdminStudioPowerShellExtensions/bin/Debug/AdminStudio.PowerShellExtensions.dll",
+				"Import-Module ./AdminStudio.PowerShellExtensions/bin/Debug/AdminStudio.PowerShellExtensions.dll",
 				"Set-ASConfigPlatform -ConnectionString '" + ConnectionString + "' -Group 'Demo\\Apps'",
 				"$cs = '" + ConnectionString.Substring("PROVIDER=SQLNCLI11;".Length) + "'",
 				"$afi = [AdminStudio.Services.Client.ApplicationFrameworkInterface]::new($cs)",
