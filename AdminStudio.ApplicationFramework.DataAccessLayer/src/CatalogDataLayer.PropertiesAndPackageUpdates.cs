@@ -692,8 +692,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 						return false;
 					}
 
-					// The modified date and the uninstall string change before the package is
-					// saved, so both are written in the same transaction.
+					// The modified date and the uninstall string are written by their helpers, each in
+					// its own unit of work; the package is read into this session after them, so
+					// saving it keeps both.
 					UpdatePackageDateToModified(targetPackage.RowID);
 					UpdateConnectionUninstallString(targetPackage, filename);
 					targetPackage = GetASCMPackageById(targetPackage.RowID, session);
