@@ -204,8 +204,14 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         // The import data object stays locked for the whole import, so callers
                         // that lock the same object wait until PackageId has been written back.
                         Monitor.Enter(item.Data);
-                        item.Data.PackageId = importer.ImportPackage(item.PluginID,item.Data);
-                        Monitor.Exit(item.Data);
+                        try
+                        {
+                            item.Data.PackageId = importer.ImportPackage(item.PluginID,item.Data);
+                        }
+                        finally
+                        {
+                            Monitor.Exit(item.Data);
+                        }
                         importRunning = false;
                     }
 
@@ -268,14 +274,19 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
          
             
             // Nothing is created unless the backup succeeds; in that case the method returns -1
-            // without touching the catalog.
+            // without touching the catalog. It also returns -1, after the backup is cleaned up,
+            // when the package is not created.
             if (ExecuteInNestedTransaction(uow => data.Backup(pluginID, uow)))
             {
-                ExecuteInNestedTransaction(uow =>
+                if (!ExecuteInNestedTransaction(uow =>
                 {
                     packageID = CreatePackage(uow, pluginID, data, state);
                     return packageID > 0;
-                });
+                }))
+                {
+                    ExecuteInTransaction(uow2 => data.CleanUpBackup(pluginID, uow2));
+                    return -1;
+                }
 
                 if (data.SuiteData.IsChildPackage)
                 {
