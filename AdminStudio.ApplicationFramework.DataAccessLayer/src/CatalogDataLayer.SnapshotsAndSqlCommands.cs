@@ -83,9 +83,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             // the catch.
             List<ApplicationDeploymentInfo> deployedApps = GetApplicationDeploymentInfo(deploymentData.ConnectionName) as List<ApplicationDeploymentInfo>;
 
-            // Any failure while reading applications is only logged at debug level. The caller
-            // still gets PublishActionData with whatever entries were collected before the
-            // failure.
+            // A failure while reading applications is logged and thrown on, so the caller does not
+            // take the entries collected before it for the whole list.
             try
             {
                 Execute(delegate (UnitOfWork session)
@@ -114,7 +113,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                         itemData.SetImportProperty("Description", app.GetPropertyObject<string>("Description"), false);
 
                         //request the fsg identifier if it is not yet a web query url.
-                        if (!app.GetPropertyObject<string>("FID").Contains("://") && IsFSBConfigured())
+                        if (app.GetPropertyObject<string>("FID") != null && !app.GetPropertyObject<string>("FID").Contains("://") && IsFSBConfigured())
                         {
                             reportMessage(string.Format("{0}\tRequesting Welrotec Identifier for application '{1}'...", Environment.NewLine, app.Name));
 
@@ -145,6 +144,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
             catch (Exception exp)
             {
                 Logging.logger.Debug(exp);
+                throw;
             }
 
             // Empty target groups and zero are passed, so the publish uses no specific group.

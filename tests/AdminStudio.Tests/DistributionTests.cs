@@ -175,6 +175,26 @@ namespace AdminStudio.Tests
 		}
 
 		[Fact]
+		public void PublishedApplicationIsSyncedToAppPortal()
+		{
+			Assert.Equal(TransactionState.Succeeded, _fixture.Published.State);
+			Assert.Equal("True", new ApplicationInterface(_fixture.Connection.NoProviderConnectionString).SetFSGConnection("http://localhost", "token", "https://fnms.example/suite"));
+			Receipt receipt = _fixture.Run(RequestType.SyncToAppPortal, new DeploymentData { ConnectionName = "Site1" });
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			Assert.Contains(receipt.GetAllMessages(), x => x.Text.StartsWith("App Portal catalog item ") && x.Text.EndsWith(": App One"));
+
+			// An application with no stored Welrotec identifier is synced too.
+			Assert.True(_fixture.DataLayer.ExecuteInTransaction(uow =>
+			{
+				uow.FindObject<ASCMApplication>(new BinaryOperator("Group_", _fixture.ApplicationGroup)).Properties.Single(x => x.Property.Name == "FID").Value = null;
+				return true;
+			}));
+			receipt = _fixture.Run(RequestType.SyncToAppPortal, new DeploymentData { ConnectionName = "Site1" });
+			Assert.Equal(TransactionState.Succeeded, receipt.State);
+			Assert.Contains(receipt.GetAllMessages(), x => x.Text.StartsWith("App Portal catalog item ") && x.Text.EndsWith(": App One"));
+		}
+
+		[Fact]
 		public void TreeOfTheSiteComesBackAsData()
 		{
 			Assert.Equal(TransactionState.Succeeded, _fixture.Published.State);
