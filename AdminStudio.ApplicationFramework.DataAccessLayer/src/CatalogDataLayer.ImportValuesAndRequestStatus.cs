@@ -165,10 +165,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
 
         /// <summary>
         /// Rebuilds import values from the stored package on a fresh unit of work, outside a
-        /// transaction. Only the first deployment type and the first parent application are read,
-        /// so a package without either throws.
+        /// transaction, into the caller's importData. Only the first deployment type and the first
+        /// parent application are read, so a package without either throws.
         /// </summary>
-        public bool AddImportValues(IImportData importData, int packageId)
+        public bool AddImportValues(ref IImportData importData, int packageId)
         {
             var session = GetNewUnitOfWork();
             ASCMPackage package = this.GetASCMPackageById(packageId, session);
@@ -260,9 +260,11 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
         /// <summary>
         /// Same rebuild as the other overload, but inside a transaction, always overwriting catalog
         /// entries, and also loading additionalTables. A null additionalTables throws in Concat.
+        /// The caller's rebuiltImportData receives the import data once the transaction succeeds.
         /// </summary>
-        public bool AddImportValues(int packageId, IImportData importData, IEnumerable<string> additionalTables)
+        public bool AddImportValues(int packageId, ref IImportData rebuiltImportData, IEnumerable<string> additionalTables)
         {
+            IImportData importData = null;
             if (ExecuteInTransaction(session =>
             {
                 ASCMPackage package = this.GetASCMPackageById(packageId, session);
@@ -338,7 +340,10 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 }
                 return true;
             }))
+            {
+                rebuiltImportData = importData;
                 return true;
+            }
 
             return false;
         }
