@@ -143,7 +143,8 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                                 new BinaryOperator(propertyNameClass, scriptInstallerMSIClass));
                     }
 
-                    foreach (ASCMPropertyValue programsSourceProp in appPropertySource)
+                    // A source that is neither MSI nor EXE has no such properties to copy.
+                    foreach (ASCMPropertyValue programsSourceProp in appPropertySource ?? Enumerable.Empty<ASCMPropertyValue>())
                     {
                         // Install and uninstall command lines are not copied, so the target keeps
                         // its own.
@@ -181,7 +182,7 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                                 new BinaryOperator(propertyNameClass, userExperienceClass));
                     }
 
-                    foreach (ASCMPropertyValue userexperienceSourceProp in uesropertySource)
+                    foreach (ASCMPropertyValue userexperienceSourceProp in uesropertySource ?? Enumerable.Empty<ASCMPropertyValue>())
                     {
                         uesropertyTarget.Where(prop => prop.PropertyName.Equals(userexperienceSourceProp.PropertyName)).
                             FirstOrDefault().Value = userexperienceSourceProp.Value;
