@@ -677,28 +677,36 @@ namespace MsiPlugin
             {
                 foreach (var transform in OrderFilesByModifiedDate(supportFiles))
                 {
-                    using (var summaryInfo = new SummaryInfo(transform, false))
+                    try
                     {
-                        if (package.IsTransformValid(summaryInfo))
+                        using (var summaryInfo = new SummaryInfo(transform, false))
                         {
-                            try
+                            if (package.IsTransformValid(summaryInfo))
                             {
-                                package.ApplyTransform(transform, TransformErrors.ViewTransform);
-                                validTransforms.Add(transform);
-                                Logging.logger.Info(transform + " was auto-selected");
+                                try
+                                {
+                                    package.ApplyTransform(transform, TransformErrors.ViewTransform);
+                                    validTransforms.Add(transform);
+                                    Logging.logger.Info(transform + " was auto-selected");
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logging.logger.Info(transform + " was not auto-elected because" + ex.Message);
+                                    invalidTransforms.Add(transform);
+                                }
                             }
-                            catch (Exception ex)
+                            else
                             {
-                                Logging.logger.Info(transform + " was not auto-elected because" + ex.Message);
+                                Logging.logger.Info(transform + " was not auto-elected because it is not a valid transform.");
                                 invalidTransforms.Add(transform);
+                                //Transform is invalid for this file.
                             }
                         }
-                        else
-                        {
-                            Logging.logger.Info(transform + " was not auto-elected because it is not a valid transform.");
-                            invalidTransforms.Add(transform);
-                            //Transform is invalid for this file.
-                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logging.logger.Info(transform + " was not auto-elected because" + ex.Message);
+                        invalidTransforms.Add(transform);
                     }
                 }
                 var resultString = new StringBuilder();

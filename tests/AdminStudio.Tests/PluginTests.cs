@@ -51,6 +51,19 @@ namespace AdminStudio.Tests
 		}
 
 		[Fact]
+		public void SupportFileThatIsNoInstallerStorageIsRejectedWithoutStoppingTheValidation()
+		{
+			string msi = BuildMsi(_folder, "demo.msi", "Demo App", "1.0.0", "{6F9A3C2E-1D4B-4E8A-9C7F-2B5D8E1A4C36}");
+			string notes = Path.Combine(_folder, "notes.mst");
+			File.WriteAllText(notes, "not a transform");
+
+			var plugin = new global::MsiPlugin.MsiPlugin();
+			Assert.Equal("a-ok", plugin.ValidateSupportFiles(new ImportActionData(msi, Guid.NewGuid(), CancellationToken.None, new ProgressReport(),
+				new Dictionary<string, string> { { "SupportFiles", notes } })));
+			Assert.Equal(string.Empty, AdminStudio.Utilities.PluginHelpers.WindowsInstallerPackageHelper.ValidateTransforms(msi, new[] { notes }));
+		}
+
+		[Fact]
 		public void ExePluginTellsANullsoftInstallerByItsSectionData()
 		{
 			string exe = Path.Combine(_folder, "setup.exe");

@@ -132,13 +132,13 @@ namespace AdminStudio.Utilities.PluginHelpers
                 // ones.
                 foreach (var filePath in OrderFilesByModifiedDate(supportFiles))
                 {
-                    // The summary info is opened read-only (false) only to check whether the
-                    // transform matches this package.
-                    using (var summaryInfo = new SummaryInfo(filePath, false))
+                    // Any exception while opening, testing or applying one file is logged as an
+                    // invalid transform and the loop moves on, so one bad file never stops the rest.
+                    try
                     {
-                        // Any exception while testing or applying one file is logged as an invalid
-                        // transform and the loop moves on, so one bad file never stops the rest.
-                        try
+                        // The summary info is opened read-only (false) only to check whether the
+                        // transform matches this package.
+                        using (var summaryInfo = new SummaryInfo(filePath, false))
                         {
                             if (package.IsTransformValid(summaryInfo))
                             {
@@ -152,10 +152,10 @@ namespace AdminStudio.Utilities.PluginHelpers
                                 Logging.logger.Info($"{filePath} was not auto-elected because it is not a valid transform.");
                             }
                         }
-                        catch
-                        {
-                            Logging.logger.Info($"{filePath} was not auto-elected because it is not a valid transform.");
-                        }
+                    }
+                    catch
+                    {
+                        Logging.logger.Info($"{filePath} was not auto-elected because it is not a valid transform.");
                     }
                 }
                 return string.Join(";", filesWhichSelected);
