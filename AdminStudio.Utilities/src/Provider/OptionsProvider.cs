@@ -612,7 +612,7 @@ namespace AdminStudio.Utilities.Provider
                                             UseAnonymousAuthentication = Convert.ToBoolean(RegHelper.regMachineSftISASUSServersExchange.GetValue("UseAnonymousAuthentication", false)),
                                             Domain = RegHelper.regMachineSftISASUSServersExchange.GetValue("Domain", "").ToString(),
                                             Username = RegHelper.regMachineSftISASUSServersExchange.GetValue("Username", "").ToString(),
-                                            Password = RegHelper.regMachineSftISASUSServersExchange.GetValue("Password", "").ToString(),
+                                            Password = _generalUtils.DecryptString(RegHelper.regMachineSftISASUSServersExchange.GetValue("Password", "").ToString()),
                                             FromEMailID = RegHelper.regMachineSftISASUSServersExchange.GetValue("FromMailId", "").ToString(),
                                             ToEMailID = RegHelper.regMachineSftISASUSServersExchange.GetValue("ToMailIds", "").ToString(),
                                             SMTPPort = Convert.ToUInt32(RegHelper.regMachineSftISASUSServersExchange.GetValue("SMTPServerPort", "25")),
@@ -628,9 +628,9 @@ namespace AdminStudio.Utilities.Provider
             RegHelper.regMachineSftISASUSServersExchange.SetValue("UseAnonymousAuthentication", notificationOptions.UseAnonymousAuthentication, RegistryValueKind.DWord);
             RegHelper.regMachineSftISASUSServersExchange.SetValue("Domain", notificationOptions.Domain, RegistryValueKind.String);
             RegHelper.regMachineSftISASUSServersExchange.SetValue("Username", notificationOptions.Username, RegistryValueKind.String);
-            // The password is stored as plain registry text under the machine key, in the same
-            // form GetNotificationOptions reads it back.
-            RegHelper.regMachineSftISASUSServersExchange.SetValue("Password", notificationOptions.Password, RegistryValueKind.String);
+            // The password is stored encrypted under the machine key; GetNotificationOptions
+            // decrypts it.
+            RegHelper.regMachineSftISASUSServersExchange.SetValue("Password", _generalUtils.EncryptString(notificationOptions.Password), RegistryValueKind.String);
             RegHelper.regMachineSftISASUSServersExchange.SetValue("FromMailId", notificationOptions.FromEMailID, RegistryValueKind.String);
             RegHelper.regMachineSftISASUSServersExchange.SetValue("ToMailIds", notificationOptions.ToEMailID, RegistryValueKind.String);
             RegHelper.regMachineSftISASUSServersExchange.SetValue("SMTPServerPort", notificationOptions.SMTPPort, RegistryValueKind.DWord);
