@@ -314,7 +314,7 @@ namespace AdminStudio.SCCM.Model
         /// A dependency counts as from the catalog only when it has a dependent deployment type
         /// that belongs to an application.
         /// </summary>
-        private bool IsDependencyFromCatalog()
+        internal bool IsDependencyFromCatalog()
         {
             return DependentDT != null && DependentDT.Application != null;
         }

@@ -121,7 +121,7 @@ namespace AdminStudio.SCCM.Model
                     {
                        AutoInstall = dep.AutoInstall,
                        ApplicationID = dep.GetApplicationID(connectionName),
-                       ApplicationScopeID = dep.GetDependencyScopeID(connectionName),
+                       ApplicationScopeID = dep.IsDependencyFromCatalog() ? dep.GetDependencyScopeID(connectionName) : dep.ApplicationScopeID,
                        DependencyID = dep.GetDependencyID(connectionName),
                        DependencyScopeID = dep.GetDependencyScopeID(connectionName),
                        Source = dep.Source,

@@ -147,6 +147,7 @@ namespace AdminStudio.Tests
 			Assert.Equal("True", calls.SetAppModelData(package, "Supercedence", _catalog.File("references.xml",
 				"<ArrayOfSupersedenceHelper><SupersedenceHelper><SupersededPackage>" + old + "</SupersededPackage></SupersedenceHelper></ArrayOfSupersedenceHelper>")));
 
+			Assert.Contains("<ApplicationScopeID>ScopeId_1|Fonts Setup</ApplicationScopeID>", calls.GetAppModelData("Dependency", package));
 			var dependencies = JsonConverter.Deserialize<ASCMReference[]>(calls.GetReferences(package, "Dependency"));
 			Assert.Equal(new[] { "Runtime|1|Editor 2 [MSI]|Runtime [MSI]", "Fonts||Editor 2 [MSI]|Fonts Setup" },
 				dependencies.Select(reference => string.Join("|", reference.Name, reference.Revision, reference.CurrentDeploymentType, reference.ReferredOrReplacemntDeploymentType)));
