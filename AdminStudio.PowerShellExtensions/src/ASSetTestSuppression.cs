@@ -78,13 +78,13 @@ namespace AdminStudio.PowerShellExtensions
             {
                 RaiseErrorAndStop("Parameter 'Level' is required for Test Suppression.", "Source_Level_Missing", ErrorCategory.InvalidArgument);
             }
-            // The comparison is case-sensitive after trimming, but ValidateSet normalizes input to
-            // the listed casing.
-            if (Level.Trim().Equals("Rule") && string.IsNullOrEmpty(Rules))
+            // ValidateSet accepts the level in any casing and passes it on as typed, so the
+            // comparison ignores case.
+            if (Level.Trim().EqualsIgnoreCase("Rule") && string.IsNullOrEmpty(Rules))
             {
                 RaiseErrorAndStop("Parameter 'Rules' is required for Test Suppression.", "Source_Rules_Missing", ErrorCategory.InvalidArgument);
             }
-            if (Level.Trim().Equals("Category") && string.IsNullOrEmpty(CategoryName))
+            if (Level.Trim().EqualsIgnoreCase("Category") && string.IsNullOrEmpty(CategoryName))
             {
                 RaiseErrorAndStop("Parameter 'CategoryName' is required for Test Suppression.", "Source_CategoryName_Missing", ErrorCategory.InvalidArgument);
             }

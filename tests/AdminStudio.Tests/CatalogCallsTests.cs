@@ -282,6 +282,9 @@ namespace AdminStudio.Tests
 			Assert.Equal("No test rule has the id 'PKG09'.", calls.SetASTestSuppression(package, "Rule", "PKG02;PKG09", null));
 			Assert.Equal("No test category is named 'Nothing'.", calls.SetASTestSuppression(package, "Category", null, "Nothing"));
 			Assert.Equal("PKG01:Error/Warning/Info,SEC01:Error/Warning/Info,SIG01:Error/Warning/Info", suppressed());
+			// Set-ASTestSuppression's ValidateSet lets the level through in any casing.
+			Assert.Equal("True", calls.SetASTestSuppression(package, "rule", "PKG02", null));
+			Assert.StartsWith("PKG01:Error/Warning/Info,PKG02:Error/Warning/Info,", suppressed());
 		}
 
 		[Fact]

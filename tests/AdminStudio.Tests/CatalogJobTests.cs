@@ -94,6 +94,18 @@ namespace AdminStudio.Tests
 		}
 
 		[Fact]
+		public void SuppressionLevelInAnyCasingStillNeedsItsRulesOrCategory()
+		{
+			// Set-ASTestSuppression's parameter check, which BeginProcessing runs behind the licence check.
+			string output = _host.Pwsh(CmdletPrelude + string.Join("\n",
+				"foreach ($level in 'rule', 'CATEGORY') {",
+				"  $cmd = [AdminStudio.PowerShellExtensions.ASSetTestSuppression]::new(); $cmd.PackageId = 5; $cmd.Level = $level",
+				"  try { $level + ': ' + $cmd.GetType().GetMethod('EnsureMinimumParametersPassed', $flags).Invoke($cmd, @()) } catch { $level + ': ' + $_.Exception.InnerException.Message } }"));
+			Assert.Contains("rule: Parameter 'Rules' is required for Test Suppression.", output);
+			Assert.Contains("CATEGORY: Parameter 'CategoryName' is required for Test Suppression.", output);
+		}
+
+		[Fact]
 		public void ExtendedAttributeDefinedInTheRecordedFileIsSet()
 		{
 			int package = AddApplication("Attributed")[2];

@@ -816,7 +816,7 @@ namespace AdminStudio.Platform.Core
                     return PackageNotFound(packageId);
                 }
                 var tests = new List<ASTest>();
-                if (level == "Rule")
+                if (level.EqualsIgnoreCase("Rule"))
                 {
                     foreach (string rule in (rules ?? string.Empty).Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries))
                     {
@@ -828,7 +828,7 @@ namespace AdminStudio.Platform.Core
                         tests.Add(test);
                     }
                 }
-                else if (level == "Category")
+                else if (level.EqualsIgnoreCase("Category"))
                 {
                     ASTestCategory category = session.FindObject<ASTestCategory>(new BinaryOperator("Name", categoryName));
                     if (category == null)
