@@ -19,9 +19,9 @@ namespace AdminStudio.Utilities.PluginHelpers
         public List<object> IpadScreenshotUrls { get; set; }
         public string ArtworkUrl512 { get; set; }
         /// <summary>
-        /// int IDs; a value above Int32.MaxValue would make deserialization fail.
+        /// Store IDs can exceed Int32.MaxValue, so they are read as long.
         /// </summary>
-        public int ArtistId { get; set; }
+        public long ArtistId { get; set; }
         public string ArtistName { get; set; }
         public double Price { get; set; }
         public string Version { get; set; }
@@ -32,7 +32,7 @@ namespace AdminStudio.Utilities.PluginHelpers
         public string ReleaseDate { get; set; }
         public string SellerName { get; set; }
         public string BundleId { get; set; }
-        public int TrackId { get; set; }
+        public long TrackId { get; set; }
         public string TrackName { get; set; }
         public string PrimaryGenreName { get; set; }
         public int PrimaryGenreId { get; set; }
