@@ -100,13 +100,10 @@ namespace AdminStudio.Utilities.Provider.MSI
         {
             try
             {
-                using (var database = new MsiDatabase(strMsiPath, WindowsInstaller.MsiOpenDatabaseMode.msiOpenDatabaseModeReadOnly))
-                {
-                    // The returned SummaryInfo is released when the using block disposes the
-                    // database. Callers therefore get an object whose COM reference has already
-                    // been released.
-                    return database.GetSummaryInfo();
-                }
+                // The database is not disposed here, as that would release the returned SummaryInfo
+                // with it; the read-only database is left to the garbage collector.
+                var database = new MsiDatabase(strMsiPath, WindowsInstaller.MsiOpenDatabaseMode.msiOpenDatabaseModeReadOnly);
+                return database.GetSummaryInfo();
             }
             catch (Exception ex)
             {
