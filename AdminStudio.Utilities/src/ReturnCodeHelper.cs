@@ -23,8 +23,7 @@ namespace AdminStudio.Utilities
     }
 
     /// <summary>
-    /// Orders only Information before Warning; every other unequal pair returns -1 both ways, so
-    /// the ordering is not consistent for sorting.
+    /// Orders the least severe first: Unknown, Information, Warning, then Error.
     /// </summary>
     public class SeverityComparer : IComparer<Severity>
     {
@@ -39,7 +38,7 @@ namespace AdminStudio.Utilities
             if (x == Severity.Warning && y == Severity.Info)
                 return 1;
 
-            return -1;
+            return y.CompareTo(x);
         }
     }
 }
