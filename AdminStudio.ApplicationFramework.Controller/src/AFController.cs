@@ -56,6 +56,7 @@ namespace AdminStudio.ApplicationFramework.Controller
         private static List<SupportedPlugin> _supportedImportTypes;
         private static List<SupportedPlugin> _supportedDistributionTypes;
         private static List<SupportedPlugin> _supportedPackageConversionTypes;
+        private static List<SupportedPlugin> _supportedPackageWrapTypes;
         private static string _afInstanceId;
         private static AFController _afInstance;
 
@@ -119,6 +120,7 @@ namespace AdminStudio.ApplicationFramework.Controller
             _supportedImportTypes = GatherSupportedTypes(_availablePlugins, AFActionType.Import);
             _supportedDistributionTypes = GatherSupportedTypes(_availablePlugins, AFActionType.Deploy);
             _supportedPackageConversionTypes = GatherSupportedTypes(_availablePlugins, AFActionType.Convert);
+            _supportedPackageWrapTypes = GatherSupportedTypes(_availablePlugins, AFActionType.Wrap);
         }
 
         public void StartPluginThread()
@@ -1005,8 +1007,7 @@ namespace AdminStudio.ApplicationFramework.Controller
                     result = SupportedPackageConversionTypes.Find(p => p.PluginID.Equals(packageTypes.PluginID));
                     break;
                 case AFActionType.Wrap:
-                    // Wrap plugins are looked up in the conversion list.
-                    result = SupportedPackageConversionTypes.Find(p => p.PluginID.Equals(packageTypes.PluginID));
+                    result = _supportedPackageWrapTypes.Find(p => p.PluginID.Equals(packageTypes.PluginID));
                     break;
                 default:
                     logger.Info($"GetSupportedPlugin called with an ASCMSupportedPackageTypes not supported yet: {actionType}");
