@@ -24,9 +24,9 @@ namespace AdminStudio.ApplicationFramework.DataAccessLayer
                 return;
             }
             
-            // A category list that has no entry matching ParentCategoryId makes FirstOrDefault
-            // return null before VendorCode is read.
-            test.VendorCode = categories.FirstOrDefault(c => c.TestCategoryOID == test.ParentCategoryId).VendorCode;
+            // A category list that has no entry matching ParentCategoryId leaves the vendor code
+            // null.
+            test.VendorCode = categories.FirstOrDefault(c => c.TestCategoryOID == test.ParentCategoryId)?.VendorCode;
         }
     }
 }
