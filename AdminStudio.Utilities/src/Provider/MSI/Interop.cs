@@ -40,7 +40,8 @@ namespace AdminStudio.Utilities.Provider.MSI
         public const int ACTION_TYPE_INSCRIPT = 0x000000400;
 
         /// <summary>
-        /// Represents a custom action type of using a user token of the current logged in user, instead of a system account.
+        /// Represents the custom action type flag (msidbCustomActionTypeNoImpersonate) of running under the system account,
+        /// without impersonation; an action without this flag runs impersonated as the current logged in user.
         /// </summary>
         public const int ACTION_TYPE_IMPERSONATE = 0x000000800;
         #endregion
