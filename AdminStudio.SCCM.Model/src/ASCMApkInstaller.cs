@@ -29,7 +29,7 @@ namespace AdminStudio.SCCM.Model
 			ASCMRequirement maxRequirement = new ASCMRequirement(session);
 			maxRequirement.DeploymentType = deploymentType;
 			maxRequirement.Package = deploymentType.Package;
-			// OneOrOlder with the package's minimum SDK value expresses that the device OS must be
+			// GreaterEquals with the package's minimum SDK value expresses that the device OS must be
 			// at least that version.
 			maxRequirement.Operator = ASExpressionOperator.GreaterEquals;
 			maxRequirement.Value = minSDKVersion;
