@@ -144,6 +144,19 @@ namespace AdminStudio.Tests
 		}
 
 		[Fact]
+		public void MobileTestsOfACategoryWithNoFeatureSetAreListed()
+		{
+			// One mobile category, named by its feature set's vendor code, and a test in a category without one.
+			int category = Convert.ToInt32(Scalar("insert into ASTestCategory (Name, CategoryInternalId) values ('Android', 'AND');" +
+				" insert into ASCMFeatureSet (SetType, VendorCode) values (2, 'AND');" +
+				" insert into ASTestCategory (Name, CategoryInternalId) values ('Store rules', 'STR'); select cast(scope_identity() as int)"));
+			Scalar("insert into ASTest (TestIdInternal, TestName, ParentCategory) values ('STR01', 'Store rule', " + category + ")");
+
+			string output = _fixture.Pwsh("$afi.GetMobileTestsByParentCategoryID(" + category + ") | ForEach-Object { 'test: ' + $_.TestIdInternal + ' [' + $_.VendorCode + ']' }");
+			Assert.Contains("test: STR01 []", output);
+		}
+
+		[Fact]
 		public void TestTurnedOffReadsBackOff()
 		{
 			string output = _fixture.Pwsh(string.Join("\n",
